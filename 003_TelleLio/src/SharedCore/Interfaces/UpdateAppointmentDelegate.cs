@@ -1,0 +1,8 @@
+using SharedCore.Domain;
+
+namespace SharedCore.Interfaces;
+
+public interface UpdateAppointmentDelegate
+{
+	void AppointmentUpdated(APPAppointmentItem pItem);
+}

@@ -1,0 +1,65 @@
+using Android.App;
+using Android.OS;
+using Android.Views;
+using TelleLio.AndroidNS.Helpers;
+using SharedCore.Domain;
+using System.Collections.Generic;
+using SharedCore.Enums;
+using AndroidX.AppCompat.App;
+using AndroidX.AppCompat.Widget;
+using Android.Graphics.Drawables;
+using TelleLio.AndroidNS.Adapters;
+using Android.Widget;
+using Android.Content.Res;
+
+namespace TelleLio.AndroidNS.fragments
+{
+    /// <summary>
+    /// Hosts the appointment pricing layout. Its items, payment flag, status and payment method go
+    /// to a PricingAdapter that is built in the constructor.
+    /// </summary>
+    public class AppointmentPricingFragment : AndroidX.Fragment.App.Fragment
+    {
+        private PricingAdapter mAdapter = null;
+        private Activity mActivity;
+        private View layout;
+        private ViewGroup mParentContainer = null;
+        private bool mInitLoadDone = false;
+
+        private ListView lvItems;
+
+        public AppointmentPricingFragment() : base()
+        {
+        }
+
+        /// <summary>
+        /// pStatus defaults to 0 and pPaymentMethod to null. Payment is required unless
+        /// pPaymentIsReqd is false.
+        /// </summary>
+        public AppointmentPricingFragment(List<APPPricingDetails> pItems, bool pPaymentIsReqd = true, long pStatus = 0, APPPaymentMethod pPaymentMethod = null) : base()
+        {
+            mAdapter = new PricingAdapter(Activity, pItems, pPaymentIsReqd, pStatus, pPaymentMethod);
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            mActivity = Activity;
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+            // This inflation passes container as the root. The view returned is a separate,
+            // non-attached inflation of the same layout.
+            layout = LayoutInflater.Inflate(Resource.Layout.item_appointments_pricing, container);
+            mParentContainer = container;
+            return inflater.Inflate(Resource.Layout.item_appointments_pricing, container, false);
+        }
+
+        public override void OnViewCreated(View view, Bundle savedInstanceState)
+        {
+            base.OnViewCreated(view, savedInstanceState);
+        }
+    }
+}
