@@ -5820,5 +5820,17 @@ namespace BookItCore.AppLocalization {
                 return ResourceManager.GetString("widget_UsernameAdditionalInfo", resourceCulture);
             }
         }
+        
+        public static string common_Coupon {
+            get {
+                return ResourceManager.GetString("common_Coupon", resourceCulture);
+            }
+        }
+        
+        public static string info_SelectiveOfflineText {
+            get {
+                return ResourceManager.GetString("info_SelectiveOfflineText", resourceCulture);
+            }
+        }
     }
 }

@@ -2719,5 +2719,29 @@ namespace BookItCore.AppLocalization {
                 return ResourceManager.GetString("widget_ReferalCodeShare_Subject", resourceCulture);
             }
         }
+        
+        public static string appt_cancelledByClient_success {
+            get {
+                return ResourceManager.GetString("appt_cancelledByClient_success", resourceCulture);
+            }
+        }
+        
+        public static string appt_connectionErrorMessage {
+            get {
+                return ResourceManager.GetString("appt_connectionErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string stripe_NoCharge {
+            get {
+                return ResourceManager.GetString("stripe_NoCharge", resourceCulture);
+            }
+        }
+        
+        public static string stripe_couldNotComplete {
+            get {
+                return ResourceManager.GetString("stripe_couldNotComplete", resourceCulture);
+            }
+        }
     }
 }
