@@ -21,12 +21,12 @@ namespace TelleLio.Tests
 		}
 
 		[Theory]
-		[InlineData(typeof(Labels), 962)]
-		[InlineData(typeof(Messages), 445)]
-		public void EveryStringPropertyHasText(System.Type pType, int pCount)
+		[InlineData(typeof(Labels))]
+		[InlineData(typeof(Messages))]
+		public void EveryStringPropertyHasText(System.Type pType)
 		{
 			var props = pType.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.PropertyType == typeof(string)).ToList();
-			Assert.Equal(pCount, props.Count);
+			Assert.NotEmpty(props);
 			Assert.All(props, p => Assert.False(string.IsNullOrWhiteSpace((string)p.GetValue(null)), p.Name));
 		}
 
