@@ -1,0 +1,224 @@
+// Backend stand-in: sign-in, registration, activation, recovery and profile endpoints.
+using Newtonsoft.Json.Linq;
+using TelleLio.Models.Models;
+
+namespace Server;
+
+public static partial class Api
+{
+	static string NewCode() { return Random.Shared.Next(100000, 1000000).ToString(); }
+
+	/// <summary>Copies the profile fields present in the body onto the user; identity fields stay.</summary>
+	static void CopyProfile(Req r, BIUser u)
+	{
+		var skip = new[] { "UserId", "CompanyId", "RoleId", "UserName", "LoyaltyPoints", "PaymentMethods", "Active" };
+		foreach (var p in typeof(BIUser).GetProperties().Where(p => p.CanWrite && !skip.Contains(p.Name)))
+		{
+			var t = r[p.Name];
+			if (t != null && t.Type != JTokenType.Null)
+				p.SetValue(u, t.ToObject(p.PropertyType, Newtonsoft.Json.JsonSerializer.Create(JsonIn)));
+		}
+		if (r.S("Phone") != null) u.PhoneNumber = r.S("Phone");
+		if (r.D("BirthDate") != null) u.Birthday = r.D("BirthDate");
+		u.LastUpdate = DateTime.Now;
+	}
+
+	public static BIUser Profile(Store st, Account a)
+	{
+		var u = a.User;
+		u.PaymentMethods = st.Cards.TryGetValue(u.UserId, out var c) ? c : new List<BIUserPayment>();
+		u.NumberOfPaymentMethods = u.PaymentMethods.Count;
+		u.TotalActivePackages = st.Purchases.Count(x => x.UserId == u.UserId && !x.IsExpired);
+		u.HasPurchasedPackages = u.TotalActivePackages > 0;
+		var forms = st.CustomerForms.Where(x => x.Ext.CustomerId == u.UserId).ToList();
+		u.NumberOfForms = forms.Count;
+		u.NumberOfCompletedForms = forms.Count(x => x.Ext.Status == "Completed");
+		u.HasForms = forms.Count > 0;
+		u.TotalBookings = st.Appointments.Count(x => x.CustomerId == u.UserId);
+		u.LoyaltyLevel = st.LoyaltyTiers.FirstOrDefault(x => u.LoyaltyPoints >= x.PointsMin && u.LoyaltyPoints <= x.PointsMax)?.Name;
+		u.Active = true;
+		return u;
+	}
+
+	static BIUserReturn UserRet(Store st, Account a) { return Ok<BIUserReturn>(x => { x.Users = new List<BIUser> { Profile(st, a) }; x.UsersCount = 1; }); }
+
+	static void MapAccount()
+	{
+		On("Login", r =>
+		{
+			var a = r.St.AccountByName(r.S("UserName"));
+			var company = r.L("CompanyId");
+			if (a == null || a.PasswordHash != r.S("Password") || (company != 0 && !a.CompanyIds.Contains(company)))
+				return Fail<SvcReturn>("The user name or password is incorrect.");
+			if (!a.Activated)
+				return Fail<SvcReturn>("The account is not activated.", "NotActivated");
+			var token = Guid.NewGuid().ToString("N");
+			r.St.Tokens[token] = (a.User.UserId, DateTime.Now + r.St.SessionLifetime);
+			a.DeviceId = r.S("DeviceId");
+			r.Acc = a;
+			r.Http.Response.Headers["Token"] = token;
+			r.Http.Response.Headers["tok_user"] = a.User.UserId.ToString();
+			Info($"login {a.User.UserName} (user {a.User.UserId})");
+			return Ok<SvcReturn>(x => { x.Token = token; x.UserId = a.User.UserId; });
+		}, false);
+		On("Logout", r =>
+		{
+			r.St.Tokens.Remove(r.Http.Request.Headers["Token"].ToString());
+			return Ok<SvcReturn>();
+		});
+		On("GetCompaniesByNameOrId", r =>
+		{
+			var text = r.S("SearchText") ?? "";
+			var c = r.St.Company;
+			var hit = text == "" || c.CompanyName.Contains(text, StringComparison.OrdinalIgnoreCase) || c.CompanyId.ToString() == text;
+			var list = new JArray();
+			if (hit)
+				list.Add(new JObject { ["CompanyId"] = c.CompanyId, ["Id"] = c.CompanyId, ["CompanyName"] = c.CompanyName, ["Name"] = c.CompanyName, ["Address1"] = c.Address?.Address1, ["Location"] = c.Address?.City, ["Country"] = c.Address?.Country, ["Distance"] = 0.0 });
+			return list;
+		}, false);
+		On("ForgotPwd", r =>
+		{
+			var a = r.St.AccountByName(r.S("UserName") ?? r.S("PhoneNumber"));
+			if (a == null)
+				return Fail<SvcReturn>("No account was found.", "NotFound");
+			a.RecoveryCode = NewCode();
+			Info($"password reset code for {a.User.UserName}: {a.RecoveryCode}");
+			return Ok<SvcReturn>(x => x.Message = "A reset link has been sent.");
+		}, false);
+		On("ChangePwd", r =>
+		{
+			if (r.Acc.PasswordHash != r.S("OldPassword"))
+				return Fail<SvcReturn>("The current password is incorrect.");
+			r.Acc.PasswordHash = r.S("NewPassword");
+			return Ok<SvcReturn>();
+		});
+		On("Register", r =>
+		{
+			var name = r.S("UserName") ?? r.S("Email");
+			var phone = r.S("Phone") ?? r.S("PhoneNumber");
+			if (string.IsNullOrWhiteSpace(name) || string.IsNullOrEmpty(r.S("Password")))
+				return Fail<SvcReturn>("A user name and a password are required.");
+			if (r.St.AccountByName(name) != null)
+				return Fail<SvcReturn>("An account with this email already exists.", "Failure", "AccountAlreadyExists").With(x => x.AdditionalData = "Email");
+			if (!string.IsNullOrEmpty(phone) && r.St.Accounts.Any(x => !x.Deleted && x.User.PhoneNumber == phone))
+				return Fail<SvcReturn>("An account with this phone number already exists.", "Failure", "AccountAlreadyExists").With(x => x.AdditionalData = "PhoneNumber");
+			var company = r.L("CompanyId") == 0 ? r.St.Company.CompanyId : r.L("CompanyId");
+			var a = new Account { PasswordHash = r.S("Password"), Activated = false, ActivationCode = NewCode(), CompanyIds = { company } };
+			a.User = new BIUser { UserId = r.St.NextId(), CompanyId = company, RoleId = 1, UserName = name, ReferralCode = "REF" + Random.Shared.Next(10000, 99999) };
+			CopyProfile(r, a.User);
+			a.User.PhoneNumber = phone;
+			r.St.Accounts.Add(a);
+			r.St.AssignForms(a.User.UserId);
+			Info($"activation code for {name}: {a.ActivationCode}");
+			return Ok<SvcReturn>(x => x.UserId = a.User.UserId);
+		}, false);
+		On("Activate", r =>
+		{
+			var a = r.St.AccountByName(r.S("UserName"));
+			if (a == null || a.PasswordHash != r.S("Password"))
+				return Fail<SvcReturn>("The user name or password is incorrect.");
+			if (a.Activated)
+				return Ok<SvcReturn>();
+			if (a.ActivationCode != r.L("Token").ToString())
+				return Fail<SvcReturn>("The activation code is not valid.");
+			a.Activated = true;
+			r.St.Log(a.User.UserId, "Account", "Account activated", "Welcome to " + r.St.Company.CompanyName);
+			return Ok<SvcReturn>();
+		}, false);
+		On("ResendActivation", r =>
+		{
+			var a = r.St.AccountByName(r.S("UserName"));
+			if (a == null || a.PasswordHash != r.S("Password"))
+				return Fail<SvcReturn>("The user name or password is incorrect.");
+			a.ActivationCode = NewCode();
+			Info($"activation code for {a.User.UserName}: {a.ActivationCode}");
+			return Ok<SvcReturn>();
+		}, false);
+		On("UpdateDeviceId", r => { r.Acc.DeviceId = r.Http.Request.Headers["Device"].ToString(); return Ok<SvcReturn>(); });
+		On("ValidateForGenericApp", r =>
+		{
+			var c = r.St.Company;
+			return r.L("CompanyId") == c.CompanyId
+				? new BICompanyGenericReturn { CompanyId = c.CompanyId, CompanyName = c.CompanyName, Country = c.Address?.Country, CanRegister = true }
+				: new BICompanyGenericReturn();
+		}, false);
+		On("GetMyProfile", r => UserRet(r.St, r.Acc));
+		On("UpdateMyProfile", r =>
+		{
+			CopyProfile(r, r.Acc.User);
+			r.St.Log(r.UserId, "Profile", "Profile updated", "");
+			return UserRet(r.St, r.Acc);
+		});
+		On("GetProfilePhotoFor", r =>
+		{
+			var id = r.L("TargetUserId");
+			var photo = r.St.AccountById(id)?.User.Photo ?? r.St.StaffById(id)?.Employee.Photo64;
+			return Ok<BIUserReturn>(x => x.Users = new List<BIUser> { new BIUser { UserId = id, Photo = photo, HasProfilePhoto = photo != null } });
+		});
+		On("DeleteProfile", r =>
+		{
+			r.Acc.Deleted = true;
+			foreach (var k in r.St.Tokens.Where(x => x.Value.UserId == r.UserId).Select(x => x.Key).ToList())
+				r.St.Tokens.Remove(k);
+			Info($"profile deleted: {r.Acc.User.UserName} ({r.S("Reason")})");
+			return Ok<BIUserReturn>(x => x.Users = new List<BIUser>());
+		});
+		On("CheckVersion", r => Ok<BICheckVersionReturn>(x => x.AppLinks = r.St.Company.AppLinks), false);
+		Func<Req, object> recover = r =>
+		{
+			var a = r.St.Accounts.FirstOrDefault(x => !x.Deleted && (string.Equals(x.User.Email, r.S("Email"), StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(r.S("Phone")) && x.User.PhoneNumber == r.S("Phone"))));
+			if (a == null)
+				return Fail<SvcReturn>("No account was found.", "NotFound");
+			a.RecoveryCode = NewCode();
+			Info($"recovery code for {a.User.UserName}: {a.RecoveryCode}");
+			return Ok<SvcReturn>();
+		};
+		On("RecoverAccountCodeBySMS", recover, false);
+		On("RecoverAccountCodeByEmail", recover, false);
+		On("VerifyRecoverAccountCode", r =>
+		{
+			var a = r.St.Accounts.FirstOrDefault(x => !x.Deleted && x.RecoveryCode != null && x.RecoveryCode == r.S("Token"));
+			return a == null ? Fail<BIUserReturn>("The code is not valid.") : Ok<BIUserReturn>(x => x.Users = new List<BIUser> { a.User });
+		}, false);
+		On("UpdateRecoveredAccount", r =>
+		{
+			var a = r.St.AccountById(r.L("UserId"));
+			if (a == null || a.RecoveryCode == null || a.RecoveryCode != r.S("RecoveryToken"))
+				return Fail<SvcReturn>("The recovery code is not valid.");
+			if (r.St.Accounts.Any(x => x != a && !x.Deleted && string.Equals(x.User.UserName, r.S("UserName"), StringComparison.OrdinalIgnoreCase)))
+				return Fail<SvcReturn>("This user name is taken.", "Failure", "AccountAlreadyExists");
+			a.User.UserName = r.S("UserName") ?? a.User.UserName;
+			a.User.Email = r.S("Email") ?? a.User.Email;
+			a.User.PhoneNumber = r.S("Phone") ?? a.User.PhoneNumber;
+			a.User.CountryCode = r.S("CountryCode") ?? a.User.CountryCode;
+			if (!string.IsNullOrEmpty(r.S("NewPassword"))) a.PasswordHash = r.S("NewPassword");
+			a.RecoveryCode = null;
+			a.Activated = true;
+			return Ok<SvcReturn>();
+		}, false);
+		On("RegisterGeneric", r =>
+		{
+			if (r.L("NewCompanyId") != r.St.Company.CompanyId)
+				return Fail<SvcReturn>("The business was not found.", "NotFound");
+			if (!r.Acc.CompanyIds.Contains(r.L("NewCompanyId"))) r.Acc.CompanyIds.Add(r.L("NewCompanyId"));
+			return Ok<SvcReturn>();
+		});
+		On("LinkAccounts", r =>
+		{
+			var other = r.St.AccountByName(r.S("LinkUserName"));
+			if (other == null || other.PasswordHash != r.S("LinkPassword"))
+				return Fail<SvcReturn>("The user name or password is incorrect.", "Unauthorized");
+			if (!other.CompanyIds.Contains(r.L("LinkCompanyId")))
+				return Fail<SvcReturn>("The account does not belong to this business.", "NotFound");
+			return Ok<SvcReturn>(x => x.FoundUserName = other.User.UserName);
+		});
+		On("GetGenericCounts", r => Ok<BIGenericCountReturn>(x => x.GenericCounts = r.Acc.CompanyIds.Select(c => new BIGenericCount
+		{
+			CompanyId = c,
+			OpenAppointmentCount = r.St.Appointments.Count(a => a.CustomerId == r.UserId && a.CompanyId == c && a.AppointmentDate >= DateTime.Today && a.StatusId <= 2),
+			UnreadChatCount = UnreadFor(r.St, r.UserId, null)
+		}).ToList()));
+	}
+
+	static T With<T>(this T t, Action<T> f) { f(t); return t; }
+}
