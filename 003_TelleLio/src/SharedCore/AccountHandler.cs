@@ -10,7 +10,6 @@ using Android.Widget;
 using SharedCore.AuthServices;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
-using SharedCore.DataServices.AppUserManagement;
 using SharedCore.Helpers;
 
 using TelleLio.Models.Enums;

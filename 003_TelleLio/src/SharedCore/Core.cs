@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SharedCore.Delegates;
 using System.Net.Http;
 using Newtonsoft.Json;
 using SharedCore.Helpers;
 using SharedCore.Domain;
-using SharedCore.DataServices.AppUserManagement;
-using SharedCore.RestServices;
 using SharedCore.AuthServices;
 using TelleLio.Models.Enums;
 using System.Security.Cryptography;
 using BookItCore.AppLocalization;
-using SharedCore.DataServices.ReferenceTables;
 using SharedCore.DataServices.Implementation;
 
 namespace SharedCore

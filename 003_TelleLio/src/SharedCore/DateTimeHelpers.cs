@@ -3,8 +3,6 @@ using System;
 using Newtonsoft.Json;
 
 using TelleLio.Models.Models;
-using TelleLio.Models.Models.EmployeeCore;
-using TelleLio.Models.Models.Accounting;
 using SharedCore;
 
 namespace SharedCore

@@ -12,6 +12,10 @@ namespace SharedCore
         /// </summary>
         Booking,
         Generic,
+        Branded,
+        Single,
+        Catalog,
+        MultiTenant
     }
 
     /// <summary>
@@ -194,7 +198,7 @@ namespace SharedCore
         /// <summary>
         /// The dev chat hub endpoint.
         /// </summary>
-        public const string DevChatHubEndpoint = "https://devchat.bookings.example/";
+        public static string DevChatHubEndpoint = "https://devchat.bookings.example/";
         /// <summary>
         /// The QA chat hub endpoint.
         /// </summary>

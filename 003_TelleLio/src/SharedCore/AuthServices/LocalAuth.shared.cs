@@ -1,4 +1,3 @@
-using SharedCore.Data;
 using SharedCore.Domain;
 using Xamarin.Auth;
 using System;

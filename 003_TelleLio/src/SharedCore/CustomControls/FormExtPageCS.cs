@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SharedCore.ReusedViews;
 using System;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Android.App;
+using Application = Android.App.Application;
 using Android.Content;
 using SQLite;
 
@@ -22,7 +23,7 @@ namespace SharedCore.DataServices
         public static DatabaseConnection Instance => _dbConnection.Value;
 
 
-        private DatabaseConnection() : base(new SQLiteConnectionString(Path.Combine(GetDatabaseUrl(), GetDBName()), true), SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create)
+        private DatabaseConnection() : base(new SQLiteConnectionString(Path.Combine(GetDatabaseUrl(), GetDBName()), SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true))
         {
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using TelleLio.Models.Models;
-using BookItDataCore.Services;
 using BookItCore.AppLocalization;
 
 namespace SharedCore.Helpers

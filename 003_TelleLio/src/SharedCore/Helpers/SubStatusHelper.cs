@@ -1,7 +1,5 @@
 using System;
 using TelleLio.Models.Models;
-using BookItDataCore.Serialization;
-using BookItDataCore.Services;
 using BookItCore.AppLocalization;
 using SharedCore.Domain;
 using SharedCore.Enums;

@@ -8,7 +8,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using SharedCore.StaticCommonBase;
 using Xamarin.Auth;
 using SharedCore.Helper;
 using SharedCore.AuthServices;
@@ -63,7 +62,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("DownloadFileRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIResourceReturn>(pFuncName: "DownloadThumbnailV2", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIResourceReturn>("DownloadThumbnailV2", inputData, pAuth);
 
             try
             {
@@ -157,7 +156,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("GetPostsRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIResourceReturn>(pFuncName: "GetPostResourcesV2", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIResourceReturn>("GetPostResourcesV2", inputData, pAuth);
 
             try
             {
@@ -197,7 +196,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("DeleteResourceRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<SvcReturn>(pFuncName: "DeleteResource", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<SvcReturn>("DeleteResource", inputData, pAuth);
 
             try
             {
@@ -257,7 +256,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { PurchasePostRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "PayForPostV2", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("PayForPostV2", jsonInput, pAuth);
 
             try
             {
@@ -298,7 +297,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { CreatePostRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "CreatePost", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("CreatePost", jsonInput, pAuth);
 
             try
             {
@@ -336,7 +335,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { CreatePostRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "UpdatePost", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("UpdatePost", jsonInput, pAuth);
 
             try
             {
@@ -381,7 +380,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("GetPostsRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "GetPosts", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("GetPosts", inputData, pAuth);
 
             try
             {
@@ -419,7 +418,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("GetPostsRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "GetPostV2", pParams: inputData.ToString(), pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("GetPostV2", inputData.ToString(), pAuth);
 
             try
             {
@@ -455,7 +454,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("GetPostsRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "DeletePost", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("DeletePost", inputData, pAuth);
 
             try
             {
@@ -496,7 +495,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { SubmitPushRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "SubmitPush", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("SubmitPush", jsonInput, pAuth);
 
             try
             {
@@ -533,7 +532,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { GetHistoricalPushesRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "GetHistoricalPushes", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("GetHistoricalPushes", jsonInput, pAuth);
 
             try
             {
@@ -573,7 +572,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { DeletePushRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>(pFuncName: "DeletePush", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIPostReturn>("DeletePush", jsonInput, pAuth);
 
             try
             {
@@ -611,7 +610,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("GetGalleryRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIGalleryReturn>(pFuncName: "GetGalleries", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIGalleryReturn>("GetGalleries", inputData, pAuth);
 
             try
             {
@@ -644,7 +643,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("CompanyProfileRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BICompanyReturn>(pFuncName: "GetCompanyProfile", pParams: headData.ToString(), pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BICompanyReturn>("GetCompanyProfile", headData.ToString(), pAuth);
 
             try
             {
@@ -720,7 +719,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { RedeemPromoCodeRequest = request }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIServiceDiscountReturn>(pFuncName: "CheckPromoCode", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIServiceDiscountReturn>("CheckPromoCode", jsonInput, pAuth);
 
             try
             {
@@ -754,7 +753,7 @@ namespace SharedCore.WebServices
             Newtonsoft.Json.Linq.JObject inputData = new Newtonsoft.Json.Linq.JObject();
             inputData.Add("GetServicesRequest", headData);
 
-            string jsonResultString = await mWebService.MakeRequest<BIServiceReturn>(pFuncName: "GetServices", pParams: inputData, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIServiceReturn>("GetServices", inputData, pAuth);
 
             try
             {
@@ -806,7 +805,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { GetServiceRequest = serviceRequest }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIServiceReturn>(pFuncName: "GetService", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIServiceReturn>("GetService", jsonInput, pAuth);
 
             try
             {
@@ -854,7 +853,7 @@ namespace SharedCore.WebServices
             var jsonInput = Newtonsoft.Json.JsonConvert.SerializeObject(new { GetServiceRequest = serviceRequest }, mMicrosoftDateFormatSettings);
 
             //Make The Request
-            string jsonResultString = await mWebService.MakeRequest<BIServiceReturn>(pFuncName: "GetServiceAdmin", pParams: jsonInput, pAuth: pAuth, pCanUseCache: true);
+            string jsonResultString = await mWebService.MakeRequest<BIServiceReturn>("GetServiceAdmin", jsonInput, pAuth);
 
             try
             {

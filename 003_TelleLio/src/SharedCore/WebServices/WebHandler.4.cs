@@ -1,20 +1,14 @@
 using System;
 using System.Threading.Tasks;
-using BookIt.Constants;
-using BookIt.Helpers;
-using TelleLio.Models.CommonModels;
 using TelleLio.Models.Models;
 using TelleLio.Models.RequestModels;
 using TelleLio.Models.RequestModels.Impl;
-using BookIt.Strings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using SharedCore.AuthServices;
 using SharedCore.Helper;
 using SharedCore.Helpers;
-using SharedCore.Strings;
-using CalendarDay = TelleLio.Models.Models.CalendarDay;
 
 namespace SharedCore.WebServices
 {

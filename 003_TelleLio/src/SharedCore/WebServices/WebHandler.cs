@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using System.Text;
-using TelleLio.Models.AcctBased.Transient;
 using TelleLio.Models.Models;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -11,7 +10,6 @@ using SharedCore.Helper;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using TelleLio.Models.RequestModels.Impl;
-using TelleLio.Models.RequestModels.Reqs;
 using SharedCore.Helpers;
 using System.Security.Cryptography.X509Certificates;
 using Xamarin.Android.Net;
@@ -20,9 +18,7 @@ using SharedCore.JsonSerializers;
 using TelleLio.Models.Enums;
 using SharedCore.AuthServices;
 using SharedCore.SharedExtensions;
-using TelleLio.Models.ViewModels;
 
-using TelleLio.Models.RequestModels.Generic;
 
 namespace SharedCore.WebServices
 {
@@ -107,7 +103,7 @@ namespace SharedCore.WebServices
             try
             {
                 HttpClient client = new HttpClient();
-                client = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler());
+                client = new HttpClient(new TimeoutHandler(new Xamarin.Android.Net.AndroidClientHandler()));
 
                 client.BaseAddress = new Uri($"{SharedConfig.ServiceEndpoint}");
                 // The client timeout and the per-request timeout are both 30 seconds, so whichever

@@ -9,6 +9,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Security.Authentication;
 using Android.App;
+using Application = Android.App.Application;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TelleLio.Models.Models;
@@ -71,7 +72,7 @@ namespace SharedCore.WebServices
                 {
                     await DataHelper.UpdateUserMetaData(pRet);
                     var comapnyService = await APPCompanyService.NewService();
-                    var companySuccess = await comapnyService.UpdateCompanyMetaData(pAuth, pRet);
+                    await comapnyService.UpdateCompanyMetaData(pAuth, pRet);
                     if (pRet.LastUpdate != null && pAuth != null)
                     {
                         DataHelper.SaveCachedData(pRet.LastUpdate, "last_updates.txt", pAuth.UserId);
@@ -123,7 +124,7 @@ namespace SharedCore.WebServices
                 if (_client == null)
                 {
                     var client = new HttpClient();
-                    _client = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler { })
+                    _client = new HttpClient(new TimeoutHandler(new Xamarin.Android.Net.AndroidClientHandler { }))
                     {
                         BaseAddress = new Uri(SharedConfig.ServiceEndpoint),
                         Timeout = System.TimeSpan.FromSeconds(mConnectionTimeOut)
@@ -138,7 +139,7 @@ namespace SharedCore.WebServices
         /// <summary>
         /// Make the request.
         /// </summary>
-        public async Task<string> MakeRequest<T>(string methodUrl, string requestParams, LocalAuth pAuth, bool pDoCallReturnHandler = true)
+        public async Task<string> MakeRequest<T>(string methodUrl, string requestParams, LocalAuth pAuth = null, bool pDoCallReturnHandler = true)
         {
             string jsonContent = "";
             //  Try twice if we get a token update

@@ -6,7 +6,6 @@ using TelleLio.Models.Models;
 using BookItCore;
 using Newtonsoft.Json;
 using SharedCore.AuthServices;
-using SharedCore.ControlModels;
 using SharedCore.Domain;
 
 namespace SharedCore.DataServices.Implementation

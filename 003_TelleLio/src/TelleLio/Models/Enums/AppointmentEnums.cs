@@ -61,4 +61,27 @@ namespace TelleLio.Models.Enums
         Package = 0b100000000000000,
         Qty = 0b1000000000000000
     }
+
+    /// <summary>
+    /// Appointment states by their AppointmentStatus codes.
+    /// </summary>
+    public enum eAppointmentStatus : long
+    {
+        Pending = AppointmentStatus.Requested,
+        Confirmed = AppointmentStatus.Booked,
+        AwaitingClientApproval = AppointmentStatus.InProgress_C,
+        AwaitingAdminApproval = AppointmentStatus.InProgress_E,
+        Completed = AppointmentStatus.Complete
+    }
+
+    /// <summary>
+    /// Kinds of client filter, numbered as SharedCore's ClientFilterTypes.
+    /// </summary>
+    public enum BIAppFilterTypesEnum : long
+    {
+        Service = 1,
+        Tier = 2,
+        MissedAppointments = 3,
+        Recent = 4
+    }
 }

@@ -267,7 +267,6 @@ namespace TelleLio.Models.Models
 
         public DateTime LastChange { get; set; }
 
-        public long StatusId { get; set; }
 
         public long FormDataId { get; set; }
 

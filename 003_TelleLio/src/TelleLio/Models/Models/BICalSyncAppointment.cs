@@ -12,7 +12,6 @@ namespace TelleLio.Models.Models
         public BICalSyncAppointment() { }
 
         public long AppointmentId { get; set; }
-        public long StatusId { get; set; }
         public DateTime AppointmentDate { get; set; }
         /// <summary>
         /// Start and end are times of day paired with AppointmentDate. LocationTimeZone gives the

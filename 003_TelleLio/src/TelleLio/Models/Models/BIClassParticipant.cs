@@ -12,7 +12,6 @@ namespace TelleLio.Models.Models
         public BIClassParticipant(){}
 
         public long AppointmentId { get; set; }
-        public long StatusId { get; set; }
         public long CustomerId { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }

@@ -146,6 +146,14 @@ namespace TelleLio.Models.Models
 
         #endregion Constructors
 
+        /// <summary>
+        /// Day numbers for IsAvailableOn, as System.DayOfWeek numbers them.
+        /// </summary>
+        public static class DAY_OPTIONS
+        {
+            public const long SUNDAY = 0, MONDAY = 1, TUESDAY = 2, WEDNESDAY = 3, THURSDAY = 4, FRIDAY = 5, SATURDAY = 6;
+        }
+
         #region Methods
 
         /// <summary>

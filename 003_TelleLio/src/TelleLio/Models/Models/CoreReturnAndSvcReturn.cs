@@ -163,7 +163,7 @@ namespace TelleLio.Models.Models
         /// Builds a T from a core result in the language pLang. This sets the current thread's
         /// culture and UI culture as a side effect, and they stay set after the method returns.
         /// </summary>
-        public static T FromCoreReturn<T>(CoreReturn pRet, string pLang) where T : TelleLio.Models.Models.ISvcReturn, new()
+        public static T FromCoreReturn<T>(CoreReturn pRet, string pLang) where T : TelleLio.Models.ISvcReturn, new()
         {
             // An unknown or malformed culture name makes the CultureInfo constructor throw. The
             // exception is swallowed, so the thread keeps its previous culture and mapping goes

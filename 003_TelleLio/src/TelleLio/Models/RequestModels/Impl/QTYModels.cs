@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using TelleLio.Utils;
 using Newtonsoft.Json;
 using TelleLio.Models.Enums;
 using TelleLio.Models.Models;

@@ -15,5 +15,10 @@ namespace TelleLio.Models.RequestModels.Impl
 
         public string SessionId { get; set; }
         public string PostData { get; set; }
+
+        public override void BuildSigningString(string pApiKey)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

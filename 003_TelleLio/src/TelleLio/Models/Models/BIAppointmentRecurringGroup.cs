@@ -1,0 +1,9 @@
+namespace TelleLio.Models.Models
+{
+    /// <summary>
+    /// The recurring group an appointment belongs to.
+    /// </summary>
+    public class BIAppointmentRecurringGroup
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelleLio.Models.Models
+{
+    /// <summary>
+    /// One appointment of a recurring series.
+    /// </summary>
+    public class BIAppointmentSeries
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelleLio.Models.Models
+{
+    /// <summary>
+    /// A checkout button offered with a cart.
+    /// </summary>
+    public class BICheckoutButton
+    {
+    }
+}
