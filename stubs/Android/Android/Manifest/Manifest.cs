@@ -1,0 +1,18 @@
+// Stand-in of Android's Android.Manifest (stubs/Android): the permission names the app asks for.
+namespace Android
+{
+	public sealed class Manifest : Java.Lang.Object
+	{
+		public static class Permission
+		{
+			public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+			public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+			public const string CallPhone = "android.permission.CALL_PHONE";
+			public const string Camera = "android.permission.CAMERA";
+			public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
+			public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+			public const string RecordAudio = "android.permission.RECORD_AUDIO";
+			public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+		}
+	}
+}

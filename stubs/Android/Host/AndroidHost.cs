@@ -1,0 +1,242 @@
+// Stand-in of the Android device for the start program and tests (stubs/Android): starts the app, prints the screen and delivers taps, text, list picks and back.
+// Ids: a view is named by its Resource.Id name; dialog buttons are button1 (positive), button2 (negative), button3 (neutral); dialog texts are title and message;
+// a toolbar's up arrow is "up"; Item(id, n) picks row n of a list/grid (header rows count), spinner, recycler or tab layout, page n of a view pager, or pulls a swipe-refresh layout.
+using System.Reflection;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Host
+{
+	public static class AndroidHost
+	{
+		public static Activity Current => HostCore.Top;
+		public static IReadOnlyList<Exception> Errors => HostCore.Errors;
+		public static IReadOnlyList<Notification> Notifications { get { lock (NotificationManager.Instance.Posted) { return NotificationManager.Instance.Posted.Select(p => p.Notification).ToList(); } } }
+
+		public static void Start(Type applicationType, string dataDir)
+		{
+			HostCore.AppAssembly = applicationType.Assembly;
+			HostCore.DataDir = dataDir;
+			Directory.CreateDirectory(dataDir);
+			HostCore.PackageName = ReadPackageName() ?? applicationType.Namespace?.ToLowerInvariant() ?? "app";
+			ResourceTable.Reset();
+			SharedPreferences.Reset();
+			HostCore.EnsureThread();
+			HostCore.Run(() =>
+			{
+				var app = (Application)Activator.CreateInstance(applicationType, true);
+				Application.Context = app;
+				app.OnCreate();
+			});
+			WaitIdle();
+		}
+
+		static string ReadPackageName()
+		{
+			var path = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+			try { return File.Exists(path) ? (string)System.Xml.Linq.XDocument.Load(path).Root.Attribute("package") : null; }
+			catch { return null; }
+		}
+
+		public static Activity StartLauncher()
+		{
+			var type = HostCore.AppAssembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+				?? throw new InvalidOperationException("No activity with MainLauncher = true in " + HostCore.AppAssembly.GetName().Name);
+			BeginAction();
+			var intent = new Intent(Application.Context, type).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
+			Application.Context.StartActivity(intent);
+			WaitIdle();
+			return Current;
+		}
+
+		public static void Run(Action action) { HostCore.Run(action); WaitIdle(); }
+		public static T Run<T>(Func<T> func) { var r = HostCore.Run(func); WaitIdle(); return r; }
+		public static void WaitIdle(int timeoutMs = 10000) => HostCore.WaitIdle(timeoutMs);
+
+		public static void SendBroadcast(Intent intent) { HostCore.SendBroadcast(intent, false); WaitIdle(); }
+
+		public static void OpenNotification(int index)
+		{
+			BeginAction();
+			HostCore.Run(() => Notifications[index].ContentIntent?.Send());
+			WaitIdle();
+		}
+
+		public static void Tap(string idName)
+		{
+			BeginAction();
+			HostCore.Run(() =>
+			{
+				var root = TopRoot();
+				if (idName == "up" && root.Find(v => v is AndroidX.AppCompat.Widget.Toolbar t && t.IsShown && t.HasUp) is AndroidX.AppCompat.Widget.Toolbar tb) { tb.NavigateUp(); return; }
+				var view = FindVisible(root, idName) ?? throw new ArgumentException("No visible view '" + idName + "'\n" + ScreenText());
+				view.RequestFocus();
+				if (!view.PerformClick() && !view.IsTappable)
+				{
+					for (var p = view.Parent as View; p != null; p = p.Parent as View)
+					{
+						if (p is AdapterView av) { var pos = av.GetPositionForView(view); if (pos >= 0) { av.UserPick(pos); } return; }
+						if (p.IsTappable) { p.PerformClick(); return; }
+					}
+				}
+			});
+			WaitIdle();
+		}
+
+		public static void Type(string idName, string text)
+		{
+			BeginAction();
+			HostCore.Run(() =>
+			{
+				var view = FindVisible(TopRoot(), idName) ?? throw new ArgumentException("No visible view '" + idName + "'\n" + ScreenText());
+				view.RequestFocus();
+				switch (view)
+				{
+					case TextView tv: tv.Text = text; break;
+					case DatePicker dp: var d = DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture); dp.UpdateDate(d.Year, d.Month - 1, d.Day); break;
+					case TimePicker tp: var t = TimeSpan.Parse(text, System.Globalization.CultureInfo.InvariantCulture); tp.Set(t.Hours, t.Minutes); break;
+					case SearchView sv: sv.SetQuery(text, true); break;
+					case RatingBar rb: rb.Rating = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture); break;
+					case ProgressBar pb: pb.Progress = int.Parse(text); break;
+					case NumberPicker np: np.Value = int.Parse(text); break;
+					default: throw new ArgumentException("View '" + idName + "' takes no text");
+				}
+			});
+			WaitIdle();
+		}
+
+		public static void Editor(string idName, Android.Views.InputMethods.ImeAction action)
+		{
+			BeginAction();
+			HostCore.Run(() => ((FindVisible(TopRoot(), idName) as TextView) ?? throw new ArgumentException("No text view " + idName)).OnEditorAction(action));
+			WaitIdle();
+		}
+
+		public static void Item(string idName, int position)
+		{
+			BeginAction();
+			HostCore.Run(() =>
+			{
+				var view = FindVisible(TopRoot(), idName) ?? throw new ArgumentException("No visible view '" + idName + "'\n" + ScreenText());
+				switch (view)
+				{
+					case AdapterView av: av.UserPick(position); break;
+					case AndroidX.ViewPager.Widget.ViewPager vp: vp.SetCurrentItem(position, false); break;
+					case Google.Android.Material.Tabs.TabLayout tl: tl.GetTabAt(position)?.Select(); break;
+					case AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout srl: srl.Pull(); break;
+					case AndroidX.RecyclerView.Widget.RecyclerView rv: (rv.GetChildAt(position) ?? throw new ArgumentOutOfRangeException(nameof(position))).PerformClick(); break;
+					case TabHost th: th.CurrentTab = position; break;
+					case ViewGroup g: (g.GetChildAt(position) ?? throw new ArgumentOutOfRangeException(nameof(position))).PerformClick(); break;
+					default: throw new ArgumentException("View '" + idName + "' has no items");
+				}
+			});
+			WaitIdle();
+		}
+
+		public static void Back()
+		{
+			BeginAction();
+			HostCore.Run(() =>
+			{
+				var dialog = TopDialog();
+				if (dialog != null) { dialog.OnBackPressed(); return; }
+				var a = HostCore.Top;
+				if (a != null && !a.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back))) { a.OnBackPressed(); }
+			});
+			WaitIdle();
+		}
+
+		public static string Screen()
+		{
+			WaitIdle();
+			return HostCore.Run(ScreenText);
+		}
+
+		static void BeginAction() { lock (HostCore.Toasts) { HostCore.Toasts.Clear(); } }
+
+		static Dialog TopDialog() { lock (HostCore.Dialogs) { return HostCore.Dialogs.LastOrDefault(d => d.IsShowing); } }
+
+		static View TopRoot() => (View)TopDialog()?.Decor ?? HostCore.Top?.Decor ?? throw new InvalidOperationException("No activity is showing");
+
+		static View FindVisible(View root, string idName) => root.Find(v => v.IsShown && Matches(v, idName));
+
+		static bool Matches(View v, string idName) => v.Id != -1 && string.Equals(IdName(v.Id), idName, StringComparison.OrdinalIgnoreCase);
+
+		internal static string IdName(int id)
+		{
+			if (id == -1 || id == 0) { return null; }
+			var name = ResourceTable.Lookup(id).Name;
+			if (name != null) { return name; }
+			var f = typeof(Android.Resource.Id).GetFields().FirstOrDefault(x => (int)x.GetValue(null) == id);
+			return f == null ? null : char.ToLowerInvariant(f.Name[0]) + f.Name.Substring(1);
+		}
+
+		static string ScreenText()
+		{
+			var sb = new StringBuilder();
+			var a = HostCore.Top;
+			if (a == null) { sb.AppendLine("(no activity)"); }
+			else
+			{
+				sb.AppendLine("[" + a.GetType().Name + "]" + (string.IsNullOrEmpty(a.Title) ? "" : " " + a.Title));
+				foreach (var c in a.Decor.mChildren.ToList()) { Print(sb, c, 1); }
+			}
+			List<Dialog> dialogs;
+			lock (HostCore.Dialogs) { dialogs = HostCore.Dialogs.Where(d => d.IsShowing).ToList(); }
+			foreach (var d in dialogs)
+			{
+				sb.AppendLine("[dialog " + d.GetType().Name + "]" + (d is AlertDialog || d.TitleText == null ? "" : " " + d.TitleText));
+				foreach (var c in d.Decor.mChildren.ToList()) { Print(sb, c, 1); }
+			}
+			lock (HostCore.Toasts) { foreach (var t in HostCore.Toasts) { sb.AppendLine("[toast] " + t); } }
+			int n;
+			lock (NotificationManager.Instance.Posted) { n = NotificationManager.Instance.Posted.Count; }
+			if (n > 0) { sb.AppendLine("[notifications] " + n); }
+			return sb.ToString();
+		}
+
+		static void Print(StringBuilder sb, View v, int depth)
+		{
+			if (v.Visibility != ViewStates.Visible) { return; }
+			var name = IdName(v.Id) ?? v.GetType().Name;
+			var line = new StringBuilder(new string(' ', depth * 2)).Append(name);
+			switch (v)
+			{
+				case EditText et:
+					line.Append(" \"").Append(Flat(et.Text)).Append('"');
+					if (et.Text.Length == 0 && !string.IsNullOrEmpty(et.Hint)) { line.Append(" hint=\"").Append(Flat(et.Hint)).Append('"'); }
+					break;
+				case CompoundButton cb:
+					line.Append(cb.Checked ? " [x]" : " [ ]");
+					if (cb.Text.Length > 0) { line.Append(" \"").Append(Flat(cb.Text)).Append('"'); }
+					break;
+				case TextView tv:
+					if (tv.Text.Length > 0) { line.Append(" \"").Append(Flat(tv.Text)).Append('"'); }
+					break;
+				case RatingBar rb: line.Append(" rating=").Append(rb.Rating); break;
+				case ProgressBar pb: if (!pb.Indeterminate && pb.Progress > 0) { line.Append(" progress=").Append(pb.Progress).Append('/').Append(pb.Max); } break;
+				case AndroidX.AppCompat.Widget.Toolbar t: if (!string.IsNullOrEmpty(t.Title)) { line.Append(" \"").Append(Flat(t.Title)).Append('"'); } break;
+				case Google.Android.Material.TextField.TextInputLayout til: if (!string.IsNullOrEmpty(til.Error)) { line.Append(" error=\"").Append(Flat(til.Error)).Append('"'); } break;
+				case AndroidX.ViewPager.Widget.ViewPager vp: line.Append(" page=").Append(vp.CurrentItem).Append('/').Append(vp.Adapter?.Count ?? 0); break;
+				case AdapterView av: line.Append(" items=").Append(av.Count); if (av is AbsSpinner) { line.Append(" selected=").Append(av.SelectedItemPosition); } break;
+				case DatePicker dp: line.Append(' ').Append(dp.DateTime.ToString("yyyy-MM-dd")); break;
+				case TimePicker tp: line.Append(' ').Append(tp.Hour.ToString("00")).Append(':').Append(tp.Minute.ToString("00")); break;
+			}
+			if (!v.Enabled) { line.Append(" (disabled)"); }
+			if (v is TextView { Error: { Length: > 0 } err }) { line.Append(" error=\"").Append(Flat(err)).Append('"'); }
+			sb.AppendLine(line.ToString());
+			if (v is not ViewGroup g) { return; }
+			foreach (var c in g.mChildren.ToList())
+			{
+				if (g is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(c)) { continue; }
+				if (g is AndroidX.DrawerLayout.Widget.DrawerLayout dl && dl.IsHiddenDrawer(c)) { continue; }
+				Print(sb, c, depth + 1);
+			}
+		}
+
+		static string Flat(string s) => s?.Replace("\r", "").Replace("\n", "\\n");
+	}
+}
