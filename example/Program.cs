@@ -3,14 +3,18 @@
 // from standard input as a user would: tap <id>, type <id> <text>, item <id> <position>, back, screen, quit.
 using Android.Host;
 using SharedCore;
+using SharedCore.Helpers;
 using TelleLio.AndroidNS;
+using TelleLio.AndroidNS.fragments;
 
 var server = args.Length > 0 ? args[0] : "http://127.0.0.1:5080/";
 SharedConfig.AppEnvironment = AppEnvironment.Development;
 SharedConfig.DevServiceEndpoint = server + "BookItSvc.svc/";
 SharedConfig.DevChatHubEndpoint = server;
-SharedConfig.DevPortalEndpoint = server;
+SharedConfig.DevPortalEndpoint = server + "portal/";
 SharedConfig.DevBookingEndpoint = server;
+MapsHelper.MapsApiEndpoint = server;
+RegisterFragment.GoogleCaptchaVerificationUrl = server + "recaptcha/api/siteverify?secret={0}&response={1}";
 
 var dataDir = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "tellelio-example");
 Directory.CreateDirectory(dataDir);

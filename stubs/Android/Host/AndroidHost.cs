@@ -21,6 +21,11 @@ namespace Android.Host
 			HostCore.AppAssembly = applicationType.Assembly;
 			HostCore.DataDir = dataDir;
 			Directory.CreateDirectory(dataDir);
+			// The app's own folders (Personal, ApplicationData, LocalApplicationData) live in its data folder, as on a device.
+			foreach (var (variable, folder) in new[] { ("HOME", ""), ("XDG_CONFIG_HOME", "files"), ("XDG_DATA_HOME", "files") })
+			{
+				Environment.SetEnvironmentVariable(variable, Directory.CreateDirectory(Path.Combine(dataDir, folder)).FullName);
+			}
 			HostCore.PackageName = ReadPackageName() ?? applicationType.Namespace?.ToLowerInvariant() ?? "app";
 			ResourceTable.Reset();
 			SharedPreferences.Reset();

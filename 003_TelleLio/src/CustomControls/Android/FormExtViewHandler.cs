@@ -73,7 +73,7 @@ namespace CustomControls.Android
 
         protected override global::Android.Webkit.WebView CreatePlatformView()
         {
-            return new global::Android.Webkit.WebView(Context);
+            return new global::Android.Webkit.WebView(this.Context);
         }
 
         protected override void ConnectHandler(global::Android.Webkit.WebView platformView)

@@ -20,7 +20,7 @@ namespace CustomControls.Android
 
         protected override global::Android.Webkit.WebView CreatePlatformView()
         {
-            return new global::Android.Webkit.WebView(Context);
+            return new global::Android.Webkit.WebView(this.Context);
         }
 
         public static string JSGetFormFunction = "function openSurvey(pData){ jsBridge.goToSurvey(pData); }";

@@ -58,7 +58,7 @@ namespace CustomControls.Android
 
         protected override global::Android.Webkit.WebView CreatePlatformView()
         {
-            return new global::Android.Webkit.WebView(Context);
+            return new global::Android.Webkit.WebView(this.Context);
         }
 
         public static string JSGetTokenFunction = "var meta = document.createElement('meta');meta.name = 'viewport';meta.content = 'width=device-width, initial-scale=1.0, maximum-scale=1.0, user-scalable=no';var head = document.getElementsByTagName('head')[0];head.appendChild(meta);   function CSgetToken(data){jsBridge.getToken(data);}";

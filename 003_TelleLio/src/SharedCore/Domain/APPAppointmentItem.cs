@@ -30,6 +30,9 @@ namespace SharedCore.Domain
         public BIEmployee Staff { get; set; }
         public TimeSpan TimeFrom { get; set; }
         public TimeSpan  TimeTo { get; set; }
+        /// The length in minutes; setting it moves TimeTo.
+        [Newtonsoft.Json.JsonIgnore]
+        public long Duration { get => (long)(TimeTo - TimeFrom).TotalMinutes; set => TimeTo = TimeFrom + TimeSpan.FromMinutes(value); }
         public DateTime AppointmentDate { get; set; }
 
         public string PaymentId { get; set; }
@@ -172,6 +175,7 @@ namespace SharedCore.Domain
         public int? Qty { get; set; }
         public bool HasSpecialPrice { get; set; }
         public bool ManuallyUnredeemedPackage { get; set; }
+        public List<CustomizedItem> CustomizedItems { get; set; }
 
         public APPAppointmentItem()
         {
@@ -760,6 +764,26 @@ namespace SharedCore.Domain
 			}
 			return true;
 		}
+
+        /// <summary>
+        /// Takes the server's copy of this appointment: its id only, or every field except the
+        /// local photos and add-ons, which the reply does not carry. Returns this item.
+        /// </summary>
+        public APPAppointmentItem CopyFromReturn(BIAppointment pReturned, bool pCopyOnlyAppointmentId = false)
+        {
+            if (pCopyOnlyAppointmentId)
+            {
+                AppointmentId = pReturned.AppointmentId;
+                return this;
+            }
+            var fresh = new APPAppointmentItem(pReturned);
+            foreach (var prop in typeof(APPAppointmentItem).GetProperties().Where(x => x.CanWrite && x.GetIndexParameters().Length == 0
+                && x.Name != nameof(SpecialRequestPhotos) && x.Name != nameof(AvailableAddOns) && x.Name != nameof(Duration)))
+            {
+                prop.SetValue(this, prop.GetValue(fresh));
+            }
+            return this;
+        }
     }
 
 

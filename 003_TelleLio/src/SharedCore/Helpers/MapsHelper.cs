@@ -12,6 +12,10 @@ namespace SharedCore.Helpers
 {
 	public static class MapsHelper
 	{
+		/// <summary>
+		/// The Maps web service address (a setting, so that a run can point it at this machine).
+		/// </summary>
+		public static string MapsApiEndpoint = "https://maps.googleapis.com/";
 		
 		public static async Task<MapCoordinates> GetCoordinates(APPAddress pAddress, string pApiKey)
 		{
@@ -20,7 +24,7 @@ namespace SharedCore.Helpers
 			double lng = 0;
 
             WebServiceBase service = new WebServiceBase();
-			string uri = string.Format("https://maps.googleapis.com/maps/api/geocode/json?address={0}&sensor=false&key={1}", Uri.EscapeDataString(pAddress.ToString()), pApiKey);
+			string uri = string.Format(MapsApiEndpoint + "maps/api/geocode/json?address={0}&sensor=false&key={1}", Uri.EscapeDataString(pAddress.ToString()), pApiKey);
 			string sRsp = await service.MakeThirdPartyRequest(uri);
 
 			if (!string.IsNullOrEmpty(sRsp))
@@ -79,7 +83,7 @@ namespace SharedCore.Helpers
 			double lng = 0;
 
             WebServiceBase service = new WebServiceBase();
-            string uri = string.Format("https://maps.googleapis.com/maps/api/geocode/json?key=" + pApiKey + "&components=postal_code:" + pPostalCode);
+            string uri = string.Format(MapsApiEndpoint + "maps/api/geocode/json?key=" + pApiKey + "&components=postal_code:" + pPostalCode);
 			string sRsp = await service.MakeThirdPartyRequest(uri);
 
 			if (!string.IsNullOrEmpty(sRsp))
@@ -133,7 +137,7 @@ namespace SharedCore.Helpers
 			retAddr.Longitude = lng;
 
             WebServiceBase service = new WebServiceBase();
-			string uri = string.Format($"https://maps.googleapis.com/maps/api/geocode/json?latlng={lat},{lng}&key={pApiKey}");
+			string uri = string.Format(MapsApiEndpoint + $"maps/api/geocode/json?latlng={lat},{lng}&key={pApiKey}");
 			string sRsp = await service.MakeThirdPartyRequest(uri);
 
 			if (!string.IsNullOrEmpty(sRsp))
@@ -203,7 +207,7 @@ namespace SharedCore.Helpers
 			string sToLat = pToCoord.Latitude.ToString(new CultureInfo("en-CA"));
 			string sToLng = pToCoord.Longitude.ToString(new CultureInfo("en-CA"));
 
-			var url = string.Format("https://maps.googleapis.com/maps/api/distancematrix/json?origins={0},{1}&destinations={2},{3}&key={4}", sFromLat, sFromLng, sToLat, sToLng, pGoogleApiKey);
+			var url = string.Format(MapsApiEndpoint + "maps/api/distancematrix/json?origins={0},{1}&destinations={2},{3}&key={4}", sFromLat, sFromLng, sToLat, sToLng, pGoogleApiKey);
 			string sRsp = await service.MakeThirdPartyRequest(url);
 
 			try

@@ -197,7 +197,7 @@ namespace SharedCore.Helpers
 
 		}
 
-		public static decimal ToDecimalFromMoneyFormattedDecimal(string s)
+		public static decimal ToDecimalFromMoneyFormattedDecimal(this string s)
 		{
 			decimal rValue = 0;
 

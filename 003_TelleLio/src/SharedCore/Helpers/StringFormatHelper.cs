@@ -73,7 +73,7 @@ namespace SharedCore.Helpers
 
 		///////////////////////////////////////////////
 		// format string functions
-		public static string GetCurrency(decimal pDecimal)
+		public static string GetCurrency(this decimal pDecimal)
 		{
 			return mCompanyCurrencySymbol + pDecimal.ToString("N2");
 		}
@@ -82,7 +82,7 @@ namespace SharedCore.Helpers
 		/// pTime is in minutes, e.g. 90 gives "1 hrs 30 min" and exactly 60 gives "1 hr". Negative
 		/// values fall to the minutes branch.
 		/// </summary>
-		public static string GetTimeLength(long pTime)
+		public static string GetTimeLength(this long pTime)
 		{
 			string rvalue = "0 min";
 
@@ -130,7 +130,7 @@ namespace SharedCore.Helpers
 		}
 
 
-		public static string Get12HrTime(TimeSpan pTime)
+		public static string Get12HrTime(this TimeSpan pTime)
 		{
 			var dt = DateTime.MinValue.Add(pTime);
 			return dt.ToString("h:mm tt");
@@ -217,7 +217,7 @@ namespace SharedCore.Helpers
 
 
 
-		public static string GetWeekdayMonthDayLong(DateTime pDate)
+		public static string GetWeekdayMonthDayLong(this DateTime pDate)
 		{
 			var info = SharedStaticHelper.Locale();
 			if (pDate.Year == DateTime.Now.Year)
@@ -233,7 +233,7 @@ namespace SharedCore.Helpers
 			return pDate.Date.ToString("MMMM dd, yyyy", info); 
 		}
 
-		public static string GetMonthAndDay(DateTime pDate)
+		public static string GetMonthAndDay(this DateTime pDate)
 		{
 			var info = SharedStaticHelper.Locale();
 			return pDate.Date.ToString("MMMM dd", info);

@@ -362,8 +362,8 @@ namespace TelleLio.AndroidNS
                     }
 
                     pController.Alert(title, service.CanBeBooked.Message, Labels.common_cancelBtn, Labels.appt_okBookAppointmentBtn,
-                        noAction: () => { },
-                        yesAction: () =>
+                        pOpt1Callback: () => { },
+                        pOpt2Callback: () =>
                         {
                             pBookAction.Invoke();
                         });
@@ -380,21 +380,21 @@ namespace TelleLio.AndroidNS
                         var msg = string.Format(Messages.appt_consultOption_prompt, itemName);
 
                         pController.Alert(Labels.appt_consultOption, msg, Labels.appt_okConsultationBtn, decliner,
-                            yesAction: () =>
+                            pOpt1Callback: () =>
                             {
                                 pController.Alert(Labels.appt_chooseConsultType, Messages.appt_consultOption_chooseOptionPrompt, Labels.appt_inStoreBtn, Labels.appt_inAppBtn,
-                                    yesAction: () =>
+                                    pOpt1Callback: () =>
                                     {
                                         // In-store
                                         SelectInStoreConsultation(pController, service.InStoreConsultationId);
                                     },
-                                    noAction: () =>
+                                    pOpt2Callback: () =>
                                     {
                                         // In-app
                                         SelectInAppConsultation(pController, service.ServiceId);
                                     });
                             },
-                            noAction: () =>
+                            pOpt2Callback: () =>
                             {
                                 pBookAction.Invoke();
                             });
@@ -404,12 +404,12 @@ namespace TelleLio.AndroidNS
                         var msg = string.Format(Messages.appt_inStore_selectConsultPrompt, itemName);
 
                         pController.Alert(Labels.appt_consultOption, msg, Labels.appt_okConsultationBtn, decliner,
-                            yesAction: () =>
+                            pOpt1Callback: () =>
                             {
                                 // In-store
                                 SelectInStoreConsultation(pController, service.InStoreConsultationId);
                             },
-                            noAction: () =>
+                            pOpt2Callback: () =>
                             {
                                 pBookAction.Invoke();
                             });
@@ -419,12 +419,12 @@ namespace TelleLio.AndroidNS
                         var msg = string.Format(Messages.appt_inApp_selectConsultPrompt, itemName);
 
                         pController.Alert(Labels.appt_inAppConsultOption, msg, Labels.appt_okConsultationBtn, decliner,
-                            yesAction: () =>
+                            pOpt1Callback: () =>
                             {
                                 // In-app
                                 SelectInAppConsultation(pController, service.ServiceId);
                             },
-                            noAction: () =>
+                            pOpt2Callback: () =>
                             {
                                 pBookAction.Invoke();
                             });
@@ -462,19 +462,19 @@ namespace TelleLio.AndroidNS
                         // The "no" button is the action here: it opens the consultation choice.
                         // "Yes" only closes the alert.
                         pController.Alert(Labels.appt_consultRequired, msg, Labels.common_ok, Labels.appt_bookConsultation, 
-                            yesAction: () =>
+                            pOpt1Callback: () =>
                             {
                                 // Nothing.
                             },
-                            noAction: () =>
+                            pOpt2Callback: () =>
                             {
                                 pController.Alert(Labels.appt_chooseConsultType, Messages.appt_consultOption_chooseOptionPrompt, Labels.appt_inStoreBtn, Labels.appt_inAppBtn,
-                                    yesAction: () =>
+                                    pOpt1Callback: () =>
                                     {
                                         // In-store
                                         SelectInStoreConsultation(pController, service.InStoreConsultationId);
                                     },
-                                    noAction: () =>
+                                    pOpt2Callback: () =>
                                     {
                                         // In-app
                                         SelectInAppConsultation(pController, service.ServiceId);
@@ -486,16 +486,16 @@ namespace TelleLio.AndroidNS
                         string msg = service.InStoreConsultationMessage;
 
                         pController.Alert(Labels.appt_consultRequired, msg, Labels.common_ok, Labels.appt_bookConsultation, 
-                            yesAction: () => { }, // Nothing.
-                            noAction: () => SelectInStoreConsultation(pController, service.InStoreConsultationId));
+                            pOpt1Callback: () => { }, // Nothing.
+                            pOpt2Callback: () => SelectInStoreConsultation(pController, service.InStoreConsultationId));
                     }
                     else if (isInAppConsultationRequired)
                     {
                         var msg = string.Format(Messages.appt_inAppConsultRequiredPrompt, itemName);
 
                         pController.Alert(Labels.appt_consultRequired, msg, Labels.common_ok, Labels.appt_inAppBtn, 
-                            yesAction: () => { }, // Nothing.
-                            noAction: () => SelectInAppConsultation(pController, service.ServiceId));
+                            pOpt1Callback: () => { }, // Nothing.
+                            pOpt2Callback: () => SelectInAppConsultation(pController, service.ServiceId));
                     }
                     else if (isPreReqReqd)
                     {
@@ -513,8 +513,8 @@ namespace TelleLio.AndroidNS
                             var bookItemTitle = string.Format(Labels.appt_bookItem.ToLower(), prereq.ServiceName);
 
                             pController.Alert(msgTitle, msg, Labels.common_ok, bookItemTitle, 
-                                yesAction: () => { },
-                                noAction: async () =>
+                                pOpt1Callback: () => { },
+                                pOpt2Callback: async () =>
                                 {
                                     // The full prerequisite service is fetched. A null result ends
                                     // silently, without a message.
@@ -561,8 +561,8 @@ namespace TelleLio.AndroidNS
                             string act = Labels.svc_choosePrereq;
 
                             pController.Alert(tle, msg, Labels.common_ok, act, 
-                                yesAction: () => { },
-                                noAction: () =>
+                                pOpt1Callback: () => { },
+                                pOpt2Callback: () =>
                                 {
                                     if (pController is WizardActivity)
                                     {

@@ -145,7 +145,7 @@ namespace TelleLio.AndroidNS
 
                 int backgroundImageResourceId = Resource.Drawable.backgroundBlue1;
 
-                DisplayMetrics displayMetrics = Resources.System.DisplayMetrics;
+                DisplayMetrics displayMetrics = Android.Content.Res.Resources.System.DisplayMetrics;
                 // j is the screen height and k the width in pixels. They are converted to dp with
                 // the system density, then back to pixels with the application metrics. For
                 // example, 1920 px at density 3.0 gives 640 dp, which becomes 1920 px again when
@@ -305,13 +305,13 @@ namespace TelleLio.AndroidNS
                 {
                     try
                     {
-                        Models.SvcReturn ret;
+                        Models.Models.SvcReturn ret;
                         ret = await WebHandler.Instance.Activate(mCompanyId, mUsername, mPassword, activationCode);
                         if (ret != null)
                         {
                             if (ret.Success)
                             {
-                                Models.SvcReturn login;
+                                Models.Models.SvcReturn login;
                                 login = await WebHandler.Instance.Login(mCompanyId, mUsername, mPassword, StaticHelper.GetDeviceID(), StaticHelper.GetDeviceType(), mLoginMethod);
                                 if (login != null)
                                 {
@@ -458,7 +458,7 @@ namespace TelleLio.AndroidNS
             {
                 // The resend uses the same company, username and password that were passed to this
                 // screen.
-                Models.SvcReturn ret = await WebHandler.Instance.ResendActivation(mCompanyId, mUsername, mPassword);
+                Models.Models.SvcReturn ret = await WebHandler.Instance.ResendActivation(mCompanyId, mUsername, mPassword);
 
                 this.RunOnUiThread(() =>
                 {

@@ -7,7 +7,6 @@ using Android.Text;
 using Android.Widget;
 using Plugin.Connectivity.Abstractions;
 
-using AppLocalization = BookItCore.AppLocalization;
 
 namespace TelleLio.AndroidNS
 {
@@ -206,7 +205,7 @@ namespace TelleLio.AndroidNS
         /// Shows a toast coloured by status from the current theme. It reads BookItApp.Theme, so
         /// the theme must already be loaded.
         /// </summary>
-        public static void ToastMessage(this Activity pActivity, string pMessage, ToastMessageStatus pStatus, ToastLength pDuration = ToastLength.Short)
+        public static void ToastMessage(this Activity pActivity, string pMessage, ToastMessageStatus pStatus = ToastMessageStatus.Default, ToastLength pDuration = ToastLength.Short)
         {
             try
             {

@@ -11,7 +11,6 @@ using TelleLio.AndroidNS.Helpers;
 using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
 using BookItCore.AppLocalization;
-using BookItCore.Settings;
 using SharedCore.Domain;
 using SharedCore.Helpers;
 using SharedCore.WebServices;

@@ -20,7 +20,6 @@ using TelleLio.Models.RequestModels.Impl;
 using BookItCore;
 using CustomControls.Android;
 using SharedCore;
-using SharedCore.Controllers;
 using SharedCore.CustomControls;
 using SharedCore.Domain;
 using SharedCore.Helpers;

@@ -29,7 +29,7 @@ using SharedCore.Enums;
 
 namespace TelleLio.AndroidNS
 {
-    public static class BrandProperties
+    public static partial class BrandProperties
     {
         public static string CompanyName = "Sample Studio";
         public static long CompanyId = 212;

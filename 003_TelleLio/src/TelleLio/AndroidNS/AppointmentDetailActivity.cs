@@ -38,7 +38,7 @@ namespace TelleLio.AndroidNS
         WindowSoftInputMode = SoftInput.AdjustPan,
         ScreenOrientation = ScreenOrientation.Portrait,
         Exported = false)]
-    public class AppointmentDetailActivity : BaseActivity
+    public partial class AppointmentDetailActivity : BaseActivity
     {
         private ThemeTextView tvNavTitle;
         public AppointmentDetailFragment mPage;

@@ -17,7 +17,6 @@ using AndroidX.Core.View;
 using AndroidX.LocalBroadcastManager.Content;
 using TelleLio.AndroidNS.backend;
 using TelleLio.AndroidNS.Helpers;
-using TelleLio.AndroidNS.Pages;
 using BookItCore;
 using CustomControls.Android;
 using SharedCore;

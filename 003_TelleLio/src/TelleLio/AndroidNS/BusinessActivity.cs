@@ -18,9 +18,7 @@ using TelleLio.AndroidNS.Animations;
 using TelleLio.AndroidNS.backend;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.Subclasses;
-using TelleLio.Models.Converter;
 using TelleLio.Models.Enums;
-using TelleLio.Models.Interface;
 using TelleLio.Models.Models;
 using TelleLio.Models.RequestModels.Impl;
 using Google.Android.Material.BottomNavigation;
@@ -275,7 +273,7 @@ namespace TelleLio.AndroidNS
                     }
                     else
                     {
-                        var a = await WebHandler.Instance.GetCompanies(txtCompany.Text.ToString());
+                        var a = await WebHandler.Instance.GetCompanies(txtCompany.Text.ToString(), null, null, 0, 0);
                         companies = a;
 
                     }

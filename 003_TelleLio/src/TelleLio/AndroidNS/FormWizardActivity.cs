@@ -22,16 +22,13 @@ using Android.Widget;
 
 using AndroidX.Core.Content;
 
-using TelleLio.AndroidNS.api;
 using TelleLio.AndroidNS.backend;
 using TelleLio.AndroidNS.domain;
 using TelleLio.AndroidNS.fragments;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.Subclasses;
 
-using TelleLioCore;
-using TelleLioCore.AppLocalization;
-using TelleLioCore.Subclasses;
+using BookItCore.AppLocalization;
 
 using SharedCore.Enums;
 using SharedCore.Helper;

@@ -4,10 +4,7 @@ using Android.App;
 using Android.Graphics;
 using Android.OS;
 using TelleLio.AndroidNS.Listeners;
-using BookItClient = BookItCore.Client;
-using SharedCore.Domain.TransferObjects;
 using SharedCore.Domain;
-using SharedCore.Constants;
 using System.Linq;
 using Android.Content;
 using SharedCore.Helpers;
@@ -15,8 +12,6 @@ using Android.Views;
 using BookItCore.AppLocalization;
 using Android.Widget;
 using Android.Net;
-using SharedCore.Domain.Tenant;
-using static TelleLio.AndroidNS.CustomTextView;
 
 namespace TelleLio.AndroidNS
 {

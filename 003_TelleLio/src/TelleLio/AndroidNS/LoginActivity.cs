@@ -27,10 +27,8 @@ using Android.Text;
 using Newtonsoft.Json;
 using Xamarin.Auth;
 using Java.Net;
-using TelleLio.Models.Models.Authentication;
 using static Android.Provider.ContactsContract;
 using static Java.Util.Jar.Attributes;
-using SharedCore.Data;
 using System.Security.Cryptography;
 using static SharedCore.AccountHandler;
 using Microsoft.Extensions.DependencyInjection;
@@ -155,7 +153,7 @@ namespace TelleLio.AndroidNS
             {
                 llLoginView.SetBackgroundColor(Color.Transparent);
                 int res_Drawable = Resource.Drawable.BG;
-                var displayMetrics = Resources.System.DisplayMetrics;
+                var displayMetrics = Android.Content.Res.Resources.System.DisplayMetrics;
                 var windowManager = new DisplayMetrics();
                 // Screen pixels are turned into dip and then back into pixels, which gives about
                 // the raw pixel size again. For example, 2400 px at density 3 gives 800 dip and
@@ -831,7 +829,7 @@ namespace TelleLio.AndroidNS
                         // The Firebase token is sent with the login so the server can link this
                         // device for push messages.
                         string token = AccountHandler.GetFirebaseToken();
-                        var loginRet = await WebHandler.Instance.Login(companyId, username, password, token, StaticHelper.GetDeviceType());
+                        var loginRet = await WebHandler.Instance.Login(companyId, username, password, token, StaticHelper.GetDeviceType(), (long)AuthenticationMethods.Local);
 
                         if (loginRet != null)
                         {

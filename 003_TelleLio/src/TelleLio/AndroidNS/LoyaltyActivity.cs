@@ -9,7 +9,6 @@ using TelleLio.AndroidNS.Helpers;
 using SharedCore.DataServices;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
-using SharedCore.Models;
 using SharedCore.Helpers;
 using AndroidX.Core.Content;
 using TelleLio.AndroidNS.backend;

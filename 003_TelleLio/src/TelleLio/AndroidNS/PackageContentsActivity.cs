@@ -5,8 +5,6 @@ using Android.OS;
 using Android.Widget;
 using TelleLio.AndroidNS.backend;
 using SharedCore.Helpers;
-using SharedCore.ImageCache;
-using SharedCore.ImageCache.Implementation;
 using AndroidX.Core.Content;
 
 

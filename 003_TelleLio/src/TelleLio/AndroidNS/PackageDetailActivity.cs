@@ -12,7 +12,6 @@ using TelleLio.AndroidNS.Helpers;
 using SharedCore.DataServices;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
-using SharedCore.Models;
 using SharedCore.Helpers;
 
 namespace TelleLio.AndroidNS

@@ -10,7 +10,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using TelleLio.AndroidNS.fragments;
-using TelleLioCore;
 using Plugin.Connectivity;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;

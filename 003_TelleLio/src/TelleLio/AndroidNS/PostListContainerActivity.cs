@@ -8,11 +8,8 @@ using TelleLio.AndroidNS.fragments;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.Models.Enums;
 
-using TelleLioCore;
 
 using SharedCore.Helpers;
-using SharedCore.Providers;
-using SharedCore.Providers.Interfaces;
 
 using Android;
 using Android.App;

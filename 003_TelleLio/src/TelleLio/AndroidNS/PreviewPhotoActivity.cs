@@ -9,7 +9,6 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Content;
 using TelleLio.AndroidNS.Helpers;
-using TelleLioCore;
 using SharedCore.Helpers;
 
 namespace TelleLio.AndroidNS

@@ -7,7 +7,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.backend;
-using TelleLio.AndroidNS.Common;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Extensions;
 using TelleLio.AndroidNS.Helpers;

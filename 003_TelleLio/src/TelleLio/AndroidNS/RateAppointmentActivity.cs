@@ -14,7 +14,6 @@ using Android.Widget;
 using Android.Content.Res;
 using Android.Graphics.Drawables;
 using TelleLio.AndroidNS.backend;
-using TelleLioCore;
 using SharedCore.Helpers;
 using SharedCore.Domain;
 using AndroidX.Fragment.App;
@@ -30,7 +29,6 @@ using AndroidX.RecyclerView.Widget;
 using static Android.Views.View;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Newtonsoft.Json;
-using TelleLio.AndroidNS.CommonDialogs;
 using SharedCore.DataServices.Implementation;
 using TelleLio.AndroidNS.Helpers;
 
@@ -538,7 +536,7 @@ namespace TelleLio.AndroidNS
             {
                 // This runs on a thread-pool thread. Any change to views must go through
                 // RunOnUiThread, as done below.
-                BIGenericReturn? ret = await WebHandler.Instance.SkipReview(TelleLioApp.Auth, mAppointmentId);
+                BIAppointmentReviewReturn? ret = await WebHandler.Instance.SkipReview(TelleLioApp.Auth, mAppointmentId);
 
                 RunOnUiThread(() =>
                 {

@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using TelleLio.Models.RequestModels.Impl;
-using TelleLio.AndroidNS.apiModels;
 using TelleLio.AndroidNS.backend;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.Listeners;
@@ -23,10 +22,8 @@ using System.IO;
 using System.Reflection;
 using System.Linq;
 using System.Threading;
-using TelleLio.AndroidNS.Helper;
 using static Android.Provider.MediaStore;
 using static Java.Util.Jar.Attributes;
-using SharedCore.Models.Enums;
 using SharedCore;
 
 namespace TelleLio.AndroidNS
@@ -520,7 +517,7 @@ namespace TelleLio.AndroidNS
                     RecoverAccountMethod = mRecoveryMethod,
                     Email = mIsRecoveryEmail ? etEmail.Text : "",
                     Phone = mIsRecoveryEmail ? "" : etPhone.Text,
-                    Token = code,
+                    Token = code.ToString(),
                     Lang = LanguageHelper.GetDeviceLanguage(),
                     CompanyId = this.mCompanyId
                 };

@@ -25,7 +25,7 @@ namespace TelleLio.AndroidNS
 
             // The business extras are read only in the Generic app type. Otherwise the fragment
             // gets null names and id 0.
-            if (SharedCore.SharedConfig.AppType == SharedCore.Models.Enums.AppType.Generic)
+            if (SharedCore.SharedConfig.AppType == SharedCore.AppType.Generic)
             {
                 mBusinessIdForGeneric = this.Intent.GetLongExtra("companyId",0);
                 mBusinessNameForGeneric = this.Intent.GetStringExtra("companyName");

@@ -4,7 +4,7 @@ using Android.OS;
 using TelleLio.AndroidNS;
 using TelleLio.AndroidNS.Helpers;
 using Android.App;
-using BookItApp = TelleLio.AndroidNS.backend.BookItApp;
+using BookItApp = TelleLio.AndroidNS.BookItApp;
 using Android.Content;
 using TelleLio.AndroidNS.backend;
 using SharedCore.Helpers;

@@ -9,7 +9,7 @@ using TelleLio.AndroidNS;
 using Android.Views;
 using Android.App;
 using TelleLio.Models.Models;
-using BookItApp = TelleLio.AndroidNS.backend.BookItApp;
+using BookItApp = TelleLio.AndroidNS.BookItApp;
 using Android.Content;
 using BookItCore;
 using Newtonsoft.Json;

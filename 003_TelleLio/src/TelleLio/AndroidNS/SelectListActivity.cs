@@ -8,7 +8,7 @@ using Android.Views;
 using Android.App;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.domain;
-using BookItApp = TelleLio.AndroidNS.backend.BookItApp;
+using BookItApp = TelleLio.AndroidNS.BookItApp;
 using Android.Content;
 using TelleLio.AndroidNS.backend;
 using BookItCore;

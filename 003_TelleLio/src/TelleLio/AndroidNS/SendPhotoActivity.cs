@@ -7,7 +7,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using TelleLio.AndroidNS.Helpers;
-using BookItApp = TelleLio.AndroidNS.backend.BookItApp;
+using BookItApp = TelleLio.AndroidNS.BookItApp;
 using Java;
 using Android.Graphics.Drawables;
 using Newtonsoft.Json.Linq;

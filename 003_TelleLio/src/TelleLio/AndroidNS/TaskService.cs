@@ -8,9 +8,6 @@ using Android.Widget;
 using Java.Lang;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
-using TelleLio.AndroidNS.Classes;
-using TelleLio.AndroidNS.Admin;
-using TelleLio.AndroidNS.StaffManagement;
 using TelleLio.AndroidNS.Fragments;
 
 namespace TelleLio.AndroidNS

@@ -10,8 +10,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using TelleLio.AndroidNS.backend;
 using TelleLio.AndroidNS.fragments;
-using TelleLio.AndroidNS.popups;
-using TelleLio.AndroidNS.utils;
 using BookItCore.AppLocalization;
 using Java.IO;
 using SharedCore;

@@ -25,7 +25,7 @@ using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.Subclasses;
 using TelleLio.AndroidNS.Delegates;
 
-using TelleLioCore.AppLocalization;
+using BookItCore.AppLocalization;
 
 using Newtonsoft.Json;
 
@@ -33,7 +33,6 @@ using SharedCore.CustomControls;
 using SharedCore.Enums;
 using SharedCore.Domain;
 using SharedCore.Helpers;
-using SharedCore.Interface;
 using SharedCore.Helper;
 using SharedCore.WebServices;
 using TelleLio.Models.Models;
@@ -275,7 +274,7 @@ namespace TelleLio.AndroidNS
 			SetSupportActionBar(toolbar);
 			toolbar.Title = "";
 			tvNavTitle = FindViewById<ThemeTextView>(Resource.Id.navTitle);
-			tvNavTitle.Type = ThemeTextView.LabelType.Subtitle;
+			tvNavTitle.Type = LabelType.Subtitle;
 			tvNavTitle.Text = AppLocalization.Labels.appt_wizard_bookAppointment;
 
 			ThemeHelper.SetViewColors(this, theme.NavBarColor, theme.NavBarTextColor, toolbar, false);
@@ -286,7 +285,7 @@ namespace TelleLio.AndroidNS
 			imgBtnClose.Click += CloseWizard;
 
 			tvBookingTimer = FindViewById<ThemeTextView>(Resource.Id.tvBookingTimer);
-			tvBookingTimer.Type = ThemeTextView.LabelType.SubtitleText;
+			tvBookingTimer.Type = LabelType.SubtitleText;
 			llBookingTimer = FindViewById<LinearLayout>(Resource.Id.llBookingTimer);
 
 			llProgressContainer = FindViewById<LinearLayout>(Resource.Id.llProgressContainer);

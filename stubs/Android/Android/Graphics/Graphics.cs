@@ -42,6 +42,8 @@ namespace Android.Graphics
 		public ColorFilter ColorFilter { get; private set; }
 		public Xfermode SetXfermode(Xfermode xfermode) => Xfermode = xfermode;
 		public ColorFilter SetColorFilter(ColorFilter filter) => ColorFilter = filter;
+		public Typeface Typeface { get; private set; }
+		public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
 	}
 
 	public enum TypefaceStyle

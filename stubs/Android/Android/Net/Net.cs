@@ -2,7 +2,7 @@
 #pragma warning disable CA2255
 namespace Android.Net
 {
-	public class Uri : Java.Lang.Object
+	public class Uri : Java.Lang.Object, Android.OS.IParcelable
 	{
 		readonly string mText;
 		Uri(string text)
@@ -28,6 +28,8 @@ namespace Android.Net
 		public string Path { get; }
 		public string LastPathSegment => Path?.Split('/', StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
 		public override string ToString() => mText;
+		public int DescribeContents() => 0;
+		public void WriteToParcel(Android.OS.Parcel dest, Android.OS.ParcelableWriteFlags flags) { }
 		public override bool Equals(object obj) => obj is Uri u && u.mText == mText;
 		public override int GetHashCode() => mText.GetHashCode();
 	}

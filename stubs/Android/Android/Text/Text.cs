@@ -134,6 +134,13 @@ namespace Android.Text
 	}
 }
 
+namespace Android.Text
+{
+	public class TextPaint : Android.Graphics.Paint
+	{
+	}
+}
+
 namespace Android.Text.Style
 {
 	public abstract class CharacterStyle : Java.Lang.Object
@@ -154,6 +161,12 @@ namespace Android.Text.Style
 
 	public class UnderlineSpan : CharacterStyle
 	{
+	}
+
+	public abstract class MetricAffectingSpan : CharacterStyle
+	{
+		public abstract void UpdateMeasureState(TextPaint textPaint);
+		public abstract void UpdateDrawState(TextPaint tp);
 	}
 }
 

@@ -312,6 +312,7 @@ namespace Android.Widget
 		public void SmoothScrollToPosition(int position) => RaiseScroll();
 		public void SmoothScrollToPositionFromTop(int position, int offset) => RaiseScroll();
 		public void SetSelectionFromTop(int position, int y) { }
+		public void InvalidateViews() => Refresh();
 		internal void RaiseScroll()
 		{
 			mScrollListener?.OnScroll(this, FirstVisiblePosition, ChildCount, Count);

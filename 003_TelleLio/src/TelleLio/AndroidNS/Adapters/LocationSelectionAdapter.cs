@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using System.Collections.Generic;
 using TelleLio.AndroidNS.Listeners;
-using TelleLioCore;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
 using System.Threading;

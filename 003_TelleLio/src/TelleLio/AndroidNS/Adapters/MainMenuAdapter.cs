@@ -9,9 +9,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using TelleLioCore;
-using TelleLioCore.DataServices.Implementation;
-using TelleLioCore.Helper;
 using SharedCore.Helper;
 
 namespace TelleLio.AndroidNS.Adapters
@@ -115,7 +112,7 @@ namespace TelleLio.AndroidNS.Adapters
         /// </summary>
         public void SetMyFormsBadge(long pCount)
         {
-            int index = mItems.FindIndex(x => x.Id == (int)MenuOptionEnum.MyForms);
+            int index = mItems.FindIndex(x => x.Id == (int)MobilePages.Forms);
 
             if (index != -1 && mItems.Count > index)
             {

@@ -17,7 +17,6 @@ using TelleLio.Models.Enums;
 using Newtonsoft.Json;
 using Xamarin.Auth;
 using BookItCore = TelleLio.Models;
-using SharedCore = SharedCoreBookIt;
 using TelleLio.AndroidNS.Listeners;
 using TelleLio.AndroidNS.Helpers;
 using BookItCore.AppLocalization;

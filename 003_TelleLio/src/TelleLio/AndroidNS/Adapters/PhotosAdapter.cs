@@ -19,14 +19,12 @@ using static AndroidX.ViewPager.Widget.ViewPager;
 using Google.Android.Material.Tabs;
 using TelleLio.AndroidNS.fragments;
 using TelleLio.Models.Enums;
-using BookItCore = TelleLio.Models;
-using SharedCore = SharedCoreBookIt;
 using AndroidX;
 using SupportFragmentAlias = AndroidX.Fragment.App.Fragment;
 using AndroidX.SwipeRefreshLayout.Widget;
 using TelleLio.AndroidNS.Subclasses;
 using TelleLio.AndroidNS.Listeners;
-using SharedCoreBookIt.Enums;
+using SharedCore.Enums;
 using TelleLio.AndroidNS.Helpers;
 
 namespace TelleLio.AndroidNS.Adapters

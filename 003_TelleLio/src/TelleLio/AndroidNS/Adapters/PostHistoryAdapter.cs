@@ -7,7 +7,6 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
-using UniversalImageLoader.Core;
 using TelleLio.Models.Models;
 
 namespace TelleLio.AndroidNS.Adapters

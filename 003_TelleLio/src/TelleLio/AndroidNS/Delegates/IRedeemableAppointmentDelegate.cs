@@ -1,4 +1,3 @@
-using TelleLio.AndroidNS.Controls;
 using TelleLio.Models.Models;
 
 namespace TelleLio.AndroidNS.Delegates;

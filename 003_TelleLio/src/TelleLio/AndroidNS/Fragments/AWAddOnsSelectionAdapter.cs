@@ -12,7 +12,6 @@ using Android.Widget;
 using SharedCore;
 using SharedCore.Domain;
 using SharedCore.Helpers;
-using TelleLio.AndroidNS.Activities;
 using TelleLio.AndroidNS.Helpers;
 using BookItCore;
 using Android.Graphics.Drawables.Shapes;

@@ -18,13 +18,11 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using TelleLio.AndroidNS.Adapters;
-using TelleLio.AndroidNS.Controls;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.domain;
 using TelleLio.AndroidNS.fragments;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.MauiFragments;
-using TelleLio.AndroidNS.PayPalExpressCheckout;
 using TelleLio.AndroidNS.Subclasses;
 using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
@@ -32,6 +30,7 @@ using TelleLio.Models.RequestModels.Impl;
 using BookItCore.AppLocalization;
 using CustomControls.Android;
 using Newtonsoft.Json;
+using PayPalExpressCheckout;
 using SharedCore;
 using SharedCore.CustomControls;
 using SharedCore.DataServices.Implementation;
@@ -803,7 +802,7 @@ namespace TelleLio.AndroidNS.fragments
                     var imgName = "Lannenix_Appointment_" + string.Format("{0}.png", DateTime.Now.Ticks);
                     var mimeType = "image/png";
 
-                    var ret = await WebHandler.Instance.UploadPhotoFor(BookItApp.Auth, this, imgName, mimeType, img, mAppointment.AppointmentId);
+                    var ret = await WebHandler.Instance.UploadPhotoFor(BookItApp.Auth, this, imgName, mimeType, img, mAppointment.AppointmentId, null);
                     if (ret.Success) {
                         uploadSuccessCount++;
                     }

@@ -418,7 +418,7 @@ namespace TelleLio.AndroidNS.fragments
                     locationId = AWRequestItem.StoreLocation != null ? AWRequestItem.StoreLocation.LocationId : 0;
                     employeeId = AWRequestItem.Staff != null ? AWRequestItem.Staff.EmployeeId : 0;
                     isMobile = AWRequestItem.IsMobile;
-                    mobilePadding = AWRequestItem.MobileLocationDistance != null ? AWRequestItem.MobileLocationDistance.DurationMin : 0;
+                    mobilePadding = AWRequestItem.MobileLocationDistance != null ? (long)AWRequestItem.MobileLocationDistance.DurationMin : 0;
 
                     if (AWRequestItem.MobileLocationDistance != null)
                     {
@@ -446,7 +446,7 @@ namespace TelleLio.AndroidNS.fragments
                         locationId = mAppointmentReselectDateTimeDelegate.ReselectRequestItem.StoreLocation != null ? mAppointmentReselectDateTimeDelegate.ReselectRequestItem.StoreLocation.LocationId : 0;
                         employeeId = mAppointmentReselectDateTimeDelegate.ReselectRequestItem.Staff != null ? mAppointmentReselectDateTimeDelegate.ReselectRequestItem.Staff.EmployeeId : 0;
                         isMobile = mAppointmentReselectDateTimeDelegate.ReselectRequestItem.IsMobile;
-                        mobilePadding = mAppointmentReselectDateTimeDelegate.ReselectRequestItem.MobileLocationDistance != null ? mAppointmentReselectDateTimeDelegate.ReselectRequestItem.MobileLocationDistance.DurationMin : 0;
+                        mobilePadding = mAppointmentReselectDateTimeDelegate.ReselectRequestItem.MobileLocationDistance != null ? (long)mAppointmentReselectDateTimeDelegate.ReselectRequestItem.MobileLocationDistance.DurationMin : 0;
 
                         if (mAppointmentReselectDateTimeDelegate.ReselectRequestItem.MobileLocationDistance != null)
                         {

@@ -21,7 +21,7 @@ using Newtonsoft.Json.Linq;
 using TelleLio.Models.Models;
 using SharedCore.Domain;
 using SharedCore.Helpers;
-using TelleLioCore.AppLocalization;
+using BookItCore.AppLocalization;
 using TelleLio.AndroidNS.Helpers;
 using App = TelleLio.AndroidNS;
 using System.Threading;
@@ -472,8 +472,8 @@ namespace TelleLio.AndroidNS.fragments
                         var locationAddress = new APPAddress(item.Address);
 
                         // Fix for LocationsController.GetLocations not returning latitude and langitude
-                        locationAddress.Latitude = item.Latitude;
-                        locationAddress.Longitude = item.Longitude;
+                        locationAddress.Latitude = (double)item.Latitude;
+                        locationAddress.Longitude = (double)item.Longitude;
 
                         var locationCoordinates = new MapCoordinates();
                         // Zero is treated the same as missing, so a stored 0 latitude or longitude

@@ -121,7 +121,7 @@ namespace TelleLio.AndroidNS.fragments
         {
             if (mActivity is HomeActivity)
             {
-                (mActivity as HomeActivity).SetCurrentPage((int)NavigationBarPage.Profile);
+                (mActivity as HomeActivity).SetCurrentPage((int)MobilePages.EditUserAccount, null);
             }
             else
             {
@@ -139,7 +139,7 @@ namespace TelleLio.AndroidNS.fragments
         {
             if (mActivity is HomeActivity)
             {
-                (mActivity as HomeActivity).SetCurrentPage((int)NavigationBarPage.SettingsAppearence);
+                (mActivity as HomeActivity).SetCurrentPage(NavigationHelper.PAGE_PREFERENCES, null);
             }
             else
             {

@@ -17,7 +17,6 @@ using TelleLio.AndroidNS;
 using TelleLio.AndroidNS.Helpers;
 using BookItCore;
 using Google.Android.Material.Tabs;
-using BookItCore.MessageInterfaces;
 using TelleLio.Models.Enums;
 using TelleLio.AndroidNS.Adapters;
 
@@ -123,7 +122,7 @@ namespace TelleLio.AndroidNS.fragments
             if (item.ReferenceType == HistoryReferenceTypes.InAppConsultation || item.ReferenceType == HistoryReferenceTypes.InAppConsultationSubmitted || item.ReferenceType == HistoryReferenceTypes.InAppConsultationUpdated)
             {
                 e.View.ShowSelectedView ();
-                mActivity.ShowConsultationDetails(item.ReferenceId);
+                Data.ShowConsultationDetails(mActivity, item.ReferenceId);
             }
             if(item.ReferenceType == HistoryReferenceTypes.ClassAppointment || item.ReferenceType == HistoryReferenceTypes.ClassBooked 
                 || item.ReferenceType == HistoryReferenceTypes.ClassDeposit || item.ReferenceType == HistoryReferenceTypes.ClassPayment || item.ReferenceType == HistoryReferenceTypes.ClassComplete || item.ReferenceType == HistoryReferenceTypes.ClassNoShow || item.ReferenceType == HistoryReferenceTypes.ClassCancelled)

@@ -14,7 +14,6 @@ using AndroidX.Fragment.App;
 using AndroidX.ViewPager.Widget;
 using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.Helpers;
-using TelleLio.AndroidNS.model;
 using TelleLio.AndroidNS.Subclasses;
 using TelleLio.Models.Models;
 using TelleLio.Models.RequestModels.Impl;

@@ -15,7 +15,6 @@ using AndroidX.SwipeRefreshLayout.Widget;
 using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.Models.Models;
-using TelleLio.Models.Models.Components;
 using SharedCore.AuthServices;
 using SharedCore.DataServices.Implementation;
 using SharedCore.WebServices;

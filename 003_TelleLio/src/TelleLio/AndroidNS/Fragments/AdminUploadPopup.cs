@@ -17,6 +17,7 @@ using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.domain;
 using TelleLio.AndroidNS.Helpers;
 using Java.IO;
+using File = Java.IO.File;
 using Newtonsoft.Json;
 using SharedCore.Domain;
 using SharedCore.Helpers;
@@ -133,12 +134,12 @@ namespace TelleLio.AndroidNS.fragments
         /// </summary>
         private void ResetGridViews() 
         {
-            gvGalleryPhotos.Parent.LayoutParameters = new LinearLayout.LayoutParams(
+            ((Android.Views.View)gvGalleryPhotos.Parent).LayoutParameters = new LinearLayout.LayoutParams(
                 ViewGroup.LayoutParams.MatchParent,
                 0,
                 0.5f
             );
-            gvDrafts.Parent.LayoutParameters = new LinearLayout.LayoutParams(
+            ((Android.Views.View)gvDrafts.Parent).LayoutParameters = new LinearLayout.LayoutParams(
                 ViewGroup.LayoutParams.MatchParent,
                 0,
                 0.5f
@@ -150,12 +151,12 @@ namespace TelleLio.AndroidNS.fragments
         /// </summary>
         private void GvDraftsActive(object sender, AbsListView.ScrollEventArgs e)
         {
-            gvGalleryPhotos.Parent.LayoutParameters = new LinearLayout.LayoutParams(
+            ((Android.Views.View)gvGalleryPhotos.Parent).LayoutParameters = new LinearLayout.LayoutParams(
                     ViewGroup.LayoutParams.MatchParent,
                     0,
                     0.5f
                 );
-            gvDrafts.Parent.LayoutParameters = new LinearLayout.LayoutParams(
+            ((Android.Views.View)gvDrafts.Parent).LayoutParameters = new LinearLayout.LayoutParams(
                     ViewGroup.LayoutParams.MatchParent,
                     0,
                     1.5f
@@ -164,12 +165,12 @@ namespace TelleLio.AndroidNS.fragments
 
         private void GvGalleryActive(object sender, AbsListView.ScrollEventArgs e)
         {
-            gvGalleryPhotos.Parent.LayoutParameters = new LinearLayout.LayoutParams(
+            ((Android.Views.View)gvGalleryPhotos.Parent).LayoutParameters = new LinearLayout.LayoutParams(
                     ViewGroup.LayoutParams.MatchParent,
                     0,
                     1.5f
                 );
-            gvDrafts.Parent.LayoutParameters = new LinearLayout.LayoutParams(
+            ((Android.Views.View)gvDrafts.Parent).LayoutParameters = new LinearLayout.LayoutParams(
                     ViewGroup.LayoutParams.MatchParent,
                     0,
                     0.5f

@@ -5,7 +5,6 @@ using Android.App;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
-using BookItCore.Domain;
 using Newtonsoft.Json;
 using SharedCore.Domain;
 using Android.Content;

@@ -3,6 +3,7 @@ namespace TelleLio.AndroidNS.fragments;
 using AndroidX.AppCompat.App;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
+using Android.OS;
 using Android.Text;
 using Android.Text.Style;
 using Android.Graphics;
@@ -37,7 +38,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
     private const int RESULT_CAPTURE_CAMERA = 0;
     private const int RESULT_PICK_IMAGE = 1;
 
-    private Activity mActivity;
+    private Android.App.Activity mActivity;
     private ViewGroup mParentContainer;
 
     private LinearLayout llDetailContainer;
@@ -645,7 +646,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
             () => { return; },
             () =>
             {
-                ProgressDialog progress = StaticHelper.GetLoadingDialog(mActivity);
+                Android.App.ProgressDialog progress = StaticHelper.GetLoadingDialog(mActivity);
 
                 ThreadPool.QueueUserWorkItem(async delegate
                 {
@@ -723,7 +724,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
 
                         // The application context is taken before Finish, so the wizard is opened
                         // from a context that outlives this activity.
-                        Context context = Application.Context;
+                        Context context = Android.App.Application.Context;
                         mActivity.Finish();
                         AWHelper.OpenWizard(context, bundle);
                     }
@@ -968,7 +969,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
             {
                 Intent intent = new Intent();
                 intent.SetAction(Android.Provider.Settings.ActionApplicationDetailsSettings);
-                intent.SetData(Android.Net.Uri.Parse("package:" + Application.Context.PackageName));
+                intent.SetData(Android.Net.Uri.Parse("package:" + Android.App.Application.Context.PackageName));
                 mActivity.StartActivity(intent);
             });
         }
@@ -979,7 +980,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
         base.OnActivityResult(requestCode, resultCode, data);
 
         // A cancelled pick changes no slot, but the allow-next check below still runs.
-        if (resultCode == (int)Result.Ok)
+        if (resultCode == (int)Android.App.Result.Ok)
         {
             Bitmap bmp;
 
@@ -1013,7 +1014,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
             {
                 Android.Net.Uri selectedImageUri = data.Data;
 
-                using (System.IO.Stream input = Application.Context.ContentResolver.OpenInputStream(selectedImageUri))
+                using (System.IO.Stream input = Android.App.Application.Context.ContentResolver.OpenInputStream(selectedImageUri))
                 {
                     using (bmp = BitmapFactory.DecodeStream(input))
                     {

@@ -14,12 +14,8 @@ using Android.Webkit;
 using Android.Widget;
 using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.Delegates;
-using TelleLio.AndroidNS.EventArguments;
 using TelleLio.AndroidNS.Helpers;
-using TelleLio.AndroidNS.View_Models;
 using TelleLio.Models.Models;
-using TelleLio.Models.ReturnModels;
-using TelleLio.Models.ReturnModels.Impl;
 using TelleLio.Models.RequestModels;
 using TelleLio.Models.RequestModels.Impl;
 using BookItCore;
@@ -147,7 +143,7 @@ namespace TelleLio.AndroidNS.fragments
             }
             // The read marker is updated on every tab change, not only when the chat tab is
             // opened.
-            Data.UpdateLastReadFor(mAppointments[0].AppointmentId);
+            Data.UpdateLastReadFor(mAppointments[0].AppointmentId, 0);
         }
 
         private void SelectChatTab()
@@ -161,7 +157,7 @@ namespace TelleLio.AndroidNS.fragments
             // refresh.
             this.SetChatTabIconView(mActivity);
 
-            Data.UpdateCachedChatCount(BookItApp.Auth, ScheduleItemType.Appointment, mAppointments[0].AppointmentId);
+            Data.UpdateCachedChatCount(BookItApp.Auth, ScheduleItemType.Appointment, mAppointments[0].AppointmentId, 0);
 
             mAppointments[0].UnreadChatCount = 0;
         }
@@ -431,7 +427,7 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             if (ret.Success)
                             {
-                                SharedCore.Domain.APPAppointmentItem item = pAppointments.FirstOrDefault(x => x.AppointmentId == ret.Appointments.FirstOrDefault().Id);
+                                SharedCore.Domain.APPAppointmentItem item = pAppointments.FirstOrDefault(x => x.AppointmentId == ret.Appointments.FirstOrDefault().AppointmentId);
                                 item.CopyFromReturn(ret.Appointments.FirstOrDefault());
                                 SharedCore.Domain.APPScheduleListItem lScheduleItem = new SharedCore.Domain.APPScheduleListItem(item, SharedCore.Enums.ScheduleItemType.Appointment);
 
@@ -447,11 +443,11 @@ namespace TelleLio.AndroidNS.fragments
                                 // instead.
                                 if (!ret.Appointments.FirstOrDefault().AutomaticBank)
                                 {
-                                    paymentErrors.Add(ret.Appointments.FirstOrDefault().Id, ret.Message);
+                                    paymentErrors.Add(ret.Appointments.FirstOrDefault().AppointmentId, ret.Message);
                                 }
                                 else
                                 {
-                                    SharedCore.Domain.APPAppointmentItem item = pAppointments.FirstOrDefault(x => x.AppointmentId == ret.Appointments.FirstOrDefault().Id);
+                                    SharedCore.Domain.APPAppointmentItem item = pAppointments.FirstOrDefault(x => x.AppointmentId == ret.Appointments.FirstOrDefault().AppointmentId);
                                     item.CopyFromReturn(ret.Appointments.FirstOrDefault());
                                     // This call is made from the thread-pool worker, not the UI
                                     // thread. TryCancelBecauseOfNonPayment does nothing unless
@@ -707,7 +703,7 @@ namespace TelleLio.AndroidNS.fragments
                                             lRescheduleDelegate.OriginalRequest = original;
 
                                             Intent lIntent = new Intent(mActivity, typeof(WizardActivity));
-                                            lIntent.PutExtra("state", (int)AWStates.AppointmentReselectDateTime);
+                                            lIntent.PutExtra("state", (int)AWStates.RescheduleServiceAppointment);
 
                                             // The wizard gets the service and reschedule delegate
                                             // through the per-user cache, not intent extras. The

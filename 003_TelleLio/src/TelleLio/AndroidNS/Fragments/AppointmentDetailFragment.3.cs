@@ -36,17 +36,10 @@ using AndroidX.Core.App;
 using AndroidX.DrawerLayout.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
-using TelleLio.AndroidNS.fragments.helpcenter;
-using TelleLio.AndroidNS.Helpers.cells;
-using TelleLio.AndroidNS.popups;
-using TelleLio.AndroidNS.webservices;
 using Google.Android.Material.Tabs;
 using Xamarin.Auth;
-using TelleLio.AndroidNS.Adapters.helpcenter;
 using TelleLio.AndroidNS.Services;
 using Plugin.Connectivity;
-using BookItMapper;
-using SharedCore.MappingClasses;
 
 namespace TelleLio.AndroidNS.fragments
 {

@@ -20,7 +20,6 @@ using TelleLio.Models.Helpers;
 using TelleLio.Models.Models;
 using Google.Android.Material.Tabs;
 using Newtonsoft.Json;
-using SharedCore.Classes;
 using SharedCore.Enums;
 
 namespace TelleLio.AndroidNS.fragments

@@ -10,10 +10,8 @@ using Android.Webkit;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.Fragment.App;
-using TelleLio.AndroidNS.Activities;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Helpers;
-using TelleLio.AndroidNS.Log;
 using TelleLio.AndroidNS.Listeners;
 using TelleLio.AndroidNS.MauiFragments;
 using TelleLio.AndroidNS.Subclasses;
@@ -88,8 +86,8 @@ namespace TelleLio.AndroidNS.fragments
                     Android.Widget.Button btnClose = view.FindViewById<Android.Widget.Button>(Resource.Id.btnClose);
                     ThemeTextView tvQuantity = view.FindViewById<ThemeTextView>(Resource.Id.tvQuantity);
 
-                    tvName.Type = BookItCore.LabelType.TitleText;
-                    tvPrice.Type = BookItCore.LabelType.SubtitleText;
+                    tvName.Type = LabelType.TitleText;
+                    tvPrice.Type = LabelType.SubtitleText;
 
                     tvName.Text = item.Name;
                     tvPrice.Text = StringFormatHelper.GetCurrency(item.Price);
@@ -151,7 +149,7 @@ namespace TelleLio.AndroidNS.fragments
                         tvQuantity.Background = drawable;
 
                         tvQuantity.SetTextColor(Color.Black);
-                        tvQuantity.Type = BookItCore.LabelType.SubtitleText;
+                        tvQuantity.Type = LabelType.SubtitleText;
                         tvQuantity.SetTextSize(Android.Util.ComplexUnitType.Px, StaticHelper.ConvertDpToPixels(12, mActivity));
                     }
 
@@ -161,10 +159,9 @@ namespace TelleLio.AndroidNS.fragments
                 }
             }
 
-            // Cancelled or rejected appointments show the selected add-ons but no way to choose
-            // more.
-            if (pItem.Status != (int)APPAppointment.APPAppointmentStatus.Cancelled &&
-                pItem.Status != (int)APPAppointment.APPAppointmentStatus.Rejected)
+            // Cancelled appointments (a rejected request ends cancelled too) show the selected
+            // add-ons but no way to choose more.
+            if (pItem.Status != TelleLio.Models.Enums.AppointmentStatus.Cancelled)
             {
                 if ((AWController != null && pItem.Service != null) ||
                     (pItem.AvailableAddOns != null))
@@ -260,7 +257,7 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             HandleOnClick = () =>
                             {
-                                FragmentTransaction ft = ((FragmentActivity)mActivity).SupportFragmentManager.BeginTransaction();
+                                AndroidX.Fragment.App.FragmentTransaction ft = ((FragmentActivity)mActivity).SupportFragmentManager.BeginTransaction();
 
                                 var awFragment = new AWAddOnsSelection(this, pItem, availableAddOns);
                                 if (AWController != null)                                    
@@ -374,8 +371,8 @@ namespace TelleLio.AndroidNS.fragments
                             xft.Add(newWebView.Id, newFragment, item.FormUrl);
 
                             AWController.mFormWebViewContainers.Add(item.Index, newWebView);
-                            item.PageInstance.Resize = (height) => UploadForm(height, item);
-                            item.PageInstance.Validation = (isValid) => OnFormValidated(isValid, item);
+                            item.PageInstance.Resize = (height) => OnFormHeightChanged(item, height);
+                            item.PageInstance.Validation = (isValid) => OnFormValidated(item, isValid);
                             // While the finger is on a form, the list view is told not to take the
                             // touch, so the embedded page can scroll.
                             item.PageInstance.TouchStart = () => { Console.WriteLine("touch"); mListView.RequestDisallowInterceptTouchEvent(true); };
@@ -485,7 +482,7 @@ namespace TelleLio.AndroidNS.fragments
                         // Connectivity is read once for the whole batch. Offline, additions and
                         // changes are skipped with a message, but deletions still apply because
                         // they need no server check.
-                        bool netStatus = Android.Net.ConnectivityManager.FromContext(BookItApp.AppState.ApplicationContext).ActiveNetworkInfo.IsConnectedOrConnecting;
+                        bool netStatus = Android.Net.ConnectivityManager.FromContext(BookItApp.Current.ApplicationContext).ActiveNetworkInfo.IsConnectedOrConnecting;
                         if (added != null && added.Count > 0)
                         {
                             if (netStatus)
@@ -508,8 +505,8 @@ namespace TelleLio.AndroidNS.fragments
                                         // cleared so it is not applied twice.
                                         if (item.ServicesForPricingTier != null)
                                         {
-                                            mAppointments[0].Service.DurationInMinutes = item.ServicesForPricingTier.DurationInMinutes;
-                                            mAppointments[0].Duration = item.ServicesForPricingTier.DurationInMinutes;
+                                            mAppointments[0].Service.LengthMins = item.ServicesForPricingTier.LengthMins;
+                                            mAppointments[0].Duration = item.ServicesForPricingTier.LengthMins;
                                             item.ServicesForPricingTier = null;
                                         }
 
@@ -548,8 +545,8 @@ namespace TelleLio.AndroidNS.fragments
 
                                 if (item.ServicesForPricingTier != null)
                                 {
-                                    mAppointments[0].Service.DurationInMinutes = item.ServicesForPricingTier.DurationInMinutes;
-                                    mAppointments[0].Duration = item.ServicesForPricingTier.DurationInMinutes;
+                                    mAppointments[0].Service.LengthMins = item.ServicesForPricingTier.LengthMins;
+                                    mAppointments[0].Duration = item.ServicesForPricingTier.LengthMins;
                                     item.ServicesForPricingTier = null;
                                 }
 
@@ -574,8 +571,8 @@ namespace TelleLio.AndroidNS.fragments
 
                                         if (item.ServicesForPricingTier != null)
                                         {
-                                            mAppointments[0].Service.DurationInMinutes = item.ServicesForPricingTier.DurationInMinutes;
-                                            mAppointments[0].Duration = item.ServicesForPricingTier.DurationInMinutes;
+                                            mAppointments[0].Service.LengthMins = item.ServicesForPricingTier.LengthMins;
+                                            mAppointments[0].Duration = item.ServicesForPricingTier.LengthMins;
                                             item.ServicesForPricingTier = null;
                                         }
 
@@ -612,9 +609,9 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             //reload the details to reflect changes (need to ensure all critical values have been reflected in mItem)
                             AndroidLogHelper.LogInfo("BookIt_vs_Scheduler_AppServices_api_Trace*SelectAddOnsForExistingAppointment-2 |response=" + TelleLio.AndroidNS.Helpers.WebServiceUtils.GetAmArrayJsonString(mAppointments));
-                            SetDetailsView(mAppointments[0]);
+                            UpdateServices(mAppointments);
 
-                            ShowLoading(false);
+                            HideLoading();
                         });
                     }
                     catch (Exception ex)
@@ -623,7 +620,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         mActivity.RunOnUiThread(delegate
                         {
-                            ShowLoading(false);
+                            HideLoading();
                         });
                     }
                 });
@@ -658,7 +655,7 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         // Only the first returned appointment is shown. This assumes the remove
                         // flow serves a single-appointment booking.
-                        SetDetailsView(new List<APPAppointmentItem>() { temp.Data[0] });
+                        UpdateServices(new List<APPAppointmentItem>() { temp.Data[0] });
 
                     });
                 }
@@ -666,7 +663,7 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     this.mActivity.RunOnUiThread(delegate
                     {
-                        SetDetailsView(mAppointments);
+                        UpdateServices(mAppointments);
                     });
                 }
 
@@ -675,7 +672,7 @@ namespace TelleLio.AndroidNS.fragments
                 // rebuilt.
                 mActivity.RunOnUiThread(delegate
                 {
-                    ShowLoading(false);
+                    HideLoading();
                 });
             });
         }
@@ -706,21 +703,21 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             mActivity.RunOnUiThread(delegate
                             {
-                                SetDetailsView(mTemp.Data);
+                                UpdateServices(mTemp.Data);
                             });
                         }
                         else
                         {
                             mActivity.RunOnUiThread(delegate
                             {
-                                SetDetailsView(this.mAppointments);
+                                UpdateServices(this.mAppointments);
                             });
                         }
                     }
 
                     mActivity.RunOnUiThread(delegate
                     {
-                        ShowLoading(false);
+                        HideLoading();
                     });
                 });
             });
@@ -742,7 +739,7 @@ namespace TelleLio.AndroidNS.fragments
                 // applied at a time.
                 if (string.IsNullOrEmpty(pDiscount.VirtualCode))
                 {
-                    mAppliedCouponId = pDiscount.CouponId;
+                    mAppliedCouponId = pDiscount.DiscountId;
                     mAppliedPackageId = null;
                     mAppliedPurchasedPackageId = null;
 
@@ -751,7 +748,7 @@ namespace TelleLio.AndroidNS.fragments
                     var app = this.mAppointments.FirstOrDefault();
                     if (app != null)
                     {
-                        app.CouponId = pDiscount.CouponId;
+                        app.CouponId = pDiscount.DiscountId;
                         app.PackageId = null;
                         app.PackagePurchaseId = null;
                     }
@@ -837,7 +834,7 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         mActivity.RunOnUiThread(delegate ()
                         {
-                            mActivity.ToastMessage(BookItCore.AppLocalization.Errors.package_noPackageRedeemer, ToastMessageStatus.Warning, ToastLength.Short);
+                            mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
                         });
                         return false;
                     }
@@ -845,7 +842,7 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         mActivity.RunOnUiThread(delegate ()
                         {
-                            mActivity.ToastMessage(BookItCore.AppLocalization.Errors.package_notClientRedeemable, ToastMessageStatus.Warning, ToastLength.Short);
+                            mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
                         });
                         return false;
                     }
@@ -921,7 +918,7 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     mActivity.RunOnUiThread(delegate ()
                     {
-                        mActivity.ToastMessage(BookItCore.AppLocalization.Errors.package_noPackageRedeemer, ToastMessageStatus.Warning, ToastLength.Short);
+                        mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
                     });
                     return false;
                 }
@@ -929,7 +926,7 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     mActivity.RunOnUiThread(delegate ()
                     {
-                        mActivity.ToastMessage(BookItCore.AppLocalization.Errors.package_notClientRedeemable, ToastMessageStatus.Warning, ToastLength.Short);
+                        mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
                     });
                     return false;
                 }

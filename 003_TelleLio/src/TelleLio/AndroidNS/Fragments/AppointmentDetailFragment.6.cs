@@ -20,17 +20,12 @@ using Android.Runtime;
 using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Subclasses;
-using TelleLio.AndroidNS.utils;
 using TelleLio.Models.Enums;
-using TelleLio.AndroidNS.Controls;
 using BookItCore;
 using BookItCore.AppLocalization;
-using TelleLio.AndroidNS.Formatters;
 using TelleLio.AndroidNS.domain;
-using TelleLio.AndroidNS.views;
 using Newtonsoft.Json;
 using SharedCore;
-using SharedCore.Cards;
 using SharedCore.Domain;
 using SharedCore.Helpers;
 using SharedCore.WebServices;
@@ -96,17 +91,8 @@ namespace TelleLio.AndroidNS.fragments
 
                         mPricingAdapter.NotifyDataSetChanged();
 
-                        pLabel.Text = pAppt.RedeemablePackage.Item1.PackageName;
-                        pButton.Text = Labels.pkg_redeemed_from_package;
-                        if (pAppt.RedeemablePackage.Item1.PackageType == Package.PackageTypes.Membership)
-                            pButton.Text = Labels.pkg_redeemed_from_membership;
-                        pButton.SetBackgroundColor(BookItApp.Theme.BGSuccess);
-                        pButton.SetTextColor(Color.White);
-
-                        mActivity.ToastMessage(Messages.package_redeem_success, ToastMessageStatus.Success,
-                            ToastLength.Short);
-
-                        ToggleBookButtons();
+                        mActivity.ToastMessage(Messages.package_unredeem_success, ToastMessageStatus.Info);
+                        ShowUnredeemPackageChanges(pButton, pLabel, pAppt, true);
                     });
                 }
                 else
@@ -115,8 +101,7 @@ namespace TelleLio.AndroidNS.fragments
 
                     mPricingAdapter.UpdateSourceAndPaymentRequirement(
                         mAppointments.Select(appt => appt.PricingDetails).ToList(),
-                        BookItApp.BIAppSettings.ApptBookPayment == (int) BIAppSettings.PaymentSetting.Required &&
-                        mPaymentSelected == null,
+                        IsPaymentMethodRequired(),
                         mPaymentSelected);
 
                     mPricingAdapter.UpdateSource(mAppointments.Select(appt => appt.PricingDetails).ToList());
@@ -285,17 +270,17 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             // The "as" cast gives null if SelectedValue is not this exact tuple
                             // type.
-                            var reserved = item.SelectedValue as Tuple<BIPackage, Tuple<BIPackageItem, BIService>>;
+                            var reserved = item.SelectedValue as Tuple<BIPackage, Tuple<BIPackageService, BIService>>;
 
                             string label = reserved.Item1.PackageName;
                             int apptIndex = mAppointments.FindIndex(a => a.AppointmentId == appt.AppointmentId);
                             // Both the list entry and the fragment fields receive the package ids,
                             // so later re-reserves (promo, reselect) keep the redemption.
                             mAppointments[apptIndex].PackageId = reserved.Item1.PackageId;
-                            mAppointments[apptIndex].PackagePurchaseId = reserved.Item1.PurchaseId;
+                            mAppointments[apptIndex].PackagePurchaseId = reserved.Item1.PackagePurchaseId;
                             mAppointments[apptIndex].RedeemablePackage = reserved;
                             mAppliedPackageId = reserved.Item1.PackageId;
-                            mAppliedPurchasedPackageId = reserved.Item1.PurchaseId;
+                            mAppliedPurchasedPackageId = reserved.Item1.PackagePurchaseId;
 
                             mPricingAdapter.UpdateSourceAndPaymentRequirement(mAppointments.Select(x => x.PricingDetails).ToList(), IsPaymentMethodRequired(), mPaymentSelected);
 

@@ -12,18 +12,17 @@ using Android.Net;
 using Android.Content;
 using Android.Content.PM;
 using AndroidX.ViewPager.Widget;
-using TelleLioCore.AppLocalization;
+using BookItCore.AppLocalization;
 using TelleLio.Models;
+using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
 using TelleLio.Models.RequestModels.Impl;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Helpers;
-using static TelleLio.AndroidNS.TelleLioApp;
+using static TelleLio.AndroidNS.BookItApp;
 using SharedCore.Domain;
 using SharedCore.Enums;
 using SharedCore.Helpers;
-using SharedCore.Models;
-using SharedCore.Utils;
 using Google.Android.Material.BottomSheet;
 using SharedCore.Helper;
 using SharedCore.WebServices;
@@ -280,7 +279,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
                     }
                     else if (CurrentCompany.IsPayPalEnabled)
                     {
-                        SelectPaymentMethod(new APPPaymentMethod {Type = (long)PaymentType.Paypal, CardId = ""});
+                        SelectPaymentMethod(new APPPaymentMethod {Type = PaymentType.PayPal, CardId = ""});
                     }
                 }
                 else
@@ -307,7 +306,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
                     // mPaymentSelected stays null.
                     if (!selected && CurrentCompany.IsPayPalEnabled)
                     {
-                        SelectPaymentMethod(new APPPaymentMethod {Type = (long)PaymentType.Paypal, CardId = ""});
+                        SelectPaymentMethod(new APPPaymentMethod {Type = PaymentType.PayPal, CardId = ""});
                     }
                 }
             }
@@ -334,9 +333,8 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
                 // of the flag set below. It is never shown for checked-out or no-show
                 // appointments.
                 if (mAppointments[0].IsDelinquent && !mNotifiedDelinquencyDone
-                                                  && mAppointments.First().Status != (int)AppointmentStatus.CheckedOut
-                                                  && mAppointments.First().Status !=
-                                                  (int)AppointmentStatus.NoShowed)
+                                                  && mAppointments.First().Status != AppointmentStatus.Complete
+                                                  && !mAppointments.First().IsNoShow)
                 {
                     var message = string.Format(Messages.appt_paymentRequired_booked,
                         mAppointments[0].TimeFrom.Get12HrTime(), mAppointments[0].ServiceName);
@@ -382,295 +380,6 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
 
                 mPricingAdapter.NotifyDataSetChanged();
             });
-        }
-
-        public async void BookOrPayAppointment(bool pPaymentRequired)
-        {
-            // Both buttons show loading until the booking results are reported, or until the
-            // document upload fails.
-            mBookAndPayBtn.ShowLoading();
-            mBookBtn.ShowLoading();
-
-            string pPaypalPaymentId = null, pPaypalPayerId = null;
-
-            if (pPaymentRequired)
-            {
-                if (mPaymentSelected == null)
-                {
-                    if (CurrentCompany.IsPayPalEnabled)
-                    {
-                        SelectPaymentMethod(new APPPaymentMethod {Type = 2, CardId = ""});
-                    }
-                }
-            }
-
-            Dictionary<long, string> bookingErrors = new Dictionary<long, string>();
-            Dictionary<long, string> paymentErrors = new Dictionary<long, string>();
-
-            void BookAndPay()
-            {
-                 mBookAndPayBtn.HideLoading();
-                 mBookBtn.HideLoading();
-                 AWController.PromptEmailForAction(FinishBookingAsync, true);
-            }
-            
-            // Runs after the email prompt, with its result passed in as success.
-            void FinishBookingAsync(bool success)
-            {
-                var ebEnabled = mBookAndPayBtn.Enabled;
-                var bEnabled = mBookBtn.Enabled;
-                AWController.ShowLoadingPB();
-                mBookAndPayBtn.DisableButton();
-                mBookBtn.DisableButton();
-
-                // The forms are copied on the calling thread so the background work reads a fixed
-                // list.
-                var forms = AWController.mQuoteForms != null
-                    ? AWController.mQuoteForms.ToList()
-                    : new List<FormValidationItem>();
-
-                ThreadPool.QueueUserWorkItem(async delegate
-                {
-                    var fileIds = new Dictionary<long, List<byte[]>>();
-
-                    // check to see if there are any docs to upload
-                    if (forms.Count > 0)
-                    {
-                        // A client id is looked up before uploading when none is set. A failed
-                        // lookup leaves it at 0 and the upload still proceeds.
-                        if (mAppointments.First().ClientId == 0)
-                        {
-                            var retUser = await WebHandler.Instance.GetUserInformation(Auth);
-
-                            if (retUser != null)
-                            {
-                                if (retUser.Success)
-                                {
-                                    mAppointments.First().ClientId = retUser.User.ClientId;
-                                }
-                            }
-                        }
-
-                        var toContinue =
-                            await AWController.UploadComboDocuments(Auth, forms, fileIds);
-
-                        // A failed upload stops the whole booking, and nothing is reserved or
-                        // paid.
-                        if (!toContinue)
-                        {
-                            mActivity.RunOnUiThread(delegate
-                            {
-                                mBookAndPayBtn.HideLoading();
-                                mBookBtn.HideLoading();
-                                DisplayInfoSection();
-                            });
-
-                            return;
-                        }
-                    }
-
-                    foreach (var appt in mAppointments)
-                    {
-                        long? eventId = 0;
-                        BIAppointmentReturn ret = null;
-
-                        // Appointments that need documents or dates but have no uploaded files for
-                        // their service are not booked here; only their calendar step runs.
-                        // Uploaded files are keyed by ServiceId, so appointments sharing a service
-                        // share the same files.
-                        if ((appt.DatesDuringAppt.Count > 0
-                             || appt.AppointmentDocuments.Count(x =>
-                                 x.AppointmentField?.FieldType == (long) AppointmentFieldType.Document) > 0)
-                            && !fileIds.ContainsKey(appt.ServiceId))
-                        {
-                            if (addCalendarEvent) eventId = await HandleAddToCalendar(appt);
-                            continue;
-                        }
-
-                        // New appointments with uploaded files are sent through UpdateFields with
-                        // the documents attached, instead of ReserveAppointment.
-                        if (fileIds.ContainsKey(appt.ServiceId) && appt.AppointmentId == 0)
-                        {
-                            appt.AppointmentDocumentItems =
-                                CreateAppointmentDocuments(fileIds[appt.ServiceId]);
-
-                            if (AWController != null)
-                            {
-                                appt.ClientId = eventId ?? 0;
-                                var appointmentCopy = appt.ToAppointmentItem();
-                                // Nested provider and service objects are cleared on the copy
-                                // before it is sent.
-                                appointmentCopy.ServiceProvider = null;
-                                appointmentCopy.Service = null;
-                                // The action becomes BookAndPay only when a PayPal payment id is
-                                // present. In this method that id is always null, so Book is sent.
-                                ret = await WebHandler.Instance.UpdateFields(Auth, new AppointmentAPIRequest()
-                                {
-                                    CurrentPosition = pCurrentPosition,
-                                    UpdatedAppointment = appointmentCopy,
-                                    Action = string.IsNullOrEmpty(pPaypalPaymentId)
-                                        ? (int) APIServerActionType.Book
-                                        : (int) APIServerActionType.BookAndPay,
-                                    IsRecurring = pIsRecurring
-                                }).ConfigureAwait(false);
-                            }
-                        }
-                        else
-                        {
-                            // Only unsaved appointments are reserved. Saved ones are updated, and
-                            // only in the booking flow.
-                            if (appt.AppointmentId == 0)
-                            {
-                                ret = await WebHandler.Instance.ReserveAppointment(
-                                    Auth,
-                                    appt.TimeFrom,
-                                    appt.TimeTo,
-                                    appt.ProviderId,
-                                    appt.ServiceId,
-                                    appt.NotesToAdd,
-                                    appt.LocationId,
-                                    appt.ClientId,
-                                    appt.QuoteItemId,
-                                    appt.AppointmentStatus,
-                                    pIsRecurring,
-                                    appt.IsPublic,
-                                    appt.RoomId,
-                                    appt.BlockId,
-                                    appt.FormTemplateId,
-                                    appt.ClassName,
-                                    appt.ClassDescription);
-                            }else if(AWController != null)
-                            {
-                                var appointmentCopy = appt.ToAppointmentItem();
-                                appointmentCopy.ServiceProvider = null;
-                                appointmentCopy.Service = null;
-                                
-                                ret = await WebHandler.Instance.UpdateFields(Auth, new AppointmentAPIRequest()
-                                {
-                                    CurrentPosition = pCurrentPosition,
-                                    UpdatedAppointment = appointmentCopy,
-                                    Action = string.IsNullOrEmpty(pPaypalPaymentId)
-                                        ? (int) APIServerActionType.Book
-                                        : (int) APIServerActionType.BookAndPay,
-                                    IsRecurring = pIsRecurring
-                                });
-                            }
-                        }
-
-                        // ret stays null when neither branch ran, and the appointment then takes
-                        // the no-reply path below.
-                        if (ret != null)
-                        {
-                            if (ret.Success)
-                            {
-                                // The id recorded here is the local one, which is 0 for a newly
-                                // reserved appointment.
-                                apptIdsBooked.Add(appt.AppointmentId);
-
-                                if (pPaymentRequired)
-                                {
-                                    // only bill against the primary
-                                    if (ret.Appointments.First().AppointmentId == appt.AppointmentId)
-                                    {
-                                        var payRet = await WebHandler.Instance
-                                            .PayForAppointment(Auth, ret.Appointments.First().AppointmentId,
-                                                mPaymentSelected!.Type,
-                                                mPaymentSelected!.CardId, pPaypalPaymentId, pPaypalPayerId,
-                                                IsDepositBeingPaid(ret.Appointments.First()))
-                                            .ConfigureAwait(false);
-
-
-                                        if (payRet != null)
-                                        {
-                                            if (!payRet.Success)
-                                            {
-                                                paymentErrors.Add(appt.AppointmentId,
-                                                    string.Format("{0} - {1}", appt.ServiceName, payRet.Message));
-                                            }
-                                            else
-                                            {
-                                                // After a successful payment, the container's local
-                                                // record is removed if it exists.
-                                                if (ret.Appointments[0].ContainerId != 0)
-                                                {
-                                                    var appointment = MyDataContext.FindById(Auth.AccountId,
-                                                        ret.Appointments[0].ContainerId,
-                                                        ItemType.Appointment);
-
-                                                    if (appointment != null)
-                                                    {
-                                                        MyDataContext.RemoveRecordByTypeAndId(Auth.AccountId,
-                                                            ret.Appointments[0].ContainerId,
-                                                            ItemType.Appointment);
-                                                    }
-                                                }
-
-                                                // update item
-                                                Data.UpdateClientAppointmentFromCache(Auth,
-                                                    new APPScheduleListItem(ret.Appointments[0],
-                                                        ScheduleItemType.Appointment));
-
-                                                // Waits one second after each successful payment
-                                                // before the next appointment is handled.
-                                                await Task.Delay(1000);
-                                            }
-                                        }
-                                        else
-                                        {
-                                            paymentErrors.Add(appt.AppointmentId,
-                                                string.Format("{0} - {1}", appt.ServiceName,
-                                                    Labels.common_connectionError));
-                                        }
-                                    }
-                                }
-
-                                // The container's local record is removed on any successful
-                                // booking, paid or not. The lookup first makes removal conditional
-                                // on the record existing.
-                                if (ret.Appointments[0].ContainerId != 0)
-                                {
-                                    var appointment = MyDataContext.FindById(Auth.AccountId,
-                                        ret.Appointments[0].ContainerId,
-                                        ItemType.Appointment);
-
-                                    if (appointment != null)
-                                    {
-                                        MyDataContext.RemoveRecordByTypeAndId(Auth.AccountId,
-                                            ret.Appointments[0].ContainerId,
-                                            ItemType.Appointment);
-                                    }
-                                }
-
-                                // The calendar result is stored in ClientId, with 0 when no event
-                                // id comes back.
-                                if (addCalendarEvent) appt.ClientId = await HandleAddToCalendar(appt) ?? 0;
-                            }
-                            else
-                            {
-                                // Booking errors use the server message alone, without the service
-                                // name that payment errors carry.
-                                bookingErrors.Add(appt.AppointmentId, ret.Message);
-                            }
-                        }
-                        else
-                        {
-                            // With no reply, the local record is only marked as updated and no
-                            // error is reported for it.
-                            MyDataContext.MarkRecordAsUpdated(Auth.AccountId, appt.ApiCustomId ?? 0,
-                                ItemType.AppointmentMixed);
-                        }
-                    }
-
-                    // Results are reported once, after every appointment has been attempted.
-                    mActivity.RunOnUiThread(delegate
-                    {
-                        mBtnPay.HideLoading();
-                        mBookAndPayBtn.HideLoading();
-                        mBookBtn.HideLoading();
-                        ContinueBookingResults(pPaymentRequired, bookingErrors, paymentErrors);
-                    });
-                });
-            }
         }
     }
 }

@@ -16,7 +16,6 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using AndroidX.LocalBroadcastManager.Content;
-using BookIt.Manager;
 using TelleLio.NotificationModels.FormattedNotification.Models;
 using Google.Android.Material.Tabs;
 using Newtonsoft.Json;
@@ -24,16 +23,15 @@ using TelleLio.NotificationModels;
 using BookItCore.AppLocalization;
 using TelleLio.AndroidNS.Adapters;
 using TelleLio.AndroidNS.Delegates;
-using SharedCore.Context.Adapter.Util.Common;
-using TelleLio.AndroidNS.Dialogs;
 using TelleLio.AndroidNS.Helpers;
 using TelleLio.AndroidNS.Listeners;
 using TelleLio.AndroidNS.MauiFragments;
 using TelleLio.AndroidNS.Subclasses;
 using SharedCore.Enums;
 using SharedCore.Domain;
-using SharedCore.WebServices.WebServiceUploadCallback;
+using SharedCore.WebServices;
 using File = Java.IO.File;
+using ApptStatus = TelleLio.Models.Enums.AppointmentStatus;
 using static Android.Views.View;
 
 namespace TelleLio.AndroidNS.fragments
@@ -108,6 +106,18 @@ namespace TelleLio.AndroidNS.fragments
         private APPAppointmentItem mAppointmentReselectDateTimeTarget;
         private double mCurrentUploadProgress = 0;
         private double mCompletedUploadProgress = 0;
+        const string GlobalLogTag = "AppointmentDetailFragment";
+
+        /// <summary>
+        /// Shows pAppointments as this screen's appointments: the service rows, add-ons and forms
+        /// and the pricing table are built again from them.
+        /// </summary>
+        void UpdateServices(List<APPAppointmentItem> pAppointments)
+        {
+            mAppointments = pAppointments;
+            SetupServiceDetails();
+            RefreshPage();
+        }
 
         /// <summary>
         /// Throws when mAppointments is empty, because First() requires at least one item; the
@@ -163,7 +173,7 @@ namespace TelleLio.AndroidNS.fragments
                         }
                     }
                 }else{
-                    if (mAppointments.First().Status != (int)ApptStatus.Canceled){
+                    if (mAppointments.First().Status != (int)ApptStatus.Cancelled){
                         if (mAppointments.First().IsPaymentComplete){
                             paymentToBePaid = 0.0M;
                         }else{
@@ -220,7 +230,7 @@ namespace TelleLio.AndroidNS.fragments
             {
                 // Outside the wizard, the canceled and paid checks read the first appointment for
                 // every item, while the amount comes from pItem's own balance.
-                if (mAppointments.First().Status != (int)ApptStatus.Canceled)
+                if (mAppointments.First().Status != (int)ApptStatus.Cancelled)
                 {
                     if (mAppointments.First().IsPaymentComplete)
                     {
@@ -451,7 +461,7 @@ namespace TelleLio.AndroidNS.fragments
             mAddServiceBtn.Click += AddServiceInit;
 
             mBookBtn = footerView.FindViewById<LoadingButton>(Resource.Id.btnBook);
-            mBookBtn.Click += (s,e) => BookAppointment();
+            mBookBtn.Click += (s,e) => BookAppointment(false);
             mBookBtn.Text = AppLocalization.Labels.appt_book.ToLower();
 
             mBookAndPayBtn = footerView.FindViewById<LoadingButton>(Resource.Id.btnBookAndPay);
@@ -497,7 +507,7 @@ namespace TelleLio.AndroidNS.fragments
                     mActivity.RunOnUiThread(() => HideLoading());
                 });
                 SetupChatWindow();
-                if (mAppointments.First().Status == (int)ApptStatus.Completed){
+                if (mAppointments.First().Status == (int)ApptStatus.Complete){
                     mListView.AddFooterView(headerViewRating);
                 }
             } else {
@@ -505,7 +515,7 @@ namespace TelleLio.AndroidNS.fragments
                 // its policy checkbox and book buttons, is shown only in the two create states.
                 this.mllServiceStack = new LinearLayout(mActivity);
                 this.mllServiceStack.SetPadding(0, 0, 0, 0);
-                this.mllServiceStack.Orientation = Orientation.Vertical;
+                this.mllServiceStack.Orientation = Android.Widget.Orientation.Vertical;
                 this.mListView.AddHeaderView(this.mllServiceStack);
                 if (AWController.mState == SharedCore.Enums.AWStates.CreateServiceAppointment ||
                     AWController.mState == SharedCore.Enums.AWStates.CreateInStoreConsultationAppointment)
@@ -528,7 +538,7 @@ namespace TelleLio.AndroidNS.fragments
             notificationModel.TotalBeforeTax = mAppointments.First().PricingDetails.SubTotal;
             // The card id is passed only when the selected payment method is a payment card;
             // otherwise it keeps the model's default.
-            if (mPaymentSelected != null && mPaymentSelected.Type == (int)WSPaymentMethodType.PaymentCard)
+            if (mPaymentSelected != null && mPaymentSelected.Type == (int)TelleLio.Models.Models.ProcessPaymentType.Stripe)
             {
                 notificationModel.CardId = mPaymentSelected.CardId;
             }
@@ -546,7 +556,7 @@ namespace TelleLio.AndroidNS.fragments
             // replace an open chat.
             if (mChatFragment == null)
             {
-                mChatFragment = new ChatFragment(new APPUser(mAppointments[0].Staff), mAppointments[0].AppointmentId, pLatestChatLog: mAppointments[0].LatestChatLog);
+                mChatFragment = new ChatFragment(new APPUser(mAppointments[0].Staff), mAppointments[0].AppointmentId, null, mAppointments[0].LatestChatLog);
                 var fragmentTransaction = this.ChildFragmentManager.BeginTransaction();
                 fragmentTransaction.Replace(Resource.Id.chatFrame, mChatFragment, "ChatFragment");
                 fragmentTransaction.Commit();

@@ -25,7 +25,6 @@ using TelleLio.AndroidNS.Subclasses;
 using TelleLio.Models.Models;
 using BookItCore;
 using BookItCore.AppLocalization;
-using SharedCore.Backend.Main;
 using SharedCore.Domain;
 using SharedCore.Enums;
 using SharedCore.Helpers;

@@ -13,7 +13,6 @@ using Android.Content;
 using Android.App;
 using Newtonsoft.Json;
 using Android.Graphics.Drawables;
-using AndroidNS;
 using TelleLio.AndroidNS.Animations;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Helpers;
@@ -31,7 +30,7 @@ namespace TelleLio.AndroidNS.fragments
     /// Lists scheduled group classes for one location and month. In redeem mode, tapping a class
     /// returns it to the calling activity instead of opening its details.
     /// </summary>
-    public class ClassesFragment : Fragment, ICalendarChangeActionDelegate
+    public class ClassesFragment : AndroidX.Fragment.App.Fragment, ICalendarChangeActionDelegate
     {
         private ClassesAdapter mAdapter;
         private Spinner spnServiceLocations;

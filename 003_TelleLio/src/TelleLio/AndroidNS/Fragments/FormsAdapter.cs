@@ -9,14 +9,10 @@ using Android.Widget;
 using Android.Text;
 using Android.Text.Style;
 using SharedCore;
-using SharedCore.Database;
 using SharedCore.Domain;
 using SharedCore.SharedExtensions;
-using TelleLioCore;
 
 using Android.Content.Res;
-using TelleLio.AndroidNS.BookAppt;
-using TelleLioApp;
 namespace TelleLio.AndroidNS.fragments
 {
     /// <summary>

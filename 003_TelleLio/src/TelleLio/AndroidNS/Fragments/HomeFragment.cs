@@ -27,7 +27,6 @@ using TelleLio.AndroidNS.Listeners;
 using TelleLio.AndroidNS.Subclasses;
 using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
-using TelleLioCore;
 using Google.Android.Material.Tabs;
 using Plugin.Connectivity;
 using SharedCore;

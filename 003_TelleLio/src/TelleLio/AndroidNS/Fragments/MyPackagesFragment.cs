@@ -9,7 +9,7 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Content;
 using AndroidX.SwipeRefreshLayout.Widget;
 using TelleLio.AndroidNS.Helpers;
-using TelleLioCore.AppLocalization;
+using BookItCore.AppLocalization;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
 using SharedCore.Helpers;
@@ -136,7 +136,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         mActivity.RunOnUiThread(() =>
                         {
-                            PackageDetailActivity.OpenActivity(mActivity, packageFound, package.PackagePurchaseId, package, isApp: true);
+                            PackageDetailActivity.OpenActivity(mActivity, packageFound, package.PackagePurchaseId, package, pShowingPurchasedPackage: true);
                         });
                     }
                 });

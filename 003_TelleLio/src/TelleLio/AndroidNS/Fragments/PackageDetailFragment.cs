@@ -950,9 +950,9 @@ namespace TelleLio.AndroidNS.fragments
             // Start purchasing/subscribing
             btnPurchase.ShowLoading();
             ThreadPool.QueueUserWorkItem(async state =>{
-                BIPackageReturn ret = await WebHandler.Instance.BuyPackage(BookItApp.Auth, mPackage.PackageId, pLocationId, sessionId: sessionId, 
-                                                                           runInDB:true, couponId: mPackage.CouponId, stripeCardToken: stripeCardToken, 
-                                                                           payPalPaymentId: pPaypalPaymentId , payPalPayerId: pPaypalPayerId);
+                BIPackageReturn ret = await WebHandler.Instance.BuyPackage(BookItApp.Auth, mPackage.PackageId, pLocationId, sessionGuid: sessionId, 
+                                                                           removeForms: true, pDiscountId: mPackage.CouponId, pStripeCardId: stripeCardToken, 
+                                                                           pPaypalPaymentId: pPaypalPaymentId , pPaypalPayerId: pPaypalPayerId);
                 // The purchase result and the user's refreshed package list are both fetched
                 // before returning to the UI thread, so the display switch below has the new
                 // package available.
@@ -1288,7 +1288,7 @@ namespace TelleLio.AndroidNS.fragments
                 if (mPackage.CouponId != null && !pShow)
                 {
                     // remove coupon
-                    BIPackageReturn ret = await WebHandler.Instance.GetPackage(BookItApp.Auth, mPackage.PackageId, couponId: null);
+                    BIPackageReturn ret = await WebHandler.Instance.GetPackage(BookItApp.Auth, mPackage.PackageId, pDiscountId: null);
                     if (ret != null)
                     {
                         mPackage = new APPPackage(ret.Packages.First());

@@ -26,7 +26,7 @@ namespace TelleLio.AndroidNS.fragments
     /// Lists the packages or memberships on sale, filtered to the type passed in the "packageType"
     /// argument and narrowed by the location picked in the spinner.
     /// </summary>
-    public class PackagesFragment : Fragment
+    public class PackagesFragment : AndroidX.Fragment.App.Fragment
     {
         private PackageAdapter mAdapter;
         private ListView lvPackages;

@@ -17,7 +17,7 @@ namespace TelleLio.AndroidNS.fragments
     /// <summary>
     /// Shows one saved card's last four digits and expiry, and lets the customer delete it.
     /// </summary>
-    public class PaymentMethodDetailFragment : Fragment
+    public class PaymentMethodDetailFragment : AndroidX.Fragment.App.Fragment
     {
         private Activity mActivity;
         /// <summary>

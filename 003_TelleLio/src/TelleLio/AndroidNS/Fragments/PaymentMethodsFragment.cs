@@ -22,7 +22,7 @@ namespace TelleLio.AndroidNS.fragments
     /// <summary>
     /// Lists saved cards plus a PayPal row when enabled; tapping a card opens its detail screen.
     /// </summary>
-    public class PaymentMethodsFragment : Fragment
+    public class PaymentMethodsFragment : AndroidX.Fragment.App.Fragment
     {
         /// <summary>
         /// The Type values set on each item here; the adapter gets them with every item.

@@ -11,26 +11,20 @@ using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using TelleLio.AndroidNS.Adapters;
-using TelleLio.AndroidNS.CustomViews;
 using TelleLio.AndroidNS.domain;
 using TelleLio.AndroidNS.Extensions;
-using TelleLio.AndroidNS.Handlers;
 using TelleLio.AndroidNS.Helpers;
-using TelleLio.AndroidNS.Interfaces;
 using TelleLio.AndroidNS.Listeners;
-using TelleLio.AndroidNS.ViewModels;
 using TelleLio.Models.Models;
 using BookItCore;
 using TelleLio.Models.RequestModels.Impl;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using SharedCore;
-using SharedCore.Common.Filters;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
 using SharedCore.Helpers;
 using SharedCore.Interfaces;
-using SharedCore.RequestModels.Impl;
 using SharedCore.WebServices;
 using System;
 using System.IO;
@@ -46,7 +40,7 @@ namespace TelleLio.AndroidNS.fragments
     /// Profile editor. mUser is the single in-memory copy of the customer that every picker, dialog
     /// and save path reads and writes, so it must be loaded before any of them run.
     /// </summary>
-    public class ProfileFragment : Fragment, View.IOnClickListener, SharedCore.Interfaces.ManageAllergiesDelegate
+    public class ProfileFragment : AndroidX.Fragment.App.Fragment, View.IOnClickListener, SharedCore.Interfaces.ManageAllergiesDelegate
     {
         /// <summary>
         /// Request codes passed to StartActivityForResult. OnActivityResult dispatches on them, so
@@ -171,7 +165,7 @@ namespace TelleLio.AndroidNS.fragments
             country = thisView.FindViewById<EditText>(Resource.Id.et_country);
             // The mask listener is attached before SetUserDetails fills the phone field, so the
             // ApplyMask calls there and in SetSelected have a listener to format with.
-            mPhoneTextChangeListener = new MaskedTextFieldDelegate(ph);
+            mPhoneTextChangeListener = new MaskedTextFieldDelegate(ph, MaskedTextFieldTypes.Custom);
             ph.AddTextChangedListener(mPhoneTextChangeListener);
 
 
@@ -309,7 +303,7 @@ namespace TelleLio.AndroidNS.fragments
             var fm = ((AndroidX.AppCompat.App.AppCompatActivity)mActivity).SupportFragmentManager;
             var ft = fm.BeginTransaction();
 
-            ft = NavigationHelper.ChangePage(ChangePageType.ChangePassword, null, ft, (HomeActivity)mActivity);
+            ft = NavigationHelper.ChangePage(NavigationHelper.PAGE_CHANGE_PASSWORD, null, ft, (HomeActivity)mActivity);
             ft.Commit();
         }
 
@@ -443,14 +437,14 @@ namespace TelleLio.AndroidNS.fragments
 
                     ((Activity)this.Activity).RunOnUiThread(() =>
                     {
-                        mActivity.ToastMessage(AppLocalization.Messages.usr_profile_saveSuccess, Enums.ToastMessageStatus.Success, ToastLength.Short);
+                        mActivity.ToastMessage(AppLocalization.Messages.usr_profile_saveSuccess, ToastMessageStatus.Success, ToastLength.Short);
                     });
                 }
                 else
                 {
                     ((Activity)this.Activity).RunOnUiThread(() =>
                     {
-                        mActivity.ToastMessage(ret.Message, Enums.ToastMessageStatus.Error, ToastLength.Short);
+                        mActivity.ToastMessage(ret.Message, ToastMessageStatus.Error, ToastLength.Short);
                     });
                 }
             }
@@ -458,7 +452,7 @@ namespace TelleLio.AndroidNS.fragments
             {
                 ((Activity)this.Activity).RunOnUiThread(() =>
                 {
-                    mActivity.ToastMessage(BookItCore.AppLocalization.Messages.common_connectionError_login, Enums.ToastMessageStatus.Error, ToastLength.Long);
+                    mActivity.ToastMessage(BookItCore.AppLocalization.Messages.common_connectionError_login, ToastMessageStatus.Error, ToastLength.Long);
                 });
             }
         }
@@ -944,12 +938,12 @@ namespace TelleLio.AndroidNS.fragments
                         }
                         else
                         {
-                            mActivity.ToastMessage(ret.Message, Enums.ToastMessageStatus.Error, ToastLength.Short);
+                            mActivity.ToastMessage(ret.Message, ToastMessageStatus.Error, ToastLength.Short);
                         }
                     }
                     else
                     {
-                        mActivity.ToastMessage(BookItCore.AppLocalization.Messages.common_pleaseTryAgainLater, Enums.ToastMessageStatus.Error, ToastLength.Short);
+                        mActivity.ToastMessage(BookItCore.AppLocalization.Messages.common_pleaseTryAgainLater, ToastMessageStatus.Error, ToastLength.Short);
                     }
                 });
             });

@@ -54,7 +54,7 @@ namespace TelleLio.AndroidNS.fragments
 
 
 		private const string BaseApiUrl = "https://www.lannenix.example/";
-		public const string GoogleCaptchaVerificationUrl = "https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}";
+		public static string GoogleCaptchaVerificationUrl = "https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}";
 
         private long CompanyId
         {

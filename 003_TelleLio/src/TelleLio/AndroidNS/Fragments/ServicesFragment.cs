@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using SharedCore.Domain;
 using SharedCore.Enums;
 using SharedCore.Helpers;
-using SharedCore.ServiceResponse;
 using SharedCore.WebServices;
 using System;
 using System.Linq;
@@ -22,7 +21,6 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SharedCore.DataServices.Implementation;
-using AWView = TelleLio.AndroidNS.HomeActivity.AppointmentWizardView;
 using App = Android.App.Application;
 
 namespace TelleLio.AndroidNS.fragments

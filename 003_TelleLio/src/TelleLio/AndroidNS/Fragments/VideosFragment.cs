@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using static Android.Views.View;
 using SharedCore.Helpers;
-using TelleLioCore;
 using AndroidX.Fragment.App;
 using SharedCore.Enums;
 using SharedCore.Domain;
@@ -291,7 +290,7 @@ namespace TelleLio.AndroidNS.fragments
                     // Pages are requested one past the adapter's current page, which only advances
                     // when a page returns posts.
                     int nextPage = mListAdapter.mCurrentPage + 1;
-                    var posts = await DataHelper.GetMorePosts(TelleLioApp.Auth, (Int32)PostTypeEnum.Video, nextPage, screenPx);
+                    var posts = await DataHelper.GetMorePosts(TelleLioApp.Auth, (Int32)PostTypeEnum.Video, nextPage, screenPx, 2);
                     // An empty page marks the end, so no further pages are requested for this
                     // adapter.
                     if (posts.Count > 0)

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Android.App;
 using Android.Content;
+using Android.Widget;
 using TelleLio.Models.Models;
 using SharedCore.AuthServices;
 using SharedCore.Domain;

@@ -13,8 +13,6 @@ using SharedCore.AuthServices;
 using SharedCore.Helper;
 using SharedCore.Helpers;
 using BookItCore;
-using BookIt.WebServices.WebServices;
-using BookIt.UserInterface;
 using SharedCore.Domain;
 using Android.Graphics;
 
@@ -327,14 +325,14 @@ namespace TelleLio.AndroidNS.Helpers
                         }
                         if (!handled)
                         {
-                            WebServices.WebServices.Data.ShowConsultationDetails(pActivity, notification.ConsultId);
+                            Data.ShowConsultationDetails(pActivity, notification.ConsultId);
                         }
                     }
 
                     if (notificationType == 6)
                     {
                         var packageExpiry = ConvertToModel<PackageExpiryModel>(userInfo);
-                        WebServices.WebServices.Data.GoToPurchasedPackage(pActivity, BookItApp.Auth, packageExpiry.PackageId, packageExpiry.PackagePurchaseId, null, false);
+                        Data.GoToPurchasedPackage(pActivity, BookItApp.Auth, packageExpiry.PackageId, packageExpiry.PackagePurchaseId, null, false);
                     }
 
                     if (notificationType == 8)
@@ -384,7 +382,7 @@ namespace TelleLio.AndroidNS.Helpers
                         }
                         else if (consultId > 0)
                         {
-                            WebServices.WebServices.Data.ShowConsultationDetails(pActivity, consultId);
+                            Data.ShowConsultationDetails(pActivity, consultId);
                         }
                     }
 
@@ -684,7 +682,7 @@ namespace TelleLio.AndroidNS.Helpers
                         item.AppointmentId = pItem.WaitListId;
                         item.Type = ScheduleItemType.WaitingList;
 
-                        WebServices.WebServices.Data.RemoveScheduledItemFromCache(auth, item);
+                        Data.RemoveScheduledItemFromCache(auth, item);
                     }
                     else if (ret != null)
                     {

@@ -19,7 +19,6 @@ using Firebase.Iid;
 using Plugin.Connectivity;
 using SharedCore.AuthServices;
 using SharedCore.DataServices.Implementation;
-using SharedCore.DataServices.Sync;
 using SharedCore.Domain;
 using SharedCore.Helper;
 using SharedCore.WebServices;
@@ -421,14 +420,14 @@ namespace TelleLio.AndroidNS.Helpers
         /// Builds the icon tinted to the given color, with a 15dp round badge placed at the top and
         /// shifted right by half the icon size.
         /// </summary>
-        public static View SetTabIconView(Context pContext, int pDrawableId, Color pIconColor, long pBadgeNumber = 0, int iconDPSize = 20)
+        public static View SetTabIconView(Context pContext, int pDrawableId, Color pIconColor, long pBadgeNumber = 0, int preferredSize = 20)
         {
 
             var con = new Android.Widget.LinearLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.WrapContent, Android.Views.ViewGroup.LayoutParams.WrapContent);
-            var imgViewParams = new RelativeLayout.LayoutParams((int)StaticHelper.ConvertDpToPixels(iconDPSize, pContext), (int)StaticHelper.ConvertDpToPixels(iconDPSize, pContext));
+            var imgViewParams = new RelativeLayout.LayoutParams((int)StaticHelper.ConvertDpToPixels(preferredSize, pContext), (int)StaticHelper.ConvertDpToPixels(preferredSize, pContext));
             var badgeViewParams = new RelativeLayout.LayoutParams((int)StaticHelper.ConvertDpToPixels(15, pContext), (int)StaticHelper.ConvertDpToPixels(15, pContext));
             badgeViewParams.AddRule(LayoutRules.AlignParentTop);
-            badgeViewParams.LeftMargin = (int)StaticHelper.ConvertDpToPixels(iconDPSize / 2, pContext);
+            badgeViewParams.LeftMargin = (int)StaticHelper.ConvertDpToPixels(preferredSize / 2, pContext);
             var rr = new RelativeLayout(pContext);
             rr.SetClipChildren(false);
             var advTextView = new ThemeTextView(pContext);

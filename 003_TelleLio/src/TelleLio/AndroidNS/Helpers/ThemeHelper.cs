@@ -106,7 +106,7 @@ namespace TelleLio.AndroidNS.Helpers
             byte a = pColor.A;
             // Replaces whatever alpha the input had with a fixed 175 of 255 (about 69% opaque);
             // the input's own alpha is read but not used.
-            Color color = new Color(r, g, b, 175);
+            Color color = new Color(r, g, b, (byte)175);
             return color;
         }
         /// <summary>

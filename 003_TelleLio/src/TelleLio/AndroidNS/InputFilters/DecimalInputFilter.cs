@@ -1,5 +1,6 @@
 using Android.Text;
 using Java.Lang;
+using String = Java.Lang.String;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;

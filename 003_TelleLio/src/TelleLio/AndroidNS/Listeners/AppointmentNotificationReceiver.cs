@@ -14,13 +14,13 @@ namespace TelleLio.AndroidNS.Listeners
     /// Only one of the two callbacks is set, depending on the constructor; the fragment argument is
     /// not stored.
     /// </summary>
-    public AppointmentNotificationReceiver(Action<long> action, Fragment thisFragment, Activity act)
+    public AppointmentNotificationReceiver(Action<long> action, AndroidX.Fragment.App.Fragment thisFragment, Activity act)
     {
       this.action = action;
       thisActivity = act;
     }
 
-    public AppointmentNotificationReceiver(Action<long, string, string> action, Fragment thisFragment, Activity act)
+    public AppointmentNotificationReceiver(Action<long, string, string> action, AndroidX.Fragment.App.Fragment thisFragment, Activity act)
     {
       this.actionWithTitle = action;
       thisActivity = act;

@@ -15,7 +15,7 @@ namespace TelleLio.AndroidNS.Listeners
     /// <summary>
     /// The fragment argument is not stored; thisFragment stays null.
     /// </summary>
-    public ChatReceiver(Action<long, long> action, Fragment thisFragment, Activity act)
+    public ChatReceiver(Action<long, long> action, AndroidX.Fragment.App.Fragment thisFragment, Activity act)
     {
       this.action = action;
       thisActivity = act;
@@ -23,7 +23,7 @@ namespace TelleLio.AndroidNS.Listeners
 
     Action<long, long> action;
     Activity thisActivity;
-    Fragment thisFragment;
+    AndroidX.Fragment.App.Fragment thisFragment;
 
     public override void OnReceive(Context context, Intent intent)
     {

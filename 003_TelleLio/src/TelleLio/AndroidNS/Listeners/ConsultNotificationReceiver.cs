@@ -15,7 +15,7 @@ namespace TelleLio.AndroidNS.Listeners
     /// <summary>
     /// The fragment argument is ignored; only the action and activity are kept.
     /// </summary>
-    public ConsultNotificationReceiver(Action<long> action, Fragment thisFragment, Activity act)
+    public ConsultNotificationReceiver(Action<long> action, AndroidX.Fragment.App.Fragment thisFragment, Activity act)
     {
       this.action = action;
       thisActivity = act;
@@ -23,7 +23,7 @@ namespace TelleLio.AndroidNS.Listeners
 
     Action<long> action;
     Activity thisActivity;
-    Fragment thisFragment;
+    AndroidX.Fragment.App.Fragment thisFragment;
 
     public override void OnReceive(Context context, Intent intent)
     {

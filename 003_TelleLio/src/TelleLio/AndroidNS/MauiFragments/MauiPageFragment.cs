@@ -1,5 +1,6 @@
 using Android.OS;
 using Android.Views;
+using CustomControls.Android;
 using AndroidX.Fragment.App;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -33,9 +34,9 @@ namespace TelleLio.AndroidNS.MauiFragments
             base.OnCreate(savedInstanceState);
 
             MauiApp mauiApp = BookItApp.GetMauiApp();
-                // The context is tied to whatever activity is current at creation time, not
+                // The context is the activity that GetMauiApp registered as a service, not
                 // necessarily the fragment's own host.
-                _mauiContext = new MauiContext(mauiApp.Services, BookItApp.CurrentActivity);
+                _mauiContext = new MauiContext(mauiApp.Services);
         }
 
         public override Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -2,18 +2,15 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using SharedCore.Wrappers;
 using TelleLio.AndroidNS.Helpers;
 using Java.Lang;
 using SharedCore.Domain;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.Models.Models;
-using TelleLio.AndroidNS.Classes;
 using System.Linq;
 using System.Threading;
 using BookItCore.AppLocalization;
 using TelleLio.Models.Enums;
-using TelleLio.AndroidNS.Admin;
 using SharedCore.Helpers;
 
 using SharedCore.DataServices.Implementation;
@@ -26,7 +23,7 @@ namespace TelleLio.AndroidNS.Subclasses
     /// Fills an inflated appointment or class detail layout from an item. The layout's context must
     /// be an Activity, because photo updates cast it to post work to the UI thread.
     /// </summary>
-    public class ClassDetailView : Object
+    public class ClassDetailView : Java.Lang.Object
     {
         ImageView ivStaffPhoto;
 
@@ -248,7 +245,7 @@ namespace TelleLio.AndroidNS.Subclasses
 
                     if (canRedeem)
                     {
-                        mRedeemablesDelegate.ShowUnredeemPackageChanges(btnRedeemFromPackage, tvPackageLabel, pItem);
+                        mRedeemablesDelegate.ShowUnredeemPackageChanges(btnRedeemFromPackage, tvPackageLabel, pItem, false);
                     }
 
                     btnRedeemFromPackage.Enabled = true;
@@ -274,7 +271,7 @@ namespace TelleLio.AndroidNS.Subclasses
                         // Once Status is above zero the button is disabled, and the redemption
                         // cannot be reversed from here.
                         mRedeemedFromPackage = true;
-                        mRedeemablesDelegate.ShowRedeemPackageChanges(btnRedeemFromPackage, tvPackageLabel, pItem);
+                        mRedeemablesDelegate.ShowRedeemPackageChanges(btnRedeemFromPackage, tvPackageLabel, pItem, false);
                         if (pItem.Status > 0)
                         {
                             btnRedeemFromPackage.Enabled = false;

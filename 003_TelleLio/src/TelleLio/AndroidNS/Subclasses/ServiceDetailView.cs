@@ -5,7 +5,6 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Helpers;
-using BookIt.AndroidXNS;
 using TelleLio.Models.Enums;
 using TelleLio.Models.Helpers;
 using System;

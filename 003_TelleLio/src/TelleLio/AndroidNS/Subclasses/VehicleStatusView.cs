@@ -13,13 +13,6 @@ using AndroidX.Fragment.App;
 using TelleLio.AndroidNS.backend;
 using TelleLio.AndroidNS.Delegates;
 using TelleLio.AndroidNS.Helpers;
-using TelleLio.AndroidNS.Helpers.Images;
-using TelleLio.AndroidNS.Helpers.Popups;
-using TelleLio.AndroidNS.Helpers.Popups.Modals;
-using TelleLio.AndroidNS.Helpers.Popups.Modals.Service;
-using TelleLio.AndroidNS.Helpers.Popups.Modals.Service.Selection;
-using TelleLio.AndroidNS.Responses;
-using BookIt.AndroidXNS;
 using TelleLio.Models.Models;
 
 namespace TelleLio.AndroidNS.Subclasses

@@ -50,5 +50,10 @@ namespace TelleLio.Models.Models
         /// amount.
         /// </summary>
         public decimal? DiscountedSubtotal { get; set; }
+        /// <summary>
+        /// The service as priced with this add-on; its LengthMins is the appointment's length with it.
+        /// </summary>
+        public BIService ServicesForPricingTier { get; set; }
+        public decimal Discount { get; set; }
     }
 }

@@ -10,6 +10,7 @@ namespace TelleLio.Models.Models
     {
         #region Properties
 
+        public long CouponId { get; set; }
         public Boolean IsValid { get; set; }
         public String Name { get; set; }
         public String Description { get; set; }

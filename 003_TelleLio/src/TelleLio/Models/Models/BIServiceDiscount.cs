@@ -19,6 +19,13 @@ namespace TelleLio.Models.Models
         public decimal DiscountedTaxAmount { get; set; }
         public decimal DiscountedPriceNoTax { get; set; }
         public Boolean IsPromoCode { get; set; }
+        public string Title { get; set; }
+        /// <summary>
+        /// Set when the discount redeems a package (with PackageId and PackagePurchaseId); empty for a coupon.
+        /// </summary>
+        public string VirtualCode { get; set; }
+        public long? PackageId { get; set; }
+        public long? PackagePurchaseId { get; set; }
         #endregion Properties
 
         #region Constructors
@@ -28,5 +35,13 @@ namespace TelleLio.Models.Models
         }
 
         #endregion Constructors
+
+        /// <summary>
+        /// The discount as a coupon; the coupon id is the DiscountId.
+        /// </summary>
+        public BICoupon ToBICoupon()
+        {
+            return new BICoupon { CouponId = DiscountId, Name = Title, AmountOff = DiscountAmount };
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace TelleLio.Models.RequestModels.Impl
         public long? CustomerId { get; set; }
         public long? EmployeeId { get; set; }
         public long? LocationId { get; set; }
+        public DateTime LastCycle { get; set; }
 
         public override void BuildSigningString(string pApiKey)
         {
