@@ -32,7 +32,10 @@ namespace Android.Host
 			HostCore.EnsureThread();
 			HostCore.Run(() =>
 			{
-				var app = (Application)Activator.CreateInstance(applicationType, true);
+				// As on a device, the runtime creates the application through its (IntPtr, JniHandleOwnership) constructor where it has one.
+				var app = (Application)(applicationType.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }) is { } ctor
+					? ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
+					: Activator.CreateInstance(applicationType, true));
 				Application.Context = app;
 				app.OnCreate();
 			});

@@ -176,6 +176,9 @@ namespace SharedCore.Domain
         public bool HasSpecialPrice { get; set; }
         public bool ManuallyUnredeemedPackage { get; set; }
         public List<CustomizedItem> CustomizedItems { get; set; }
+        /// The last payment step's result for this booking.
+        [Newtonsoft.Json.JsonIgnore]
+        public BasicResponseItem mLatestPaymentResult;
 
         public APPAppointmentItem()
         {

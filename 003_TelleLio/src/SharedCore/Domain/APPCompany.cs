@@ -106,6 +106,9 @@ namespace SharedCore.Domain
         public bool HasAppointmentProduct { get; set; }
         public bool HasFormsDesigner { get; set; }
         public bool StickyBooking { get; set; }
+        /// Whether the app asks for a rating once an appointment is paid (from its detail screen, from the list).
+        public bool IsReviewInAppBookingDetailEnabled { get; set; }
+        public bool IsReviewInAppBookingListEnabled { get; set; }
 
         public string TikTokProfileLink { get; set; }
         public string GoogleReviewLink { get; set; }

@@ -45,11 +45,15 @@ namespace TelleLio.AndroidNS
         public APPAppointmentItem mAppointment;
         public long mAppointmentId;
         public bool mOpenChatOnLoad;
-        public static void OpenActivity(Context pCtx, long pApptId, bool pOpenChatOnLoad = false)
+        public bool mShowRateOnLoad;
+        /// Set when the screen was opened to reschedule; paying then hands the appointment back.
+        public Delegates.RescheduleAppointmentDelegate mRescheduleDelegate;
+        public static void OpenActivity(Context pCtx, long pApptId, bool pOpenChatOnLoad = false, bool pShowRateOnLoad = false)
         {
             Intent intent = new Intent(pCtx, typeof(AppointmentDetailActivity));
             intent.PutExtra("appointmentId", pApptId);
             intent.PutExtra("openChatOnLoad", pOpenChatOnLoad);
+            intent.PutExtra("showRateOnLoad", pShowRateOnLoad);
             pCtx.StartActivity(intent);
         }
 
@@ -61,6 +65,7 @@ namespace TelleLio.AndroidNS
             ThemeHelper.ThemeSetting theme = BookItApp.Theme;
             mAppointmentId = Intent.GetLongExtra("appointmentId", 0);
             mOpenChatOnLoad = Intent.GetBooleanExtra("openChatOnLoad", false);
+            mShowRateOnLoad = Intent.GetBooleanExtra("showRateOnLoad", false);
 
             Toolbar toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
             SetSupportActionBar(toolbar);
@@ -119,6 +124,10 @@ namespace TelleLio.AndroidNS
                                     if(mPage.mOpenOnChatWindow && mPage.mChatFrame != null && mPage.mChatFrame.ChildCount > 0) {
                                         mPage.OpenChatTab();
                                     }
+                                    if (mShowRateOnLoad)
+                                    {
+                                        ShowHideRateOverlay();
+                                    }
                                 }
                                 catch (Exception ex)
                                 {
@@ -139,6 +148,16 @@ namespace TelleLio.AndroidNS
                     });
                 });
             }
+        }
+
+        /// <summary>
+        /// Asks for the appointment's rating (and a tip when none was given) on the rate screen.
+        /// </summary>
+        public void ShowHideRateOverlay()
+        {
+            var appt = mAppointment;
+            string message = string.Format(AppLocalization.Messages.appt_review_description, appt.Staff?.FirstName, appt.ServiceName, appt.StoreLocation?.LocationName);
+            RateAppointmentActivity.OpenActivity(this, appt.AppointmentId, message, appt.Staff?.FirstName, appt.AppointmentDate, null, appt.PricingDetails.SubTotal, appt.PricingDetails.Tip > 0);
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] global::Android.Content.PM.Permission[] grantResults)

@@ -401,19 +401,16 @@ namespace TelleLio.AndroidNS.fragments
             {
                 var inputType = mPaymentSelected.Type;
                 var cardId = mPaymentSelected.CardId;
-                // The tips are read from every appointment in the list before the call. So a tip
-                // chosen in the rate screen must already be stored on the appointment items.
-                var tipAmount = AppHelper.ListToDictionay(pAppointments);
                 List<BIAppointmentReturn> lRets = new List<BIAppointmentReturn>();
-                // When the first appointment's MobileDeviceType is 2, the PayPal payment and payer
-                // ids are blanked before the request, and the same test is passed to the server as
-                // a flag. This holds even when PayByPayPal supplied them.
-                if (pAppointments.FirstOrDefault().MobileDeviceType == 2)
+                // Each appointment is paid with its own call, and a tip chosen before paying
+                // (stored on its pricing) is paid once the appointment is.
+                foreach (var appt in pAppointments)
                 {
-                    pPaypalPayerId = "";
-                    pPaypalPaymentId = "";
+                    var ret = await WebHandler.Instance.PayForAppointment(BookItApp.Auth, appt.AppointmentId, inputType, cardId, pPaypalPaymentId, pPaypalPayerId, IsDepositBeingPaid(appt));
+                    if (ret?.Success == true && appt.PricingDetails.Tip > 0)
+                        await WebHandler.Instance.PayAppointmentGratuity(BookItApp.Auth, appt.AppointmentId, appt.PricingDetails.Tip, cardId, pPaypalPaymentId, pPaypalPayerId);
+                    if (ret != null) lRets.Add(ret);
                 }
-                lRets = await WebHandler.Instance.PayForAppointment(BookItApp.Auth, pAppointments, inputType, cardId, pPaypalPaymentId, pPaypalPayerId, pAppointments.FirstOrDefault().MobileDeviceType == 2, tipAmount);
 
                 // An empty result list is treated as a connection error. This branch only hides
                 // the spinners and shows an alert.
@@ -493,7 +490,7 @@ namespace TelleLio.AndroidNS.fragments
                                 }
 
                                 //Update messages
-                                if (pAppointments.FirstOrDefault().PaymentStatus == AppointmentStatusActions.MESSAGE_STATUS_PAYMENT)
+                                if (!pAppointments.FirstOrDefault().IsPaymentComplete)
                                 {
                                     ((AppointmentDetailActivity)mActivity).UpdateMessagesStaff(SystemMessageCode.PAYMENT_PENDING, ScheduleItemType.Appointment);
                                     ((AppointmentDetailActivity)mActivity).UpdateMessagesAdmin(SystemMessageCode.PAYMENT_PENDING, ScheduleItemType.Appointment);
@@ -501,12 +498,12 @@ namespace TelleLio.AndroidNS.fragments
                                 // These status checks look only at the first appointment passed
                                 // in. They cast mActivity to AppointmentDetailActivity without
                                 // testing its type.
-                                if (pAppointments.FirstOrDefault().AppointmentStatus == AppointmentStatusActions.STATUS_AWAITING_RATE)
+                                if (pAppointments.FirstOrDefault().Status == TelleLio.Models.Enums.AppointmentStatus.Complete && !pAppointments.FirstOrDefault().IsReviewed)
                                 {
                                     ((AppointmentDetailActivity)mActivity).UpdateMessagesStaff(SystemMessageCode.REQUEST_RATING, ScheduleItemType.Appointment);
                                     ((AppointmentDetailActivity)mActivity).UpdateMessagesAdmin(SystemMessageCode.REQUEST_RATING, ScheduleItemType.Appointment);
                                 }
-                                if (pAppointments.FirstOrDefault().AppointmentStatus == AppointmentStatusActions.STATUS_COMPLETED)
+                                if (pAppointments.FirstOrDefault().Status == TelleLio.Models.Enums.AppointmentStatus.Complete && pAppointments.FirstOrDefault().IsReviewed)
                                 {
                                     ((AppointmentDetailActivity)mActivity).UpdateMessagesStaff(SystemMessageCode.PREBOOKED_DATES_AVAILABLE, ScheduleItemType.Appointment);
                                     ((AppointmentDetailActivity)mActivity).UpdateMessagesAdmin(SystemMessageCode.PREBOOKED_DATES_AVAILABLE, ScheduleItemType.Appointment);
@@ -799,7 +796,7 @@ namespace TelleLio.AndroidNS.fragments
                                 Android.Content.Intent intent = new Intent();
                                 intent.PutExtra("data", Newtonsoft.Json.JsonConvert.SerializeObject(mAppointments[0]));
                                 AWController.SetResult(Result.Ok, intent);
-                                AWController.mAppRef.ToastMessage(AppLocalization.Messages.appt_cancelledByClient_success, ToastMessageStatus.Success, ToastLength.Long);
+                                AWController.ToastMessage(AppLocalization.Messages.appt_cancelledByClient_success, ToastMessageStatus.Success, ToastLength.Long);
                                 AWController.Finish();
                             }
                             else
@@ -812,8 +809,7 @@ namespace TelleLio.AndroidNS.fragments
                                 {
                                     // This path refreshes the actions and visibility and then
                                     // closes the activity anyway.
-                                    ApptActions = AppointmentActions.NewInstance(mAppointments[0]);
-                                    SetVisibilityAppointmentDetail();
+                                    RefreshPage();
                                     mActivity.ToastMessage(AppLocalization.Messages.appt_cancelledByClient_success, ToastMessageStatus.Success, ToastLength.Long);
                                     mActivity.Finish();
                                 }
@@ -851,7 +847,7 @@ namespace TelleLio.AndroidNS.fragments
                         BIPaymentMethod ret = await WebHandler.Instance.GetPaymentMethodForAppointment(BookItApp.Auth, appt.AppointmentId);
                         if (ret != null)
                         {
-                            mPaymentSelected = new APPPaymentMethod(ret);
+                            mPaymentSelected = new APPPaymentMethod { CardId = ret.CardId, Type = ret.Type };
                         }
                     }
                     BIAppointmentReturn lAppointmentReturn = await WebHandler.Instance.PayForCancel(
@@ -872,12 +868,12 @@ namespace TelleLio.AndroidNS.fragments
                             // false. With PayPal (Type 2) the cancel is not sent.
                             if (mPaymentSelected.Type != 2)
                             {
-                                CancelAppointmentBecauseOfNonPayment();
+                                FinishBooking(pItems);
                             }
                         }
                         else
                         {
-                            AWController.mAppRef.Alert(AppLocalization.Labels.common_connectionError,
+                            AWController.Alert(AppLocalization.Labels.common_connectionError,
                             AppLocalization.Messages.common_pleaseTryAgainLater);
                         }
                     });
@@ -892,6 +888,19 @@ namespace TelleLio.AndroidNS.fragments
             mActivity.Finish();
 
             AppointmentDetailActivity.OpenActivity(mActivity, pItem.AppointmentId, false);
+        }
+
+        /// <summary>
+        /// Tells the open screens that what is due on these appointments changed, so they reload them.
+        /// </summary>
+        void SendBroadCastUpdateAndroidDueAmount()
+        {
+            foreach (var appt in mAppointments)
+            {
+                Intent intent = new Intent(BroadcastKeys.SilentAppointmentRefresh);
+                intent.PutExtra("pAppointmentId", appt.AppointmentId);
+                AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(mActivity).SendBroadcast(intent);
+            }
         }
     }
 }

@@ -52,8 +52,8 @@ namespace TelleLio.AndroidNS.fragments
                 return;
             }
 
-            // Completed on the UI thread once the payment views are updated; the wait below keeps
-            // the photo and coupon steps from running before the adapter holds the payment list.
+            // Completed on the UI thread once the payment method is selected; the wait below keeps
+            // the photo and coupon steps from running before that.
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 
             APPPaymentMethodService paySvc = await APPPaymentMethodService.NewService();
@@ -72,31 +72,6 @@ namespace TelleLio.AndroidNS.fragments
 
             mActivity.RunOnUiThread(() =>
             {
-                mPricingAdapter.mUserPayments = mUserPaymentMethods;
-
-                // With no saved methods the whole payment section, the add link and the
-                // explanation are hidden; the method list's container is touched only if its
-                // adapter already exists.
-                if (mPricingAdapter.mUserPayments.Count < 1)
-                {
-
-                    tvv_PaymentAdd.Visibility = ViewStates.Gone;
-                    tv_PaymentTypeExplination.Visibility = ViewStates.Gone;
-                    ((View)eTV_Payment.Parent.Parent).Visibility = ViewStates.Gone;
-                    if (mPricingAdapter.mPaymentMethodAdapter != null)
-                    {
-                        ((View)mPricingAdapter.mPaymentMethodAdapter.View.Parent.Parent).Visibility = ViewStates.Gone;
-                    }
-                }
-                else
-                {
-                    ((View)eTV_Payment.Parent.Parent).Visibility = ViewStates.Visible;
-                    ((View)mPricingAdapter.mPaymentMethodAdapter.View.Parent.Parent).Visibility = ViewStates.Visible;
-                    tvv_PaymentAdd.Visibility = ViewStates.Visible;
-
-                    tv_PaymentTypeExplination.Visibility = ViewStates.Gone;
-                }
-
                 // Selecting the default card already refreshes the adapter, so
                 // NotifyDataSetChanged is only needed when there is no default card.
                 if (defaultCard != null)
@@ -136,20 +111,15 @@ namespace TelleLio.AndroidNS.fragments
                     }
                     mActivity.RunOnUiThread(() =>
                     {
-                        ToggleTakePictureButton();
-                        photoListAdapter.Attachments = mAppointments[0].SpecialRequestPhotos;
-                        // Source 2 tells the photo adapter that the attachments came from the
-                        // server.
-                        photoListAdapter.source = 2;
-                        photoListAdapter.NotifyDataSetChanged();
+                        // The service rows show the request photos.
+                        RefreshPage();
                     });
                 }
             }
             else if (AWController != null && AWController.mPreSelectedCouponId != null)
             {
-                // The preselected coupon is put on the first appointment only. The discount holds
-                // just its id, so the Title shown below is whatever the model gives for an unset
-                // title.
+                // The preselected coupon is put on the first appointment only; the discount holds
+                // just its id, and the pricing rows are redrawn with it.
                 mAppointments.First().CouponId = AWController.mPreSelectedCouponId.Value;
                 mAppointments.First().PricingDetails.AppliedDiscount = new TelleLio.Models.Models.BIServiceDiscount
                 {
@@ -161,13 +131,9 @@ namespace TelleLio.AndroidNS.fragments
 
                 mActivity.RunOnUiThread(() =>
                         {
-                            mPricingAdapter.AppliedCoupons.Add(new APPServiceDiscount().CopyFrom(mAppointments.First().PricingDetails.AppliedDiscount));
-                            btnApplyCoupon.Visibility = ViewStates.Gone;
-                            tVCoupon.Text = Labels.common_Coupon;
-
-                            linearCouponSuccess.Visibility = ViewStates.Visible;
-                            mTVSuccessCoupon.VirtualText = mAppointments.First().PricingDetails.AppliedDiscount.Title;
-
+                            mPricingAdapter.UpdateSource(mAppointments.Select(x => x.PricingDetails).ToList());
+                            mPricingAdapter.MarkChangedDetail(Labels.common_pricing_discount);
+                            mPricingAdapter.NotifyDataSetChanged();
                         }
                     );
             }
@@ -326,7 +292,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         // AWController is used without a null check, so this payment step assumes
                         // the wizard controller exists.
-                        var payRet = WebHandler.Instance.PayForAppointments(wRet.Payloads.ToList(), mPaymentSelected.CardId, customizedItems, customizedItemDisplays, AWController.mQuoteForms, AWController.mCurrentPromoCode, pTryClaimPackage: AWController.mPackageIdToTryClaim);
+                        var payRet = WebHandler.Instance.PayForAppointments(wRet.Payloads.ToList(), mPaymentSelected.CardId, customizedItems, customizedItemDisplays, AWController.mQuoteForms, mPricingAdapter.mPromoCodeApplied, pTryClaimPackage: mAppliedPackageId);
                         if (payRet != null)
                         {
                             // mAppointments is rebuilt in server order from the booked payloads.
@@ -383,11 +349,6 @@ namespace TelleLio.AndroidNS.fragments
 
 
                                         correspondingAppointment.mLatestPaymentResult = dummyResponse;
-                                        // A second entry built from the payment result is added,
-                                        // so this appointment id can appear twice in
-                                        // mAppointments.
-                                        mAppointments.Add(correspondingPaymentResult.ToAPPAppointment()
-                                                                .CopyFromReturn(item.Appointment, pCopyOnlyAppointmentId: true));
                                     }
 
                                     if (shouldMapExpenseOrderItem)
@@ -435,7 +396,7 @@ namespace TelleLio.AndroidNS.fragments
                         // The server is told the count that was just saved locally.
                         WebHandler.Instance.RedeemCoupon((long)mAppliedCouponId, (int)orig.UseCount);
                     }
-                    else if (AWController != null && AWController.mPromoCodeText != null && AWController.mPromoCodeText.Trim().Length > 0)
+                    else if (AWController != null && mPricingAdapter.mPromoCodeApplied != null && mPricingAdapter.mPromoCodeApplied.Trim().Length > 0)
                     {
                         IATCouponClaim couponClaimSvc = await IATCouponClaim.NewService();
                         for (int i = 0; i < mAppointments.Count; i++)
@@ -577,7 +538,7 @@ namespace TelleLio.AndroidNS.fragments
                     string filename = ("Lannenix_Appointment_" + string.Format("{0}.png", DateTime.Now.Ticks));
                     string mimeType = ("image/png");
 
-                    var wRet = await WebHandler.Instance.UploadPhotoFor(BookItApp.Auth, this, filename, mimeType, img, pAppointmentId: item.AppointmentId);
+                    var wRet = await WebHandler.Instance.UploadPhotoFor(BookItApp.Auth, this, filename, mimeType, img, item.AppointmentId, null);
                     // A failed upload is only not counted; the loop goes on and the callback still
                     // runs.
                     if (wRet.Success)
@@ -636,7 +597,7 @@ namespace TelleLio.AndroidNS.fragments
                                 // Pages are matched by fragment Id equal to form index. No match
                                 // gives null and throws on the next line.
                                 currentPageFragment = mFragmentList.FirstOrDefault(x => x.Id == form.Index);
-                                (currentPageFragment.MauiPageView.Handler as CustomControls.Android.FormExtViewHandler).SubmitForm();
+                                (currentPageFragment.MauiPageView._handler as CustomControls.Android.FormExtViewHandler).SubmitForm();
                             }
                         }
                     }

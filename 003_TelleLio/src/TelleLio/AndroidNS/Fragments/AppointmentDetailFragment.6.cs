@@ -253,51 +253,27 @@ namespace TelleLio.AndroidNS.fragments
                 var item = JsonConvert.DeserializeObject<SelectListItem>(data.Extras.GetString("data"));
                 var appt = JsonConvert.DeserializeObject<APPAppointmentItem>(data.Extras.GetString("sender"));
 
-                // appt is a fresh object deserialized from the "sender" extra. The match uses ==
-                // against each view's mAppointment, and if nothing matches, nothing happens.
-                var serviceDetailView =
-                    mServiceDetailViews.Where(sdv => sdv.mAppointment == appt).FirstOrDefault();
+                // appt is a fresh object deserialized from the "sender" extra, so the view is
+                // matched by the service, start time and staff it carries.
+                var serviceDetailView = mServiceDetailViews.FirstOrDefault(sdv => sdv.mAppointment.ServiceId == appt.ServiceId
+                    && sdv.mAppointment.TimeFrom == appt.TimeFrom && sdv.mAppointment.Staff?.EmployeeId == appt.Staff?.EmployeeId);
 
                 if (serviceDetailView != null)
                 {
-                    var button = serviceDetailView.btnRedeemFromPackage;
-                    
-                    button.ShowLoading();
+                    serviceDetailView.btnRedeemFromPackage.ShowLoading();
 
                     ThreadPool.QueueUserWorkItem(async state =>
                     {
+                        // The chosen purchase (the item's id) is redeemed through the same path as
+                        // a specific package.
+                        var userPackages = await DataHelper.DownloadMyPackages(BookItApp.Auth);
+                        var chosen = userPackages.FirstOrDefault(x => x.PackagePurchaseId == item.Id);
+
                         mActivity.RunOnUiThread(() =>
                         {
-                            // The "as" cast gives null if SelectedValue is not this exact tuple
-                            // type.
-                            var reserved = item.SelectedValue as Tuple<BIPackage, Tuple<BIPackageService, BIService>>;
-
-                            string label = reserved.Item1.PackageName;
-                            int apptIndex = mAppointments.FindIndex(a => a.AppointmentId == appt.AppointmentId);
-                            // Both the list entry and the fragment fields receive the package ids,
-                            // so later re-reserves (promo, reselect) keep the redemption.
-                            mAppointments[apptIndex].PackageId = reserved.Item1.PackageId;
-                            mAppointments[apptIndex].PackagePurchaseId = reserved.Item1.PackagePurchaseId;
-                            mAppointments[apptIndex].RedeemablePackage = reserved;
-                            mAppliedPackageId = reserved.Item1.PackageId;
-                            mAppliedPurchasedPackageId = reserved.Item1.PackagePurchaseId;
-
-                            mPricingAdapter.UpdateSourceAndPaymentRequirement(mAppointments.Select(x => x.PricingDetails).ToList(), IsPaymentMethodRequired(), mPaymentSelected);
-
-                            mPricingAdapter.MarkChangedDetail("TOTAL");
-                            mPricingAdapter.MarkChangedDetail("REDEEMED");
-
-                            mPricingAdapter.NotifyDataSetChanged();
-
-                            serviceDetailView.tvRedeemLabelname.Text = label;
-                            serviceDetailView.btnRedeemFromPackage.Text = (reserved.Item1.PackageType ==
-                                                                         Package.PackageTypes.Membership)
-                                ? Labels.pkg_redeemed_from_membership
-                                : Labels.pkg_redeemed_from_package;
-                            serviceDetailView.btnRedeemFromPackage.SetBackgroundColor(BookItApp.Theme.BGSuccess);
-                            serviceDetailView.btnRedeemFromPackage.SetTextColor(Color.White);
-
-                            ToggleBookButtons();
+                            serviceDetailView.btnRedeemFromPackage.HideLoading();
+                            RedeemFromPackage(serviceDetailView.mAppointment, serviceDetailView.btnRedeemFromPackage,
+                                serviceDetailView.tvPackageLabel, true, chosen);
                         });
                     });
                 }
@@ -321,26 +297,19 @@ namespace TelleLio.AndroidNS.fragments
 
                     ThreadPool.QueueUserWorkItem(async state =>
                     {
-                        var appointmentResponse =
-                            await WebHandler.Instance.UpdateAppointment(
-                                BookItApp.Auth, item, false);
-
-                        if (appointmentResponse != null)
+                        // The added item joins the held quote; once reserved it is listed with the others.
+                        var reserved = await AWController.ReserveQuote(item, false);
+                        mActivity.RunOnUiThread(() =>
                         {
-                            if (appointmentResponse.Success)
+                            AWController.HideLoading();
+                            if (reserved)
                             {
-                                await AWController.ReserveQuote(appointmentResponse.AppointmentItem, false);
+                                mAppointments.Add(item);
+                                UpdateServices(mAppointments);
                             }
                             else
-                                mActivity.RunOnUiThread(() =>
-                                    Toast.MakeText(mActivity, appointmentResponse.Message, ToastLength.Long).Show());
-                        }
-                        else
-                        {
-                            mActivity.RunOnUiThread(() =>
-                                Toast.MakeText(mActivity, Messages.appt_connectionErrorMessage, ToastLength.Long)
-                                    .Show());
-                        }
+                                Toast.MakeText(mActivity, Messages.appt_connectionErrorMessage, ToastLength.Long).Show();
+                        });
                     });
                 }
             }
