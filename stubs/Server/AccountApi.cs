@@ -6,7 +6,9 @@ namespace Server;
 
 public static partial class Api
 {
-	static string NewCode() { return Random.Shared.Next(100000, 1000000).ToString(); }
+	static string NewCode(int pDigits = 6) { return Random.Shared.Next((int)Math.Pow(10, pDigits - 1), (int)Math.Pow(10, pDigits)).ToString(); }
+	/// <summary>The digits of a phone number, so a masked "(416) 555-0100" matches "4165550100".</summary>
+	static string Digits(string pPhone) { return new string((pPhone ?? "").Where(char.IsDigit).ToArray()); }
 
 	/// <summary>Copies the profile fields present in the body onto the user; identity fields stay.</summary>
 	static void CopyProfile(Req r, BIUser u)
@@ -32,7 +34,7 @@ public static partial class Api
 		u.HasPurchasedPackages = u.TotalActivePackages > 0;
 		var forms = st.CustomerForms.Where(x => x.Ext.CustomerId == u.UserId).ToList();
 		u.NumberOfForms = forms.Count;
-		u.NumberOfCompletedForms = forms.Count(x => x.Ext.Status == "Completed");
+		u.NumberOfCompletedForms = forms.Count(x => x.Ext.Status == "Submitted");
 		u.HasForms = forms.Count > 0;
 		u.TotalBookings = st.Appointments.Count(x => x.CustomerId == u.UserId);
 		u.LoyaltyLevel = st.LoyaltyTiers.FirstOrDefault(x => u.LoyaltyPoints >= x.PointsMin && u.LoyaltyPoints <= x.PointsMax)?.Name;
@@ -100,10 +102,10 @@ public static partial class Api
 				return Fail<SvcReturn>("A user name and a password are required.");
 			if (r.St.AccountByName(name) != null)
 				return Fail<SvcReturn>("An account with this email already exists.", "Failure", "AccountAlreadyExists").With(x => x.AdditionalData = "Email");
-			if (!string.IsNullOrEmpty(phone) && r.St.Accounts.Any(x => !x.Deleted && x.User.PhoneNumber == phone))
+			if (!string.IsNullOrEmpty(phone) && r.St.Accounts.Any(x => !x.Deleted && Digits(x.User.PhoneNumber) == Digits(phone)))
 				return Fail<SvcReturn>("An account with this phone number already exists.", "Failure", "AccountAlreadyExists").With(x => x.AdditionalData = "PhoneNumber");
 			var company = r.L("CompanyId") == 0 ? r.St.Company.CompanyId : r.L("CompanyId");
-			var a = new Account { PasswordHash = r.S("Password"), Activated = false, ActivationCode = NewCode(), CompanyIds = { company } };
+			var a = new Account { PasswordHash = r.S("Password"), Activated = false, ActivationCode = NewCode(4), CompanyIds = { company } };
 			a.User = new BIUser { UserId = r.St.NextId(), CompanyId = company, RoleId = 1, UserName = name, ReferralCode = "REF" + Random.Shared.Next(10000, 99999) };
 			CopyProfile(r, a.User);
 			a.User.PhoneNumber = phone;
@@ -130,7 +132,7 @@ public static partial class Api
 			var a = r.St.AccountByName(r.S("UserName"));
 			if (a == null || a.PasswordHash != r.S("Password"))
 				return Fail<SvcReturn>("The user name or password is incorrect.");
-			a.ActivationCode = NewCode();
+			a.ActivationCode = NewCode(4);
 			Info($"activation code for {a.User.UserName}: {a.ActivationCode}");
 			return Ok<SvcReturn>();
 		}, false);
@@ -166,7 +168,7 @@ public static partial class Api
 		On("CheckVersion", r => Ok<BICheckVersionReturn>(x => x.AppLinks = r.St.Company.AppLinks), false);
 		Func<Req, object> recover = r =>
 		{
-			var a = r.St.Accounts.FirstOrDefault(x => !x.Deleted && (string.Equals(x.User.Email, r.S("Email"), StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(r.S("Phone")) && x.User.PhoneNumber == r.S("Phone"))));
+			var a = r.St.Accounts.FirstOrDefault(x => !x.Deleted && (string.Equals(x.User.Email, r.S("Email"), StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(r.S("Phone")) && Digits(x.User.PhoneNumber) == Digits(r.S("Phone")))));
 			if (a == null)
 				return Fail<SvcReturn>("No account was found.", "NotFound");
 			a.RecoveryCode = NewCode();

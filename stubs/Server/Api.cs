@@ -95,7 +95,7 @@ public static partial class Api
 	public static void Map(WebApplication app, Store store)
 	{
 		mLog = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("Server");
-		MapAccount(); MapCatalog(); MapBooking(); MapPayments(); MapContent();
+		MapAccount(); MapCatalog(); MapBooking(); MapPayments(); MapContent(); MapWizard();
 		app.MapPost("/BookItSvc.svc/{method}", (string method, HttpContext ctx) => Handle(method, ctx, store));
 		MapPages(app, store);
 	}
@@ -209,6 +209,7 @@ public static partial class Api
 		app.MapMethods("/recaptcha/api/siteverify", new[] { "GET", "POST" }, (HttpContext ctx) =>
 		{
 			var ok = !string.IsNullOrEmpty(ctx.Request.Query["response"]);
+			if (ok) lock (store.Sync) store.CaptchaTokens.Add(ctx.Request.Query["response"]);
 			return Results.Json(new { success = ok, challenge_ts = DateTime.UtcNow.ToString("o"), hostname = "127.0.0.1" });
 		});
 		app.MapGet("/maps/api/geocode/json", () => Results.Text(new JObject

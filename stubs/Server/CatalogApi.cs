@@ -116,7 +116,7 @@ public static partial class Api
 		On("GetService", r =>
 		{
 			var s = r.St.ServiceById(r.L("ServiceId"));
-			return s == null ? Fail<BIServiceReturn>("The service was not found.", "NotFound") : Ok<BIServiceReturn>(x => { x.Services = new List<BIService> { ServiceView(r.St, s, r.L("LocationId")) }; x.Categories = r.St.Categories; });
+			return s == null ? Fail<BIServiceReturn>("The service was not found.", "NotFound") : Ok<BIServiceReturn>(x => { x.Services = new List<BIService> { ServiceView(r.St, s, r.L("LocationId")).With(v => v.CanBeBooked = CanBook(r, s.ServiceId, s.PreRequisiteServices, s.InStoreConsultationOption, s.InStoreConsultationId, s.InAppConsultationOption?.Option)) }; x.Categories = r.St.Categories; });
 		});
 		On("GetLoyaltyTiers", r => Ok<BILoyaltyTierReturn>(x =>
 		{

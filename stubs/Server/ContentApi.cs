@@ -69,7 +69,7 @@ public static partial class Api
 				q.PostedImage = p.PostedImage ?? q.PostedImage;
 			}
 			f.Data.UpdateDate = DateTime.Now;
-			f.Data.Status = f.Ext.Status = "InProgress";
+			f.Data.Status = f.Ext.Status = "Started";
 			return FormRet(r.St, f);
 		});
 		On("SubmitForm", r =>
@@ -78,7 +78,7 @@ public static partial class Api
 			if (f == null) return Fail<BIFormReturn>("The form was not found.", "NotFound");
 			var missing = f.Data.Content.Where(q => q.IsRequired && (q.PostedAnswer == null || q.PostedAnswer.All(string.IsNullOrWhiteSpace)) && !f.Images.Any(i => i.AnswerId == q.AnswerId)).ToList();
 			if (missing.Count > 0) return Fail<BIFormReturn>("Please answer: " + string.Join(", ", missing.Select(q => q.QuestionDescription)));
-			f.Data.Status = f.Ext.Status = "Completed";
+			f.Data.Status = f.Ext.Status = "Submitted";
 			f.Data.SubmitDate = f.Ext.CompletedOn = DateTime.Now;
 			r.St.Log(f.Ext.CustomerId ?? 0, "Form", "Submitted " + f.Ext.FormDescription, "", f.Data.Id, "Form");
 			return FormRet(r.St, f);
@@ -233,7 +233,7 @@ public static partial class Api
 		On("SimplicityCheckVehicleStatus", r => Ok<BIVehicleStatusReturn>(x => x.Items = new List<VehicleStatusReturn>()));
 		On("GetVehicleStatusByRO", r => Ok<BIVehicleStatusReturn>(x => x.Items = new List<VehicleStatusReturn>
 		{
-			new VehicleStatusReturn { UserId = r.UserId, CompanyId = r.St.Company.CompanyId, LocationId = r.L("ExternalLocationId"), Name = "RO " + r.M("RO"), CurrentStatusCode = "REPAIR", CurrentStatusTitle = "In repair", CurrentStatusIndex = 2, NextStatusCode = "READY", NextStatusTitle = "Ready for pickup", NextStatusDescription = "We will let you know when your vehicle is ready.", EstDeliveryDateValue = DateTime.Today.AddDays(2), ProgressCompletionPercentageInt = 50, DoesStatusHaveSurvey = true, SurveyLink = r.St.BaseUrl + "portal/survey?ro=" + r.M("RO"), SurveyButtonTitle = "Take the survey" }
+			new VehicleStatusReturn { UserId = r.UserId, CompanyId = r.St.Company.CompanyId, LocationId = r.L("ExternalLocationId"), Name = "RO " + r.M("RO"), CurrentStatusCode = "REPAIR", CurrentStatusTitle = "In repair", CurrentStatusIndex = 2, NextStatusCode = "READY", NextStatusTitle = "Ready for pickup", NextStatusDescription = "We will let you know when your vehicle is ready.", EstDeliveryDateValue = DateTime.Today.AddDays(2), ProgressCompletionPercentageInt = 50, DoesStatusHaveSurvey = true, SurveyLink = r.St.BaseUrl + "portal/survey?ro=" + r.M("RO"), SurveyButtonTitle = "Take the survey", JobAdmins = new List<JobAdmin> { new JobAdmin { Ro = r.M("RO"), LocationId = r.L("ExternalLocationId"), RepairLocationName = r.St.Company.Locations.FirstOrDefault()?.LocationName, Year = "2021", Make = "Toyota", Model = "Corolla", StatusCodes = new List<string> { "RECEIVED", "ESTIMATE", "REPAIR", "READY" }, StatusTitles = new List<string> { "Vehicle received", "Estimate approved", "In repair", "Ready for pickup" } } } }
 		}));
 	}
 }

@@ -145,6 +145,7 @@ public static class Hub
 	static void Drop(Conn c)
 	{
 		mConns.TryRemove(c.Id, out _);
+		c.Outbox.Writer.TryComplete();
 		if (c.Online && !mConns.Values.Any(x => x.UserId == c.UserId && x.Online))
 			Broadcast(mConns.Values.Where(x => x.UserId != c.UserId), "NotifyOffline", c.UserId);
 	}

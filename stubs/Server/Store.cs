@@ -129,7 +129,9 @@ public class Store
 	[JsonIgnore] public Dictionary<string, List<string>> Photos { get; } = new Dictionary<string, List<string>>();
 	[JsonIgnore] public List<(long UserId, long PostId)> PostPurchases { get; } = new List<(long, long)>();
 	[JsonIgnore] public List<string> Feedback { get; } = new List<string>();
+	[JsonIgnore] public List<string> CaptchaTokens { get; } = new List<string>();
 	[JsonIgnore] public Dictionary<string, DateTime> LastRead { get; } = new Dictionary<string, DateTime>();
+	[JsonIgnore] public Dictionary<(long UserId, long CouponId), int> CouponUses { get; } = new Dictionary<(long, long), int>();
 
 	public static string Hash(string pClear)
 	{
@@ -179,9 +181,9 @@ public class Store
 		{
 			var dataId = NextId();
 			var guid = Guid.NewGuid().ToString("N");
-			var data = new BIFormData { Id = dataId, UserId = pUserId, CreateDate = DateTime.Now, Status = "Pending", Content = JsonConvert.DeserializeObject<List<BIFormContent>>(JsonConvert.SerializeObject(form.FormData.FirstOrDefault()?.Content ?? new List<BIFormContent>())) };
+			var data = new BIFormData { Id = dataId, UserId = pUserId, CreateDate = DateTime.Now, Status = "Created", Content = JsonConvert.DeserializeObject<List<BIFormContent>>(JsonConvert.SerializeObject(form.FormData.FirstOrDefault()?.Content ?? new List<BIFormContent>())) };
 			data.Content.ForEach(q => q.AnswerId = NextId());
-			var ext = new BIFormExt { CompanyId = Company.CompanyId, CustomerId = pUserId, TrackingId = dataId, FormId = form.FormId, FormGuid = guid, AnswerId = dataId, AnswerGuid = guid, ViewerUrl = BaseUrl + "portal/form?guid=" + guid, InitiatedOn = DateTime.Now, Status = "Pending", FormDescription = form.FormName, CanFill = true, CanViewForm = true, IsVisibile = true };
+			var ext = new BIFormExt { CompanyId = Company.CompanyId, CustomerId = pUserId, TrackingId = dataId, FormId = form.FormId, FormGuid = guid, AnswerId = dataId, AnswerGuid = guid, ViewerUrl = BaseUrl + "portal/form?guid=" + guid, InitiatedOn = DateTime.Now, Status = "Created", FormDescription = form.FormName, CanFill = true, CanViewForm = true, IsVisibile = true };
 			CustomerForms.Add(new CustomerForm { Ext = ext, Data = data });
 		}
 	}

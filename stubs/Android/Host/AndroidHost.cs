@@ -1,6 +1,8 @@
 // Stand-in of the Android device for the start program and tests (stubs/Android): starts the app, prints the screen and delivers taps, text, list picks and back.
 // Ids: a view is named by its Resource.Id name; dialog buttons are button1 (positive), button2 (negative), button3 (neutral); dialog texts are title and message;
 // a toolbar's up arrow is "up"; Item(id, n) picks row n of a list/grid (header rows count), spinner, recycler or tab layout, page n of a view pager, or pulls a swipe-refresh layout.
+// A view without an id is named by its type name, as the screen prints it (the first visible one matches).
+// Back first dismisses the soft keyboard when a text field of the top screen has focus (it clears that focus, as the keyboard-dismiss gesture does); the next Back goes back.
 using System.Reflection;
 using System.Text;
 using Android.App;
@@ -149,6 +151,7 @@ namespace Android.Host
 			BeginAction();
 			HostCore.Run(() =>
 			{
+				if (HostCore.FocusedView is EditText input && input.IsShown && input.RootView == TopRoot()) { input.ClearFocus(); return; }
 				var dialog = TopDialog();
 				if (dialog != null) { dialog.OnBackPressed(); return; }
 				var a = HostCore.Top;
@@ -165,13 +168,23 @@ namespace Android.Host
 
 		static void BeginAction() { lock (HostCore.Toasts) { HostCore.Toasts.Clear(); } }
 
-		static Dialog TopDialog() { lock (HostCore.Dialogs) { return HostCore.Dialogs.LastOrDefault(d => d.IsShowing); } }
+		static Dialog TopDialog() { lock (HostCore.Dialogs) { return HostCore.Dialogs.LastOrDefault(OnTop); } }
+
+		/// A dialog shows over its own activity only; one of an activity below the top stays behind it.
+		static bool OnTop(Dialog d) => d.IsShowing && (d.OwnerActivity == null || d.OwnerActivity == HostCore.Top);
 
 		static View TopRoot() => (View)TopDialog()?.Decor ?? HostCore.Top?.Decor ?? throw new InvalidOperationException("No activity is showing");
 
-		static View FindVisible(View root, string idName) => root.Find(v => v.IsShown && Matches(v, idName));
+		static View FindVisible(View root, string idName) => root.Find(v => v.IsShown && Matches(v, idName) && OnCurrentPage(v));
 
-		static bool Matches(View v, string idName) => v.Id != -1 && string.Equals(IdName(v.Id), idName, StringComparison.OrdinalIgnoreCase);
+		/// A view inside a view pager's other pages (or a copy attached to the pager itself) is not on screen.
+		static bool OnCurrentPage(View v)
+		{
+			for (; v != null; v = v.Parent as View) { if (v.Parent is AndroidX.ViewPager.Widget.ViewPager p && !p.IsCurrentPage(v)) { return false; } }
+			return true;
+		}
+
+		static bool Matches(View v, string idName) => string.Equals(IdName(v.Id) ?? v.GetType().Name, idName, StringComparison.OrdinalIgnoreCase);
 
 		internal static string IdName(int id)
 		{
@@ -193,7 +206,7 @@ namespace Android.Host
 				foreach (var c in a.Decor.mChildren.ToList()) { Print(sb, c, 1); }
 			}
 			List<Dialog> dialogs;
-			lock (HostCore.Dialogs) { dialogs = HostCore.Dialogs.Where(d => d.IsShowing).ToList(); }
+			lock (HostCore.Dialogs) { dialogs = HostCore.Dialogs.Where(OnTop).ToList(); }
 			foreach (var d in dialogs)
 			{
 				sb.AppendLine("[dialog " + d.GetType().Name + "]" + (d is AlertDialog || d.TitleText == null ? "" : " " + d.TitleText));

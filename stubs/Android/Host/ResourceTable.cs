@@ -18,7 +18,7 @@ namespace Android.Host
 			{
 				if (sById != null) { return; }
 				var byId = new Dictionary<int, (string, string)>();
-				var byName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+				var byName = new Dictionary<string, int>(StringComparer.Ordinal);
 				var type = FindConstants();
 				foreach (var nested in type?.GetNestedTypes() ?? Type.EmptyTypes)
 				{

@@ -82,7 +82,7 @@ namespace CustomControls.Android
         {
             base.ConnectHandler(platformView);
 
-            PlatformView.SetWebViewClient(new JavascriptWebViewClient());
+            PlatformView.SetWebViewClient(new JavascriptWebViewClient(this.Context));
           
             PlatformView.Settings.DomStorageEnabled = true;
             PlatformView.Settings.JavaScriptEnabled = true;

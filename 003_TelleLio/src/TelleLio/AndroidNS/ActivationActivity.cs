@@ -31,6 +31,7 @@ namespace TelleLio.AndroidNS
     public class ActivationActivity : BaseActivity
     {
         Button btnResend;
+        Listeners.SmsCodeReceiver mSmsReceiver;
         EditText txtCode1;
         EditText txtCode2;
         EditText txtCode3;
@@ -237,11 +238,15 @@ namespace TelleLio.AndroidNS
         protected override void OnResume()
         {
             base.OnResume();
+            // The code that BISmsService reads from an incoming SMS comes here while this screen shows.
+            mSmsReceiver = new Listeners.SmsCodeReceiver(HandleSMS);
+            AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(this).RegisterReceiver(mSmsReceiver, new IntentFilter(GetString(Resource.String.bi_receiver_SMS)));
         }
 
         protected override void OnPause()
         {
             base.OnPause();
+            AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(this).UnregisterReceiver(mSmsReceiver);
         }
 
         private void BtnResend_Click(object sender, EventArgs e)

@@ -861,7 +861,12 @@ namespace TelleLio.AndroidNS
                                 // of showing an error.
                                 if (loginRet.Status == ReturnCodes.NotActivated.ToString())
                                 {
-                                    this.RunOnUiThread(PromptActivation);
+                                    this.RunOnUiThread(() =>
+                                    {
+                                        progress.Dismiss();
+                                        btnLogin.EnableButton();
+                                        PromptActivation();
+                                    });
                                 }
                                 else
                                 {

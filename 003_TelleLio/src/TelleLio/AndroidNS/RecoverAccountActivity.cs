@@ -34,6 +34,7 @@ namespace TelleLio.AndroidNS
 
     public class RecoverAccountActivity : BaseActivity
     {
+        Listeners.SmsCodeReceiver mSmsReceiver;
         private ImageView ivLockIcon;
 
         private ThemeTextView tvPageTitle;
@@ -396,11 +397,15 @@ namespace TelleLio.AndroidNS
         protected override void OnResume()
         {
             base.OnResume();
+            // The code that BISmsService reads from an incoming SMS comes here while this screen shows.
+            mSmsReceiver = new Listeners.SmsCodeReceiver(HandleSMS);
+            AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(this).RegisterReceiver(mSmsReceiver, new IntentFilter(GetString(Resource.String.bi_receiver_SMS)));
         }
 
         protected override void OnPause()
         {
             base.OnPause();
+            AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(this).UnregisterReceiver(mSmsReceiver);
         }
         #endregion
 

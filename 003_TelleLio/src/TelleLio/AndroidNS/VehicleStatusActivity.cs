@@ -222,7 +222,7 @@ namespace TelleLio.AndroidNS
 
         void DisplayStatus(VehicleStatusReturn pItem)
         {
-            var f = (mPage.formView.Handler as SimplicityViewHandler);
+            var f = (mPage.Handler as SimplicityViewHandler);
             f.RefreshData(new SimplicityFormModel(pItem));
         }
     }

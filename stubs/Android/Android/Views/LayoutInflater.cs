@@ -112,6 +112,8 @@ namespace Android.Views
 			if (tv != null && A("text") != null) { tv.Text = ResourceTable.Resolve(A("text")) ?? A("text"); }
 			if (tv != null && A("hint") != null) { tv.Hint = ResourceTable.Resolve(A("hint")) ?? A("hint"); }
 			if (view is Android.Widget.CompoundButton cb && A("checked") == "true") { cb.Checked = true; }
+			if (view is Android.Widget.ImageView iv && A("src") is string src && src.StartsWith("@drawable/")) { iv.SetImageResource(ResourceTable.Id("drawable", IdName(src))); }
+			if (A("background") is string bg && bg.StartsWith("@drawable/")) { view.Background = view.Context.Resources.GetDrawable(ResourceTable.Id("drawable", IdName(bg))); }
 			if (view is Android.Widget.LinearLayout ll && A("orientation") == "vertical") { ll.Orientation = Android.Widget.Orientation.Vertical; }
 			if (view is Google.Android.Material.TextField.TextInputLayout til && A("hint") != null) { til.Hint = ResourceTable.Resolve(A("hint")) ?? A("hint"); }
 		}

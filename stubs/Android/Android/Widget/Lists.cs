@@ -377,6 +377,8 @@ namespace Android.Widget
 		internal override void UserPick(int position)
 		{
 			var view = mRowPositions.FirstOrDefault(kv => kv.Value == position).Key ?? GetChildAt(position);
+			// A header or footer that takes its own clicks (a button) consumes the tap, as on Android.
+			if ((mHeaders.Contains(view) || mFooters.Contains(view)) && view.HasOnClickListeners) { view.PerformClick(); return; }
 			PerformItemClick(view, position, GetItemIdAtPosition(position - RowOffset));
 		}
 	}

@@ -29,7 +29,8 @@ namespace Android.Widget
 		public ICharSequence HintFormatted { get; set; }
 		public string Error { get; set; }
 		public float TextSize { get; set; } = 14;
-		public Typeface Typeface { get; set; }
+		Typeface mTypeface;
+		public Typeface Typeface { get => mTypeface ?? Typeface.Default; set => mTypeface = value; }
 		public GravityFlags Gravity { get; set; }
 		public InputTypes InputType { get; set; }
 		public ImeAction ImeOptions { get; set; }

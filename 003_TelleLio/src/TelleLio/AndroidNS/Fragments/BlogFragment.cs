@@ -296,8 +296,6 @@ namespace TelleLio.AndroidNS.fragments
                 return;
             }
 
-            HomeActivity mainActivity = (HomeActivity)mActivity;
-
             Bundle arguments = new Bundle();
 
             if (pPost.Resources != null)
@@ -319,9 +317,9 @@ namespace TelleLio.AndroidNS.fragments
 
             arguments.PutString("blogInfo", JsonConvert.SerializeObject(pPost));
 
-            // Page 5 is the host's index for the blog detail screen, which reads the "blogInfo"
-            // argument.
-            mainActivity.SetCurrentPage(5, arguments);
+            // The blog detail screen reads the "blogInfo" argument; it replaces this list in whichever
+            // container holds it (Home's or the post list screen's).
+            FragmentManager.BeginTransaction().Replace(((View)View.Parent).Id, new BlogInfoFragment { Arguments = arguments }).AddToBackStack("blogInfo").Commit();
         }
 
         /// <summary>

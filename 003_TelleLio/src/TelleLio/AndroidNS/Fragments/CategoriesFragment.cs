@@ -62,12 +62,10 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            // This inflated layout is kept only so OnResumeFragment can rebuild the location
-            // spinner. The view returned below is a separate inflation, so the two are different
-            // instances.
-            layout = LayoutInflater.Inflate(Resource.Layout.chooseCategory, container);
+            // The view is kept so OnResumeFragment can rebuild the location spinner on it.
+            layout = inflater.Inflate(Resource.Layout.chooseCategory, container, false);
             mParentContainer = container;
-            return inflater.Inflate(Resource.Layout.chooseCategory, container, false);
+            return layout;
         }
         #endregion
 

@@ -83,9 +83,9 @@ namespace TelleLio.AndroidNS.fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            layout = this.LayoutInflater.Inflate(Resource.Layout.fragment_classes, container);
+            layout = inflater.Inflate(Resource.Layout.fragment_classes, container, false);
             mParentContainer = container;
-            return inflater.Inflate(Resource.Layout.fragment_classes, container, false);
+            return layout;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

@@ -51,10 +51,9 @@ namespace TelleLio.AndroidNS.fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            layout = LayoutInflater.Inflate(Resource.Layout.fragment_packages, container);
+            layout = inflater.Inflate(Resource.Layout.fragment_packages, container, false);
             mParentContainer = container;
-            View view = inflater.Inflate(Resource.Layout.fragment_packages, container, false);
-            return view;
+            return layout;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

@@ -424,6 +424,7 @@ namespace TelleLio.AndroidNS.fragments
                             this.mRegistrationForms.Add(item);
                             topViewId = FormContainer.Id;
                         }
+                        AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(mActivity).RegisterReceiver(new CustomControls.Android.FormExtViewHandlerChangeListener(delegate { }, HideLoading, mActivity), new IntentFilter(CustomControls.Android.FormExtViewHandlerChangeListener.KEY));
                         ft.Commit();
                     }
                     else

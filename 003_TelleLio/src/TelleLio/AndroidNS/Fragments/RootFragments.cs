@@ -24,7 +24,7 @@ namespace TelleLio.AndroidNS.fragments
 			base.OnViewCreated(view, savedInstanceState);
 			if (savedInstanceState == null)
 			{
-				ChildFragmentManager.BeginTransaction().Replace(ContainerId, CreateFirstPage()).Commit();
+				FragmentManager.BeginTransaction().Replace(ContainerId, CreateFirstPage()).Commit();
 			}
 		}
 	}

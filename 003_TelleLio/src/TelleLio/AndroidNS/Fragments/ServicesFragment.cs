@@ -67,12 +67,11 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            // This second inflation is attached to the container and kept in layout, so later
-            // spinner refreshes from OnResumeFragment and pull-to-refresh have a view to work on.
-            // The view returned below is the one the framework shows.
-            layout = this.LayoutInflater.Inflate(Resource.Layout.fragment_services, container);
+            // The shown view is kept in layout, so later spinner refreshes from OnResumeFragment
+            // and pull-to-refresh work on it.
+            layout = inflater.Inflate(Resource.Layout.fragment_services, container, false);
             mParentContainer = container;
-            return inflater.Inflate(Resource.Layout.fragment_services, container, false);
+            return layout;
         }
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {

@@ -29,7 +29,8 @@ namespace Android.Content.Res
 		public ColorStateList GetColorStateList(int id) => ColorStateList.ValueOf(GetColor(id));
 		public ColorStateList GetColorStateList(int id, Theme theme) => GetColorStateList(id);
 		public Drawable GetDrawable(int id) => GetDrawable(id, null);
-		public Drawable GetDrawable(int id, Theme theme) => ResourceTable.Lookup(id).Kind == "color" ? new ColorDrawable(GetColor(id)) : new ColorDrawable(Color.Transparent);
+		public Drawable GetDrawable(int id, Theme theme) => ResourceTable.Lookup(id).Kind == "color" ? new ColorDrawable(GetColor(id)) : IsShape(id) ? new GradientDrawable() : new ColorDrawable(Color.Transparent);
+		static bool IsShape(int id) => ResourceTable.Lookup(id) is ("drawable", string n) && global::System.IO.File.Exists(n = global::System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", n + ".xml")) && global::System.IO.File.ReadAllText(n).Contains("<shape");
 		public float GetDimension(int id) => ResourceTable.Dimension(id, DisplayMetrics.Density);
 		public int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
 		public int GetDimensionPixelOffset(int id) => (int)GetDimension(id);
