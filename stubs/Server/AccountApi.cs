@@ -71,11 +71,10 @@ public static partial class Api
 		On("GetCompaniesByNameOrId", r =>
 		{
 			var text = r.S("SearchText") ?? "";
-			var c = r.St.Company;
-			var hit = text == "" || c.CompanyName.Contains(text, StringComparison.OrdinalIgnoreCase) || c.CompanyId.ToString() == text;
 			var list = new JArray();
-			if (hit)
-				list.Add(new JObject { ["CompanyId"] = c.CompanyId, ["Id"] = c.CompanyId, ["CompanyName"] = c.CompanyName, ["Name"] = c.CompanyName, ["Address1"] = c.Address?.Address1, ["Location"] = c.Address?.City, ["Country"] = c.Address?.Country, ["Distance"] = 0.0 });
+			foreach (var c in r.St.Businesses.Prepend(r.St.Company))
+				if (text == "" || c.CompanyName.Contains(text, StringComparison.OrdinalIgnoreCase) || c.CompanyId.ToString() == text)
+					list.Add(new JObject { ["CompanyId"] = c.CompanyId, ["Id"] = c.CompanyId, ["CompanyName"] = c.CompanyName, ["Name"] = c.CompanyName, ["Address1"] = c.Address?.Address1, ["Location"] = c.Address?.City, ["Country"] = c.Address?.Country, ["Distance"] = 0.0 });
 			return list;
 		}, false);
 		On("ForgotPwd", r =>
@@ -139,8 +138,8 @@ public static partial class Api
 		On("UpdateDeviceId", r => { r.Acc.DeviceId = r.Http.Request.Headers["Device"].ToString(); return Ok<SvcReturn>(); });
 		On("ValidateForGenericApp", r =>
 		{
-			var c = r.St.Company;
-			return r.L("CompanyId") == c.CompanyId
+			var c = r.St.CompanyById(r.L("CompanyId"));
+			return c != null
 				? new BICompanyGenericReturn { CompanyId = c.CompanyId, CompanyName = c.CompanyName, Country = c.Address?.Country, CanRegister = true }
 				: new BICompanyGenericReturn();
 		}, false);
@@ -200,9 +199,11 @@ public static partial class Api
 		}, false);
 		On("RegisterGeneric", r =>
 		{
-			if (r.L("NewCompanyId") != r.St.Company.CompanyId)
+			if (r.St.CompanyById(r.L("NewCompanyId")) == null)
 				return Fail<SvcReturn>("The business was not found.", "NotFound");
-			if (!r.Acc.CompanyIds.Contains(r.L("NewCompanyId"))) r.Acc.CompanyIds.Add(r.L("NewCompanyId"));
+			if (r.Acc.CompanyIds.Contains(r.L("NewCompanyId")))
+				return Fail<SvcReturn>("You already have an account at this business.", "Failure", "AccountAlreadyExists").With(x => x.FoundUserName = r.Acc.User.UserName);
+			r.Acc.CompanyIds.Add(r.L("NewCompanyId"));
 			return Ok<SvcReturn>();
 		});
 		On("LinkAccounts", r =>

@@ -20,6 +20,7 @@ public static partial class Api
 			e.EmployeeLocations = st.Company.Locations.Where(l => m.Hours.Any(h => h.LocationId == l.LocationId)).ToList();
 		})).ToList();
 		v.AddOnsAllowed = v.AddOns != null && v.AddOns.Count > 0;
+		v.SpecialOptions ??= new BIServiceSpecialOptions { ServiceId = s.ServiceId };
 		v.PackagesAvailableIn = st.Packages.Where(p => p.Services.Any(x => x.ServiceId == s.ServiceId)).ToList();
 		return v;
 	}
@@ -94,7 +95,7 @@ public static partial class Api
 	{
 		On("GetCompanyProfile", r => Ok<BICompanyReturn>(x =>
 		{
-			x.Company = r.St.Company;
+			x.Company = r.St.CompanyById(r.L("CompanyId")) ?? r.St.Company;
 			x.Company.HasMultipleLocations = r.St.Company.Locations.Count > 1;
 			x.Company.HasMultipleStaff = r.St.Staff.Count > 1;
 			x.Company.HasClasses = r.St.Classes.Count > 0;

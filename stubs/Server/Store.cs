@@ -98,6 +98,8 @@ public class Store
 	public string BaseUrl { get; set; } = "";
 
 	public BICompany Company { get; set; }
+	/// <summary>Other businesses the company search finds; each serves the company's catalogue under its own id and name.</summary>
+	public List<BICompany> Businesses { get; set; } = new List<BICompany>();
 	public BITheme Theme { get; set; }
 	public List<StaffMember> Staff { get; set; } = new List<StaffMember>();
 	public List<BIServiceCategory> Categories { get; set; } = new List<BIServiceCategory>();
@@ -197,6 +199,15 @@ public class Store
 
 	public StaffMember StaffById(long pId) { return Staff.FirstOrDefault(x => x.Employee.EmployeeId == pId); }
 	public BIService ServiceById(long pId) { return Services.FirstOrDefault(x => x.ServiceId == pId); }
+	public BICompany CompanyById(long pId)
+	{
+		var b = Businesses.FirstOrDefault(x => x.CompanyId == pId);
+		if (b == null)
+			return pId == Company.CompanyId ? Company : null;
+		var c = JsonConvert.DeserializeObject<BICompany>(JsonConvert.SerializeObject(Company));
+		(c.CompanyId, c.CompanyName, c.Address) = (b.CompanyId, b.CompanyName, b.Address);
+		return c;
+	}
 	public BICompanyLocation LocationById(long pId) { return Company.Locations.FirstOrDefault(x => x.LocationId == pId); }
 	public ClassDef ClassById(long pId) { return Classes.FirstOrDefault(x => x.Class.ClassId == pId); }
 

@@ -1,61 +1,73 @@
-using System;
 using System.Linq;
 using Android.Host;
 using TelleLio.AndroidNS;
-using SharedCore.Enums;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace TelleLio.Tests
 {
+	/// <summary>Booking jobs: the appointment wizard from the Appointments tab, against the server stand-in.</summary>
 	[Collection("app")]
 	public class BookingTests
 	{
 		readonly AppFixture fixture;
-		readonly ITestOutputHelper mOut;
 
-		public BookingTests(AppFixture pFixture, ITestOutputHelper pOut)
+		public BookingTests(AppFixture pFixture)
 		{
 			fixture = pFixture;
-			mOut = pOut;
 		}
 
-		[Fact]
-		public void Explore()
+		static void WaitFor(string pText) => Steps.Until(() => AndroidHost.Screen().Contains(pText));
+
+		/// Logs in with company 212 chosen (as the business screens leave it) and opens the wizard from the Appointments tab.
+		static void OpenWizard()
 		{
 			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample", 212, "CA", Android.App.Application.Context));
 			Steps.LogIn();
-			AndroidHost.Run(() => AWHelper.OpenWizard(AndroidHost.Current, new WizardBundle { State = AWStates.CreateServiceAppointment }));
-			System.Threading.Thread.Sleep(2000);
-			try { mOut.WriteLine("DBG " + BookItApp.Auth.CompanyId + " " + SharedCore.Helpers.DataHelper.GetServices(BookItApp.Auth).Result.Count + " " + SharedCore.DataServices.Implementation.APPServiceCategoryService.NewService().Result.GetAll().Result.Count); mOut.WriteLine("COUNT " + new TelleLio.AndroidNS.CategoryAdapter(AndroidHost.Current, 0, true, false, false).Count); } catch (Exception ex) { mOut.WriteLine("CA " + ex); }
-			foreach (var line in System.IO.File.ReadAllLines("/tmp/booking-scratch/cmds.txt"))
+			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+			AndroidHost.Tap("ivAddAppointment");
+			Steps.Until(() => AndroidHost.Current is WizardActivity);
+		}
+
+		/// Category, service, location, staff, first free time, special request, then the review page with the reserved quote.
+		static void WizardToReview(string pRequest)
+		{
+			OpenWizard();
+			WaitFor("Hair");
+			AndroidHost.Item("listview", 0);
+			WaitFor("Haircut");
+			AndroidHost.Item("lvCategories", 0);
+			WaitFor("Downtown");
+			AndroidHost.Item("lvLocations", 0);
+			WaitFor("tvEmployeeName \"Alex\"");
+			AndroidHost.Item("lvThinList", 0);
+			WaitFor("Alex Stone");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			WaitFor("etContentArea");
+			AndroidHost.Type("etContentArea", pRequest);
+			AndroidHost.Back();
+			AndroidHost.Tap("btnSubmit");
+			WaitFor("btnBookAndPay");
+		}
+
+		[Fact]
+		public void BookAnAppointmentThroughTheWizard()
+		{
+			WizardToReview("Short on the sides please");
+			var screen = AndroidHost.Screen();
+			Assert.Contains("tvWhatDetail \"Haircut\"", screen);
+			Assert.Contains("tvSpecialRequest \"Short on the sides please\"", screen);
+			Assert.Contains("pricing_row_right \"$45.20\"", screen);
+			lock (fixture.Server.Store.Sync) { Assert.Contains(fixture.Server.Store.Quotes, q => !q.IsBooked && q.Items.Any(i => i.ServiceId == 101)); }
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			Assert.Contains("Your appointment is confirmed.", AndroidHost.Screen());
+			lock (fixture.Server.Store.Sync)
 			{
-				var p = line.Split(' ', 3);
-				try
-				{
-					switch (p[0])
-					{
-						case "tap": AndroidHost.Tap(p[1]); break;
-						case "type": AndroidHost.Type(p[1], p[2]); break;
-						case "item": AndroidHost.Item(p[1], int.Parse(p[2])); break;
-						case "back": AndroidHost.Back(); break;
-						case "dbg":
-							var w = (WizardActivity)AndroidHost.Current;
-							var pg = (TelleLio.AndroidNS.fragments.AWFragment)AndroidHost.Run(() => w.mCurrentPage);
-							mOut.WriteLine("PAGE " + pg.GetType().Name);
-							var h = (AWHelper)typeof(WizardActivity).GetField("mAWHelper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(w);
-							var t = System.Threading.Tasks.Task.Run(() => h.ProcessNext(pg));
-							mOut.WriteLine("WAIT " + t.Wait(5000) + " " + t.Exception);
-							break;
-						case "wait": Steps.Until(() => AndroidHost.Screen().Contains(line.Substring(5)), 15); break;
-						case "sleep": System.Threading.Thread.Sleep(int.Parse(p[1])); break;
-					}
-				}
-				catch (Exception ex) { mOut.WriteLine("! " + ex.Message); }
-				System.Threading.Thread.Sleep(300);
-				mOut.WriteLine("> " + line + "\n" + AndroidHost.Screen());
+				var a = fixture.Server.Store.Appointments.Last();
+				Assert.Equal(("Haircut", "Short on the sides please", 2L), (a.ServiceName, a.SpecialRequest, a.StatusId));
+				Assert.True(a.Quote.IsBooked);
 			}
-			foreach (var e in AndroidHost.Errors) mOut.WriteLine("ERR " + e);
+			AndroidHost.Tap("btnClose");
 		}
 	}
 }

@@ -17,6 +17,7 @@ namespace TelleLio.Tests
 			// jane picked company 212 before (as BusinessActivity leaves it), so the login is at that business.
 			AndroidHost.Run(() => StaticPreferences.SaveBusinessSettings("Sample Salon", 212, "Canada", Android.App.Application.Context));
 			Steps.LogIn();
+			Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 		}
 
 		static void Menu(int pItem)
@@ -55,8 +56,9 @@ namespace TelleLio.Tests
 			AndroidHost.Item("tlIcon", 2);
 			Shows("Hair");
 			AndroidHost.Item("listview", 0);
-			Shows("Services");
-			System.IO.File.WriteAllText("/tmp/home/svc.txt", AndroidHost.Screen());
+			Shows("Haircut", "$40.00", "Colour");
+			AndroidHost.Item("lvCategories", 0);
+			Shows("Haircut\\nA cut and style", "45 min  $40.00", "Book Appointment");
 		}
 
 		[Fact]
@@ -85,7 +87,11 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
 			AndroidHost.Type("et_firstname", "Janet");
 			AndroidHost.Tap("btn_updateUser");
-			System.IO.File.WriteAllText("/tmp/home/prof.txt", AndroidHost.Screen());
+			Shows("Your profile has been saved.");
+			Assert.Equal("Janet", mFixture.Server.Store.AccountByName("jane@example.com").User.FirstName);
+			AndroidHost.Type("et_firstname", "Jane");
+			AndroidHost.Tap("btn_updateUser");
+			Shows("Your profile has been saved.");
 		}
 	}
 }

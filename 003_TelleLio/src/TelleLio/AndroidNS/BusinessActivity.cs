@@ -188,8 +188,8 @@ namespace TelleLio.AndroidNS
                         mCompanyID = selectedCompany.Id;
                         if (isFromAddBusiness)
                         {
-                            // The add flow here uses whatever mNeedPassword holds from an earlier
-                            // attempt, unlike a tap in the visible list, which clears it first.
+                            // As a tap in the visible list, a pick restarts the add flow as a plain registration.
+                            mNeedPassword = false;
                             AddBusiness(null, null);
                         }
                     }

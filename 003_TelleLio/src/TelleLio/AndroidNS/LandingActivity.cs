@@ -50,7 +50,8 @@ namespace TelleLio.AndroidNS
 			btnLogin.Click += (s, e) => StartActivity(new Intent(this, typeof(LoginActivity)));
 			llRoot.AddView(btnLogin);
 			var btnRegister = new LoadingButton(this) { Id = Resource.Id.login_btn_register, Text = Labels.usr_registerBtn.ToLower() };
-			btnRegister.Click += (s, e) => StartActivity(new Intent(this, typeof(RegisterActivity)));
+			// A generic app registers at a business: its id is checked and confirmed first.
+			btnRegister.Click += (s, e) => StartActivity(new Intent(this, SharedCore.SharedConfig.AppType == ApplicationType.Generic ? typeof(ValidateBusinessActivity) : typeof(RegisterActivity)));
 			llRoot.AddView(btnRegister);
 			SetContentView(llRoot);
 

@@ -97,7 +97,8 @@ namespace TelleLio.AndroidNS.Extensions
 			mButtons.RemoveAllViews();
 			foreach (var option in pButtons)
 			{
-				var btn = new Button(mContext) { Text = option.Text };
+				// Ids as an AlertDialog's own buttons: the first is button1, then button2, button3.
+				var btn = new Button(mContext) { Text = option.Text, Id = Android.Resource.Id.Button1 + Math.Min(mButtons.ChildCount, 2) };
 				if (option.Type == AlertButtonType.Primary && BookItApp.Theme != null)
 				{
 					btn.SetBackgroundColor(BookItApp.Theme.PrimaryColor);

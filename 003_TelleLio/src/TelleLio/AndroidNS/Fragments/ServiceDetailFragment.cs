@@ -8,7 +8,7 @@ using SharedCore.Helpers;
 namespace TelleLio.AndroidNS.fragments
 {
 	/// <summary>
-	/// One service (Arguments "serviceId"): its name, description, length and price, and the
+	/// One service (Arguments "service", as JSON): its name, description, length and price, and the
 	/// button that starts booking it.
 	/// </summary>
 	public class ServiceDetailFragment : AndroidX.Fragment.App.Fragment
@@ -21,7 +21,7 @@ namespace TelleLio.AndroidNS.fragments
 			var btnBook = new LoadingButton(Activity) { Text = Labels.appt_bookApptBtn, IsPrimary = true, Visibility = ViewStates.Gone };
 			llRoot.AddView(btnBook);
 
-			long serviceId = Arguments?.GetLong("serviceId", 0) ?? 0;
+			long serviceId = Newtonsoft.Json.JsonConvert.DeserializeObject<SharedCore.Domain.APPService>(Arguments?.GetString("service") ?? "{}")?.ServiceId ?? 0;
 			System.Threading.ThreadPool.QueueUserWorkItem(async state =>
 			{
 				var service = (await DataHelper.GetServices(BookItApp.Auth)).FirstOrDefault(x => x.ServiceId == serviceId);

@@ -61,6 +61,8 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnCreate(savedInstanceState);
             mActivity = this.Activity;
+            // The category that CategoriesFragment opened this page with (none: the favourites).
+            long.TryParse(Arguments?.GetString("categoryId"), out mCategoryId);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -461,6 +463,12 @@ namespace TelleLio.AndroidNS.fragments
             }
             
             mAdapter = new ServiceAdapter(mActivity, mServices, (mSelectedLocation != null ? mSelectedLocation.LocationId : 0), mDisableServiceIds);
+            // Outside the wizard there is no mServices: the page lists the category (or favourites) it was opened with.
+            var adapter = mAdapter;
+            if (mServices == null)
+            {
+                adapter.GetByLocationAndCategory(mSelectedLocation != null ? mSelectedLocation.LocationId : 0, mCategoryId).ContinueWith(t => mActivity?.RunOnUiThread(() => adapter.NotifyDataSetChanged()));
+            }
             if(mActivity != null)
             {
                 mActivity.RunOnUiThread(() =>

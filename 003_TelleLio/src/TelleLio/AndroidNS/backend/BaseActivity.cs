@@ -22,7 +22,7 @@ namespace TelleLio.AndroidNS.backend
 		/// Home pages that the booking steps open.
 		public enum AppointmentWizardView
 		{
-			Services = NavigationHelper.PAGE_SERVICES
+			Services = NavigationHelper.PAGE_SERVICE_DETAIL
 		}
 
 		public IValueCallback mUploadMessage;
