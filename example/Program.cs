@@ -1,6 +1,7 @@
 // The start: does the Android host's part. It points the app at this machine, creates BookItApp through
 // the stand-in host, starts the launcher activity and prints the screen, then delivers the lines read
-// from standard input as a user would: tap <id>, type <id> <text>, item <id> <position>, back, screen, quit.
+// from standard input as a user would: tap <id>, type <id> <text>, done <id> (the keyboard's Done key), item <id> <position>, long <id> <position> (a long press), pick <file> (answers a gallery pick or camera capture),
+// back, screen, quit.
 using Android.Host;
 using SharedCore;
 using SharedCore.Helpers;
@@ -19,6 +20,8 @@ RegisterFragment.GoogleCaptchaVerificationUrl = server + "recaptcha/api/siteveri
 var dataDir = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "tellelio-example");
 Directory.CreateDirectory(dataDir);
 AndroidHost.Start(typeof(BookItApp), dataDir);
+// The phone has location on: a fix in downtown Toronto.
+AndroidHost.Run(() => ((Android.Locations.LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService)).SetTestProviderLocation("gps", new Android.Locations.Location("gps") { Latitude = 43.65, Longitude = -79.38 }));
 AndroidHost.StartLauncher();
 Console.WriteLine(AndroidHost.Screen());
 
@@ -36,11 +39,14 @@ while ((line = Console.ReadLine()) != null)
 		{
 			case "tap": AndroidHost.Tap(parts[1]); break;
 			case "type": AndroidHost.Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+			case "done": AndroidHost.Editor(parts[1], Android.Views.InputMethods.ImeAction.Done); break;
 			case "item": AndroidHost.Item(parts[1], int.Parse(parts[2])); break;
+			case "long": AndroidHost.LongItem(parts[1], int.Parse(parts[2])); break;
+			case "pick": AndroidHost.AnswerPick(parts[1]); break;
 			case "back": AndroidHost.Back(); break;
 			case "screen": break;
 			case "quit": return;
-			default: Console.WriteLine("commands: tap <id>, type <id> <text>, item <id> <position>, back, screen, quit"); continue;
+			default: Console.WriteLine("commands: tap <id>, type <id> <text>, done <id>, item <id> <position>, long <id> <position>, pick <file>, back, screen, quit"); continue;
 		}
 	}
 	catch (Exception ex)

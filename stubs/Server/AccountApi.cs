@@ -13,13 +13,15 @@ public static partial class Api
 	/// <summary>Copies the profile fields present in the body onto the user; identity fields stay.</summary>
 	static void CopyProfile(Req r, BIUser u)
 	{
-		var skip = new[] { "UserId", "CompanyId", "RoleId", "UserName", "LoyaltyPoints", "PaymentMethods", "Active" };
+		var skip = new[] { "UserId", "CompanyId", "RoleId", "UserName", "LoyaltyPoints", "PaymentMethods", "Active", "Allergies" };
 		foreach (var p in typeof(BIUser).GetProperties().Where(p => p.CanWrite && !skip.Contains(p.Name)))
 		{
 			var t = r[p.Name];
 			if (t != null && t.Type != JTokenType.Null)
 				p.SetValue(u, t.ToObject(p.PropertyType, Newtonsoft.Json.JsonSerializer.Create(JsonIn)));
 		}
+		// The request sends the allergies as BIAllergy entries; the profile holds them as UserAllergies.
+		if (r.O<List<BIAllergy>>("Allergies") is { } allergies) { u.UserAllergies = allergies; u.Allergies = allergies.Select(x => x.AllergyDesc).ToList(); }
 		if (r.S("Phone") != null) u.PhoneNumber = r.S("Phone");
 		if (r.D("BirthDate") != null) u.Birthday = r.D("BirthDate");
 		u.LastUpdate = DateTime.Now;

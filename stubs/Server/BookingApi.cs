@@ -108,7 +108,22 @@ public static partial class Api
 		return a;
 	}
 
-	static BIAppointmentReturn ApptRet(Store st, BIAppointment a) { return Ok<BIAppointmentReturn>(x => x.Appointments = new List<BIAppointment> { ApptView(st, a) }); }
+	/// <summary>The appointment's priced line, as the app reads its pricing from AppointmentQuote.</summary>
+	static BIQuoteItem ApptQuote(Store st, BIAppointment a)
+	{
+		var addOns = a.PurchasedAddOns ?? new List<BIAddOn>();
+		var item = a.Quote?.Items.FirstOrDefault(i => i.AppointmentId == a.AppointmentId);
+		return new BIQuoteItem
+		{
+			ItemId = item?.ItemId ?? 0, AppointmentId = a.AppointmentId, ServiceId = a.ServiceId, RequestedDate = a.AppointmentDate + a.StartTime, EndTime = a.EndTime, AddOns = addOns,
+			AddOnPrice = addOns.Sum(x => x.SubTotal), ServicePrice = a.Price + (a.AppliedDiscount?.DiscountAmount ?? 0) - addOns.Sum(x => x.SubTotal), DiscountAmount = a.AppliedDiscount?.DiscountAmount ?? 0,
+			TaxAmount = a.Tax, SubTotal = a.Price, FinalPrice = a.Total, Balance = a.Balance, TotalPaid = a.PaidAmount, DepositValue = a.DepositAmount, Currency = st.Company.Currency,
+			Gratuity = st.Charges.Where(c => c.Kind == "gratuity" && c.RefId == a.AppointmentId && c.Paid).Sum(c => c.Amount),
+			PackageId = a.PackageId, PackagePurchaseId = a.PackagePurchaseId, AppliedPackageName = a.AppliedPackageName, AppliedPackageType = a.AppliedPackageType
+		};
+	}
+
+	static BIAppointmentReturn ApptRet(Store st, BIAppointment a) { return Ok<BIAppointmentReturn>(x => { x.Appointments = new List<BIAppointment> { ApptView(st, a) }; x.AppointmentQuote = ApptQuote(st, a); }); }
 
 	static BIAppointment MyAppt(Req r) { return r.St.Appointments.FirstOrDefault(x => x.AppointmentId == r.L("AppointmentId") && (x.CustomerId == r.UserId || x.EmployeeId == r.UserId)); }
 
@@ -264,6 +279,9 @@ public static partial class Api
 		{
 			var st = r.St;
 			var svc = st.ServiceById(r.L("ServiceId"));
+			// A class is quoted as its session: the class's price and length, its staff member and location.
+			var cls = svc == null ? st.ClassById(r.L("ServiceId"))?.Class : null;
+			if (cls != null) svc = new BIService { ServiceId = cls.ClassId, ServiceName = cls.ClassName, Price = cls.Price, LengthMins = cls.LengthMin, CancellationOptions = cls.CancellationOptions };
 			if (svc == null) return Fail<BIQuoteReturn>("The service was not found.", "NotFound");
 			var addOns = PriceAddOns(st, svc, r.O<List<BIAddOn>>("AddOns") ?? (r.O<List<long>>("AddOnIds") ?? new List<long>()).Select(id => new BIAddOn { AddOnId = id }).ToList());
 			var start = (r.D("RequestedDate") ?? DateTime.Today).Date + (r.T("RequestedTime") ?? TimeSpan.Zero);
@@ -271,7 +289,8 @@ public static partial class Api
 			var q = st.Quotes.FirstOrDefault(x => x.QuoteId == r.L("QuoteId") && !x.IsBooked);
 			var skipAppt = r.Bo("ForReschedule") ? r.L("RescheduleAppointmentId") : 0;
 			var staff = r.L("EmployeeId") != 0 ? new[] { r.L("EmployeeId") } : st.Staff.Where(s => s.ServiceIds.Contains(svc.ServiceId)).Select(s => s.Employee.EmployeeId).ToArray();
-			var chosen = staff.FirstOrDefault(id => st.StaffById(id) != null && st.StaffById(id).Hours.Any(h => h.Days.Contains((int)start.DayOfWeek) && (r.L("LocationId") == 0 || h.LocationId == r.L("LocationId")) && h.Start <= start.TimeOfDay && end.TimeOfDay <= h.End) && StaffFree(st, id, start, end, skipAppt, q?.QuoteId ?? 0));
+			var session = cls == null ? null : st.Sessions.FirstOrDefault(x => x.ClassId == cls.ClassId && x.Start == start && x.Booked.Count < cls.MaxParticipants && (r.L("EmployeeId") == 0 || x.StaffId == r.L("EmployeeId")));
+			var chosen = cls != null ? session?.StaffId ?? 0 : staff.FirstOrDefault(id => st.StaffById(id) != null && st.StaffById(id).Hours.Any(h => h.Days.Contains((int)start.DayOfWeek) && (r.L("LocationId") == 0 || h.LocationId == r.L("LocationId")) && h.Start <= start.TimeOfDay && end.TimeOfDay <= h.End) && StaffFree(st, id, start, end, skipAppt, q?.QuoteId ?? 0));
 			if (chosen == 0 || start <= DateTime.Now)
 				return Fail<BIQuoteReturn>("The selected time is no longer available.", "Failure", "NoSlots");
 			var location = r.L("LocationId") != 0 ? r.L("LocationId") : st.StaffById(chosen).Hours.First(h => h.Days.Contains((int)start.DayOfWeek)).LocationId;

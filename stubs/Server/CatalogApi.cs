@@ -103,7 +103,7 @@ public static partial class Api
 			x.Theme = r.St.Theme;
 			x.Staff = r.St.Staff.Select(m => m.Employee).ToList();
 		}));
-		On("GetCompanyStaff", r => Ok<BICompanyReturn>(x => x.Staff = r.St.Staff.Select(m => Copy(m.Employee).With(e => e.AssignedServices = r.St.Services.Where(s => m.ServiceIds.Contains(s.ServiceId)).ToList())).ToList()));
+		On("GetCompanyStaff", r => Ok<BICompanyReturn>(x => x.Staff = r.St.Staff.Select(m => Copy(m.Employee).With(e => { e.AssignedServices = r.St.Services.Where(s => m.ServiceIds.Contains(s.ServiceId)).ToList(); e.EmployeeLocations = r.St.Company.Locations.Where(l => m.Hours.Any(h => h.LocationId == l.LocationId)).ToList(); })).ToList()));
 		Func<Req, object> customers = r => r.Acc.User.RoleId == 1 ? Fail<BIUserReturn>("Not allowed.", "Unauthorized")
 			: Ok<BIUserReturn>(x => { x.Users = r.St.Accounts.Where(a => !a.Deleted && a.User.RoleId == 1).Select(a => a.User).ToList(); x.UsersCount = x.Users.Count; });
 		On("GetCustomers", customers);
@@ -147,7 +147,7 @@ public static partial class Api
 			var sessions = r.St.Sessions.Where(s => s.ClassId == c.Class.ClassId && (id != 0 ? s.Id == id : s.Start > DateTime.Now
 				&& (r.L("LocationId") == 0 || s.LocationId == r.L("LocationId")) && (r.L("EmployeeId") == 0 || s.StaffId == r.L("EmployeeId"))
 				&& (date == null || s.Start.Date == date.Value.Date) && (start == null || s.Start.TimeOfDay == start.Value))).ToList();
-			return Ok<BIClassReturn>(x => x.Classes = new List<BIClass> { ClassView(r.St, c, sessions, r.UserId) });
+			return Ok<BIClassReturn>(x => x.Classes = new List<BIClass> { ClassView(r.St, c, sessions, r.UserId).With(v => v.CanBeBooked = CanBook(r, c.Class.ClassId, c.Class.PreRequisiteServices, c.Class.InStoreConsultationOption, c.Class.InStoreConsultationId, c.Class.InAppConsultationOption?.Option)) });
 		});
 		On("JoinWaitingList", r =>
 		{

@@ -23,6 +23,7 @@ namespace TelleLio.Tests
 		{
 			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample", 212, "CA", Android.App.Application.Context));
 			Steps.LogIn();
+			WaitFor("tlIcon");
 			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
 			AndroidHost.Tap("ivAddAppointment");
 			Steps.Until(() => AndroidHost.Current is WizardActivity);
@@ -69,5 +70,85 @@ namespace TelleLio.Tests
 			}
 			AndroidHost.Tap("btnClose");
 		}
-	}
+	
+		/// Books a haircut through the wizard and returns the server's appointment, back on Home.
+		TelleLio.Models.Models.BIAppointment BookHaircut(string pRequest)
+		{
+			WizardToReview(pRequest);
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			AndroidHost.Tap("btnClose");
+			lock (fixture.Server.Store.Sync) { return fixture.Server.Store.Appointments.Last(); }
+		}
+
+		/// From Home: the Appointments tab, the appointment's day on the calendar, then its row (found by its start time).
+		static void OpenAppointment(TelleLio.Models.Models.BIAppointment pAppt)
+		{
+			Steps.Until(() => AndroidHost.Screen() is var s && s.Contains("tlIcon") && !s.Contains("[dialog"));
+			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+			WaitFor("gvCalendar");
+			var day = pAppt.AppointmentDate;
+			AndroidHost.Item("gvCalendar", (int)new System.DateTime(day.Year, day.Month, 1).DayOfWeek + day.Day - 1);
+			var time = "tvStartTime \"" + System.DateTime.Today.Add(pAppt.StartTime).ToString("h:mm tt") + "\"";
+			WaitFor(time);
+			var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
+			AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("btnReschedule"));
+		}
+
+		[Fact]
+		public void ViewRescheduleAndCancelAnAppointment()
+		{
+			var appt = BookHaircut("Fringe too");
+			OpenAppointment(appt);
+			var screen = AndroidHost.Screen();
+			Assert.Contains("tvSpecialRequest \"Fringe too\"", screen);
+			Assert.Contains("pricing_row_right \"$45.20\"", screen);
+			var start = appt.StartTime;
+			AndroidHost.Tap("btnReschedule");
+			AndroidHost.Tap("button2");
+			WaitFor("lv_awdatetime_datetimelist");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 1);
+			WaitFor("btnReschedule");
+			AndroidHost.Tap("btnReschedule");
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
+			lock (fixture.Server.Store.Sync) { Assert.Equal(start, appt.PreviousSettings?.StartTime); Assert.NotEqual(start, appt.StartTime); }
+			WaitFor(System.DateTime.Today.Add(appt.StartTime).ToString("h:mm tt") + " - ");
+			AndroidHost.Tap("btnCancel");
+			AndroidHost.Tap("button2");
+			Steps.Until(() => AndroidHost.Current is HomeActivity);
+			lock (fixture.Server.Store.Sync) { Assert.Equal(5L, appt.StatusId); }
+		}
+
+		static void Dump(string pTag) => System.IO.File.AppendAllText("/tmp/b2/dump.txt", "==== " + pTag + "\n" + AndroidHost.Screen() + "\n" + string.Join("\n", AndroidHost.Errors) + "\n");
+
+		[Fact]
+		public void Explore()
+		{
+			WizardToReview("Explore");
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			AndroidHost.Tap("btnClose");
+			AndroidHost.WaitIdle();
+			Dump("after close");
+			WaitFor("tlIcon");
+			AndroidHost.Item("tlIcon", 1);
+			WaitFor("tvApptService");
+			AndroidHost.WaitIdle();
+			Dump("day");
+			AndroidHost.Item("lvMyAppts", 1);
+			System.Threading.Thread.Sleep(2000);
+			AndroidHost.WaitIdle();
+			Dump("detail");
+			AndroidHost.Tap("btnReschedule");
+			AndroidHost.Tap("button2");
+			System.Threading.Thread.Sleep(3000);
+			AndroidHost.WaitIdle();
+			Dump("resched");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			System.Threading.Thread.Sleep(3000);
+			AndroidHost.WaitIdle();
+			Dump("resched2");
+		}
+}
 }

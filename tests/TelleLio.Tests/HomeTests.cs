@@ -1,5 +1,6 @@
 using Android.Host;
 using BookItCore.AppLocalization;
+using TelleLio.AndroidNS;
 using TelleLio.AndroidNS.Helpers;
 using Xunit;
 
@@ -24,6 +25,15 @@ namespace TelleLio.Tests
 		{
 			AndroidHost.Tap("llQuickNav");
 			AndroidHost.Item("left_drawer", pItem);
+		}
+
+		/// Goes back until the home shell's menu button shows again.
+		static void BackHome()
+		{
+			for (int i = 0; i < 5 && !AndroidHost.Screen().Contains("llQuickNav"); i++)
+			{
+				AndroidHost.Back();
+			}
 		}
 
 		static void Shows(params string[] pTexts)
@@ -92,6 +102,180 @@ namespace TelleLio.Tests
 			AndroidHost.Type("et_firstname", "Jane");
 			AndroidHost.Tap("btn_updateUser");
 			Shows("Your profile has been saved.");
+		}
+		[Fact]
+		public void LoyaltyShowsTiersAndPointsPerService()
+		{
+			AndroidHost.Tap("llStatus");
+			Shows("Hello, Jane", "Silver", "Loyalty Levels", "Bronze", "0 - 99 PTS", "Gold");
+			AndroidHost.Tap("item_loyalty_tvTitle");
+			Shows("Referral", "Haircut", "10 PTS");
+			AndroidHost.Back();
+			AndroidHost.Back();
+		}
+
+		[Fact]
+		public void ActivityHistoryListsTheProfileChange()
+		{
+			Menu(0);
+			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
+			AndroidHost.Tap("btn_updateUser");
+			Shows("Your profile has been saved.");
+			BackHome();
+			Menu(2);
+			Shows("Profile updated");
+		}
+
+		[Fact]
+		public void FeedbackReachesTheServer()
+		{
+			Menu(5);
+			AndroidHost.Tap("btnSend");
+			Assert.DoesNotContain("[dialog", AndroidHost.Screen());
+			AndroidHost.Type("txtFeedback", "Lovely studio");
+			AndroidHost.Tap("btnSend");
+			Shows("Thank You");
+			Assert.Contains("Lovely studio", mFixture.Server.Store.Feedback);
+			AndroidHost.Tap("button1");
+			Shows("Spring promo");
+		}
+			[Fact]
+		public void ChooseTheHomeLocationFromTheMenu()
+		{
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Tap("ll_nav_header");
+			Steps.Until(() => AndroidHost.Current is SelectListActivity);
+			Shows("Downtown", "Uptown");
+			AndroidHost.Item("listView", 1);
+			Steps.Until(() => AndroidHost.Current is HomeActivity);
+			Shows("tv_headerTitle \"Uptown\"");
+			Steps.Launch();
+			AndroidHost.Tap("llQuickNav");
+			Shows("tv_headerTitle \"Uptown\"");
+			AndroidHost.Tap("ll_nav_header");
+			Steps.Until(() => AndroidHost.Current is SelectListActivity);
+			AndroidHost.Item("listView", 0);
+			Shows("tv_headerTitle \"Downtown\"");
+			AndroidHost.Back();
+		}
+
+		[Fact]
+		public void PreferencesPickStaffGenderAndExcludedStaff()
+		{
+			Menu(0);
+			AndroidHost.Tap("fragment_account_submenu_rl_account_preferences");
+			AndroidHost.Tap("staff_gender_panel");
+			Steps.Until(() => AndroidHost.Current is SelectListActivity);
+			Shows("No Preference", "Female", "Male");
+			AndroidHost.Item("listView", 2);
+			Shows("txt_staff_gender \"Male\"");
+			AndroidHost.Tap("exclude_staff");
+			Steps.Until(() => AndroidHost.Current is SelectListActivity);
+			Shows("Alex Stone", "Stylist at Downtown");
+			AndroidHost.Item("listView", 1);
+			AndroidHost.Tap("btnDone");
+			Shows("txt_exclude_staff \"Alex Stone\"");
+			AndroidHost.Tap("btn_booknow");
+			Shows("Profile Updated");
+			var saved = mFixture.Server.Store.AccountByName("jane@example.com").User.Preferences;
+			Assert.Contains(saved, x => x.Value == "M");
+			Assert.Contains(saved, x => x.Value == "301");
+			foreach (var panel in new[] { "staff_gender_panel", "exclude_staff" })
+			{
+				AndroidHost.Tap(panel);
+				Steps.Until(() => AndroidHost.Current is SelectListActivity);
+				AndroidHost.Item("listView", 0);
+				if (AndroidHost.Current is SelectListActivity)
+				{
+					AndroidHost.Tap("btnDone");
+				}
+				Steps.Until(() => AndroidHost.Current is HomeActivity);
+			}
+			AndroidHost.Tap("btn_booknow");
+			Shows("Profile Updated");
+			Assert.Empty(mFixture.Server.Store.AccountByName("jane@example.com").User.Preferences);
+		}
+
+		[Fact]
+		public void AllergiesAreAddedAndRemoved()
+		{
+			Menu(0);
+			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
+			AndroidHost.Tap("rl_allergies");
+			AndroidHost.Tap("ivAddAllergy");
+			AndroidHost.Type("EditText", "Peanuts");
+			AndroidHost.Tap("button1");
+			Shows("Peanuts");
+			AndroidHost.Back();
+			Shows("tv_allergies \"Peanuts\"");
+			AndroidHost.Tap("btn_updateUser");
+			Shows("Your profile has been saved.");
+			Assert.Contains(mFixture.Server.Store.AccountByName("jane@example.com").User.UserAllergies, x => x.AllergyDesc == "Peanuts");
+			AndroidHost.Tap("rl_allergies");
+			AndroidHost.Item("lsvAllergies", 0);
+			AndroidHost.Tap("ivAllergyRemove");
+			AndroidHost.Back();
+			AndroidHost.Tap("btn_updateUser");
+			Shows("Your profile has been saved.");
+			Assert.Empty(mFixture.Server.Store.AccountByName("jane@example.com").User.UserAllergies);
+		}
+			/// Changes jane's password on the Change Password page: a password the rules refuse is stopped with the rule's message.
+		static void ChangePassword(string pCurrent, string pNew)
+		{
+			AndroidHost.Tap("rl_password");
+			AndroidHost.Type("etCurrent", pCurrent);
+			AndroidHost.Type("etNew", "sample");
+			AndroidHost.Type("etConfirm", "sample");
+			AndroidHost.Tap("btnUpdateReminder");
+			Shows(Messages.usr_register_password_error_uppercase);
+			AndroidHost.Tap("button1");
+			AndroidHost.Type("etNew", pNew);
+			AndroidHost.Type("etConfirm", pNew);
+			AndroidHost.Tap("btnUpdateReminder");
+			Shows(Messages.usr_changePassword_success);
+			AndroidHost.Tap("button1");
+		}
+
+		[Fact]
+		public void ChangePasswordSucceedsWithTheRightDetails()
+		{
+			var account = mFixture.Server.Store.AccountByName("jane@example.com");
+			var before = account.PasswordHash;
+			Menu(0);
+			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
+			ChangePassword("Sample123", "Sample456");
+			Assert.NotEqual(before, account.PasswordHash);
+			ChangePassword("Sample456", "Sample123");
+			Assert.Equal(before, account.PasswordHash);
+		}
+
+		[Fact]
+		public void DeleteTheProfileNeedsAReasonAndLogsOut()
+		{
+			var account = mFixture.Server.Store.AccountByName("jane@example.com");
+			Menu(0);
+			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
+			AndroidHost.Tap("btn_deleteUser");
+			Shows(Messages.usr_account_delete_prompt, "button2 \"Delete\" (disabled)");
+			AndroidHost.Type("EditText", "Moving away");
+			AndroidHost.Tap("button2");
+			try
+			{
+				Steps.Until(() => AndroidHost.Current is LoginActivity || AndroidHost.Current is LandingActivity);
+				Assert.True(account.Deleted);
+				AndroidHost.Tap("login_btn_login");
+				Steps.Until(() => AndroidHost.Current is LoginActivity);
+				AndroidHost.Type("et_username", "jane@example.com");
+				AndroidHost.Type("et_password", "Sample123");
+				AndroidHost.Back();
+				AndroidHost.Tap("login_btn_login");
+				Shows("The user name or password is incorrect.");
+				AndroidHost.Tap("button1");
+			}
+			finally
+			{
+				account.Deleted = false;
+			}
 		}
 	}
 }

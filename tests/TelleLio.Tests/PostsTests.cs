@@ -31,6 +31,15 @@ namespace TelleLio.Tests
 			AndroidHost.Run(() => FirebaseMessagingService.Deliver(Android.App.Application.Context, b.Build()));
 		}
 
+		/// Logs in as staff and opens row pRow of Home's menu (6 new post, 7 post history, 8 inbox).
+		static void StaffMenu(int pRow)
+		{
+			Steps.LogIn("alex@sample.example");
+			Steps.Until(() => !AndroidHost.Screen().Contains("[dialog "));
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", pRow);
+		}
+
 		[Fact]
 		public void PostLists_AndABlogsPage()
 		{
@@ -78,8 +87,8 @@ namespace TelleLio.Tests
 			Assert.Contains(mFixture.Server.Store.CustomerForms.First(f => f.Ext.CustomerId == 1001).Ext.ViewerUrl, url);
 		}
 
-		[Fact]
-		public void Chat_SendsTextToTheAppointmentsHub()
+		/// Logs in, adds an upcoming appointment of the customer's and opens its details with the chat.
+		BIAppointment OpenAppointmentChat()
 		{
 			Steps.LogIn();
 			var st = mFixture.Server.Store;
@@ -87,15 +96,39 @@ namespace TelleLio.Tests
 			lock (st.Sync) { st.Appointments.Add(a); }
 			AndroidHost.Run(() => AppointmentDetailActivity.OpenActivity(AndroidHost.Current, a.AppointmentId, true));
 			Shows("fragment_chat_tvRecipientName \"Alex Stone\"");
-			// The detail screen currently holds a second, unwired copy of its layout (appointments' area), so the chat fragment's own views are used.
+			return a;
+		}
+
+		// The detail screen currently holds a second, unwired copy of its layout (appointments' area), so the chat fragment's own views are used.
+		static Android.Views.View ChatView() => ((AppointmentDetailActivity)AndroidHost.Current).mPage.ChildFragmentManager.FindFragmentByTag("ChatFragment").View;
+
+		[Fact]
+		public void Chat_SendsTextToTheAppointmentsHub()
+		{
+			var a = OpenAppointmentChat();
 			AndroidHost.Run(() =>
 			{
-				var chat = ((AppointmentDetailActivity)AndroidHost.Current).mPage.ChildFragmentManager.FindFragmentByTag("ChatFragment").View;
-				chat.FindViewById<Android.Widget.EditText>(Resource.Id.fragment_chat_etMessage).Text = "Is 10 still fine?";
-				chat.FindViewById(Resource.Id.fragment_chat_btnSend).PerformClick();
+				ChatView().FindViewById<Android.Widget.EditText>(Resource.Id.fragment_chat_etMessage).Text = "Is 10 still fine?";
+				ChatView().FindViewById(Resource.Id.fragment_chat_btnSend).PerformClick();
 			});
-			Steps.Until(() => st.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "Is 10 still fine?" && c.SentById == 1001));
+			Steps.Until(() => mFixture.Server.Store.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "Is 10 still fine?" && c.SentById == 1001));
 			Shows("Is 10 still fine?");
+		}
+
+		[Fact]
+		public void Chat_SendsAPhotoFromTheGalleryWithACaption()
+		{
+			var a = OpenAppointmentChat();
+			var photo = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+			AndroidHost.Run(() => ChatView().FindViewById(Resource.Id.fragment_chat_btnAttachPhoto).PerformClick());
+			Assert.Contains("Send a Photo", AndroidHost.Screen());
+			AndroidHost.Tap("button2");
+			AndroidHost.AnswerPick(photo);
+			Steps.Until(() => AndroidHost.Current is SendPhotoActivity);
+			AndroidHost.Type("etMessageComposer", "My new colour");
+			AndroidHost.Tap("btnSend");
+			Steps.Until(() => mFixture.Server.Store.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "My new colour" && c.HasBinaryContent && c.BinaryContent.Length > 0));
 		}
 
 		[Fact]
@@ -142,6 +175,52 @@ namespace TelleLio.Tests
 			int errors = AndroidHost.Errors.Count;
 			AndroidHost.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
 			Assert.Equal(errors, AndroidHost.Errors.Count);
+		}
+
+		[Fact]
+		public void Staff_InboxShowsThePushesReceived()
+		{
+			StaffMenu(8);
+			Shows("lsvInbox");
+			var body = "Kept for later " + Guid.NewGuid().ToString("N");
+			Push("subject", "Inbox check", "body", body);
+			Shows(body);
+		}
+
+		[Fact]
+		public void Staff_CreatesUpdatesAndDeletesAPost()
+		{
+			var st = mFixture.Server.Store;
+			StaffMenu(6);
+			AndroidHost.Item("tabHost", 5);
+			Shows("tvHeaderTitle \"New Post\"");
+			AndroidHost.Item("spnSections", 3);
+			AndroidHost.Type("txtTitle", "Summer care");
+			AndroidHost.Type("txtContent", "Keep it cool");
+			AndroidHost.Tap("tvDialogPost");
+			Steps.Until(() => st.Posts.Any(p => p.Title == "Summer care" && p.PostType == 3 && p.Body == "Keep it cool" && !p.IsDraft));
+			long id = st.Posts.Single(p => p.Title == "Summer care").PostId;
+
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 7);
+			AndroidHost.Item("admin_post_history_tabhost", 2);
+			Shows("tvHistoryTitle \"Summer care\"");
+			AndroidHost.Item("lsvBlogHistory", 0);
+			Shows("tvHeaderTitle");
+			AndroidHost.Item("spnSections", 3);
+			AndroidHost.Type("txtTitle", "Summer hair care");
+			AndroidHost.Tap("tvDialogPost");
+			Steps.Until(() => st.Posts.Single(p => p.PostId == id).Title == "Summer hair care");
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 7);
+			AndroidHost.Item("admin_post_history_tabhost", 2);
+			Shows("tvHistoryTitle \"Summer hair care\"");
+			AndroidHost.LongItem("lsvBlogHistory", 0);
+			AndroidHost.Item("list", 1);
+			Shows("Successfully deleted Summer hair care.");
+			AndroidHost.Tap("button1");
+			Shows("lsvBlogHistory items=1");
+			Assert.DoesNotContain(st.Posts, p => p.PostId == id);
 		}
 	}
 }

@@ -146,6 +146,33 @@ namespace Android.Host
 			WaitIdle();
 		}
 
+		/// Answers the app's pending gallery pick or camera capture with the file at pPath: a capture's
+		/// EXTRA_OUTPUT receives a copy, and the result carries the file's Uri.
+		public static void AnswerPick(string pPath)
+		{
+			BeginAction();
+			HostCore.Run(() =>
+			{
+				var (intent, code, caller) = HostCore.PendingPick ?? throw new InvalidOperationException("No pending pick or capture");
+				HostCore.PendingPick = null;
+				if (intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output) { File.Copy(pPath, output.Path, true); }
+				HostCore.DeliverResult(caller, code, Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(pPath))));
+			});
+			WaitIdle();
+		}
+
+		/// Long-presses row n of a list or grid.
+		public static void LongItem(string idName, int position)
+		{
+			BeginAction();
+			HostCore.Run(() =>
+			{
+				var av = FindVisible(TopRoot(), idName) as AdapterView ?? throw new ArgumentException("No visible list '" + idName + "'\n" + ScreenText());
+				av.PerformItemLongClick(av.mRowPositions.FirstOrDefault(kv => kv.Value == position).Key, position, av.GetItemIdAtPosition(position - av.RowOffset));
+			});
+			WaitIdle();
+		}
+
 		public static void Back()
 		{
 			BeginAction();

@@ -115,6 +115,8 @@ namespace Android.Host
 			if (type == null || !typeof(Activity).IsAssignableFrom(type))
 			{
 				Console.Error.WriteLine("[android] no activity for intent " + intent?.Action + " " + intent?.Component?.ClassName);
+				// A request to another app (a gallery or camera) waits for AndroidHost.AnswerPick.
+				if (requestCode >= 0) { PendingPick = (intent, requestCode, caller ?? from as Activity); }
 				return;
 			}
 			Post(() => Launch(type, intent, requestCode, caller ?? from as Activity), 0);
@@ -181,6 +183,14 @@ namespace Android.Host
 					top.DoResume();
 				}
 			}, 0);
+		}
+
+		internal static (Intent Intent, int RequestCode, object Caller)? PendingPick;
+
+		/// Delivers a result to a caller of StartActivityForResult as the answering activity's Finish would.
+		internal static void DeliverResult(object caller, int requestCode, Result resultCode, Intent data)
+		{
+			if (caller is Activity act) { act.DoActivityResult(requestCode, resultCode, data); } else if (caller is FragmentBase f) { f.DeliverResult(requestCode, resultCode, data); }
 		}
 
 		static void DeliverResult(Activity a)

@@ -33,20 +33,20 @@ namespace SharedCore.Domain
         }
 
         /// <summary>
-        /// Reads only the "Body" and "Subject" keys and ignores any others. A missing key leaves
+        /// Reads only the push payload's "body" and "subject" keys and ignores any others. A missing key leaves
         /// that property null.
         /// </summary>
         public BINotification(IDictionary<string, string> message)
             : this()
         {
             string body = "";
-            if (message.TryGetValue("Body", out body))
+            if (message.TryGetValue("body", out body))
             {
                 Body = body;
             }
 
             string subject = "";
-            if (message.TryGetValue("Subject", out subject))
+            if (message.TryGetValue("subject", out subject))
             {
                 Subject = subject;
             }

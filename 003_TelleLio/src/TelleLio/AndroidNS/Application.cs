@@ -195,6 +195,7 @@ namespace TelleLio.AndroidNS
                     handlers.AddHandler(typeof(SharedCore.CustomControls.FormExtPageCS), typeof(CustomControls.Android.FormExtViewHandler));
                     handlers.AddHandler(typeof(SharedCore.CustomControls.SimplicityFormPageCS), typeof(CustomControls.Android.SimplicityViewHandler));
                     handlers.AddHandler(typeof(SharedCore.CustomControls.StripeFormPageCS), typeof(CustomControls.Android.StripeFormViewHandler));
+                    handlers.AddHandler(typeof(PayPalExpressCheckout.PayPalWebView), typeof(PayPalExpressCheckout.PayPalWebViewHandler));
                 });
                 mauiAppBuilder.Services.Add(new Microsoft.Extensions.DependencyInjection.ServiceDescriptor(typeof(Android.App.Activity), CurrentActivity));
                 MauiApp = mauiAppBuilder.Build();

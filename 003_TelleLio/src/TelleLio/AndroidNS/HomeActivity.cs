@@ -404,6 +404,13 @@ namespace TelleLio.AndroidNS
                 menuItems.Add(new MenuItem(AppLocalization.Labels.menu_myPackages, (int)MobilePages.MyPackages));
             menuItems.Add(new MenuItem(AppLocalization.Labels.menu_myForms, (int)MobilePages.Forms));
             menuItems.Add(new MenuItem(AppLocalization.Labels.menu_feedback, (int)MobilePages.Feedback));
+            // Staff also post to the company's feeds, see their post history and the push inbox.
+            if (BookItApp.CurrentUser.RoleId != TelleLio.Models.Enums.Roles.CustomerUser)
+            {
+                menuItems.Add(new MenuItem(GetString(Resource.String.new_post), NavigationHelper.PAGE_ADMIN_UPLOAD));
+                menuItems.Add(new MenuItem(GetString(Resource.String.page_title_admin_manage_history), NavigationHelper.PAGE_ADMIN_POST_HISTORY));
+                menuItems.Add(new MenuItem(GetString(Resource.String.menu_inbox), NavigationHelper.TEMP_TEST_INBOX));
+            }
             if (!string.IsNullOrWhiteSpace(BookItApp.CurrentCompany.InstagramLink))
                 menuItems.Add(new MenuItem(AppLocalization.Labels.menu_followUsOnInstagram, 2001, "instagram_brands"));
             if (!string.IsNullOrWhiteSpace(BookItApp.CurrentCompany.FacebookPageLink))

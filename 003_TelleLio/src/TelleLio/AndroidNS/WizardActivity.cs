@@ -222,6 +222,7 @@ namespace TelleLio.AndroidNS
 				var data = cachedRescheduleDelegate.Data;
 				if (data != null)
 				{
+					mRescheduleApptDelegate = data;
 					mRequestItem = data.OriginalRequest;
 				}
 				DataHelper.DeleteCachedData("wizardBundle_rescheduleDelegate", TelleLioApp.Auth.UserId);

@@ -119,7 +119,10 @@ namespace TelleLio.AndroidNS.fragments
             base.OnCreateView(inflater, container, savedInstanceState);
 
             mAuth = TelleLioApp.Auth;
-            draft = new BIUploadDraft();
+            // The upload popup hands on its choice as "draft", the post history the post to edit as "postId".
+            draft = Arguments?.GetString("draft") is string json ? JsonConvert.DeserializeObject<BIUploadDraft>(json) : new BIUploadDraft();
+            if (Arguments?.GetString("postId") is string postId)
+                draft.PostId = long.Parse(postId);
 
             // Inflating through this wrapper makes the layout use the light design theme
             // regardless of the activity theme.
@@ -313,15 +316,14 @@ namespace TelleLio.AndroidNS.fragments
             txtLink.Text = !string.IsNullOrEmpty(draft.Link) ? draft.Link : "";
             rbtnPrivate.Checked = !draft.PublicContent;
             rbtnPublic.Checked = draft.PublicContent;
-            // ContentPrice and PromoPrice are nullable, and .Value requires them to hold a value
-            // here.
-            txtPrice.Text = draft.ContentPrice.Value.ToString("0.00");
+            // ContentPrice and PromoPrice are nullable; a new draft has none and shows 0.00.
+            txtPrice.Text = draft.ContentPrice.GetValueOrDefault().ToString("0.00");
             chkPush.Checked = draft.PushEnabled;
             chkSms.Checked = draft.SmsEnabled;
             txtPushContent.Text = !string.IsNullOrEmpty(draft.PushContent) ? draft.PushContent : "";
             chkDelayed.Checked = draft.DelayedUpload;
             chkExpiry.Checked = draft.Expires;
-            txtPromoPrice.Text = draft.PromoPrice.Value.ToString("0.00");
+            txtPromoPrice.Text = draft.PromoPrice.GetValueOrDefault().ToString("0.00");
 
             // A dollar discount is shown with two decimals, for example 5 as "5.00". A percent
             // discount uses the default decimal format.
@@ -934,11 +936,17 @@ namespace TelleLio.AndroidNS.fragments
                 // before publishing.
                 draft.Discount = discount / 100;
             }
+            decimal price = 0;
+            decimal.TryParse(txtPrice.Text, out price);
+            // The sections list is ordered as the PostTypes numbers (1 photo ... 5 push).
+            var request = new ManagePostRequest { PostId = draft.PostId > 0 ? draft.PostId : null, Title = txtTitle.Text, Body = txtContent.Text, PostType = spnSections.SelectedItemPosition,
+                IsPublic = rbtnPublic.Checked, Price = rbtnPublic.Checked ? null : price, Code = txtCode.Text, Link = txtLink.Text, PromoDiscount = draft.Discount, PromoDiscountIsDollar = rbtnDiscountD.Checked,
+                ExpireOn = chkExpiry.Checked && DateTime.TryParse(tvExpiryDatePick.Text, out var expiry) ? expiry : null, GalleryId = draft.AlbumId, GalleryName = draft.Album };
             // A PostId above 0 means the post already exists on the server and is updated;
             // otherwise a new one is created.
             if (draft.PostId > 0)
             {
-                var response = await webHandler.UpdatePost(mAuth, new ManagePostRequest());
+                var response = await webHandler.UpdatePost(mAuth, request);
                 if (response != null && response.Success)
                 {
                     //upload the file
@@ -952,7 +960,7 @@ namespace TelleLio.AndroidNS.fragments
             }
             else
             {
-                var response = await webHandler.CreatePost(mAuth, new ManagePostRequest());
+                var response = await webHandler.CreatePost(mAuth, request);
 
                 if (response != null && response.Success)
                 {

@@ -326,12 +326,10 @@ namespace TelleLio.AndroidNS.fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            // The layout is inflated twice. Only the view returned at the end, which is not
-            // attached to the container, is the one later passed to OnViewCreated.
             base.OnCreateView(inflater, container, savedInstanceState); // changed this so fragment was showing in the register login step
-            this.mLayout = this.LayoutInflater.Inflate(Resource.Layout.fragment_awreview, container);
+            this.mLayout = inflater.Inflate(Resource.Layout.fragment_awreview, container, false);
             this.mParentContainer = container;
-            return inflater.Inflate(Resource.Layout.fragment_awreview, container, false); // gave this a try and seems to work properly
+            return this.mLayout;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

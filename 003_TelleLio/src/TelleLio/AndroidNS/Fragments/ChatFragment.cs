@@ -442,6 +442,13 @@ namespace TelleLio.AndroidNS.fragments
             }
         }
 
+        /// A taken or picked photo goes to SendPhotoActivity for its caption; RESULT_ATTACH_PHOTO sends it.
+        void AskCaption(byte[] pPhoto)
+        {
+            SharedCore.Helpers.DataHelper.SaveCachedData(pPhoto, "currentSendChatPhoto", BookItApp.Auth.UserId);
+            StartActivityForResult(new Intent(mActivity, typeof(SendPhotoActivity)), RESULT_ATTACH_PHOTO);
+        }
+
         void AttachPhoto(string pPhotoBase64, string pMessage)
         {
             StaticHelper.HideKeyboard(mActivity);
@@ -671,7 +678,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         if (mBytes != null)
                         {
-                            AttachPhoto(Convert.ToBase64String(mBytes), "");
+                            AskCaption(mBytes);
                         }
                     }
                 }
@@ -694,7 +701,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         if (mBytes != null)
                         {
-                            AttachPhoto(Convert.ToBase64String(mBytes), "");
+                            AskCaption(mBytes);
                         }
                     }
 

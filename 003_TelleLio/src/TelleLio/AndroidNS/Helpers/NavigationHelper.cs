@@ -222,6 +222,19 @@ namespace TelleLio.AndroidNS.Helpers
                     break;
                 }
                       
+                case PAGE_ADMIN_UPLOAD:
+                case PAGE_ADMIN_POST:
+                case PAGE_ADMIN_POST_HISTORY:
+                case TEMP_TEST_INBOX:
+                {
+                    // The staff pages are android.app fragments on the activity's own manager, whose back
+                    // stack HomeActivity.IvMenuLogo_Click and PAGE_HOME pop.
+                    Android.App.Fragment fragment = page == PAGE_ADMIN_UPLOAD ? new AdminUploadPopup() : page == PAGE_ADMIN_POST ? new AdminPostFragment()
+                        : page == PAGE_ADMIN_POST_HISTORY ? new AdminPostHistoryFragment() : new InboxFragment();
+                    fragment.Arguments = bundle;
+                    homeActivity.FragmentManager.BeginTransaction().Replace(Resource.Id.content_frame, fragment).AddToBackStack(null).Commit();
+                    break;
+                }
                 case LINK_COMPANY_INSTAGRAM:
                     {
                         // Link pages open an external link and add nothing to fragTx.

@@ -811,6 +811,12 @@ namespace TelleLio.AndroidNS.Helpers
         /// </summary>
         public static void GenerateNotification(Context pContext, Dictionary<string, string> userInfo)
         {
+            // Each notification is also kept for the inbox, which reloads on RELOAD_INBOX.
+            _ = Task.Run(async () =>
+            {
+                await (await SharedCore.DataServices.Implementation.BINotificationService.NewService()).Insert(new BINotification(userInfo));
+                AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(pContext).SendBroadcast(new Intent(RELOAD_INBOX));
+            });
             Intent intent = new Intent(pContext, typeof(NotificationIntentService));
             intent.PutExtra(NotificationHandlerKeys.fireNotificationAction, true);
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GenerateNotification - Serializing: ", userInfo);
