@@ -1,3 +1,4 @@
+using System;
 using Android.Host;
 using BookItCore.AppLocalization;
 using TelleLio.AndroidNS;
@@ -16,8 +17,13 @@ namespace TelleLio.Tests
 		{
 			mFixture = pFixture;
 			// jane picked company 212 before (as BusinessActivity leaves it), so the login is at that business.
-			AndroidHost.Run(() => StaticPreferences.SaveBusinessSettings("Sample Salon", 212, "Canada", Android.App.Application.Context));
-			Steps.LogIn();
+			// A new home screen from the launcher; a login only when jane is not signed in at 212 already.
+			Steps.Launch();
+			if (!(AndroidHost.Current is HomeActivity && AndroidHost.Run(() => BookItApp.Auth?.UserName == "jane@example.com" && BookItApp.Auth.CompanyId == 212)))
+			{
+				AndroidHost.Run(() => StaticPreferences.SaveBusinessSettings("Sample Salon", 212, "Canada", Android.App.Application.Context));
+				Steps.LogIn();
+			}
 			Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 		}
 
@@ -164,11 +170,14 @@ namespace TelleLio.Tests
 		{
 			Menu(0);
 			AndroidHost.Tap("fragment_account_submenu_rl_account_preferences");
+			Shows("txt_exclude_staff \"No Preference\"");
+			Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 			AndroidHost.Tap("staff_gender_panel");
 			Steps.Until(() => AndroidHost.Current is SelectListActivity);
 			Shows("No Preference", "Female", "Male");
 			AndroidHost.Item("listView", 2);
 			Shows("txt_staff_gender \"Male\"");
+			Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 			AndroidHost.Tap("exclude_staff");
 			Steps.Until(() => AndroidHost.Current is SelectListActivity);
 			Shows("Alex Stone", "Stylist at Downtown");
@@ -182,6 +191,7 @@ namespace TelleLio.Tests
 			Assert.Contains(saved, x => x.Value == "301");
 			foreach (var panel in new[] { "staff_gender_panel", "exclude_staff" })
 			{
+				Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 				AndroidHost.Tap(panel);
 				Steps.Until(() => AndroidHost.Current is SelectListActivity);
 				AndroidHost.Item("listView", 0);
@@ -275,6 +285,41 @@ namespace TelleLio.Tests
 			finally
 			{
 				account.Deleted = false;
+			}
+		}
+			[Fact]
+		public void BrowsePackagesAndClasses()
+		{
+			AndroidHost.Item("tlIcon", 2);
+			AndroidHost.Item("listview", 2);
+			Shows("Haircut 5-pack", "Five haircuts", "$180.00");
+			AndroidHost.Item("packages_list", 0);
+			Steps.Until(() => AndroidHost.Current is not HomeActivity);
+			Shows("Five haircuts, use them within a year.");
+			AndroidHost.Back();
+			Steps.Until(() => AndroidHost.Current is HomeActivity);
+			AndroidHost.Item("tlIcon", 4);
+			Shows("Evening Yoga");
+			AndroidHost.Item("lvClasses", 1);
+			Shows("One hour of gentle yoga.", "Uptown", "$20.00", "Book Class");
+			AndroidHost.Back();
+		}
+			[Fact]
+		public void MyPackagesListsWhatWasBought()
+		{
+			var bought = new TelleLio.Models.Models.BIPackage { PackageId = 601, PackageName = "Haircut 5-pack", PackageType = "Package", ExpiryDescription = "Expires one year after purchase", UserId = 1001, PackagePurchaseId = 99001, IsPurchased = true, PackagePurchaseStatus = "Active", PurchaseDate = DateTime.Now, PurchaseExpirationDate = DateTime.Today.AddYears(1) };
+			mFixture.Server.Store.Purchases.Add(bought);
+			try
+			{
+				Steps.LogIn();
+				Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
+				Menu(4);
+				Shows("Haircut 5-pack", "ACTIVE", "Expires: Expires one year after purchase");
+				AndroidHost.Back();
+			}
+			finally
+			{
+				mFixture.Server.Store.Purchases.Remove(bought);
 			}
 		}
 	}

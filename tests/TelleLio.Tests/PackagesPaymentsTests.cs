@@ -100,28 +100,176 @@ namespace TelleLio.Tests
 			}
 		}
 
-		[Fact]
-		public void Explore()
+		/// The PayPal approval page the checkout shows: follows its "approve" (or "cancel") link as the user would.
+		void PayPal(string pLink = "approve")
+		{
+			Steps.Until(() => AndroidHost.Screen().Contains("WebView"));
+			var web = AndroidHost.Run(() => ((AndroidX.Fragment.App.FragmentActivity)AndroidHost.Current).SupportFragmentManager.Fragments
+				.OfType<TelleLio.AndroidNS.MauiFragments.MauiPageFragment>().Select(f => f.MauiPageView?._handler).OfType<PayPalExpressCheckout.PayPalWebViewHandler>().First().PlatformView);
+			var page = new System.Net.Http.HttpClient().GetStringAsync(web.Url).Result;
+			var href = System.Text.RegularExpressions.Regex.Match(page, "id=\"" + pLink + "\" href=\"/([^\"]+)\"").Groups[1].Value;
+			AndroidHost.Run(() => web.Navigate(fixture.Server.Url + System.Net.WebUtility.HtmlDecode(href)));
+		}
+
+		/// From the Services tab: Packages (after the categories), then the package listed there.
+		static void OpenPackage()
 		{
 			AndroidHost.Item("tlIcon", (int)HomeTabs.Services);
-			WaitFor("Packages");
+			WaitFor(Labels.menu_packages);
 			AndroidHost.Item("listview", 2);
 			WaitFor("Haircut 5-pack");
 			AndroidHost.Item("packages_list", 0);
 			Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
 			WaitFor("PayPal Checkout");
+		}
+
+		[Fact]
+		public void BuyAPackageWithPayPalDeclinedThenPaid()
+		{
+			var jane = St.Accounts.First(a => a.User.Email == "jane@example.com").User.UserId;
+			OpenPackage();
 			AndroidHost.Tap("btnIncludedItems");
-			System.Threading.Thread.Sleep(1000);
-			Dump("contents");
+			Steps.Until(() => AndroidHost.Current is PackageContentsActivity);
+			WaitFor("textViewName \"Haircut 5-pack\"");
 			AndroidHost.Back();
-			AndroidHost.Tap("btnPurchase");
-			Dump("confirm");
-			AndroidHost.Tap("button2");
-			Steps.Until(() => AndroidHost.Current is SelectListActivity);
-			Dump("selectloc");
-			AndroidHost.Item("lvItems", 0);
-			System.Threading.Thread.Sleep(1000);
-			Dump("paypal");
+			try
+			{
+				foreach (var paid in new[] { false, true })
+				{
+					lock (St.Sync) { St.ChargesPaid = paid; }
+					AndroidHost.Tap("btnPurchase");
+					WaitFor("Purchase this package for $203.40?");
+					AndroidHost.Tap("button2");
+					Steps.Until(() => AndroidHost.Current is SelectListActivity);
+					AndroidHost.Item("listView", 1);
+					PayPal();
+					WaitFor(paid ? Messages.package_purchaseSuccess : "The payment was declined.");
+					AndroidHost.Tap("button1");
+				}
+				lock (St.Sync) { Assert.Single(St.Purchases, p => p.UserId == jane && p.PackageId == 601 && p.LocationName == "Uptown"); }
+				Assert.Equal(2, St.Charges.Count(c => c.Kind == "package" && c.UserId == jane && c.PaymentType == 2));
+			}
+			finally
+			{
+				lock (St.Sync) { St.ChargesPaid = false; }
+			}
+		}
+
+		/// Gives jane two saved cards on the server (the first the default) and returns her id.
+		long SaveCards()
+		{
+			var jane = St.Accounts.First(a => a.User.Email == "jane@example.com").User.UserId;
+			lock (St.Sync)
+			{
+				St.Cards[jane] = new System.Collections.Generic.List<TelleLio.Models.Models.BIUserPayment>
+				{
+					new() { CardId = "card_a", Last4 = "4242", Brand = "Visa", ExpiryMonth = 12, ExpiryYear = 2030, IsDefault = true },
+					new() { CardId = "card_b", Last4 = "1111", Brand = "Visa", ExpiryMonth = 11, ExpiryYear = 2031 }
+				};
+			}
+			return jane;
+		}
+
+		/// Takes jane's cards off the server and lets the app download the (empty) list again.
+		void ForgetCards(long pJane)
+		{
+			lock (St.Sync) { St.Cards.Remove(pJane); }
+			SharedCore.Helpers.DataHelper.DownloadCustomerPaymentMethods(BookItApp.Auth).Wait();
+		}
+
+		[Fact]
+		public void ListAndDeleteSavedCards()
+		{
+			var jane = SaveCards();
+			try
+			{
+				AndroidHost.Tap("llQuickNav");
+				AndroidHost.Item("left_drawer", 1);
+				Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
+				WaitFor("\u2022\u2022\u2022\u2022 1111");
+				AndroidHost.Item("lvItems", 1);
+				WaitFor("card_last4");
+				AndroidHost.Tap("btn_save");
+				AndroidHost.Tap("button2");
+				WaitFor(Messages.pay_card_deleted);
+				AndroidHost.Tap("button1");
+				lock (St.Sync) { Assert.Equal(new[] { "card_a" }, St.Cards[jane].Select(c => c.CardId)); }
+				// The list reloads when pulled (popping the detail does not resume the screen).
+				AndroidHost.Item("srlRefreshHome", 0);
+				Steps.Until(() => !AndroidHost.Screen().Contains("1111"));
+				Assert.Contains("4242", AndroidHost.Screen());
+			}
+			finally
+			{
+				ForgetCards(jane);
+			}
+		}
+
+		[Fact]
+		public void ChooseACardAndBuyAPackageDeclined()
+		{
+			var jane = SaveCards();
+			try
+			{
+				OpenPackage();
+				AndroidHost.Item("listview", 3);
+				Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
+				WaitFor("1111");
+				AndroidHost.Item("lvItems", 1);
+				Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
+				WaitFor("pricing_row_details \"Visa \u2022\u2022\u2022\u2022 1111\"");
+				AndroidHost.Tap("btnPurchase");
+				AndroidHost.Tap("button2");
+				Steps.Until(() => AndroidHost.Current is SelectListActivity);
+				AndroidHost.Item("listView", 1);
+				WaitFor("The payment was declined.");
+				Dump("declined");
+				AndroidHost.Tap("button1");
+				lock (St.Sync)
+				{
+					Assert.Contains(St.Charges, c => c.Kind == "package" && c.RefId == 601 && c.UserId == jane && c.PaymentType == 1 && !c.Paid);
+					Assert.DoesNotContain(St.Purchases, p => p.PackageId == 601 && p.UserId == jane);
+				}
+			}
+			finally
+			{
+				ForgetCards(jane);
+			}
+		}
+
+		[Fact]
+		public void PayForALockedPostWithPayPalDeclinedThenPaid()
+		{
+			try
+			{
+				AndroidHost.Run(() => PostListContainerActivity.OpenActivity(AndroidHost.Current, TelleLio.Models.Enums.PushLandingPages.Photos));
+				WaitFor("blurView");
+				AndroidHost.Tap("blurView");
+				AndroidHost.Tap("button1");
+				Steps.Until(() => AndroidHost.Current is PurchaseMediaActivity);
+				foreach (var paid in new[] { false, true })
+				{
+					lock (St.Sync) { St.ChargesPaid = paid; }
+					WaitFor("pricing_row_right \"$5.65\"");
+					AndroidHost.Tap("btn_purchase");
+					AndroidHost.Tap("button2");
+					PayPal();
+					WaitFor(paid ? Messages.post_purchase_success : "The payment was declined.");
+					Dump("post" + paid);
+					AndroidHost.Tap("button1");
+				}
+				Steps.Until(() => AndroidHost.Current is PostListContainerActivity);
+				lock (St.Sync) { Assert.Contains((1001L, 805L), St.PostPurchases); }
+			}
+			finally
+			{
+				lock (St.Sync) { St.ChargesPaid = false; St.PostPurchases.Remove((1001L, 805L)); }
+			}
+		}
+
+		[Fact]
+		public void Explore()
+		{
 		}
 	}
 }

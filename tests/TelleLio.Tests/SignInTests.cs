@@ -103,7 +103,7 @@ namespace TelleLio.Tests
 				AndroidHost.Type("txtConfirmPassword", confirm);
 				AndroidHost.Tap("btnRegister");
 				Assert.Contains(message, AndroidHost.Screen());
-				AndroidHost.Tap("Button");
+				AndroidHost.Tap("button1");
 			}
 			Assert.Null(Account(email));
 		}
@@ -114,7 +114,7 @@ namespace TelleLio.Tests
 			FillRegistration("not-an-email", "Secret123", "Secret123");
 			AndroidHost.Tap("btnRegister");
 			Assert.Contains(Messages.usr_register_invalidEmail, AndroidHost.Screen());
-			AndroidHost.Tap("Button");
+			AndroidHost.Tap("button1");
 			AndroidHost.Type("txtEmailAddress", NewEmail());
 			AndroidHost.Tap("chkTerms");
 			Assert.Contains("btnRegister \"register\" (disabled)", AndroidHost.Screen());

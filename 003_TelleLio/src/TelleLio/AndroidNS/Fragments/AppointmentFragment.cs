@@ -137,13 +137,12 @@ namespace TelleLio.AndroidNS.fragments
             ivToggleView = view.FindViewById<ImageView>(2131296736);
             llFloatingView = view.FindViewById<LinearLayout>(2131296824);
 
-            // These views come from the activity, not from the inflated fragment view, so they
-            // must be present in the activity's layout.
-            acvCalendar = Activity.FindViewById<AppointmentCalendarView>(2131296326);
+            // Looked up in this page's own view: the Chat tab holds a second copy of this page.
+            acvCalendar = view.FindViewById<AppointmentCalendarView>(2131296326);
             acvCalendar.SetChangeDelegate(this);
             acvCalendar.SelectDate(mSelectedDate.Value.Date);
 
-            lvMyAppts = Activity.FindViewById<ListView>(2131296980);
+            lvMyAppts = view.FindViewById<ListView>(2131296980);
             mListAdapter = new AppointmentsAdapter(mActivity, mMyAppointments, mSelectedDate);
             lvMyAppts.Adapter = mListAdapter;
             lvMyAppts.ItemClick += ClickScheduleItem;
