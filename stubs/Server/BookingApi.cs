@@ -303,6 +303,16 @@ public static partial class Api
 			q.Items.RemoveAll(i => i.ItemId == r.L("ItemId"));
 			var item = QuoteItem(st, svc, chosen, location, start, addOns, (int)Math.Max(1, r.L("Qty")));
 			item.IsMobile = q.IsMobile = r.Bo("IsMobile");
+			// The customer's packages with uses left for this service; the one asked for pays the service.
+			item.PackagesAvailableIn = st.Purchases.Where(p => p.UserId == r.UserId && p.Services.Any(x => x.ServiceId == svc.ServiceId && x.NumberAvailable > 0))
+				.Select(p => Copy(p).With(v => v.PackageOptions = new BIPackageOptions { PackageId = p.PackageId, IsRedeemable = true })).ToList();
+			var redeemed = item.PackagesAvailableIn.FirstOrDefault(p => p.PackagePurchaseId == r.L("PackagePurchaseId"));
+			if (redeemed != null)
+			{
+				item.PackageId = redeemed.PackageId; item.PackagePurchaseId = redeemed.PackagePurchaseId; item.AppliedPackageName = redeemed.PackageName; item.AppliedPackageType = redeemed.PackageType;
+				item.RedeemedAmount = item.ServicePrice; item.ServicePrice = 0; item.SubTotal = item.AddOnPrice;
+				item.TaxAmount = Math.Round(item.SubTotal * st.Company.TaxPercent / 100m, 2); item.FinalPrice = item.Balance = item.SubTotal + item.TaxAmount;
+			}
 			q.Items.Add(item);
 			q.ExpiresOn = DateTime.Now.AddMinutes(10);
 			Totals(q);

@@ -93,9 +93,10 @@ namespace TelleLio.Tests
 			WaitFor(time);
 			var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
 			AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
-			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("btnReschedule"));
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvWhatDetail"));
 		}
 
+		/// Job 10: the booked appointment's details and pricing, a reschedule to another time, then a cancel.
 		[Fact]
 		public void ViewRescheduleAndCancelAnAppointment()
 		{
@@ -120,35 +121,32 @@ namespace TelleLio.Tests
 			lock (fixture.Server.Store.Sync) { Assert.Equal(5L, appt.StatusId); }
 		}
 
-		static void Dump(string pTag) => System.IO.File.AppendAllText("/tmp/b2/dump.txt", "==== " + pTag + "\n" + AndroidHost.Screen() + "\n" + string.Join("\n", AndroidHost.Errors) + "\n");
-
+		/// Jobs 10 and 15: a past appointment from History, rated and reviewed; the tip asks how to pay.
 		[Fact]
-		public void Explore()
+		public void RateAndReviewAPastAppointment()
 		{
-			WizardToReview("Explore");
-			AndroidHost.Tap("btnBook");
-			Steps.Until(() => AndroidHost.Current is ResultActivity);
-			AndroidHost.Tap("btnClose");
-			AndroidHost.WaitIdle();
-			Dump("after close");
-			WaitFor("tlIcon");
-			AndroidHost.Item("tlIcon", 1);
-			WaitFor("tvApptService");
-			AndroidHost.WaitIdle();
-			Dump("day");
-			AndroidHost.Item("lvMyAppts", 1);
-			System.Threading.Thread.Sleep(2000);
-			AndroidHost.WaitIdle();
-			Dump("detail");
-			AndroidHost.Tap("btnReschedule");
-			AndroidHost.Tap("button2");
-			System.Threading.Thread.Sleep(3000);
-			AndroidHost.WaitIdle();
-			Dump("resched");
-			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
-			System.Threading.Thread.Sleep(3000);
-			AndroidHost.WaitIdle();
-			Dump("resched2");
+			var appt = BookHaircut("Rate me");
+			lock (fixture.Server.Store.Sync) { appt.AppointmentDate = System.DateTime.Today.AddDays(-1); }
+			Steps.Until(() => AndroidHost.Screen() is var s && s.Contains("tlIcon") && !s.Contains("[dialog"));
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 3);
+			WaitFor("tvApptService \"Haircut x 1 spot\"");
+			AndroidHost.Item("lsvHistory", 1);
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("btnReviewAppt"));
+			AndroidHost.Tap("btnReviewAppt");
+			Steps.Until(() => AndroidHost.Current is RateAppointmentActivity);
+			Assert.Contains("tvTipTier2Dollar \"$6.00\"", AndroidHost.Screen());
+			AndroidHost.Tap("UpvoteImageView4");
+			AndroidHost.Type("etContentArea", "Lovely cut");
+			AndroidHost.Back();
+			AndroidHost.Tap("btnSubmit");
+			WaitFor("tvSubmittedMessage");
+			lock (fixture.Server.Store.Sync) { var r = fixture.Server.Store.Reviews.Single(x => x.AppointmentId == appt.AppointmentId); Assert.Equal((4m, "Lovely cut"), (r.Rating, r.Comments)); }
+			AndroidHost.Tap("tvTipTier2Percentage");
+			AndroidHost.Tap("btnSubmitTip");
+			WaitFor("title \"Tip $6.00\"");
+			AndroidHost.Tap("button3");
+			AndroidHost.Back();
 		}
-}
+	}
 }

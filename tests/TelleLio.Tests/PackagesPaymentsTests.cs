@@ -1,7 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using Android.Host;
+using Newtonsoft.Json;
 using BookItCore.AppLocalization;
 using Server;
 using TelleLio.AndroidNS;
@@ -25,7 +25,6 @@ namespace TelleLio.Tests
 		}
 
 		static void WaitFor(string pText) => Steps.Until(() => AndroidHost.Screen().Contains(pText));
-		static void Dump(string pTag) => File.AppendAllText("/tmp/booking3/screens.txt", "==== " + pTag + "\n" + AndroidHost.Screen() + "\n" + string.Join("\n", AndroidHost.Errors) + "\n");
 
 		/// The first upcoming yoga session (the one the Classes tab lists first), with what the server holds of it.
 		ClassSession NextSession()
@@ -151,7 +150,7 @@ namespace TelleLio.Tests
 			}
 			finally
 			{
-				lock (St.Sync) { St.ChargesPaid = false; }
+				lock (St.Sync) { St.ChargesPaid = false; St.Purchases.RemoveAll(p => p.UserId == jane); }
 			}
 		}
 
@@ -223,7 +222,6 @@ namespace TelleLio.Tests
 				Steps.Until(() => AndroidHost.Current is SelectListActivity);
 				AndroidHost.Item("listView", 1);
 				WaitFor("The payment was declined.");
-				Dump("declined");
 				AndroidHost.Tap("button1");
 				lock (St.Sync)
 				{
@@ -255,7 +253,6 @@ namespace TelleLio.Tests
 					AndroidHost.Tap("button2");
 					PayPal();
 					WaitFor(paid ? Messages.post_purchase_success : "The payment was declined.");
-					Dump("post" + paid);
 					AndroidHost.Tap("button1");
 				}
 				Steps.Until(() => AndroidHost.Current is PostListContainerActivity);
@@ -268,8 +265,45 @@ namespace TelleLio.Tests
 		}
 
 		[Fact]
-		public void Explore()
+		public void RedeemAClassFromMyPackage()
 		{
+			var jane = St.Accounts.First(a => a.User.Email == "jane@example.com").User.UserId;
+			var session = NextSession();
+			var bought = JsonConvert.DeserializeObject<TelleLio.Models.Models.BIPackage>(JsonConvert.SerializeObject(St.Packages.First(p => p.PackageId == 602)));
+			bought.PackagePurchaseId = St.NextId(); bought.UserId = jane; bought.IsPurchased = true; bought.PurchaseDate = DateTime.Now; bought.PurchaseExpirationDate = DateTime.Today.AddYears(1);
+			bought.LocationId = 2; bought.LocationName = "Uptown"; bought.PackagePurchaseStatus = "Active"; bought.Services[0].NumberAvailable = 8; bought.TotalServicesIncluded = 8;
+			lock (St.Sync) { St.Purchases.Add(bought); }
+			try
+			{
+				Steps.LogIn();
+				Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
+				AndroidHost.Tap("llQuickNav");
+				AndroidHost.Item("left_drawer", 4);
+				WaitFor("mTotalUsedLabel \"0/8 Total\"");
+				AndroidHost.Item("lvPackages", 0);
+				Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
+				AndroidHost.Tap("btnBookClass");
+				Steps.Until(() => AndroidHost.Current is ClassesContainerActivity);
+				WaitFor("Evening Yoga");
+				AndroidHost.Item("lvClasses", 1);
+				Steps.Until(() => AndroidHost.Current is ClassDetailActivity);
+				AndroidHost.Tap("btn_book");
+				Steps.Until(() => AndroidHost.Current is WizardActivity);
+				WaitFor("pricing_row_right \"$0.00\"");
+				Assert.Contains("btnRedeemFromPackage \"Redeemed from Membership\"", AndroidHost.Screen());
+				AndroidHost.Tap("btnBook");
+				Steps.Until(() => AndroidHost.Current is ResultActivity);
+				lock (St.Sync)
+				{
+					Assert.Equal(7, bought.Services[0].NumberAvailable);
+					Assert.Contains(St.Appointments, a => a.ClassScheduleMasterId == session.Id && a.PackagePurchaseId == bought.PackagePurchaseId && a.Total == 0);
+				}
+				AndroidHost.Tap("btnClose");
+			}
+			finally
+			{
+				lock (St.Sync) { St.Purchases.Remove(bought); session.Booked.Remove(jane); St.Appointments.RemoveAll(a => a.ClassScheduleMasterId == session.Id); }
+			}
 		}
 	}
 }
