@@ -69,7 +69,7 @@ public static partial class Api
 		{
 			r.St.Tokens.Remove(r.Http.Request.Headers["Token"].ToString());
 			return Ok<SvcReturn>();
-		});
+		}, false);
 		On("GetCompaniesByNameOrId", r =>
 		{
 			var text = r.S("SearchText") ?? "";

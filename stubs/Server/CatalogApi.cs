@@ -19,6 +19,7 @@ public static partial class Api
 			e.ServicePrice = s.Price; e.ServiceLength = s.LengthMins; e.CurrencySymbol = "$"; e.CurrencyCode = st.Company.Currency; e.AssignedToService = true;
 			e.EmployeeLocations = st.Company.Locations.Where(l => m.Hours.Any(h => h.LocationId == l.LocationId)).ToList();
 		})).ToList();
+		if (!string.IsNullOrEmpty(s.InAppConsultationOption?.Option)) v.ConsultationEmployees = v.Employees;
 		v.AddOnsAllowed = v.AddOns != null && v.AddOns.Count > 0;
 		v.SpecialOptions ??= new BIServiceSpecialOptions { ServiceId = s.ServiceId };
 		v.PackagesAvailableIn = st.Packages.Where(p => p.Services.Any(x => x.ServiceId == s.ServiceId)).ToList();

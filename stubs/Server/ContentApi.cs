@@ -203,7 +203,7 @@ public static partial class Api
 				r.St.Log(r.UserId, "Consultation", "Consultation requested", svc.ServiceName, c.ServiceConsultationId, "Consultation");
 			}
 			c.Service = svc; c.Location = r.St.LocationById(r.L("LocationId")); c.IsMobileService = r.Bo("IsMobile"); c.Address = r.O<BIAddress>("Address");
-			c.Status = r.L("StatusId") != 0 ? r.L("StatusId") : 1; c.StatusDate = DateTime.Now;
+			c.Status = r.L("StatusId"); c.StatusDate = DateTime.Now;
 			c.Employees = ServiceView(r.St, svc).Employees;
 			c.SelectedEmployee = r.St.StaffById(r.L("SelectedEmployeeId"))?.Employee;
 			c.Photos.AddRange(r.O<List<BIServiceConsultationPhoto>>("Photos") ?? new List<BIServiceConsultationPhoto>());

@@ -40,7 +40,7 @@ public static partial class Api
 		foreach (var p in pPreReqs ?? Enumerable.Empty<BIService>()) ret.Requirements.Add(new BIRequirement { RequirementType = "P", IsFulfilled = Done(p.ServiceId) });
 		if (pInStore == "R") ret.Requirements.Add(new BIRequirement { RequirementType = "S", IsFulfilled = Done(pInStoreId) });
 		var consult = r.St.Consultations.LastOrDefault(c => c.Customer?.UserId == r.UserId && c.Service?.ServiceId == pId);
-		if (pInApp == "R") ret.Requirements.Add(new BIRequirement { RequirementType = "A", IsFulfilled = consult?.Status == 2, IsInProgress = consult != null && consult.Status != 2 });
+		if (pInApp == "R") ret.Requirements.Add(new BIRequirement { RequirementType = "A", IsFulfilled = consult?.Status == 1, IsInProgress = consult != null && consult.Status != 1 });
 		ret.Success = ret.Requirements.All(x => x.IsFulfilled);
 		ret.Message = ret.Success ? "" : "Requirements must be met before booking.";
 		return ret;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.Host;
 using BookItCore.AppLocalization;
 using TelleLio.AndroidNS;
@@ -33,6 +34,14 @@ namespace TelleLio.Tests
 			AndroidHost.Item("left_drawer", pItem);
 		}
 
+		/// Opens the menu entry with this title (entries such as My Packages show only for some users).
+		static void Menu(string pTitle)
+		{
+			AndroidHost.Tap("llQuickNav");
+			var titles = AndroidHost.Screen().Split("left_drawer")[1].Split('\n').Where(x => x.Contains("tvTitle \"")).Select(x => x.Trim()).ToList();
+			AndroidHost.Item("left_drawer", titles.IndexOf("tvTitle \"" + pTitle + "\""));
+		}
+
 		/// Goes back until the home shell's menu button shows again.
 		static void BackHome()
 		{
@@ -53,6 +62,13 @@ namespace TelleLio.Tests
 		[Fact]
 		public void HomeShowsCompanyPagesAndMenu()
 		{
+			// Appointments other tests booked for jane are cancelled, so the home page has none upcoming.
+			var store = mFixture.Server.Store;
+			lock (store.Sync)
+			{
+				store.Appointments.Where(x => x.CustomerId == store.AccountByName("jane@example.com").User.UserId && x.StatusId <= 2).ToList().ForEach(x => x.StatusId = 5);
+			}
+			Steps.Launch();
 			Shows("Welcome, Jane", "120 Points", "Spring promo", "Styling lookbook", "Braiding tutorial", "Caring for coloured hair", "No upcoming appointments");
 			AndroidHost.Tap("llQuickNav");
 			Shows("Jane Doe", "Referral Code: JANE1001", "Downtown", "Account", "Feedback", "Log Out");
@@ -135,7 +151,7 @@ namespace TelleLio.Tests
 		[Fact]
 		public void FeedbackReachesTheServer()
 		{
-			Menu(5);
+			Menu(Labels.menu_feedback);
 			AndroidHost.Tap("btnSend");
 			Assert.DoesNotContain("[dialog", AndroidHost.Screen());
 			AndroidHost.Type("txtFeedback", "Lovely studio");
@@ -155,6 +171,8 @@ namespace TelleLio.Tests
 			AndroidHost.Item("listView", 1);
 			Steps.Until(() => AndroidHost.Current is HomeActivity);
 			Shows("tv_headerTitle \"Uptown\"");
+			// The choice is saved to the local database in the background; the app restarts once it is saved.
+			Steps.Until(() => System.Threading.Tasks.Task.Run(async () => (await (await SharedCore.DataServices.Implementation.APPUserService.NewService()).GetWithChildren(BookItApp.Auth.UserId, true))?.HomeLocation?.LocationName).Result == "Uptown");
 			Steps.Launch();
 			AndroidHost.Tap("llQuickNav");
 			Shows("tv_headerTitle \"Uptown\"");
@@ -273,7 +291,10 @@ namespace TelleLio.Tests
 			{
 				Steps.Until(() => AndroidHost.Current is LoginActivity || AndroidHost.Current is LandingActivity);
 				Assert.True(account.Deleted);
-				AndroidHost.Tap("login_btn_login");
+				if (AndroidHost.Current is LandingActivity)
+				{
+					AndroidHost.Tap("login_btn_login");
+				}
 				Steps.Until(() => AndroidHost.Current is LoginActivity);
 				AndroidHost.Type("et_username", "jane@example.com");
 				AndroidHost.Type("et_password", "Sample123");

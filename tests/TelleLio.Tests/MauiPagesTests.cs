@@ -89,14 +89,23 @@ namespace TelleLio.Tests
 			Assert.DoesNotContain("pbLoader", AndroidHost.Screen());
 			long userId = mFixture.Server.Store.Accounts.First(a => a.User.UserName == "jane@example.com").User.UserId;
 			int before = mFixture.Server.Store.Cards.TryGetValue(userId, out var cards) ? cards.Count : 0;
-			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "getToken", "{\"token\":\"tok_4000056655665556\",\"brand\":\"Visa\",\"last4\":\"5556\"}"));
-			Steps.Until(() => AndroidHost.Screen().Contains("button1"));
-			Assert.Contains("5556", AndroidHost.Screen());
-			Assert.Contains(mFixture.Server.Store.Cards[userId], c => c.InnerId == "tok_4000056655665556" && c.Last4 == "5556");
-			Assert.Equal(before + 1, mFixture.Server.Store.Cards[userId].Count);
-			Assert.Contains("showBtnLoading();", web.Scripts);
-			AndroidHost.Tap("button1");
-			Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
+			try
+			{
+				AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "getToken", "{\"token\":\"tok_4000056655665556\",\"brand\":\"Visa\",\"last4\":\"5556\"}"));
+				Steps.Until(() => AndroidHost.Screen().Contains("button1"));
+				Assert.Contains("5556", AndroidHost.Screen());
+				Assert.Contains(mFixture.Server.Store.Cards[userId], c => c.InnerId == "tok_4000056655665556" && c.Last4 == "5556");
+				Assert.Equal(before + 1, mFixture.Server.Store.Cards[userId].Count);
+				Assert.Contains("showBtnLoading();", web.Scripts);
+				AndroidHost.Tap("button1");
+				Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
+			}
+			finally
+			{
+				// The card is taken off again, so later bookings are not charged to it.
+				lock (mFixture.Server.Store.Sync) { (mFixture.Server.Store.Cards.TryGetValue(userId, out var saved) ? saved : null)?.RemoveAll(c => c.InnerId == "tok_4000056655665556"); }
+				SharedCore.Helpers.DataHelper.DownloadCustomerPaymentMethods(TelleLio.AndroidNS.BookItApp.Auth).Wait();
+			}
 		}
 
 		[Fact]

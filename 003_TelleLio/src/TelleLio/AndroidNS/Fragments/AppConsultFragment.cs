@@ -115,8 +115,6 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
     {
         base.OnCreateView(inflater, container, savedInstanceState);
 
-        LayoutInflater.Inflate(Resource.Layout.fragment_appconsult, container);
-
         mParentContainer = container;
         return inflater.Inflate(Resource.Layout.fragment_appconsult, container, false);
     }

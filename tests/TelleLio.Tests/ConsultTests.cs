@@ -1,0 +1,119 @@
+using System.Linq;
+using Android.Host;
+using TelleLio.AndroidNS;
+using TelleLio.Models.Models;
+using Xunit;
+
+namespace TelleLio.Tests
+{
+	/// <summary>In-app consultation jobs: request one from the wizard, then view it; aftercare of a past appointment.</summary>
+	[Collection("app")]
+	public class ConsultTests
+	{
+		readonly AppFixture fixture;
+
+		public ConsultTests(AppFixture pFixture)
+		{
+			fixture = pFixture;
+		}
+
+		static void WaitFor(string pText) => Steps.Until(() => AndroidHost.Screen().Contains(pText));
+
+		[Fact]
+		public void RequestAnInAppConsultationAndViewIt()
+		{
+			var svc = fixture.Server.Store.ServiceById(101);
+			var old = svc.InAppConsultationOption;
+			svc.InAppConsultationOption = new BIServiceConsultationOption { Option = "O", Message = "Describe your hair", NumberOfPhotos = 0 };
+			try
+			{
+				AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
+				Steps.LogIn();
+				WaitFor("tlIcon");
+				AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+				AndroidHost.Tap("ivAddAppointment");
+				WaitFor("Hair");
+				AndroidHost.Item("listview", 0);
+				WaitFor("Haircut");
+				AndroidHost.Item("lvCategories", 0);
+				WaitFor("message \"This Service offers an in-app consultation.");
+				AndroidHost.Tap("button1");
+				WaitFor("Downtown");
+				AndroidHost.Item("lvLocations", 0);
+				WaitFor("tvEmployeeName \"Alex\"");
+				AndroidHost.Item("lvThinList", 0);
+				WaitFor("tvInstructions \"Describe your hair\"");
+				AndroidHost.Tap("btnBook");
+				WaitFor("Consultation Submitted");
+				BIServiceConsultation c;
+				lock (fixture.Server.Store.Sync) { c = fixture.Server.Store.Consultations.Last(); }
+				Assert.Equal(("Haircut", 301L, 0L), (c.Service.ServiceName, c.SelectedEmployee.EmployeeId, c.Status));
+				AndroidHost.Tap("btnClose");
+				Steps.Until(() => AndroidHost.Current is HomeActivity);
+				WaitFor("tvApptService \"In-App Consultation: Haircut\"");
+				var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("listView_Appointments")).Skip(1).Where(l => l.StartsWith("                LinearLayout") || l.Contains("In-App Consultation: Haircut")).ToList();
+				AndroidHost.Item("listView_Appointments", rows.FindIndex(l => l.Contains("In-App")) - 1);
+				Steps.Until(() => AndroidHost.Current is AppConsultContainerActivity && AndroidHost.Screen().Contains("tvLocation \"Location: Downtown"));
+				Assert.Contains("tvService \"Haircut\"", AndroidHost.Screen());
+				AndroidHost.Tap("imgNavBack");
+				Steps.Until(() => AndroidHost.Current is HomeActivity);
+			}
+			finally
+			{
+				svc.InAppConsultationOption = old;
+				lock (fixture.Server.Store.Sync) { fixture.Server.Store.Consultations.RemoveAll(x => x.Service?.ServiceId == 101); }
+			}
+		}
+
+		/// Job 26: a booked haircut given an aftercare form on the server; its detail opens the aftercare page.
+		[Fact]
+		public void ReadTheAftercareOfAnAppointment()
+		{
+			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
+			Steps.LogIn();
+			WaitFor("tlIcon");
+			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+			AndroidHost.Tap("ivAddAppointment");
+			WaitFor("Hair");
+			AndroidHost.Item("listview", 0);
+			WaitFor("Haircut");
+			AndroidHost.Item("lvCategories", 0);
+			WaitFor("Downtown");
+			AndroidHost.Item("lvLocations", 0);
+			WaitFor("tvEmployeeName \"Alex\"");
+			AndroidHost.Item("lvThinList", 0);
+			WaitFor("Alex Stone");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			WaitFor("etContentArea");
+			AndroidHost.Tap("btnSubmit");
+			WaitFor("btnBook");
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			BIAppointment a;
+			lock (fixture.Server.Store.Sync) { a = fixture.Server.Store.Appointments.Last(); a.AfterCare = new() { new BIForm { FormName = "After your cut", FormContent = "Wait a day before washing." } }; }
+			try
+			{
+				AndroidHost.Tap("btnClose");
+				Steps.Until(() => AndroidHost.Screen() is var s && s.Contains("tlIcon") && !s.Contains("[dialog"));
+				AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+				WaitFor("gvCalendar");
+				AndroidHost.Item("gvCalendar", (int)new System.DateTime(a.AppointmentDate.Year, a.AppointmentDate.Month, 1).DayOfWeek + a.AppointmentDate.Day - 1);
+				var time = "tvStartTime \"" + System.DateTime.Today.Add(a.StartTime).ToString("h:mm tt") + "\"";
+				WaitFor(time);
+				var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
+				AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
+				WaitFor("btnAftercare \"Aftercare\"");
+				AndroidHost.Tap("btnAftercare");
+				WaitFor("tvAftercareContent \"Wait a day before washing.\"");
+				Assert.Contains("tvAftercareTitle \"After your cut\"", AndroidHost.Screen());
+				AndroidHost.Tap("imgNavIcon");
+				Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
+				AndroidHost.Back();
+			}
+			finally
+			{
+				lock (fixture.Server.Store.Sync) { fixture.Server.Store.Appointments.Remove(a); }
+			}
+		}
+	}
+}
