@@ -125,10 +125,15 @@ public static partial class Api
 			ret = Check(req, h.Auth) ?? h.Fn(req);
 			if (ret is ISvcReturn sr && sr.Success)
 				Stamp(sr, req);
+			else if (ret is ISvcReturn f && req.S("Lang") == "fr-CA" && French.TryGetValue(f.Message ?? "", out var fr))
+				f.Message = fr;
 		}
 		ctx.Response.ContentType = "application/json; charset=utf-8";
 		await ctx.Response.WriteAsync(JsonConvert.SerializeObject(ret));
 	}
+
+	/// <summary>The answers the server gives in French to a request whose Lang is fr-CA.</summary>
+	static readonly Dictionary<string, string> French = new() { ["The user name or password is incorrect."] = "Le nom d'utilisateur ou le mot de passe est incorrect." };
 
 	/// <summary>Version and session checks that come before any handler.</summary>
 	static object Check(Req r, bool pAuth)

@@ -101,8 +101,9 @@ public static partial class Api
 		a.Review = st.Reviews.FirstOrDefault(x => x.AppointmentId == a.AppointmentId);
 		a.IsReviewed = a.Review != null;
 		a.ChatHistory = st.Chats.Where(c => c.AppointmentId == a.AppointmentId).ToList();
-		a.UnreadChatCount = 0;
+		a.UnreadChatCount = UnreadFor(st, a.CustomerId, a.AppointmentId);
 		a.Photos = st.Photos.TryGetValue("APPT" + a.AppointmentId, out var p) ? p : new List<string>();
+		a.AvailableAddOns = st.ServiceById(a.ServiceId)?.AddOns ?? new List<BIAddOn>();
 		a.AppointmentDateStr = a.AppointmentDate.ToString("yyyy-MM-dd");
 		SetStatus(a, a.StatusId);
 		return a;

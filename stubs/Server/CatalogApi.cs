@@ -97,6 +97,7 @@ public static partial class Api
 		On("GetCompanyProfile", r => Ok<BICompanyReturn>(x =>
 		{
 			x.Company = r.St.CompanyById(r.L("CompanyId")) ?? r.St.Company;
+			x.IsAutomotive = x.Company.Industry == "Automotive";
 			x.Company.HasMultipleLocations = r.St.Company.Locations.Count > 1;
 			x.Company.HasMultipleStaff = r.St.Staff.Count > 1;
 			x.Company.HasClasses = r.St.Classes.Count > 0;

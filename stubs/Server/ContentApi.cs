@@ -90,8 +90,11 @@ public static partial class Api
 			var data = FileB64(r);
 			if (f == null || data == null) return Fail<BIFormReturn>("The image could not be saved.");
 			f.Images.RemoveAll(i => i.ImageId == r.L("pImageId") && r.L("pImageId") != 0);
-			f.Images.Add(new BIFormAnswerImage { FormId = f.Ext.FormId, FormDataId = f.Data.Id, ImageId = r.L("pImageId") != 0 ? r.L("pImageId") : r.St.NextId(), AnswerId = answer, AddedOn = DateTime.Now, AddedBy = r.Acc.User, Photo = data });
-			return FormRet(r.St, f);
+			var img = new BIFormAnswerImage { FormId = f.Ext.FormId, FormDataId = f.Data.Id, ImageId = r.L("pImageId") != 0 ? r.L("pImageId") : r.St.NextId(), AnswerId = answer, AddedOn = DateTime.Now, AddedBy = r.Acc.User, Photo = data };
+			f.Images.Add(img);
+			var ret = FormRet(r.St, f);
+			ret.Images = new List<BIFormAnswerImage> { img }; // the uploaded image, as the app reads Images[0]
+			return ret;
 		});
 		On("GetImagesForAnswer", r =>
 		{
@@ -230,10 +233,14 @@ public static partial class Api
 			Info($"feedback from {r.Acc.User.UserName}: {r.S("Text")}");
 			return Ok<SvcReturn>();
 		});
-		On("SimplicityCheckVehicleStatus", r => Ok<BIVehicleStatusReturn>(x => x.Items = new List<VehicleStatusReturn>()));
-		On("GetVehicleStatusByRO", r => Ok<BIVehicleStatusReturn>(x => x.Items = new List<VehicleStatusReturn>
-		{
-			new VehicleStatusReturn { UserId = r.UserId, CompanyId = r.St.Company.CompanyId, LocationId = r.L("ExternalLocationId"), Name = "RO " + r.M("RO"), CurrentStatusCode = "REPAIR", CurrentStatusTitle = "In repair", CurrentStatusIndex = 2, NextStatusCode = "READY", NextStatusTitle = "Ready for pickup", NextStatusDescription = "We will let you know when your vehicle is ready.", EstDeliveryDateValue = DateTime.Today.AddDays(2), ProgressCompletionPercentageInt = 50, DoesStatusHaveSurvey = true, SurveyLink = r.St.BaseUrl + "portal/survey?ro=" + r.M("RO"), SurveyButtonTitle = "Take the survey", JobAdmins = new List<JobAdmin> { new JobAdmin { Ro = r.M("RO"), LocationId = r.L("ExternalLocationId"), RepairLocationName = r.St.Company.Locations.FirstOrDefault()?.LocationName, Year = "2021", Make = "Toyota", Model = "Corolla", StatusCodes = new List<string> { "RECEIVED", "ESTIMATE", "REPAIR", "READY" }, StatusTitles = new List<string> { "Vehicle received", "Estimate approved", "In repair", "Ready for pickup" } } } }
-		}));
+		On("SimplicityCheckVehicleStatus", r => Ok<BIVehicleStatusReturn>(x => x.Items = r.St.CompanyById(r.L("CompanyId"))?.Industry == "Automotive" && r.St.RepairOrders.TryGetValue(r.UserId, out var ro)
+			? new List<VehicleStatusReturn> { VehicleStatus(r, ro, r.St.Company.Locations[0].LocationId) } : new List<VehicleStatusReturn>()));
+		On("GetVehicleStatusByRO", r => Ok<BIVehicleStatusReturn>(x => x.Items = new List<VehicleStatusReturn> { VehicleStatus(r, r.M("RO"), r.L("ExternalLocationId")) }));
+	}
+
+	/// <summary>The repair order pRo's status at location pLocationId: in repair, half done.</summary>
+	static VehicleStatusReturn VehicleStatus(Req r, decimal pRo, long pLocationId)
+	{
+		return new VehicleStatusReturn { UserId = r.UserId, CompanyId = r.St.Company.CompanyId, LocationId = pLocationId, Name = "RO " + pRo, CurrentStatusCode = "REPAIR", CurrentStatusTitle = "In repair", CurrentStatusIndex = 2, NextStatusCode = "READY", NextStatusTitle = "Ready for pickup", NextStatusDescription = "We will let you know when your vehicle is ready.", EstDeliveryDateValue = DateTime.Today.AddDays(2), ProgressCompletionPercentageInt = 50, DoesStatusHaveSurvey = true, SurveyLink = r.St.BaseUrl + "portal/survey?ro=" + pRo, SurveyButtonTitle = "Take the survey", JobAdmins = new List<JobAdmin> { new JobAdmin { Ro = pRo, LocationId = pLocationId, RepairLocationName = r.St.Company.Locations.FirstOrDefault()?.LocationName, Year = "2021", Make = "Toyota", Model = "Corolla", StatusCodes = new List<string> { "RECEIVED", "ESTIMATE", "REPAIR", "READY" }, StatusTitles = new List<string> { "Vehicle received", "Estimate approved", "In repair", "Ready for pickup" } } } };
 	}
 }

@@ -35,7 +35,8 @@ public static partial class Api
 			if (a.Balance <= 0) return ApptRet(r.St, a);
 			var amount = r.Bo("IsDeposit") && a.DepositAmount > 0 ? a.DepositAmount : a.Balance;
 			var c = r.St.AddCharge("appointment", a.AppointmentId, r.UserId, amount, r.L("PaymentType"));
-			if (!c.Paid) return Fail<BIAppointmentReturn>(Declined, "Failure", "PaymentDeclined");
+			// A declined payment still returns the appointment, as the app reads it from a failed answer.
+			if (!c.Paid) return Fail<BIAppointmentReturn>(Declined, "Failure", "PaymentDeclined").With(x => x.Appointments = new List<BIAppointment> { ApptView(r.St, a) });
 			a.PaidAmount += amount;
 			a.PaymentTransaction = Transaction(c);
 			Reprice(r.St, a);

@@ -114,6 +114,8 @@ public class Store
 	public List<BIGender> Genders { get; set; } = new List<BIGender>();
 	public List<BIServiceDiscount> PromoCodes { get; set; } = new List<BIServiceDiscount>();
 	public List<Account> Accounts { get; set; } = new List<Account>();
+	/// <summary>The RO number of each customer's car under repair at an automotive business (Industry "Automotive").</summary>
+	public Dictionary<long, decimal> RepairOrders { get; set; } = new Dictionary<long, decimal>();
 
 	[JsonIgnore] public List<ClassSession> Sessions { get; } = new List<ClassSession>();
 	[JsonIgnore] public Dictionary<string, (long UserId, DateTime Expires)> Tokens { get; } = new Dictionary<string, (long, DateTime)>();
@@ -205,7 +207,7 @@ public class Store
 		if (b == null)
 			return pId == Company.CompanyId ? Company : null;
 		var c = JsonConvert.DeserializeObject<BICompany>(JsonConvert.SerializeObject(Company));
-		(c.CompanyId, c.CompanyName, c.Address) = (b.CompanyId, b.CompanyName, b.Address);
+		(c.CompanyId, c.CompanyName, c.Address, c.Industry) = (b.CompanyId, b.CompanyName, b.Address, b.Industry ?? c.Industry);
 		return c;
 	}
 	public BICompanyLocation LocationById(long pId) { return Company.Locations.FirstOrDefault(x => x.LocationId == pId); }

@@ -2,6 +2,7 @@ using System.Linq;
 using Android.Host;
 using TelleLio.AndroidNS;
 using Xunit;
+using static TelleLio.Tests.Steps;
 
 namespace TelleLio.Tests
 {
@@ -16,33 +17,10 @@ namespace TelleLio.Tests
 			fixture = pFixture;
 		}
 
-		static void WaitFor(string pText) => Steps.Until(() => AndroidHost.Screen().Contains(pText));
-
-		/// Logs in with company 212 chosen (as the business screens leave it) and opens the wizard from the Appointments tab.
-		static void OpenWizard()
+		/// The wizard to the first free time, a special request, then the review page with the reserved quote.
+		static void WizardToReview(string pRequest, bool pAddOn = false)
 		{
-			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample", 212, "CA", Android.App.Application.Context));
-			Steps.LogIn();
-			WaitFor("tlIcon");
-			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
-			AndroidHost.Tap("ivAddAppointment");
-			Steps.Until(() => AndroidHost.Current is WizardActivity);
-		}
-
-		/// Category, service, location, staff, first free time, special request, then the review page with the reserved quote.
-		static void WizardToReview(string pRequest)
-		{
-			OpenWizard();
-			WaitFor("Hair");
-			AndroidHost.Item("listview", 0);
-			WaitFor("Haircut");
-			AndroidHost.Item("lvCategories", 0);
-			WaitFor("Downtown");
-			AndroidHost.Item("lvLocations", 0);
-			WaitFor("tvEmployeeName \"Alex\"");
-			AndroidHost.Item("lvThinList", 0);
-			WaitFor("Alex Stone");
-			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			Steps.BookingWizard(pAddOn: pAddOn);
 			WaitFor("etContentArea");
 			AndroidHost.Type("etContentArea", pRequest);
 			AndroidHost.Back();
@@ -53,11 +31,11 @@ namespace TelleLio.Tests
 		[Fact]
 		public void BookAnAppointmentThroughTheWizard()
 		{
-			WizardToReview("Short on the sides please");
+			WizardToReview("Short on the sides please", true);
 			var screen = AndroidHost.Screen();
 			Assert.Contains("tvWhatDetail \"Haircut\"", screen);
 			Assert.Contains("tvSpecialRequest \"Short on the sides please\"", screen);
-			Assert.Contains("pricing_row_right \"$45.20\"", screen);
+			Assert.Contains("pricing_row_right \"$56.50\"", screen);
 			lock (fixture.Server.Store.Sync) { Assert.Contains(fixture.Server.Store.Quotes, q => !q.IsBooked && q.Items.Any(i => i.ServiceId == 101)); }
 			AndroidHost.Tap("btnBook");
 			Steps.Until(() => AndroidHost.Current is ResultActivity);
@@ -65,12 +43,45 @@ namespace TelleLio.Tests
 			lock (fixture.Server.Store.Sync)
 			{
 				var a = fixture.Server.Store.Appointments.Last();
-				Assert.Equal(("Haircut", "Short on the sides please", 2L), (a.ServiceName, a.SpecialRequest, a.StatusId));
+				Assert.Equal(("Haircut", "Short on the sides please", 2L, "Wash"), (a.ServiceName, a.SpecialRequest, a.StatusId, a.PurchasedAddOns.Single().Name));
 				Assert.True(a.Quote.IsBooked);
 			}
 			AndroidHost.Tap("btnClose");
 		}
 	
+		/// Book and pay with the saved default card: declined first (the code's non-payment path), then paid.
+		[Fact]
+		public void BookAndPayWithASavedCardDeclinedThenPaid()
+		{
+			var st = fixture.Server.Store;
+			var jane = st.Accounts.First(a => a.User.Email == "jane@example.com").User.UserId;
+			lock (st.Sync) { st.Cards[jane] = new() { new() { CardId = "card_a", Last4 = "4242", Brand = "Visa", ExpiryMonth = 12, ExpiryYear = 2030, IsDefault = true } }; }
+			try
+			{
+				foreach (var paid in new[] { false, true })
+				{
+					lock (st.Sync) { st.ChargesPaid = paid; }
+					WizardToReview("Card " + paid);
+					AndroidHost.Item("lvRows", 3);
+					Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
+					WaitFor("4242");
+					AndroidHost.Item("lvItems", 0);
+					WaitFor("pricing_row_details \"Visa \u2022\u2022\u2022\u2022 4242\"");
+					AndroidHost.Tap("btnBookAndPay");
+					WaitFor("$45.20");
+					AndroidHost.Tap("button2");
+					WaitFor(paid ? "Your appointment is confirmed." : "title \"Payment Not Processed\"");
+					AndroidHost.Tap(paid ? "btnClose" : "button1");
+					lock (st.Sync) { var a = st.Appointments.Last(); Assert.Equal((paid ? 2L : 5L, paid ? 45.20m : 0m), (a.StatusId, a.PaidAmount)); }
+				}
+			}
+			finally
+			{
+				lock (st.Sync) { st.ChargesPaid = false; st.Cards.Remove(jane); }
+				SharedCore.Helpers.DataHelper.DownloadCustomerPaymentMethods(BookItApp.Auth).Wait();
+			}
+		}
+
 		/// Books a haircut through the wizard and returns the server's appointment, back on Home.
 		TelleLio.Models.Models.BIAppointment BookHaircut(string pRequest)
 		{
@@ -79,21 +90,6 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is ResultActivity);
 			AndroidHost.Tap("btnClose");
 			lock (fixture.Server.Store.Sync) { return fixture.Server.Store.Appointments.Last(); }
-		}
-
-		/// From Home: the Appointments tab, the appointment's day on the calendar, then its row (found by its start time).
-		static void OpenAppointment(TelleLio.Models.Models.BIAppointment pAppt)
-		{
-			Steps.Until(() => AndroidHost.Screen() is var s && s.Contains("tlIcon") && !s.Contains("[dialog"));
-			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
-			WaitFor("gvCalendar");
-			var day = pAppt.AppointmentDate;
-			AndroidHost.Item("gvCalendar", (int)new System.DateTime(day.Year, day.Month, 1).DayOfWeek + day.Day - 1);
-			var time = "tvStartTime \"" + System.DateTime.Today.Add(pAppt.StartTime).ToString("h:mm tt") + "\"";
-			WaitFor(time);
-			var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
-			AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
-			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvWhatDetail"));
 		}
 
 		/// Job 10: the booked appointment's details and pricing, a reschedule to another time, then a cancel.
@@ -127,7 +123,7 @@ namespace TelleLio.Tests
 		{
 			var appt = BookHaircut("Rate me");
 			lock (fixture.Server.Store.Sync) { appt.AppointmentDate = System.DateTime.Today.AddDays(-1); }
-			Steps.Until(() => AndroidHost.Screen() is var s && s.Contains("tlIcon") && !s.Contains("[dialog"));
+			WaitFor("tlIcon", true);
 			AndroidHost.Tap("llQuickNav");
 			AndroidHost.Item("left_drawer", 3);
 			WaitFor("tvApptService \"Haircut x 1 spot\"");

@@ -3,6 +3,7 @@ using Android.Host;
 using TelleLio.AndroidNS;
 using TelleLio.Models.Models;
 using Xunit;
+using static TelleLio.Tests.Steps;
 
 namespace TelleLio.Tests
 {
@@ -17,8 +18,6 @@ namespace TelleLio.Tests
 			fixture = pFixture;
 		}
 
-		static void WaitFor(string pText) => Steps.Until(() => AndroidHost.Screen().Contains(pText));
-
 		[Fact]
 		public void RequestAnInAppConsultationAndViewIt()
 		{
@@ -27,21 +26,7 @@ namespace TelleLio.Tests
 			svc.InAppConsultationOption = new BIServiceConsultationOption { Option = "O", Message = "Describe your hair", NumberOfPhotos = 0 };
 			try
 			{
-				AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
-				Steps.LogIn();
-				WaitFor("tlIcon");
-				AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
-				AndroidHost.Tap("ivAddAppointment");
-				WaitFor("Hair");
-				AndroidHost.Item("listview", 0);
-				WaitFor("Haircut");
-				AndroidHost.Item("lvCategories", 0);
-				WaitFor("message \"This Service offers an in-app consultation.");
-				AndroidHost.Tap("button1");
-				WaitFor("Downtown");
-				AndroidHost.Item("lvLocations", 0);
-				WaitFor("tvEmployeeName \"Alex\"");
-				AndroidHost.Item("lvThinList", 0);
+				Steps.BookingWizard(pInAppConsult: true);
 				WaitFor("tvInstructions \"Describe your hair\"");
 				AndroidHost.Tap("btnBook");
 				WaitFor("Consultation Submitted");
@@ -50,7 +35,7 @@ namespace TelleLio.Tests
 				Assert.Equal(("Haircut", 301L, 0L), (c.Service.ServiceName, c.SelectedEmployee.EmployeeId, c.Status));
 				AndroidHost.Tap("btnClose");
 				Steps.Until(() => AndroidHost.Current is HomeActivity);
-				WaitFor("tvApptService \"In-App Consultation: Haircut\"");
+				WaitFor("tvApptService \"In-App Consultation: Haircut\"", true);
 				var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("listView_Appointments")).Skip(1).Where(l => l.StartsWith("                LinearLayout") || l.Contains("In-App Consultation: Haircut")).ToList();
 				AndroidHost.Item("listView_Appointments", rows.FindIndex(l => l.Contains("In-App")) - 1);
 				Steps.Until(() => AndroidHost.Current is AppConsultContainerActivity && AndroidHost.Screen().Contains("tvLocation \"Location: Downtown"));
@@ -69,21 +54,7 @@ namespace TelleLio.Tests
 		[Fact]
 		public void ReadTheAftercareOfAnAppointment()
 		{
-			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
-			Steps.LogIn();
-			WaitFor("tlIcon");
-			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
-			AndroidHost.Tap("ivAddAppointment");
-			WaitFor("Hair");
-			AndroidHost.Item("listview", 0);
-			WaitFor("Haircut");
-			AndroidHost.Item("lvCategories", 0);
-			WaitFor("Downtown");
-			AndroidHost.Item("lvLocations", 0);
-			WaitFor("tvEmployeeName \"Alex\"");
-			AndroidHost.Item("lvThinList", 0);
-			WaitFor("Alex Stone");
-			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			Steps.BookingWizard();
 			WaitFor("etContentArea");
 			AndroidHost.Tap("btnSubmit");
 			WaitFor("btnBook");
@@ -94,14 +65,7 @@ namespace TelleLio.Tests
 			try
 			{
 				AndroidHost.Tap("btnClose");
-				Steps.Until(() => AndroidHost.Screen() is var s && s.Contains("tlIcon") && !s.Contains("[dialog"));
-				AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
-				WaitFor("gvCalendar");
-				AndroidHost.Item("gvCalendar", (int)new System.DateTime(a.AppointmentDate.Year, a.AppointmentDate.Month, 1).DayOfWeek + a.AppointmentDate.Day - 1);
-				var time = "tvStartTime \"" + System.DateTime.Today.Add(a.StartTime).ToString("h:mm tt") + "\"";
-				WaitFor(time);
-				var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
-				AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
+				Steps.OpenAppointment(a);
 				WaitFor("btnAftercare \"Aftercare\"");
 				AndroidHost.Tap("btnAftercare");
 				WaitFor("tvAftercareContent \"Wait a day before washing.\"");

@@ -277,6 +277,22 @@ namespace TelleLio.Tests
 			Assert.Equal(before, account.PasswordHash);
 		}
 
+		/// From the landing or login screen: jane's login with pPassword is refused with pMessage.
+		static void LogInFails(string pPassword, string pMessage)
+		{
+			if (AndroidHost.Current is LandingActivity)
+			{
+				AndroidHost.Tap("login_btn_login");
+			}
+			Steps.Until(() => AndroidHost.Current is LoginActivity);
+			AndroidHost.Type("et_username", "jane@example.com");
+			AndroidHost.Type("et_password", pPassword);
+			AndroidHost.Back();
+			AndroidHost.Tap("login_btn_login");
+			Shows(pMessage);
+			AndroidHost.Tap("button1");
+		}
+
 		[Fact]
 		public void DeleteTheProfileNeedsAReasonAndLogsOut()
 		{
@@ -291,17 +307,7 @@ namespace TelleLio.Tests
 			{
 				Steps.Until(() => AndroidHost.Current is LoginActivity || AndroidHost.Current is LandingActivity);
 				Assert.True(account.Deleted);
-				if (AndroidHost.Current is LandingActivity)
-				{
-					AndroidHost.Tap("login_btn_login");
-				}
-				Steps.Until(() => AndroidHost.Current is LoginActivity);
-				AndroidHost.Type("et_username", "jane@example.com");
-				AndroidHost.Type("et_password", "Sample123");
-				AndroidHost.Back();
-				AndroidHost.Tap("login_btn_login");
-				Shows("The user name or password is incorrect.");
-				AndroidHost.Tap("button1");
+				LogInFails("Sample123", "The user name or password is incorrect.");
 			}
 			finally
 			{
@@ -341,6 +347,70 @@ namespace TelleLio.Tests
 			finally
 			{
 				mFixture.Server.Store.Purchases.Remove(bought);
+			}
+		}
+	
+		[Fact]
+		public void ProfilePhotoFromTheGalleryIsUploaded()
+		{
+			var user = mFixture.Server.Store.AccountByName("jane@example.com").User;
+			var photo = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+			try
+			{
+				Menu(0);
+				AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
+				AndroidHost.Tap("iv_profile");
+				AndroidHost.AnswerPick(photo);
+				AndroidHost.Tap("btn_updateUser");
+				Shows("Your profile has been saved.");
+				Assert.NotEmpty(Convert.FromBase64String(user.Photo));
+			}
+			finally
+			{
+				user.Photo = null;
+				System.IO.File.Delete(photo);
+			}
+		}
+
+		[Fact]
+		public void TermsOpenFromRegistrationAndClose()
+		{
+			Steps.LogOut();
+			AndroidHost.Tap("login_btn_register");
+			AndroidHost.Tap("tvTermsAndConditions");
+			Steps.Until(() => AndroidHost.Current is TermsActivity);
+			Shows(Labels.common_termsAndConditions, "Terms of Use");
+			AndroidHost.Tap("btnClose");
+			Steps.Until(() => AndroidHost.Current is not TermsActivity);
+			Assert.Contains("chkTerms", AndroidHost.Screen());
+		}
+
+		[Fact]
+		public void VariablePricesOpenInTheWebViewer()
+		{
+			AndroidHost.Item("tlIcon", 2);
+			AndroidHost.Item("listview", 0);
+			Shows("btnShowVariablePriceLinks");
+			AndroidHost.Tap("btnShowVariablePriceLinks");
+			Steps.Until(() => AndroidHost.Current is WebViewerActivity);
+			Assert.Equal(mFixture.Server.Url + "Book/VariablePricing?pType=1&pId=102", AndroidHost.Run(() => AndroidHost.Current.FindViewById<Android.Webkit.WebView>(Resource.Id.webview).Url));
+			AndroidHost.Tap("isBack");
+			Steps.Until(() => AndroidHost.Current is HomeActivity);
+		}
+
+		[Fact]
+		public void TheDeviceLanguageGoesWithEachRequest()
+		{
+			Steps.LogOut();
+			AndroidHost.Run(() => Java.Util.Locale.SetDefault(new Java.Util.Locale("fr", "CA")));
+			try
+			{
+				LogInFails("Wrong123", "Le nom d'utilisateur ou le mot de passe est incorrect.");
+			}
+			finally
+			{
+				AndroidHost.Run(() => Java.Util.Locale.SetDefault(new Java.Util.Locale("en", "CA")));
 			}
 		}
 	}

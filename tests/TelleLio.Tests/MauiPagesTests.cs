@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Android.Content;
 using Android.Host;
 using Android.Webkit;
 using AndroidX.Fragment.App;
@@ -67,11 +66,13 @@ namespace TelleLio.Tests
 			}
 		}
 
-		/// Logged in, from Home's payment screen: the footer "add card" opens the Stripe page.
+		/// Logged in, Menu -> Payment: the list's footer "add card" opens the Stripe page.
 		static WebView OpenStripePage()
 		{
 			Steps.LogIn();
-			AndroidHost.Run(() => AndroidHost.Current.StartActivity(new Intent(AndroidHost.Current, typeof(PaymentMethodsActivity))));
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 1);
+			Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
 			Steps.Until(() => AndroidHost.Current.FindViewById<Android.Widget.ListView>(Resource.Id.lvItems).Adapter?.Count > 0);
 			AndroidHost.Item("lvItems", AndroidHost.Run(() => AndroidHost.Current.FindViewById<Android.Widget.ListView>(Resource.Id.lvItems).Adapter.Count));
 			Steps.Until(() => AndroidHost.Current is AddPaymentMethodActivity);
@@ -124,23 +125,51 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("imgNavIcon");
 		}
 
+		/// jane adds the automotive business (seeded with her RO 4711); its Home shows the repair's status card.
 		[Fact]
 		public void VehicleStatusPageShowsTheStatusAndOpensTheSurvey()
 		{
 			Steps.LogIn();
-			AndroidHost.Run(() => VehicleStatusActivity.OpenActivity(AndroidHost.Current, 4711m, 9));
-			Steps.Until(() => AndroidHost.Current is VehicleStatusActivity && Handler<SimplicityViewHandler>("VehicleStatus")?.PlatformView.Data?.Contains("In repair") == true);
-			var web = Handler<SimplicityViewHandler>("VehicleStatus").PlatformView;
-			Assert.Contains("\"RO\":\"RO # 4711\"", web.Data);
-			Assert.Contains("\"StatusPercentage\":50", web.Data);
-			Assert.Contains("\"NextStageStatusCode\":\"READY\"", web.Data);
-			Assert.Contains("{\"Title\":\"Ready for pickup\",\"Completed\":false", web.Data);
-			Assert.Contains(web.Scripts, s => s.Contains(SimplicityViewHandler.JSGetFormFunction));
-			// The page's survey link: the screen closes and the survey opens signed in.
-			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "goToSurvey", mFixture.Server.Url + "portal/survey?ro=4711"));
-			Steps.Until(() => AndroidHost.Current is AuthWebviewActivity);
-			Assert.Equal(mFixture.Server.Url + "portal/survey?ro=4711", AndroidHost.Current.FindViewById<WebView>(Resource.Id.wvMain).Url);
-			AndroidHost.Back();
+			try
+			{
+				// The business search runs once the device has a location fix.
+				AndroidHost.Run(() => ((Android.Locations.LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService))
+					.SetTestProviderLocation("gps", new Android.Locations.Location("gps") { Latitude = 43.65, Longitude = -79.38 }));
+				AndroidHost.Tap("Button");
+				Steps.Until(() => AndroidHost.Current is BusinessActivity && !AndroidHost.Screen().Contains("[dialog"));
+				AndroidHost.Type("et_company", "Collision");
+				AndroidHost.Editor("et_company", Android.Views.InputMethods.ImeAction.Done);
+				Steps.Until(() => AndroidHost.Screen().Contains("Lakeshore Collision"));
+				AndroidHost.Item("lv_companies", 0);
+				Steps.Until(() => AndroidHost.Current is HomeActivity && AndroidHost.Screen().Contains("tvRONumber \"RO # 4711\""));
+				AndroidHost.Tap("btnViewDetail");
+				Steps.Until(() => AndroidHost.Current is VehicleStatusActivity && Handler<SimplicityViewHandler>("VehicleStatus")?.PlatformView.Data?.Contains("In repair") == true);
+				var web = Handler<SimplicityViewHandler>("VehicleStatus").PlatformView;
+				Assert.Contains("\"RO\":\"RO # 4711\"", web.Data);
+				Assert.Contains("\"StatusPercentage\":50", web.Data);
+				Assert.Contains("\"NextStageStatusCode\":\"READY\"", web.Data);
+				Assert.Contains("{\"Title\":\"Ready for pickup\",\"Completed\":false", web.Data);
+				Assert.Contains(web.Scripts, s => s.Contains(SimplicityViewHandler.JSGetFormFunction));
+				// The page's survey link: the screen closes and the survey opens signed in.
+				AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "goToSurvey", mFixture.Server.Url + "portal/survey?ro=4711"));
+				Steps.Until(() => AndroidHost.Current is AuthWebviewActivity);
+				Assert.Equal(mFixture.Server.Url + "portal/survey?ro=4711", AndroidHost.Current.FindViewById<WebView>(Resource.Id.wvMain).Url);
+				AndroidHost.Back();
+			}
+			finally
+			{
+				// The device drops the 219 account before logging out: a logout from one of two accounts of one user
+				// switches to the other while the shared token of the first may still go out.
+				lock (mFixture.Server.Store.Sync) { mFixture.Server.Store.AccountByName("jane@example.com").CompanyIds.Remove(219); }
+				AndroidHost.Run(() =>
+				{
+					TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context);
+					BookItApp.Auth.DeleteCredentials(219, "jane@example.com");
+					BookItApp.Auth.SwitchAccountsToFirst();
+					SharedCore.WebServices.WebServiceBase.AuthToken = "";
+				});
+				Steps.LogOut();
+			}
 		}
 	}
 }

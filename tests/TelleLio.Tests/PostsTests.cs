@@ -75,7 +75,7 @@ namespace TelleLio.Tests
 		}
 
 		[Fact]
-		public void FormsList_OpensTheFormToFillIn()
+		public void FormsList_OpensTheWebForm_WhoseFileChooserTakesAPhoto()
 		{
 			Steps.LogIn();
 			AndroidHost.Run(() => ((HomeActivity)AndroidHost.Current).SetCurrentPage(TelleLio.AndroidNS.Helpers.NavigationHelper.PAGE_FORMS, null));
@@ -85,6 +85,17 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is AuthWebviewActivity);
 			var url = AndroidHost.Run(() => AndroidHost.Current.FindViewById<Android.Webkit.WebView>(Resource.Id.wvMain).Url);
 			Assert.Contains(mFixture.Server.Store.CustomerForms.First(f => f.Ext.CustomerId == 1001).Ext.ViewerUrl, url);
+			var chosen = new Chosen();
+			AndroidHost.Run(() => AndroidHost.Current.FindViewById<Android.Webkit.WebView>(Resource.Id.wvMain).ShowFileChooser(chosen, "image/*"));
+			var photo = PngFile();
+			AndroidHost.AnswerPick(photo);
+			Assert.Equal(photo, (chosen.Value as Android.Net.Uri)?.Path);
+		}
+
+		class Chosen : Java.Lang.Object, Android.Webkit.IValueCallback
+		{
+			public Java.Lang.Object Value;
+			public void OnReceiveValue(Java.Lang.Object pValue) => Value = pValue;
 		}
 
 		/// Logs in, adds an upcoming appointment of the customer's and opens its details with the chat.
@@ -116,19 +127,20 @@ namespace TelleLio.Tests
 		}
 
 		[Fact]
-		public void Chat_SendsAPhotoFromTheGalleryWithACaption()
+		public void Chat_SendsAPhotoFromTheGalleryWithACaption_AndPreviewsIt()
 		{
 			var a = OpenAppointmentChat();
-			var photo = System.IO.Path.GetTempFileName();
-			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
 			AndroidHost.Run(() => ChatView().FindViewById(Resource.Id.fragment_chat_btnAttachPhoto).PerformClick());
 			Assert.Contains("Send a Photo", AndroidHost.Screen());
 			AndroidHost.Tap("button2");
-			AndroidHost.AnswerPick(photo);
+			AndroidHost.AnswerPick(PngFile());
 			Steps.Until(() => AndroidHost.Current is SendPhotoActivity);
 			AndroidHost.Type("etMessageComposer", "My new colour");
 			AndroidHost.Tap("btnSend");
 			Steps.Until(() => mFixture.Server.Store.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "My new colour" && c.HasBinaryContent && c.BinaryContent.Length > 0));
+			AndroidHost.Run(() => ChatView().FindViewById<Android.Widget.ListView>(Resource.Id.fragment_chat_lvChats).PerformItemClick(null, 0, 0));
+			Steps.Until(() => AndroidHost.Current is PreviewPhotoActivity);
+			Shows("viewpager page=0/1");
 		}
 
 		[Fact]
@@ -221,6 +233,83 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("button1");
 			Shows("lsvBlogHistory items=1");
 			Assert.DoesNotContain(st.Posts, p => p.PostId == id);
+		}
+	
+		static string PngFile()
+		{
+			var photo = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+			return photo;
+		}
+
+		[Fact]
+		public void Form_FilledInWithAPhotoFromTheAppointment_ReachesTheServerAndItsSummary()
+		{
+			var st = mFixture.Server.Store;
+			var a = OpenAppointmentChat();
+			Server.CustomerForm f;
+			lock (st.Sync) { st.AssignForms(1001); f = st.CustomerForms.Last(); a.FormDataId = f.Data.Id; }
+			AndroidHost.Run(() => AppointmentDetailActivity.OpenActivity(AndroidHost.Current, a.AppointmentId, true));
+			AndroidHost.Tap("btnForm");
+			Shows("TextView \"2) Have you had a colour treatment in the last month? (Yes, No) * \"");
+			AndroidHost.Tap("btnEditForm");
+			Steps.Until(() => AndroidHost.Current is FormWizardActivity);
+			AndroidHost.Type("EditText", "None");
+			AndroidHost.Tap("btn_next");
+			AndroidHost.Item("RadioGroup", 1);
+			AndroidHost.Tap("btn_next");
+			AndroidHost.Tap("ImageView");
+			AndroidHost.Tap("button2");
+			AndroidHost.AnswerPick(PngFile());
+			AndroidHost.Tap("btn_submit");
+			Shows("Thank you for completing Health questionnaire.");
+			AndroidHost.Tap("button1");
+			Steps.Until(() => AndroidHost.Current is FormSummaryActivity);
+			Shows("TextView \"No\"");
+			Assert.Equal(new[] { "None", "No" }, f.Data.Content.Take(2).Select(q => q.PostedAnswer.Single()));
+			Assert.Equal("Submitted", f.Ext.Status);
+			Assert.Equal(f.Data.Content[2].AnswerId, f.Images.Single().AnswerId);
+			lock (st.Sync) { st.CustomerForms.Remove(f); st.Appointments.Remove(a); }
+		}
+
+		[Fact]
+		public void Chat_UnreadCountsShowOnHome_AndGrowWithAChatPush()
+		{
+			var a = OpenAppointmentChat();
+			lock (mFixture.Server.Store.Sync) { mFixture.Server.Store.Chats.Add(new BIChat { AppointmentId = a.AppointmentId, SentById = 301, SentOn = DateTime.Now.AddSeconds(1), Message = "Running late", MessageGuid = Guid.NewGuid() }); }
+			Steps.LogIn();
+			Shows("tvNotifBadge \"1\"");
+			Push("notificationType", "12", "appointmentId", a.AppointmentId.ToString(), "subject", "Alex", "body", "See you soon");
+			Shows("tvNotifBadge \"2\"");
+		}
+
+		[Fact]
+		public void DismissingANotification_ShowsItsMessageInTheApp()
+		{
+			Steps.LogIn();
+			int before = AndroidHost.Notifications.Count;
+			Push("landingPage", "3", "subject", "Blog", "body", "Read our care tips", "actionButton", "3");
+			AndroidHost.Run(() => AndroidHost.Notifications[before].DeleteIntent.Send());
+			Shows("message \"Read our care tips\"");
+			AndroidHost.Tap("button1");
+			Assert.DoesNotContain("[dialog ", AndroidHost.Screen());
+		}
+
+		[Fact]
+		public void Staff_PostsAPhotoFromTheCamera_WhichIsUploaded()
+		{
+			var st = mFixture.Server.Store;
+			StaffMenu(6);
+			AndroidHost.Item("tabHost", 3);
+			AndroidHost.AnswerPick(PngFile());
+			AndroidHost.Item("spnSections", 1);
+			AndroidHost.Type("txtTitle", "New colour");
+			AndroidHost.Tap("tvDialogPost");
+			Shows("1/1 Uploaded!");
+			AndroidHost.Tap("button1");
+			var post = st.Posts.Single(p => p.Title == "New colour");
+			Assert.Equal(System.IO.File.ReadAllBytes(PngFile()), Convert.FromBase64String(post.Resources.Single().FileDataB64));
+			lock (st.Sync) { st.Posts.Remove(post); }
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using Android.Host;
 using TelleLio.AndroidNS;
 using Xunit;
@@ -27,11 +28,11 @@ namespace TelleLio.Tests
 			}
 		}
 
-		/// Starts the launcher and waits until the splash screen has handed over.
+		/// Starts the launcher and waits until the splash screen has handed over and Home shows no loading dialog.
 		public static void Launch()
 		{
 			AndroidHost.StartLauncher();
-			Until(() => AndroidHost.Current is not SplashScreen);
+			Until(() => AndroidHost.Current is not SplashScreen && !(AndroidHost.Current is HomeActivity && AndroidHost.Screen().Contains("[dialog ")));
 		}
 
 		/// From any state: logs out if logged in, reaches the login screen, logs in and waits for Home.
@@ -62,6 +63,60 @@ namespace TelleLio.Tests
 				AndroidHost.Tap("button1");
 				Until(() => AndroidHost.Current != home && AndroidHost.Current is not SplashScreen);
 			}
+		}
+
+		/// Waits until the screen shows pText (with pNoDialog, and no dialog is open).
+		public static void WaitFor(string pText, bool pNoDialog = false) => Until(() => AndroidHost.Screen() is var s && s.Contains(pText) && !(pNoDialog && s.Contains("[dialog ")));
+
+		/// Logs in with company 212 chosen and takes the booking wizard from the Appointments tab through Hair, Haircut, Downtown
+		/// and Alex; for an in-app consultation it accepts the offer and stops there, otherwise it adds the first add-on (Wash) if asked and picks the first free time.
+		public static void BookingWizard(bool pInAppConsult = false, bool pAddOn = false)
+		{
+			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
+			LogIn();
+			WaitFor("tlIcon", true);
+			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+			AndroidHost.Tap("ivAddAppointment");
+			WaitFor("Hair", true);
+			AndroidHost.Item("listview", 0);
+			WaitFor("Haircut");
+			AndroidHost.Item("lvCategories", 0);
+			if (pInAppConsult)
+			{
+				WaitFor("message \"This Service offers an in-app consultation.");
+				AndroidHost.Tap("button1");
+			}
+			WaitFor("Downtown");
+			AndroidHost.Item("lvLocations", 0);
+			WaitFor("tvEmployeeName \"Alex\"");
+			AndroidHost.Item("lvThinList", 0);
+			if (pInAppConsult)
+			{
+				return;
+			}
+			WaitFor("lvAddOns");
+			if (pAddOn)
+			{
+				AndroidHost.Tap("btnAdd");
+			}
+			AndroidHost.Tap("btnDone");
+			WaitFor("Alex Stone");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+		}
+
+		/// From Home: the Appointments tab, the appointment's day on the calendar, then its row (found by its start time).
+		public static void OpenAppointment(TelleLio.Models.Models.BIAppointment pAppt)
+		{
+			WaitFor("tlIcon", true);
+			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+			WaitFor("gvCalendar");
+			var day = pAppt.AppointmentDate;
+			AndroidHost.Item("gvCalendar", (int)new System.DateTime(day.Year, day.Month, 1).DayOfWeek + day.Day - 1);
+			var time = "tvStartTime \"" + System.DateTime.Today.Add(pAppt.StartTime).ToString("h:mm tt") + "\"";
+			WaitFor(time);
+			var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
+			AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
+			Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvWhatDetail"));
 		}
 	}
 }

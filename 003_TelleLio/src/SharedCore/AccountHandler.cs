@@ -104,9 +104,9 @@ namespace SharedCore
 				{
 					if (BookItApp.CurrentActivity != null)
 					{
+						IsShowingSessionExpiredAlert = true;
 						BookItApp.CurrentActivity.RunOnUiThread(() =>
 						{
-							IsShowingSessionExpiredAlert = true;
 							BookItApp.CurrentActivity.Alert(
                                 Labels.common_something_changed,
                                 Messages.common_error_relogin_credentials_not_matching,
@@ -135,9 +135,9 @@ namespace SharedCore
 				{
 					if (BookItApp.CurrentActivity != null)
 					{
+						IsShowingSessionExpiredAlert = true;
 						BookItApp.CurrentActivity.RunOnUiThread(() =>
 						{
-							IsShowingSessionExpiredAlert = true;
 							BookItApp.CurrentActivity.Alert(Labels.common_sessionExpired, Messages.common_sessionExpired, () =>
 							{
 								IsShowingSessionExpiredAlert = false; LogoutCurrentAccount(BookItApp.CurrentActivity);

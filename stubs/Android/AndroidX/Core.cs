@@ -69,6 +69,7 @@ namespace AndroidX.Core.App
 			public Builder SetContentTitle(string title) { mB.SetContentTitle(title); return this; }
 			public Builder SetContentText(string text) { mB.SetContentText(text); return this; }
 			public Builder SetContentIntent(PendingIntent intent) { mB.SetContentIntent(intent); return this; }
+			public Builder SetDeleteIntent(PendingIntent intent) { mB.SetDeleteIntent(intent); return this; }
 			public Builder SetStyle(Style style) { mBig = style?.Text; return this; }
 			public Builder SetNumber(int number) { mB.SetNumber(number); return this; }
 			public Builder SetPriority(int pri) => this;

@@ -42,48 +42,20 @@ namespace AndroidX.Fragment.App
 		internal override void DeliverResult(int requestCode, Result resultCode, Intent data) { OnActivityResult(requestCode, (int)resultCode, data); OnActivityResult(requestCode, resultCode, data); }
 	}
 
-	public partial class FragmentManager : Java.Lang.Object
+	public partial class FragmentManager : FragmentManagerOf<Fragment>
 	{
 		public const int PopBackStackInclusive = 1;
-		internal readonly FragmentManagerCore Core;
-		internal FragmentManager(FragmentManagerCore core) { Core = core; }
+		internal FragmentManager(FragmentManagerCore core) : base(core) { }
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(Core);
-		public int BackStackEntryCount => Core.BackStack.Count;
-		public IList<Fragment> Fragments => Core.Added.OfType<Fragment>().ToList();
-		public Fragment FindFragmentById(int id) => Core.FindById(id) as Fragment;
-		public Fragment FindFragmentByTag(string tag) => Core.FindByTag(tag) as Fragment;
-		public void PopBackStack() => HostCore.Post(() => Core.Pop(null, true), 0);
-		public void PopBackStack(string name, int flags) => HostCore.Post(() => Core.Pop(name, (flags & 1) != 0), 0);
-		public bool PopBackStackImmediate() => HostCore.Run(() => Core.Pop(null, true));
-		public bool PopBackStackImmediate(string name, int flags) => HostCore.Run(() => Core.Pop(name, (flags & 1) != 0));
-		public bool ExecutePendingTransactions() => true;
+		public bool PopBackStackImmediate(string name, int flags) => PopImmediate(name, flags);
 		public bool IsDestroyed => Core.Activity?.IsDestroyed == true;
-		public event EventHandler BackStackChanged { add => Core.BackStackChanged += () => value(this, EventArgs.Empty); remove { } }
 	}
 
-	public partial class FragmentTransaction : Java.Lang.Object
+	public partial class FragmentTransaction : FragmentTransactionOf<FragmentTransaction, Fragment>
 	{
-		readonly TransactionCore mCore;
-		internal FragmentTransaction(FragmentManagerCore manager) { mCore = new TransactionCore(manager); }
-		public FragmentTransaction Add(int containerViewId, Fragment fragment) { mCore.Op(OpKind.Add, fragment, containerViewId); return this; }
-		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) { mCore.Op(OpKind.Add, fragment, containerViewId, tag); return this; }
-		public FragmentTransaction Add(Fragment fragment, string tag) { mCore.Op(OpKind.Add, fragment, 0, tag); return this; }
-		public FragmentTransaction Replace(int containerViewId, Fragment fragment) { mCore.Op(OpKind.Replace, fragment, containerViewId); return this; }
-		public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) { mCore.Op(OpKind.Replace, fragment, containerViewId, tag); return this; }
-		public FragmentTransaction Remove(Fragment fragment) { mCore.Op(OpKind.Remove, fragment); return this; }
-		public FragmentTransaction Hide(Fragment fragment) { mCore.Op(OpKind.Hide, fragment); return this; }
-		public FragmentTransaction Show(Fragment fragment) { mCore.Op(OpKind.Show, fragment); return this; }
-		public FragmentTransaction Detach(Fragment fragment) { mCore.Op(OpKind.Detach, fragment); return this; }
-		public FragmentTransaction Attach(Fragment fragment) { mCore.Op(OpKind.Attach, fragment); return this; }
-		public FragmentTransaction AddToBackStack(string name) { mCore.AddToBackStack = true; mCore.BackStackName = name; return this; }
-		public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-		public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
+		internal FragmentTransaction(FragmentManagerCore manager) : base(manager) { }
 		public FragmentTransaction SetTransition(int transit) => this;
 		public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
-		public int Commit() => mCore.Commit(false);
-		public int CommitAllowingStateLoss() => mCore.Commit(false);
-		public void CommitNow() => mCore.Commit(true);
-		public void CommitNowAllowingStateLoss() => mCore.Commit(true);
 	}
 
 	public partial class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener

@@ -1,4 +1,4 @@
-// Stand-in of androidx widgets (stubs/Android): Toolbar, ViewPager/PagerAdapter, RecyclerView, SwipeRefreshLayout, DrawerLayout, CardView, AppCompat views.
+// Stand-in of androidx widgets (stubs/Android): Toolbar, ViewPager/PagerAdapter, RecyclerView, SwipeRefreshLayout, DrawerLayout, CardView, AppCompatImageView, NestedScrollView.
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -75,29 +75,6 @@ namespace AndroidX.AppCompat.Widget
 		protected AppCompatImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
-	public partial class AppCompatTextView : TextView
-	{
-		public AppCompatTextView(Context context) : base(context) { }
-		public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-		protected AppCompatTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-	}
-
-	public partial class AppCompatButton : Button
-	{
-		public AppCompatButton(Context context) : base(context) { }
-		public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public AppCompatButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-		protected AppCompatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-	}
-
-	public partial class AppCompatEditText : EditText
-	{
-		public AppCompatEditText(Context context) : base(context) { }
-		public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-		protected AppCompatEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-	}
 }
 
 namespace AndroidX.ViewPager.Widget

@@ -13,7 +13,7 @@ namespace Google.Android.Material.Tabs
 {
 	public partial class TabLayout : HorizontalScrollView
 	{
-		public TabLayout(Context context) : base(context) { mStrip = new LinearLayout(context); AddView(mStrip); }
+		public TabLayout(Context context) : this(context, null) { }
 		public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { mStrip = new LinearLayout(context); AddView(mStrip); }
 		protected TabLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 		readonly LinearLayout mStrip;

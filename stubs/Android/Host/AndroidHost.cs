@@ -193,7 +193,12 @@ namespace Android.Host
 			return HostCore.Run(ScreenText);
 		}
 
-		static void BeginAction() { lock (HostCore.Toasts) { HostCore.Toasts.Clear(); } }
+		/// As a user would, an action waits (up to 20 s) until no loading spinner covers the screen.
+		static void BeginAction()
+		{
+			for (var end = DateTime.UtcNow.AddSeconds(20); TopDialog() is ProgressDialog && DateTime.UtcNow < end;) { WaitIdle(); Thread.Sleep(20); }
+			lock (HostCore.Toasts) { HostCore.Toasts.Clear(); }
+		}
 
 		static Dialog TopDialog() { lock (HostCore.Dialogs) { return HostCore.Dialogs.LastOrDefault(OnTop); } }
 

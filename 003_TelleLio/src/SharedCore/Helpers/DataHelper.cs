@@ -1568,6 +1568,13 @@ namespace SharedCore.Helpers
                 if (existingUser != null)
                 {
                     existingUser.FillMetaData<T>(pRet);
+                    // The home location chosen in the app may be newer than the stored row, so it is kept.
+                    var current = TelleLioApp.CurrentUser;
+                    if (current != null && current.UserId == existingUser.UserId && current.HomeLocation != null)
+                    {
+                        existingUser.HomeLocationId = current.HomeLocationId;
+                        existingUser.HomeLocation = current.HomeLocation;
+                    }
                     try
                     {
                         await (await APPUserService.NewService()).InsertOrReplaceWithChildren(existingUser);

@@ -34,7 +34,6 @@ namespace TelleLio.AndroidNS
       Exported = false)]
     public class AuthWebviewActivity : BaseActivity
     {
-        private const int FILECHOOSER_RESULTCODE = 1000;
         public static void OpenActivity(Context pCtx, string pPageTitle, string pUrl)
         {
             Intent intent = new Intent(pCtx, typeof(AuthWebviewActivity));
@@ -119,7 +118,7 @@ namespace TelleLio.AndroidNS
                 Intent intent = new Intent(Intent.ActionGetContent);
                 intent.SetType("image/*");
                 intent.PutExtra(Intent.ExtraMimeTypes, fileChooserParams.GetAcceptTypes());
-                mActivity.StartActivityForResult(Intent.CreateChooser(intent, "File Chooser"), FILECHOOSER_RESULTCODE);
+                mActivity.StartActivityForResult(Intent.CreateChooser(intent, "File Chooser"), mActivity.WEBVIEW_FILECHOOSER_RESULTCODE);
 
                 return true;
             }

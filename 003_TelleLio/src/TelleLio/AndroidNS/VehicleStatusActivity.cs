@@ -91,8 +91,8 @@ namespace TelleLio.AndroidNS
                 fragmentTransaction.Replace(Resource.Id.fragmentContainer, simpFrag, "VehicleStatus");
                 fragmentTransaction.Commit();
 
-                // The fragment commit comes first so that DisplayStatus, which may run from the
-                // cache right away, has a page to fill.
+                // The fragment commit comes first so that DisplayStatus, posted from the cache, has a
+                // page to fill.
                 mRoNumber = decimal.Parse(ar);
                 GetStatus(mRoNumber, mExternalLocationId);
             }
@@ -121,7 +121,8 @@ namespace TelleLio.AndroidNS
             if (cached != null && cached.Data != null && cached.Data.Any(r => r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId)))
             {
                 foundCache = cached.Data.Where(r => r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId)).First();
-                DisplayStatus(foundCache);
+                // Posted: the fragment committed in OnCreate has no page handler until its view is made.
+                pbLoader.Post(() => DisplayStatus(foundCache));
             }
 
             // Non-short-circuit OR; both operands are plain booleans, so the result is the same as

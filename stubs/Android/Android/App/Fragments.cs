@@ -31,48 +31,20 @@ namespace Android.App
 		public override void OnAttach(Context context) { if (context is Activity a) { OnAttach(a); } }
 	}
 
-	public partial class FragmentManager : Java.Lang.Object
+	public partial class FragmentManager : FragmentManagerOf<Fragment>
 	{
-		internal readonly FragmentManagerCore Core;
-		internal FragmentManager(FragmentManagerCore core) { Core = core; }
-		internal FragmentManager(Activity activity) { Core = FragmentHost.For(activity); }
+		internal FragmentManager(FragmentManagerCore core) : base(core) { }
+		internal FragmentManager(Activity activity) : base(FragmentHost.For(activity)) { }
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(Core);
-		public int BackStackEntryCount => Core.BackStack.Count;
-		public IList<Fragment> Fragments => Core.Added.OfType<Fragment>().ToList();
-		public Fragment FindFragmentById(int id) => Core.FindById(id) as Fragment;
-		public Fragment FindFragmentByTag(string tag) => Core.FindByTag(tag) as Fragment;
-		public void PopBackStack() => HostCore.Post(() => Core.Pop(null, true), 0);
-		public void PopBackStack(string name, PopBackStackFlags flags) => HostCore.Post(() => Core.Pop(name, flags.HasFlag(PopBackStackFlags.Inclusive)), 0);
-		public void PopBackStack(string name, int flags) => PopBackStack(name, (PopBackStackFlags)flags);
-		public bool PopBackStackImmediate() => HostCore.Run(() => Core.Pop(null, true));
-		public bool PopBackStackImmediate(string name, PopBackStackFlags flags) => HostCore.Run(() => Core.Pop(name, flags.HasFlag(PopBackStackFlags.Inclusive)));
-		public bool ExecutePendingTransactions() => true;
-		public event EventHandler BackStackChanged { add => Core.BackStackChanged += () => value(this, EventArgs.Empty); remove { } }
+		public void PopBackStack(string name, PopBackStackFlags flags) => PopBackStack(name, (int)flags);
+		public bool PopBackStackImmediate(string name, PopBackStackFlags flags) => PopImmediate(name, (int)flags);
 	}
 
-	public partial class FragmentTransaction : Java.Lang.Object
+	public partial class FragmentTransaction : FragmentTransactionOf<FragmentTransaction, Fragment>
 	{
-		readonly TransactionCore mCore;
-		internal FragmentTransaction(FragmentManagerCore manager) { mCore = new TransactionCore(manager); }
-		public FragmentTransaction Add(int containerViewId, Fragment fragment) { mCore.Op(OpKind.Add, fragment, containerViewId); return this; }
-		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) { mCore.Op(OpKind.Add, fragment, containerViewId, tag); return this; }
-		public FragmentTransaction Add(Fragment fragment, string tag) { mCore.Op(OpKind.Add, fragment, 0, tag); return this; }
-		public FragmentTransaction Replace(int containerViewId, Fragment fragment) { mCore.Op(OpKind.Replace, fragment, containerViewId); return this; }
-		public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) { mCore.Op(OpKind.Replace, fragment, containerViewId, tag); return this; }
-		public FragmentTransaction Remove(Fragment fragment) { mCore.Op(OpKind.Remove, fragment); return this; }
-		public FragmentTransaction Hide(Fragment fragment) { mCore.Op(OpKind.Hide, fragment); return this; }
-		public FragmentTransaction Show(Fragment fragment) { mCore.Op(OpKind.Show, fragment); return this; }
-		public FragmentTransaction Detach(Fragment fragment) { mCore.Op(OpKind.Detach, fragment); return this; }
-		public FragmentTransaction Attach(Fragment fragment) { mCore.Op(OpKind.Attach, fragment); return this; }
-		public FragmentTransaction AddToBackStack(string name) { mCore.AddToBackStack = true; mCore.BackStackName = name; return this; }
-		public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-		public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
+		internal FragmentTransaction(FragmentManagerCore manager) : base(manager) { }
 		public FragmentTransaction SetTransition(FragmentTransit transit) => this;
 		public FragmentTransaction DisallowAddToBackStack() => this;
-		public int Commit() => mCore.Commit(false);
-		public int CommitAllowingStateLoss() => mCore.Commit(false);
-		public void CommitNow() => mCore.Commit(true);
-		public void CommitNowAllowingStateLoss() => mCore.Commit(true);
 	}
 
 	public enum FragmentTransit
@@ -115,6 +87,48 @@ namespace Android.App
 
 namespace Android.Host
 {
+	/// <summary>The manager calls shared by the android.app and androidx fragment managers.</summary>
+	public abstract class FragmentManagerOf<F> : Java.Lang.Object where F : FragmentBase
+	{
+		internal readonly FragmentManagerCore Core;
+		internal FragmentManagerOf(FragmentManagerCore core) { Core = core; }
+		public int BackStackEntryCount => Core.BackStack.Count;
+		public IList<F> Fragments => Core.Added.OfType<F>().ToList();
+		public F FindFragmentById(int id) => Core.FindById(id) as F;
+		public F FindFragmentByTag(string tag) => Core.FindByTag(tag) as F;
+		public void PopBackStack() => HostCore.Post(() => Core.Pop(null, true), 0);
+		public void PopBackStack(string name, int flags) => HostCore.Post(() => Core.Pop(name, (flags & 1) != 0), 0);
+		public bool PopBackStackImmediate() => HostCore.Run(() => Core.Pop(null, true));
+		internal bool PopImmediate(string name, int flags) => HostCore.Run(() => Core.Pop(name, (flags & 1) != 0));
+		public bool ExecutePendingTransactions() => true;
+		public event EventHandler BackStackChanged { add => Core.BackStackChanged += () => value(this, EventArgs.Empty); remove { } }
+	}
+
+	/// <summary>The transaction calls shared by the android.app and androidx fragment transactions; T is the transaction type they return.</summary>
+	public abstract class FragmentTransactionOf<T, F> : Java.Lang.Object where T : FragmentTransactionOf<T, F> where F : FragmentBase
+	{
+		readonly TransactionCore mCore;
+		internal FragmentTransactionOf(FragmentManagerCore manager) { mCore = new TransactionCore(manager); }
+		T Op(OpKind kind, F fragment, int containerViewId = 0, string tag = null) { mCore.Op(kind, fragment, containerViewId, tag); return (T)this; }
+		public T Add(int containerViewId, F fragment) => Op(OpKind.Add, fragment, containerViewId);
+		public T Add(int containerViewId, F fragment, string tag) => Op(OpKind.Add, fragment, containerViewId, tag);
+		public T Add(F fragment, string tag) => Op(OpKind.Add, fragment, 0, tag);
+		public T Replace(int containerViewId, F fragment) => Op(OpKind.Replace, fragment, containerViewId);
+		public T Replace(int containerViewId, F fragment, string tag) => Op(OpKind.Replace, fragment, containerViewId, tag);
+		public T Remove(F fragment) => Op(OpKind.Remove, fragment);
+		public T Hide(F fragment) => Op(OpKind.Hide, fragment);
+		public T Show(F fragment) => Op(OpKind.Show, fragment);
+		public T Detach(F fragment) => Op(OpKind.Detach, fragment);
+		public T Attach(F fragment) => Op(OpKind.Attach, fragment);
+		public T AddToBackStack(string name) { mCore.AddToBackStack = true; mCore.BackStackName = name; return (T)this; }
+		public T SetCustomAnimations(int enter, int exit) => (T)this;
+		public T SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => (T)this;
+		public int Commit() => mCore.Commit(false);
+		public int CommitAllowingStateLoss() => mCore.Commit(false);
+		public void CommitNow() => mCore.Commit(true);
+		public void CommitNowAllowingStateLoss() => mCore.Commit(true);
+	}
+
 	internal static class DialogFragmentCore
 	{
 		internal static Android.App.Dialog Create(FragmentBase owner, Func<Android.App.Dialog> factory, bool cancelable)

@@ -90,7 +90,8 @@ namespace Android.Content
 		public Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
 		public Intent SetComponent(ComponentName component) { Component = component; return this; }
 		public Intent AddCategory(string category) { Categories.Add(category); return this; }
-		public ComponentName ResolveActivity(Android.Content.PM.PackageManager pm) => Component;
+		// The device's camera app takes the capture actions (answered by AndroidHost.AnswerPick).
+		public ComponentName ResolveActivity(Android.Content.PM.PackageManager pm) => Component ?? (Action == Android.Provider.MediaStore.ActionImageCapture || Action == Android.Provider.MediaStore.ActionVideoCapture ? new ComponentName("camera", Action) : null);
 		public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
 		public static Intent CreateChooser(Intent target, Java.Lang.ICharSequence title) => CreateChooser(target, title?.ToString());
 

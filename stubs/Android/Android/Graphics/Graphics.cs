@@ -90,30 +90,30 @@ namespace Android.Graphics
 		public PorterDuff.Mode Mode { get; }
 	}
 
-	public class Rect : Java.Lang.Object
+	/// <summary>The edges shared by Rect (int) and RectF (float).</summary>
+	public abstract class RectOf<T> : Java.Lang.Object where T : System.Numerics.INumber<T>
+	{
+		protected RectOf() { }
+		protected RectOf(T left, T top, T right, T bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+		public T Left { get; set; }
+		public T Top { get; set; }
+		public T Right { get; set; }
+		public T Bottom { get; set; }
+		public T Width() => Right - Left;
+		public T Height() => Bottom - Top;
+	}
+
+	public class Rect : RectOf<int>
 	{
 		public Rect() { }
-		public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-		public int Left { get; set; }
-		public int Top { get; set; }
-		public int Right { get; set; }
-		public int Bottom { get; set; }
-		public int Width() => Right - Left;
-		public int Height() => Bottom - Top;
+		public Rect(int left, int top, int right, int bottom) : base(left, top, right, bottom) { }
 	}
 
-	public class RectF : Java.Lang.Object
+	public class RectF : RectOf<float>
 	{
 		public RectF() { }
-		public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-		public float Left { get; set; }
-		public float Top { get; set; }
-		public float Right { get; set; }
-		public float Bottom { get; set; }
-		public float Width() => Right - Left;
-		public float Height() => Bottom - Top;
+		public RectF(float left, float top, float right, float bottom) : base(left, top, right, bottom) { }
 	}
-
 
 	public class Path : Java.Lang.Object
 	{

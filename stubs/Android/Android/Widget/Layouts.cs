@@ -100,18 +100,6 @@ namespace Android.Widget
 		}
 	}
 
-	public partial class TableLayout : LinearLayout
-	{
-		public TableLayout(Context context) : base(context) { }
-		public TableLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
-	public partial class TableRow : LinearLayout
-	{
-		public TableRow(Context context) : base(context) { }
-		public TableRow(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
 	public partial class ScrollView : FrameLayout
 	{
 		public ScrollView(Context context) : base(context) { }
@@ -188,7 +176,7 @@ namespace Android.Widget
 
 	public partial class ImageButton : ImageView
 	{
-		public ImageButton(Context context) : base(context) { Clickable = true; }
+		public ImageButton(Context context) : this(context, null) { }
 		public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
 		protected ImageButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Clickable = true; }
 	}
@@ -255,18 +243,13 @@ namespace Android.Widget
 		}
 	}
 
-	public partial class Space : View
-	{
-		public Space(Context context) : base(context) { }
-		public Space(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
 }
 
 namespace Android.Widget
 {
 	public partial class RadioGroup : LinearLayout
 	{
-		public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
+		public RadioGroup(Context context) : this(context, null) { }
 		public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
 		protected RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 		bool mBusy;

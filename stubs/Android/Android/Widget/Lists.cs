@@ -383,12 +383,6 @@ namespace Android.Widget
 		}
 	}
 
-	public partial class ExpandableListView : ListView
-	{
-		public ExpandableListView(Context context) : base(context) { }
-		public ExpandableListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
 	public partial class GridView : AbsListView
 	{
 		public GridView(Context context) : base(context) { }

@@ -164,8 +164,8 @@ namespace Android.Widget
 
 	public partial class EditText : TextView
 	{
-		public EditText(Context context) : base(context) { Focusable = true; }
-		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
+		public EditText(Context context) : this(context, null) { }
+		public EditText(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
 		public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Focusable = true; }
 		protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 		public void SetSelection(int index) { }
@@ -173,19 +173,11 @@ namespace Android.Widget
 		public void SelectAll() { }
 	}
 
-	public partial class AutoCompleteTextView : EditText
-	{
-		public AutoCompleteTextView(Context context) : base(context) { }
-		public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public IListAdapter Adapter { get; set; }
-		public int Threshold { get; set; }
-	}
-
 	public partial class Button : TextView
 	{
-		public Button(Context context) : base(context) { Clickable = true; }
-		public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
-		public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Clickable = true; }
+		public Button(Context context) : this(context, null) { }
+		public Button(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
+		public Button(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs, defStyleAttr, 0) { }
 		public Button(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr) { Clickable = true; }
 		protected Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Clickable = true; }
 	}
@@ -246,20 +238,6 @@ namespace Android.Widget
 		protected CheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
-	public partial class Switch : CompoundButton
-	{
-		public Switch(Context context) : base(context) { }
-		public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public string TextOn { get; set; }
-		public string TextOff { get; set; }
-	}
-
-	public partial class ToggleButton : CompoundButton
-	{
-		public ToggleButton(Context context) : base(context) { }
-		public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
 	public partial class RadioButton : CompoundButton
 	{
 		public RadioButton(Context context) : base(context) { }
@@ -267,13 +245,5 @@ namespace Android.Widget
 		public RadioButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 		protected RadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 		public override void Toggle() { if (!Checked) { Checked = true; } }
-	}
-
-	public partial class CheckedTextView : TextView, ICheckable
-	{
-		public CheckedTextView(Context context) : base(context) { }
-		public CheckedTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public bool Checked { get; set; }
-		public void Toggle() => Checked = !Checked;
 	}
 }

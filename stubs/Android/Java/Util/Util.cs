@@ -92,7 +92,7 @@ namespace Java.Util
 		public string Language { get; }
 		public string Country { get; } = "";
 		public string DisplayLanguage => new System.Globalization.CultureInfo(Language).EnglishName;
-		public static void SetDefault(Locale locale) => System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo(locale.Language);
+		public static void SetDefault(Locale locale) => System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo(locale.Language); // process-wide, as on Android
 		public override string ToString() => string.IsNullOrEmpty(Country) ? Language : Language + "_" + Country;
 	}
 }

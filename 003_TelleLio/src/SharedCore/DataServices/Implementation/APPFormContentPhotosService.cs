@@ -88,7 +88,7 @@ namespace SharedCore.DataServices.Implementation
                     {
                         
                         var appPhoto = new APPFormContentPhotos(pPhoto,pQuestionId,pIndex);   
-                        await Insert(appPhoto);
+                        await InsertOrReplace(appPhoto);
                     }
                     else
                     {

@@ -28,6 +28,15 @@ namespace TelleLio.AndroidNS
 			mChatHolder = pHistory.OrderBy(x => x.SentOn).ToList();
 			mAppointmentId = pAppointmentId;
 			mConsultId = pConsultId;
+			// A tap on a photo message shows the photo full screen.
+			pListView.ItemClick += (s, e) =>
+			{
+				var chat = mChatHolder[e.Position];
+				if (chat.HasBinaryContent && !string.IsNullOrEmpty(chat.BinaryContent))
+				{
+					PreviewPhotoActivity.OpenActivity(mContext, Convert.FromBase64String(chat.BinaryContent));
+				}
+			};
 		}
 
 		/// Appends a message and scrolls to it; pIsSending marks it as not yet confirmed.

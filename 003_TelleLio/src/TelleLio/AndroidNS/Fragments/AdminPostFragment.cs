@@ -143,15 +143,15 @@ namespace TelleLio.AndroidNS.fragments
 
             ivHeaderLogo.Click += ((HomeActivity)Activity).IvMenuLogo_Click;
 
-            // The draft's existing file goes in with ResourceId 1. Only entries with ResourceId 0
-            // are counted or uploaded, so this one is never sent again.
+            // The draft's picked file goes in with ResourceId 0, so it is uploaded with the post;
+            // a draft without a file (a text post, a post being edited) has nothing to send (1).
             mResourceList = new List<ResourceInfo>();
             //Adding the old resource first
             mResourceList.Add(new ResourceInfo()
             {
                 LocalPath = draft.FileUrl,
                 ResourceType = draft.MediaType,
-                ResourceId = 1
+                ResourceId = draft.FileUrl == null ? 1 : 0
             });
 
             vpThumbnails = view.FindViewById<ViewPager>(Resource.Id.vpThumbnails);
@@ -964,11 +964,12 @@ namespace TelleLio.AndroidNS.fragments
 
                 if (response != null && response.Success)
                 {
-                    // A successful create is expected to return at least one post. Its id and
-                    // gallery are copied into the draft so the uploads attach to the new post.
+                    // A successful create is expected to return at least one post. Its id, gallery
+                    // and draft state are copied into the draft so the uploads attach to the new post.
                     draft.PostId = response.Posts[0].PostId;
                     draft.Album = response.Posts[0].GalleryName;
                     draft.AlbumId = response.Posts[0].GalleryId;
+                    draft.IsDraft = response.Posts[0].IsDraft;
 
                     //upload the file
                     CalculateUploadInfo();
@@ -1031,7 +1032,8 @@ namespace TelleLio.AndroidNS.fragments
                 // it can be opened.
                 if (resource.ResourceId == 0)
                 {
-                    var fileName = resource.LocalPath;
+                    // LocalPath is the file:// Uri the image loader shows; the file is read from its path.
+                    var fileName = Android.Net.Uri.Parse(resource.LocalPath).Path;
                     using (var stream = System.IO.File.OpenRead(fileName))
                     {
                         if (stream != null)
@@ -1062,7 +1064,7 @@ namespace TelleLio.AndroidNS.fragments
                 if (resource.ResourceId == 0)
                 {
                     actualUploadAttempt++;
-                    var fileName = resource.LocalPath;
+                    var fileName = Android.Net.Uri.Parse(resource.LocalPath).Path;
                     using (var stream = System.IO.File.OpenRead(fileName))
                     {
                         if (stream != null)

@@ -257,9 +257,8 @@ namespace TelleLio.AndroidNS.fragments
                         // it.
                         if (item.WasAppliedCouponRemoved == true)
                         {
-                            APPAppointmentItem itemToEdit = mAppointments.FirstOrDefault(x => x.AppointmentId == item.Appointment.AppointmentId);
-                            // FirstOrDefault can return null if the server returns an appointment
-                            // id that is not in the local list; the next line would then throw.
+                            // One payload per appointment sent, in order (new items have no id yet).
+                            APPAppointmentItem itemToEdit = mAppointments[wRet.Payloads.IndexOf(item)];
                             itemToEdit.PricingDetails.AppliedDiscount = null;
                             itemToEdit.CouponId = null;
                         }
@@ -313,7 +312,7 @@ namespace TelleLio.AndroidNS.fragments
                                      x.expenseOrderItem.booking != null &&
                                      x.expenseOrderItem.booking.BookingID == item.Appointment.AppointmentId);
 
-                                    var correspondingAppointment = mAppointmentCopy.FirstOrDefault(x => x.AppointmentId == item.Appointment.AppointmentId);
+                                    var correspondingAppointment = mAppointmentCopy[wRet.Payloads.IndexOf(item)];
                                     correspondingAppointment.CopyFromReturn(item.Appointment);
                                     mAppointments.Add(correspondingAppointment);
 

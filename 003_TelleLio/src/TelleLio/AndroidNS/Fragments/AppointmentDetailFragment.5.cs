@@ -602,17 +602,9 @@ namespace TelleLio.AndroidNS.fragments
                             }
                         }
 
-                        // The errorMessage built up above is never shown. The view is simply
-                        // rebuilt from whatever local state came out of the branches that
-                        // succeeded.
-                        mActivity.RunOnUiThread(delegate
-                        {
-                            //reload the details to reflect changes (need to ensure all critical values have been reflected in mItem)
-                            AndroidLogHelper.LogInfo("BookIt_vs_Scheduler_AppServices_api_Trace*SelectAddOnsForExistingAppointment-2 |response=" + TelleLio.AndroidNS.Helpers.WebServiceUtils.GetAmArrayJsonString(mAppointments));
-                            UpdateServices(mAppointments);
-
-                            HideLoading();
-                        });
+                        // The checked changes are then sent to the server, which prices them;
+                        // UpdateAppointment dismisses the dialog and refreshes the page.
+                        UpdateAppointment(added, changed, deleted, progressDialog);
                     }
                     catch (Exception ex)
                     {

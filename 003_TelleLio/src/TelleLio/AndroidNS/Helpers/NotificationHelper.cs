@@ -843,6 +843,9 @@ namespace TelleLio.AndroidNS.Helpers
                 pendingIntent = PendingIntent.GetService(pContext, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             }
 
+            // Dismissing the notification hands the same payload to NotificationDismissed.
+            var deleteIntent = PendingIntent.GetBroadcast(pContext, 0, new Intent(intent).SetClass(pContext, typeof(NotificationDismissed)), PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+
             // subject and body are required keys here; a payload without them throws
             // KeyNotFoundException and no notification is posted.
             var title = userInfo["subject"].ToString();
@@ -944,6 +947,7 @@ namespace TelleLio.AndroidNS.Helpers
                 notificationBuilder.SetContentText(body);
                 notificationBuilder.SetPriority((int)NotificationPriority.Max);
                 notificationBuilder.SetContentIntent(pendingIntent);
+                notificationBuilder.SetDeleteIntent(deleteIntent);
                 notificationBuilder.SetStyle(bigTextStyle);
                 notificationBuilder.SetNumber(1);
 
@@ -963,6 +967,7 @@ namespace TelleLio.AndroidNS.Helpers
                 notificationBuilder.SetContentTitle(title);
                 notificationBuilder.SetContentText(body);
                 notificationBuilder.SetContentIntent(pendingIntent);
+                notificationBuilder.SetDeleteIntent(deleteIntent);
                 notificationBuilder.SetStyle(bigTextStyle);
                 notificationBuilder.SetNumber(1);
 
