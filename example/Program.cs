@@ -1,7 +1,7 @@
 // The start: does the Android host's part. It points the app at this machine, creates BookItApp through
 // the stand-in host, starts the launcher activity and prints the screen, then delivers the lines read
 // from standard input as a user would: tap <id>, type <id> <text>, done <id> (the keyboard's Done key), item <id> <position>, long <id> <position> (a long press), pick <file> (answers a gallery pick or camera capture),
-// back, screen, quit.
+// push <key=value;...> (a push message as Firebase delivers it), open <n> / dismiss <n> (tap / swipe away notification n), back, screen, quit.
 using Android.Host;
 using SharedCore;
 using SharedCore.Helpers;
@@ -43,10 +43,18 @@ while ((line = Console.ReadLine()) != null)
 			case "item": AndroidHost.Item(parts[1], int.Parse(parts[2])); break;
 			case "long": AndroidHost.LongItem(parts[1], int.Parse(parts[2])); break;
 			case "pick": AndroidHost.AnswerPick(parts[1]); break;
+			case "push":
+				var push = new Firebase.Messaging.RemoteMessage.Builder("app");
+				foreach (var pair in line.Trim()[4..].Split(';', StringSplitOptions.RemoveEmptyEntries)) { var kv = pair.Split('=', 2); push.AddData(kv[0].Trim(), kv.Length > 1 ? kv[1] : ""); }
+				AndroidHost.Run(() => Firebase.Messaging.FirebaseMessagingService.Deliver(Android.App.Application.Context, push.Build()));
+				Console.WriteLine(string.Join(Environment.NewLine, AndroidHost.Notifications.Select((n, i) => $"[notification {i}] {n}")));
+				break;
+			case "open": AndroidHost.OpenNotification(int.Parse(parts[1])); break;
+			case "dismiss": AndroidHost.Run(() => AndroidHost.Notifications[int.Parse(parts[1])].DeleteIntent?.Send()); break;
 			case "back": AndroidHost.Back(); break;
 			case "screen": break;
 			case "quit": return;
-			default: Console.WriteLine("commands: tap <id>, type <id> <text>, done <id>, item <id> <position>, long <id> <position>, pick <file>, back, screen, quit"); continue;
+			default: Console.WriteLine("commands: tap <id>, type <id> <text>, done <id>, item <id> <position>, long <id> <position>, pick <file>, push <key=value;...>, open <n>, dismiss <n>, back, screen, quit"); continue;
 		}
 	}
 	catch (Exception ex)

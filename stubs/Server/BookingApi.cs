@@ -34,13 +34,16 @@ public static partial class Api
 		return list;
 	}
 
+	/// <summary>What a promo code takes off pPrice: a percentage ("%") or an amount, at most the price.</summary>
+	static decimal Off(BIServiceDiscount d, decimal pPrice) => d == null ? 0 : Math.Min(pPrice, d.DiscountType == "%" ? Math.Round(pPrice * d.DiscountAmount / 100m, 2) : d.DiscountAmount);
+
 	static void Reprice(Store st, BIAppointment a)
 	{
 		var svc = st.ServiceById(a.ServiceId);
 		decimal basePrice = a.IsClassAppointment ? st.ClassById(a.ServiceId)?.Class.Price ?? 0 : svc?.Price ?? 0;
 		if (a.PackagePurchaseId.HasValue) basePrice = 0;
 		var sub = basePrice * Math.Max(1, a.Qty ?? 1) + (a.PurchasedAddOns ?? new List<BIAddOn>()).Sum(x => x.SubTotal);
-		if (a.AppliedDiscount != null) sub = Math.Max(0, sub - a.AppliedDiscount.DiscountAmount);
+		sub -= Off(a.AppliedDiscount, sub);
 		a.Price = sub;
 		a.CompanyTaxPercent = st.Company.TaxPercent;
 		a.Tax = Math.Round(sub * st.Company.TaxPercent / 100m, 2);
@@ -220,6 +223,8 @@ public static partial class Api
 			Reprice(st, a);
 		}
 		SetStatus(a, a.IsConfirmationRequiredForService ? 1 : 2);
+		// The customer's open form that no appointment asks for yet goes with this one (the app shows it from FormDataId).
+		a.FormDataId = st.CustomerForms.FirstOrDefault(f => f.Ext.CustomerId == customer && f.Ext.Status != "Submitted" && !st.Appointments.Any(x => x.FormDataId == f.Data.Id))?.Data.Id ?? 0;
 		st.Appointments.Add(a);
 		if (a.IsClassAppointment)
 		{
@@ -312,8 +317,11 @@ public static partial class Api
 			{
 				item.PackageId = redeemed.PackageId; item.PackagePurchaseId = redeemed.PackagePurchaseId; item.AppliedPackageName = redeemed.PackageName; item.AppliedPackageType = redeemed.PackageType;
 				item.RedeemedAmount = item.ServicePrice; item.ServicePrice = 0; item.SubTotal = item.AddOnPrice;
-				item.TaxAmount = Math.Round(item.SubTotal * st.Company.TaxPercent / 100m, 2); item.FinalPrice = item.Balance = item.SubTotal + item.TaxAmount;
 			}
+			// A promo code asked for (CouponId) comes off the subtotal.
+			item.DiscountAmount = Off(st.PromoCodes.FirstOrDefault(d => d.DiscountId == r.L("CouponId")), item.SubTotal);
+			item.SubTotal -= item.DiscountAmount;
+			item.TaxAmount = Math.Round(item.SubTotal * st.Company.TaxPercent / 100m, 2); item.FinalPrice = item.Balance = item.SubTotal + item.TaxAmount;
 			q.Items.Add(item);
 			q.ExpiresOn = DateTime.Now.AddMinutes(10);
 			Totals(q);

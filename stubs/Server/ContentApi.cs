@@ -55,7 +55,7 @@ public static partial class Api
 			var f = MyForm(r, r.L("FormDataId"));
 			return f == null ? Fail<BIFormReturn>("The form was not found.", "NotFound") : FormRet(r.St, f);
 		});
-		On("GetFormsForSignup", r => r.St.Forms.Where(f => f.FormType == "Signup").Select(f => $"{r.St.BaseUrl}portal/form?formId={f.FormId}&session={r.S("SessionGuid")}").ToList(), false);
+		On("GetFormsForSignup", r => r.St.Forms.Where(f => f.FormType == "Signup" && r.L("CompanyId") == r.St.SignupCompanyId).Select(f => $"{r.St.BaseUrl}portal/form?formId={f.FormId}&session={r.S("SessionGuid")}").ToList(), false);
 		On("PostFormAnswers", r =>
 		{
 			var f = MyForm(r, r.L("FormDataId"));

@@ -116,6 +116,8 @@ public class Store
 	public List<Account> Accounts { get; set; } = new List<Account>();
 	/// <summary>The RO number of each customer's car under repair at an automotive business (Industry "Automotive").</summary>
 	public Dictionary<long, decimal> RepairOrders { get; set; } = new Dictionary<long, decimal>();
+	/// <summary>The business whose registration asks the sign-up forms (FormType "Signup"); they are no customer forms.</summary>
+	public long SignupCompanyId { get; set; }
 
 	[JsonIgnore] public List<ClassSession> Sessions { get; } = new List<ClassSession>();
 	[JsonIgnore] public Dictionary<string, (long UserId, DateTime Expires)> Tokens { get; } = new Dictionary<string, (long, DateTime)>();
@@ -178,10 +180,10 @@ public class Store
 		}
 	}
 
-	/// <summary>Gives a customer an open copy of every company form.</summary>
+	/// <summary>Gives a customer an open copy of every company form but the sign-up forms.</summary>
 	public void AssignForms(long pUserId)
 	{
-		foreach (var form in Forms)
+		foreach (var form in Forms.Where(f => f.FormType != "Signup"))
 		{
 			var dataId = NextId();
 			var guid = Guid.NewGuid().ToString("N");

@@ -93,54 +93,68 @@ namespace TelleLio.Tests
 			AndroidHost.Item("lvItems", 0);
 		}
 
-		void ForgetCards(long pUser)
+		/// Taps Pay on a new booked appointment with a saved card, runs pSteps, then forgets the card and paid charges.
+		void WithPay(Action<BIAppointment> pSteps)
 		{
-			lock (St.Sync) { St.Cards.Remove(pUser); St.ChargesPaid = false; }
-			SharedCore.Helpers.DataHelper.DownloadCustomerPaymentMethods(BookItApp.Auth).Wait();
+			var appt = Appointment(2);
+			try
+			{
+				TapPay(appt);
+				pSteps(appt);
+				AndroidHost.Back();
+			}
+			finally
+			{
+				lock (St.Sync) { St.Cards.Remove(appt.CustomerId); St.ChargesPaid = false; }
+				SharedCore.Helpers.DataHelper.DownloadCustomerPaymentMethods(BookItApp.Auth).Wait();
+			}
 		}
 
 		/// Pay on a booked appointment with a balance: the tip is put off, the payment confirmed, and the server declines the card.
 		[Fact]
-		public void PayWhatIsDueDeclined()
+		public void PayWhatIsDueDeclined() => WithPay(appt =>
 		{
-			var appt = Appointment(2);
-			try
-			{
-				TapPay(appt);
-				AndroidHost.Tap("button1");
-				WaitFor("message \"You are about to pay $45.20. Continue?\"");
-				AndroidHost.Tap("button2");
-				WaitFor("message \"" + BookItCore.AppLocalization.Messages.common_pleaseTryAgainLater + "\"");
-				AndroidHost.Tap("button1");
-				lock (St.Sync) { Assert.Contains(St.Charges, c => c.Kind == "appointment" && c.RefId == appt.AppointmentId && c.Amount == 45.2m && !c.Paid); Assert.Equal(0m, appt.PaidAmount); }
-				AndroidHost.Back();
-			}
-			finally { ForgetCards(appt.CustomerId); }
-		}
+			AndroidHost.Tap("button1");
+			WaitFor("message \"You are about to pay $45.20. Continue?\"");
+			AndroidHost.Tap("button2");
+			WaitFor("message \"" + BookItCore.AppLocalization.Messages.common_pleaseTryAgainLater + "\"");
+			AndroidHost.Tap("button1");
+			lock (St.Sync) { Assert.Contains(St.Charges, c => c.Kind == "appointment" && c.RefId == appt.AppointmentId && c.Amount == 45.2m && !c.Paid); Assert.Equal(0m, appt.PaidAmount); }
+		});
 
 		/// Add tip from the pay prompt: the rate screen in tip mode, a tier, then the saved card chosen instead of PayPal; with charges paid the server keeps the tip.
 		[Fact]
-		public void PayATipWithTheSavedCard()
+		public void PayATipWithTheSavedCard() => WithPay(appt =>
+		{
+			AndroidHost.Tap("button2");
+			Steps.Until(() => AndroidHost.Current is RateAppointmentActivity);
+			AndroidHost.Tap("tvTipTier2Percentage");
+			AndroidHost.Tap("btnSubmitTip");
+			WaitFor("title \"Tip $6.00\"");
+			AndroidHost.Tap("button2");
+			PickCard();
+			WaitFor("button1 \"Yes, Pay with ****4242\"");
+			lock (St.Sync) { St.ChargesPaid = true; }
+			AndroidHost.Tap("button1");
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
+			lock (St.Sync) { Assert.Contains(St.Charges, c => c.Kind == "gratuity" && c.RefId == appt.AppointmentId && c.Amount == 6m && c.Paid); }
+		});
+
+		/// A type-14 push asks jane to confirm her appointment; opening it on Home shows the prompt, and Confirm records the sub status on the server.
+		[Fact]
+		public void ConfirmTheAppointmentFromItsPush()
 		{
 			var appt = Appointment(2);
-			try
-			{
-				TapPay(appt);
-				AndroidHost.Tap("button2");
-				Steps.Until(() => AndroidHost.Current is RateAppointmentActivity);
-				AndroidHost.Tap("tvTipTier2Percentage");
-				AndroidHost.Tap("btnSubmitTip");
-				WaitFor("title \"Tip $6.00\"");
-				AndroidHost.Tap("button2");
-				PickCard();
-				WaitFor("button1 \"Yes, Pay with ****4242\"");
-				lock (St.Sync) { St.ChargesPaid = true; }
-				AndroidHost.Tap("button1");
-				Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
-				lock (St.Sync) { Assert.Contains(St.Charges, c => c.Kind == "gratuity" && c.RefId == appt.AppointmentId && c.Amount == 6m && c.Paid); }
-				AndroidHost.Back();
-			}
-			finally { ForgetCards(appt.CustomerId); }
+			var b = new Firebase.Messaging.RemoteMessage.Builder("app");
+			foreach (var (k, v) in new[] { ("notificationType", "14"), ("appointmentId", appt.AppointmentId.ToString()), ("subject", "Tomorrow"), ("body", "Please confirm"), ("canCancel", "true") }) { b.AddData(k, v); }
+			Steps.Until(() => !AndroidHost.Screen().Contains("[dialog "));
+			AndroidHost.Run(() => Firebase.Messaging.FirebaseMessagingService.Deliver(Android.App.Application.Context, b.Build()));
+			AndroidHost.OpenNotification(AndroidHost.Notifications.Count - 1);
+			WaitFor("message \"Please confirm\"");
+			AndroidHost.Tap("button2");
+			WaitFor("message \"" + BookItCore.AppLocalization.Messages.substatus_confirmed_success + "\"");
+			AndroidHost.Tap("button1");
+			Assert.True(appt.ConfirmationReceived);
 		}
 	}
 }

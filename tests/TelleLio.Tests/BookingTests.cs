@@ -82,6 +82,30 @@ namespace TelleLio.Tests
 			}
 		}
 
+		/// Job 9: on the review page an unknown promo code is refused, SPRING10 takes 10% off; booking claims the coupon on the server.
+		[Fact]
+		public void BookWithAPromoCode()
+		{
+			WizardToReview("Promo");
+			AndroidHost.Tap("pricing_btn_promocode");
+			foreach (var (code, shown) in new[] { ("NOPE", "\"The promo code is not valid.\""), ("SPRING10", "\"'SPRING10' applied successfully!\"") })
+			{
+				WaitFor("pricing_et_promocode_value", true);
+				AndroidHost.Type("pricing_et_promocode_value", code);
+				AndroidHost.Back();
+				AndroidHost.Tap("pricing_btn_promocode_apply");
+				WaitFor(shown, true);
+			}
+			Assert.Contains("pricing_row_right \"-$4.00\"", AndroidHost.Screen());
+			Assert.Contains("pricing_row_right \"$40.68\"", AndroidHost.Screen());
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			AndroidHost.Tap("btnClose");
+			var st = fixture.Server.Store;
+			Steps.Until(() => { lock (st.Sync) { return st.CouponUses.Count > 0; } });
+			lock (st.Sync) { var a = st.Appointments.Last(); Assert.Equal((901L, 40.68m, 1), (a.AppliedDiscount.DiscountId, a.Total, st.CouponUses.Values.Single())); }
+		}
+
 		/// Books a haircut through the wizard and returns the server's appointment, back on Home.
 		TelleLio.Models.Models.BIAppointment BookHaircut(string pRequest)
 		{
@@ -104,9 +128,9 @@ namespace TelleLio.Tests
 			var start = appt.StartTime;
 			AndroidHost.Tap("btnReschedule");
 			AndroidHost.Tap("button2");
-			WaitFor("lv_awdatetime_datetimelist");
-			AndroidHost.Item("lv_awdatetime_datetimelist", 1);
-			WaitFor("btnReschedule");
+			WaitFor("Alex Stone");
+			AndroidHost.Item("lv_awdatetime_datetimelist", int.Parse(System.Text.RegularExpressions.Regex.Match(AndroidHost.Screen(), @"datetimelist items=(\d+)").Groups[1].Value) - 1);
+			WaitFor("tvWhatDetail \"Haircut");
 			AndroidHost.Tap("btnReschedule");
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
 			lock (fixture.Server.Store.Sync) { Assert.Equal(start, appt.PreviousSettings?.StartTime); Assert.NotEqual(start, appt.StartTime); }
@@ -137,6 +161,8 @@ namespace TelleLio.Tests
 			AndroidHost.Back();
 			AndroidHost.Tap("btnSubmit");
 			WaitFor("tvSubmittedMessage");
+			System.Threading.Thread.Sleep(1500);
+			Assert.DoesNotContain("[toast]", AndroidHost.Screen());
 			lock (fixture.Server.Store.Sync) { var r = fixture.Server.Store.Reviews.Single(x => x.AppointmentId == appt.AppointmentId); Assert.Equal((4m, "Lovely cut"), (r.Rating, r.Comments)); }
 			AndroidHost.Tap("tvTipTier2Percentage");
 			AndroidHost.Tap("btnSubmitTip");

@@ -27,43 +27,41 @@ namespace TelleLio.Tests
 		static T Handler<T>(string pTag = null) where T : class => AndroidHost.Run(() => ((FragmentActivity)AndroidHost.Current).SupportFragmentManager.Fragments
 			.OfType<MauiPageFragment>().Where(f => pTag == null || f.Tag == pTag).Select(f => f.MauiPageView?._handler as T).FirstOrDefault(h => h != null));
 
+		/// Registration at Lakeshore Collision (219) asks its seeded sign-up form 702.
 		[Fact]
 		public void SignupWebFormOpensInRegistrationAndItsBridgeGatesRegister()
 		{
-			var form = new TelleLio.Models.Models.BIForm { FormId = 9901, FormType = "Signup", FormName = "Waiver", Active = true };
-			lock (mFixture.Server.Store.Sync) { mFixture.Server.Store.Forms.Add(form); }
-			try
+			Steps.LogOut();
+			Steps.Launch();
+			AndroidHost.Back();
+			AndroidHost.Tap("login_btn_register");
+			AndroidHost.Type("etCompanyId", "219");
+			AndroidHost.Tap("btnNext");
+			Steps.WaitFor("tvCompanyName \"Lakeshore Collision\"");
+			AndroidHost.Tap("btnNext");
+			Steps.Until(() => AndroidHost.Current is RegisterActivity && Handler<FormExtViewHandler>() != null);
+			var web = Handler<FormExtViewHandler>().PlatformView;
+			Assert.Matches(@"frame\.setAttribute\('src', 'http://127\.0\.0\.1:\d+/portal/form\?formId=702&session=[^']*&type=2'\)", web.Data);
+			// The page's load-finished broadcast reached FormExtViewHandlerChangeListener: the loading dialog is gone.
+			Steps.Until(() => !AndroidHost.Screen().Contains("ProgressDialog"));
+			var email = "f" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+			foreach (var (id, text) in new[] { ("txtFirstName", "Ann"), ("txtLastName", "Fox"), ("txtPhoneNumber", "416" + Random.Shared.Next(1000000, 9999999)), ("txtEmailAddress", email), ("txtPassword", "Secret123"), ("txtConfirmPassword", "Secret123") })
 			{
-				Steps.LogOut();
-				AndroidHost.Tap("login_btn_register");
-				Steps.Until(() => AndroidHost.Current is RegisterActivity && Handler<FormExtViewHandler>() != null);
-				var web = Handler<FormExtViewHandler>().PlatformView;
-				Assert.Matches(@"frame\.setAttribute\('src', 'http://127\.0\.0\.1:\d+/portal/form\?formId=9901&session=[^']*&type=2'\)", web.Data);
-				// The page's load-finished broadcast reached FormExtViewHandlerChangeListener: the loading dialog is gone.
-				Steps.Until(() => !AndroidHost.Screen().Contains("ProgressDialog"));
-				var email = "f" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
-				foreach (var (id, text) in new[] { ("txtFirstName", "Ann"), ("txtLastName", "Fox"), ("txtPhoneNumber", "416" + Random.Shared.Next(1000000, 9999999)), ("txtEmailAddress", email), ("txtPassword", "Secret123"), ("txtConfirmPassword", "Secret123") })
-				{
-					AndroidHost.Type(id, text);
-				}
-				AndroidHost.Back();
-				AndroidHost.Tap("chkTerms");
-				Assert.Contains("btnRegister \"register\" (disabled)", AndroidHost.Screen());
-				AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "validation", "true"));
-				Steps.Until(() => !AndroidHost.Screen().Contains("btnRegister \"register\" (disabled)"));
-				AndroidHost.Tap("btnRegister");
-				Steps.Until(() => web.Scripts.Any(x => x.Contains("event: 'submit'")));
-				Assert.NotNull(mFixture.Server.Store.AccountByName(email));
-				Assert.IsType<RegisterActivity>(AndroidHost.Current);
-				AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "submitted"));
-				Steps.Until(() => AndroidHost.Current is ActivationActivity);
-				AndroidHost.Tap("btn_cancel");
-				Steps.Until(() => AndroidHost.Current is LoginActivity);
+				AndroidHost.Type(id, text);
 			}
-			finally
-			{
-				lock (mFixture.Server.Store.Sync) { mFixture.Server.Store.Forms.Remove(form); }
-			}
+			AndroidHost.Back();
+			AndroidHost.Tap("chkTerms");
+			Assert.Contains("btnRegister \"register\" (disabled)", AndroidHost.Screen());
+			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "validation", "true"));
+			Steps.Until(() => !AndroidHost.Screen().Contains("btnRegister \"register\" (disabled)"));
+			AndroidHost.Tap("btnRegister");
+			Steps.Until(() => web.Scripts.Any(x => x.Contains("event: 'submit'")));
+			Assert.Equal(219, mFixture.Server.Store.AccountByName(email).User.CompanyId);
+			Assert.IsType<RegisterActivity>(AndroidHost.Current);
+			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "submitted"));
+			Steps.Until(() => AndroidHost.Current is ActivationActivity);
+			AndroidHost.Tap("btn_cancel");
+			Steps.Until(() => AndroidHost.Current is LoginActivity);
 		}
 
 		/// Logged in, Menu -> Payment: the list's footer "add card" opens the Stripe page.

@@ -261,6 +261,9 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("ImageView");
 			AndroidHost.Tap("button2");
 			AndroidHost.AnswerPick(PngFile());
+			AndroidHost.Run(() => AndroidHost.Current.FindViewById(2003).PerformClick()); // the second of question 3's two photo slots
+			AndroidHost.Tap("button2");
+			AndroidHost.AnswerPick(PngFile());
 			AndroidHost.Tap("btn_submit");
 			Shows("Thank you for completing Health questionnaire.");
 			AndroidHost.Tap("button1");
@@ -268,7 +271,7 @@ namespace TelleLio.Tests
 			Shows("TextView \"No\"");
 			Assert.Equal(new[] { "None", "No" }, f.Data.Content.Take(2).Select(q => q.PostedAnswer.Single()));
 			Assert.Equal("Submitted", f.Ext.Status);
-			Assert.Equal(f.Data.Content[2].AnswerId, f.Images.Single().AnswerId);
+			Assert.Equal(new[] { f.Data.Content[2].AnswerId, f.Data.Content[2].AnswerId }, f.Images.Select(i => i.AnswerId));
 			lock (st.Sync) { st.CustomerForms.Remove(f); st.Appointments.Remove(a); }
 		}
 

@@ -316,6 +316,7 @@ namespace TelleLio.AndroidNS
             SetDrawerUserDetails(user);
 
             BookItApp.HandlePendingNotifications(this);
+            CheckIntent();
         }
 
         public void SetDrawerUserDetails(APPUser user)

@@ -369,10 +369,8 @@ namespace TelleLio.AndroidNS.fragments
                         BICoupon buffCoupon = mAppointments.First(x => x.PricingDetails != null && x.PricingDetails.AppliedDiscount != null).PricingDetails.AppliedDiscount.ToBICoupon();
 
                         var existingCoupon = await couponClaimSvc.GetByPrimaryKey((long)mAppliedCouponId);
-                        // A new claim is always built, so UseCount here starts from 0 or null and
-                        // existingCoupon's own count is never read. Each booking sends a count of
-                        // 1.
-                        CouponClaim orig = new CouponClaim();
+                        // The saved claim is counted on; a new one starts from 0.
+                        CouponClaim orig = existingCoupon ?? new CouponClaim();
                         if (existingCoupon == null)
                         {
                             orig.CouponId = (int)mAppliedCouponId;
@@ -405,7 +403,7 @@ namespace TelleLio.AndroidNS.fragments
                                 BICoupon buffCoupon = mAppointments[i].PricingDetails.AppliedDiscount.ToBICoupon();
 
                                 var existingCoupon = await couponClaimSvc.GetByPrimaryKey((long)buffCoupon.CouponId);
-                                CouponClaim orig = new CouponClaim();
+                                CouponClaim orig = existingCoupon ?? new CouponClaim();
                                 if (existingCoupon == null)
                                 {
                                     orig.CouponId = (int)(buffCoupon.CouponId);

@@ -212,7 +212,7 @@ namespace TelleLio.AndroidNS.Helpers
                                     // once the new account is loaded.
                                     var intent = new Intent(pActivity, typeof(HomeActivity));
                                     intent.PutExtra(NotificationHandlerKeys.fireNotificationAction, true);
-                                    intent.PutExtra(NotificationHandlerKeys.notificationData, Newtonsoft.Json.JsonConvert.SerializeObject(userInfo));
+                                    intent.PutExtra(NotificationHandlerKeys.notificationData, Newtonsoft.Json.JsonConvert.SerializeObject(SerializableKVP.ListFromDictionary(new Dictionary<string, string>(userInfo))));
                                     intent.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
                                     pActivity.StartActivity(intent);
                                     tcs.TrySetResult(true);
@@ -821,9 +821,8 @@ namespace TelleLio.AndroidNS.Helpers
             intent.PutExtra(NotificationHandlerKeys.fireNotificationAction, true);
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GenerateNotification - Serializing: ", userInfo);
 
-            // The payload is flattened to a list of pairs before JSON serialization; the consumer
-            // of notificationData must read this list form, while the account-switch path below
-            // serializes the plain dictionary.
+            // The payload is flattened to a list of pairs before JSON serialization; every consumer
+            // of notificationData reads this list form.
             var userdata = SerializableKVP.ListFromDictionary(userInfo);
             intent.PutExtra(NotificationHandlerKeys.notificationData, Newtonsoft.Json.JsonConvert.SerializeObject(userdata));
 

@@ -36,7 +36,7 @@ namespace TelleLio.AndroidNS.Listeners
     public override void OnReceive(Context context, Intent intent)
     {
       //An Notification appointment received
-      long apptId = intent.GetLongExtra("appointmentId", 0);
+      long apptId = intent.GetLongExtra("pAppointmentId", 0);
       string title = intent.GetStringExtra("title");
       string body = intent.GetStringExtra("body");
 
