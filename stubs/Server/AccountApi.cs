@@ -22,6 +22,13 @@ public static partial class Api
 		}
 		// The request sends the allergies as BIAllergy entries; the profile holds them as UserAllergies.
 		if (r.O<List<BIAllergy>>("Allergies") is { } allergies) { u.UserAllergies = allergies; u.Allergies = allergies.Select(x => x.AllergyDesc).ToList(); }
+		// The request sends the address as flat fields; the profile holds it as Address, whose id the app keys it on.
+		if (r["City"] != null || r["Address1"] != null)
+		{
+			u.Address ??= new BIAddress();
+			(u.Address.Address1, u.Address.Address2, u.Address.Address3, u.Address.City, u.Address.CountryCode, u.Address.ProvinceCode, u.Address.PostalCode) = (r.S("Address1"), r.S("Address2"), r.S("Address3"), r.S("City"), r.S("Country"), r.S("State"), r.S("Zip"));
+			if (u.Address.AddressId == 0) u.Address.AddressId = r.St.NextId();
+		}
 		if (r.S("Phone") != null) u.PhoneNumber = r.S("Phone");
 		if (r.D("BirthDate") != null) u.Birthday = r.D("BirthDate");
 		u.LastUpdate = DateTime.Now;
@@ -160,10 +167,11 @@ public static partial class Api
 		});
 		On("DeleteProfile", r =>
 		{
-			r.Acc.Deleted = true;
-			foreach (var k in r.St.Tokens.Where(x => x.Value.UserId == r.UserId).Select(x => x.Key).ToList())
-				r.St.Tokens.Remove(k);
-			Info($"profile deleted: {r.Acc.User.UserName} ({r.S("Reason")})");
+			// The profile goes at the business asked for; the user's accounts at other businesses stay signed in.
+			r.Acc.CompanyIds.Remove(r.L("CompanyId"));
+			r.Acc.Deleted = r.Acc.CompanyIds.Count == 0;
+			r.St.Tokens.Remove(r.Http.Request.Headers["Token"].ToString());
+			Info($"profile deleted at {r.L("CompanyId")}: {r.Acc.User.UserName} ({r.S("Reason")})");
 			return Ok<BIUserReturn>(x => x.Users = new List<BIUser>());
 		});
 		On("CheckVersion", r => Ok<BICheckVersionReturn>(x => x.AppLinks = r.St.Company.AppLinks), false);

@@ -217,11 +217,13 @@ public static partial class Api
 			if (ok) lock (store.Sync) store.CaptchaTokens.Add(ctx.Request.Query["response"]);
 			return Results.Json(new { success = ok, challenge_ts = DateTime.UtcNow.ToString("o"), hostname = "127.0.0.1" });
 		});
-		app.MapGet("/maps/api/geocode/json", () => Results.Text(new JObject
+		// One result, typed as Maps types it: a postal code for a postal-code lookup, else a street address.
+		app.MapGet("/maps/api/geocode/json", (HttpContext ctx) => Results.Text(new JObject
 		{
 			["status"] = "OK",
 			["results"] = new JArray(new JObject
 			{
+				["types"] = new JArray(ctx.Request.Query["components"].ToString().StartsWith("postal_code") ? "postal_code" : "street_address"),
 				["formatted_address"] = "1 Main Street, Toronto, ON M5V 1A1, Canada",
 				["address_components"] = new JArray(
 					new JObject { ["long_name"] = "Toronto", ["short_name"] = "Toronto", ["types"] = new JArray("locality") },

@@ -1,4 +1,5 @@
 // Backend stand-in: availability, quotes, appointments, add-ons, reviews.
+using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
 
 namespace Server;
@@ -37,12 +38,17 @@ public static partial class Api
 	/// <summary>What a promo code takes off pPrice: a percentage ("%") or an amount, at most the price.</summary>
 	static decimal Off(BIServiceDiscount d, decimal pPrice) => d == null ? 0 : Math.Min(pPrice, d.DiscountType == "%" ? Math.Round(pPrice * d.DiscountAmount / 100m, 2) : d.DiscountAmount);
 
+	/// <summary>The appointment's price before a promo code: the service (or class) times the quantity, and the add-ons.</summary>
+	static decimal Gross(Store st, BIAppointment a)
+	{
+		decimal basePrice = a.IsClassAppointment ? st.ClassById(a.ServiceId)?.Class.Price ?? 0 : st.ServiceById(a.ServiceId)?.Price ?? 0;
+		if (a.PackagePurchaseId.HasValue) basePrice = 0;
+		return basePrice * Math.Max(1, a.Qty ?? 1) + (a.PurchasedAddOns ?? new List<BIAddOn>()).Sum(x => x.SubTotal);
+	}
+
 	static void Reprice(Store st, BIAppointment a)
 	{
-		var svc = st.ServiceById(a.ServiceId);
-		decimal basePrice = a.IsClassAppointment ? st.ClassById(a.ServiceId)?.Class.Price ?? 0 : svc?.Price ?? 0;
-		if (a.PackagePurchaseId.HasValue) basePrice = 0;
-		var sub = basePrice * Math.Max(1, a.Qty ?? 1) + (a.PurchasedAddOns ?? new List<BIAddOn>()).Sum(x => x.SubTotal);
+		var sub = Gross(st, a);
 		sub -= Off(a.AppliedDiscount, sub);
 		a.Price = sub;
 		a.CompanyTaxPercent = st.Company.TaxPercent;
@@ -117,10 +123,11 @@ public static partial class Api
 	{
 		var addOns = a.PurchasedAddOns ?? new List<BIAddOn>();
 		var item = a.Quote?.Items.FirstOrDefault(i => i.AppointmentId == a.AppointmentId);
+		var off = Off(a.AppliedDiscount, Gross(st, a));
 		return new BIQuoteItem
 		{
 			ItemId = item?.ItemId ?? 0, AppointmentId = a.AppointmentId, ServiceId = a.ServiceId, RequestedDate = a.AppointmentDate + a.StartTime, EndTime = a.EndTime, AddOns = addOns,
-			AddOnPrice = addOns.Sum(x => x.SubTotal), ServicePrice = a.Price + (a.AppliedDiscount?.DiscountAmount ?? 0) - addOns.Sum(x => x.SubTotal), DiscountAmount = a.AppliedDiscount?.DiscountAmount ?? 0,
+			AddOnPrice = addOns.Sum(x => x.SubTotal), ServicePrice = a.Price + off - addOns.Sum(x => x.SubTotal), DiscountAmount = off,
 			TaxAmount = a.Tax, SubTotal = a.Price, FinalPrice = a.Total, Balance = a.Balance, TotalPaid = a.PaidAmount, DepositValue = a.DepositAmount, Currency = st.Company.Currency,
 			Gratuity = st.Charges.Where(c => c.Kind == "gratuity" && c.RefId == a.AppointmentId && c.Paid).Sum(c => c.Amount),
 			PackageId = a.PackageId, PackagePurchaseId = a.PackagePurchaseId, AppliedPackageName = a.AppliedPackageName, AppliedPackageType = a.AppliedPackageType
@@ -143,7 +150,7 @@ public static partial class Api
 			ItemId = st.NextId(), ServiceId = svc.ServiceId, RequestedDate = pStart, EndTime = pStart.TimeOfDay + TimeSpan.FromMinutes(mins), ServiceLengthMins = mins,
 			Location = st.LocationById(pLocation), LocationId = pLocation, EmployeeId = pStaff, Employee = new BIUserMin { UserId = pStaff, FirstName = staff.FirstName, LastName = staff.LastName },
 			AddedOn = DateTime.Now, BaseServicePrice = svc.Price, ServicePrice = price, AddOnPrice = addOnPrice, AddOns = pAddOns, TaxAmount = tax, SubTotal = price + addOnPrice,
-			FinalPrice = price + addOnPrice + tax, Balance = price + addOnPrice + tax, DepositType = svc.DepositType, DepositValue = svc.DepositValue, Currency = st.Company.Currency, HidePrice = svc.HidePrice
+			FinalPrice = price + addOnPrice + tax, Balance = price + addOnPrice + tax, DepositType = svc.DepositType, DepositValue = svc.DepositType == "%" ? Math.Round((price + addOnPrice) * svc.DepositValue / 100m, 2) : svc.DepositValue, Currency = st.Company.Currency, HidePrice = svc.HidePrice
 		};
 	}
 
@@ -184,7 +191,7 @@ public static partial class Api
 			if (item != null)
 			{
 				a.EmployeeId = item.EmployeeId ?? 0; a.LocationId = item.LocationId ?? 0; a.AppointmentDate = item.RequestedDate.Date; a.StartTime = item.RequestedDate.TimeOfDay; a.EndTime = item.EndTime ?? a.StartTime;
-				a.PurchasedAddOns = item.AddOns ?? new List<BIAddOn>(); a.Quote = q;
+				a.PurchasedAddOns = item.AddOns ?? new List<BIAddOn>(); a.Quote = q; a.Qty = st.QuoteQty.GetValueOrDefault(item.ItemId, 1); a.DepositAmount = item.DepositValue;
 			}
 			else
 			{
@@ -232,7 +239,7 @@ public static partial class Api
 			s.Booked.Add(customer);
 			s.Waiting.RemoveAll(w => w.UserId == customer);
 		}
-		st.Log(customer, "Appointment", "Booked " + a.ServiceName, $"{a.AppointmentDate:yyyy-MM-dd} {a.StartTime:hh\\:mm}", a.AppointmentId, "Appointment");
+		st.Log(customer, "Appointment", "Booked " + a.ServiceName, $"{a.AppointmentDate:yyyy-MM-dd} {a.StartTime:hh\\:mm}", a.AppointmentId, a.IsClassAppointment ? HistoryReferenceTypes.ClassBooked : HistoryReferenceTypes.AppointmentBooking);
 		Info($"booked appointment {a.AppointmentId}: {a.ServiceName} {a.AppointmentDate:yyyy-MM-dd} {a.StartTime:hh\\:mm} staff {a.EmployeeId}");
 		return ApptRet(st, a);
 	}
@@ -246,7 +253,7 @@ public static partial class Api
 		var pkg = a.PackagePurchaseId.HasValue ? st.Purchases.FirstOrDefault(x => x.PackagePurchaseId == a.PackagePurchaseId) : null;
 		var line = pkg?.Services.FirstOrDefault(x => x.ServiceId == a.ServiceId);
 		if (line != null) { line.NumberAvailable++; line.TotalRedeemedItems--; pkg.TotalItemsRedeemed--; }
-		st.Log(a.CustomerId, "Appointment", "Cancelled " + a.ServiceName, $"{a.AppointmentDate:yyyy-MM-dd}", a.AppointmentId, "Appointment");
+		st.Log(a.CustomerId, "Appointment", "Cancelled " + a.ServiceName, $"{a.AppointmentDate:yyyy-MM-dd}", a.AppointmentId, a.IsClassAppointment ? HistoryReferenceTypes.ClassCancelled : HistoryReferenceTypes.Appointment);
 	}
 
 	static object ChangeAddOns(Req r, Func<List<BIAddOn>, List<BIAddOn>, List<BIAddOn>> pHow)
@@ -308,6 +315,7 @@ public static partial class Api
 			}
 			q.Items.RemoveAll(i => i.ItemId == r.L("ItemId"));
 			var item = QuoteItem(st, svc, chosen, location, start, addOns, (int)Math.Max(1, r.L("Qty")));
+			st.QuoteQty[item.ItemId] = (int)Math.Max(1, r.L("Qty"));
 			item.IsMobile = q.IsMobile = r.Bo("IsMobile");
 			// The customer's packages with uses left for this service; the one asked for pays the service.
 			item.PackagesAvailableIn = st.Purchases.Where(p => p.UserId == r.UserId && p.Services.Any(x => x.ServiceId == svc.ServiceId && x.NumberAvailable > 0))
@@ -390,8 +398,9 @@ public static partial class Api
 			a.PreviousSettings = new BIAppointmentPrevValues { AppointmentDate = a.AppointmentDate, StartTime = a.StartTime, EndTime = a.EndTime };
 			a.AppointmentDate = date; a.StartTime = start; a.EndTime = end; a.EmployeeId = staff;
 			if (r.L("LocationId") != 0) a.LocationId = r.L("LocationId");
-			if (q != null) q.IsBooked = true;
-			r.St.Log(a.CustomerId, "Appointment", "Rescheduled " + a.ServiceName, $"{date:yyyy-MM-dd} {start:hh\\:mm}", a.AppointmentId, "Appointment");
+			// The appointment is priced and timed by its new quote from now on.
+			if (q != null) { q.IsBooked = true; a.Quote = q; q.Items.ForEach(i => i.AppointmentId = a.AppointmentId); }
+			r.St.Log(a.CustomerId, "Appointment", "Rescheduled " + a.ServiceName, $"{date:yyyy-MM-dd} {start:hh\\:mm}", a.AppointmentId, HistoryReferenceTypes.AppointmentEdit);
 			return ApptRet(r.St, a);
 		});
 		On("CancelAppointment", r =>
@@ -437,7 +446,7 @@ public static partial class Api
 			var rev = new BIAppointmentReview { ReviewId = r.St.NextId(), AppointmentId = a.AppointmentId, Rating = r.M("Rating"), Comments = r.S("Comments"), CreatedOn = DateTime.Now, CreatedBy = r.Acc.User.FirstName, EmployeeId = a.EmployeeId, EmployeeName = a.EmployeeName, LocationId = a.LocationId, LocationName = a.LocationName, Service = r.St.ServiceById(a.ServiceId) };
 			r.St.Reviews.Add(rev);
 			a.IsReviewed = true;
-			r.St.Log(r.UserId, "Review", "Reviewed " + a.ServiceName, $"{rev.Rating} stars", a.AppointmentId, "Appointment");
+			r.St.Log(r.UserId, "Review", "Reviewed " + a.ServiceName, $"{rev.Rating} stars", a.AppointmentId, HistoryReferenceTypes.Appointment);
 			return Ok<BIAppointmentReviewReturn>(x => x.Reviews = new List<BIAppointmentReview> { rev });
 		});
 		On("SkipReview", r =>

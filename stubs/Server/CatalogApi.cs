@@ -174,6 +174,8 @@ public static partial class Api
 			var p = r.St.Packages.FirstOrDefault(x => x.PackageId == r.L("PackageId"));
 			return p == null ? Fail<BIPackageReturn>("The package was not found.", "NotFound") : Ok<BIPackageReturn>(x => { x.Packages = new List<BIPackage> { PackageView(r.St, p) }; x.FormList = new List<string>(); });
 		});
+		// The logged-out landing reads the same lists without a session.
+		foreach (var m in new[] { "GetServices", "GetPackages", "GetClasses" }) On(m + "UA", mHandlers[m].Fn, false);
 		On("GetMyPackages", r => Ok<BIPackageReturn>(x => x.Packages = r.St.Purchases.Where(p => p.UserId == (r.L("CustomerId") != 0 ? r.L("CustomerId") : r.UserId)).ToList()));
 		On("GetMyPackage", r =>
 		{

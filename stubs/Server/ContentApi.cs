@@ -1,5 +1,6 @@
 // Backend stand-in: forms and answers, posts and uploads, chats, consultations, activity, feedback, vehicle status.
 using Microsoft.AspNetCore.Http;
+using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
 
 namespace Server;
@@ -69,7 +70,7 @@ public static partial class Api
 				q.PostedImage = p.PostedImage ?? q.PostedImage;
 			}
 			f.Data.UpdateDate = DateTime.Now;
-			f.Data.Status = f.Ext.Status = "Started";
+			(f.Data.Status, f.Ext.Status) = ("Inprocess", "Started");
 			return FormRet(r.St, f);
 		});
 		On("SubmitForm", r =>
@@ -78,7 +79,7 @@ public static partial class Api
 			if (f == null) return Fail<BIFormReturn>("The form was not found.", "NotFound");
 			var missing = f.Data.Content.Where(q => q.IsRequired && (q.PostedAnswer == null || q.PostedAnswer.All(string.IsNullOrWhiteSpace)) && !f.Images.Any(i => i.AnswerId == q.AnswerId)).ToList();
 			if (missing.Count > 0) return Fail<BIFormReturn>("Please answer: " + string.Join(", ", missing.Select(q => q.QuestionDescription)));
-			f.Data.Status = f.Ext.Status = "Submitted";
+			(f.Data.Status, f.Ext.Status) = ("Complete", "Submitted");
 			f.Data.SubmitDate = f.Ext.CompletedOn = DateTime.Now;
 			r.St.Log(f.Ext.CustomerId ?? 0, "Form", "Submitted " + f.Ext.FormDescription, "", f.Data.Id, "Form");
 			return FormRet(r.St, f);
@@ -203,7 +204,7 @@ public static partial class Api
 			{
 				c = new BIServiceConsultation { ServiceConsultationId = r.St.NextId(), CompanyId = r.St.Company.CompanyId, CreatedOn = DateTime.Now, CreatedBy = r.Acc.User, Customer = r.Acc.User, Photos = new List<BIServiceConsultationPhoto>(), Messages = new List<BIChat>() };
 				r.St.Consultations.Add(c);
-				r.St.Log(r.UserId, "Consultation", "Consultation requested", svc.ServiceName, c.ServiceConsultationId, "Consultation");
+				r.St.Log(r.UserId, "Consultation", "Consultation requested", svc.ServiceName, c.ServiceConsultationId, HistoryReferenceTypes.InAppConsultationSubmitted);
 			}
 			c.Service = svc; c.Location = r.St.LocationById(r.L("LocationId")); c.IsMobileService = r.Bo("IsMobile"); c.Address = r.O<BIAddress>("Address");
 			c.Status = r.L("StatusId"); c.StatusDate = DateTime.Now;
@@ -241,6 +242,6 @@ public static partial class Api
 	/// <summary>The repair order pRo's status at location pLocationId: in repair, half done.</summary>
 	static VehicleStatusReturn VehicleStatus(Req r, decimal pRo, long pLocationId)
 	{
-		return new VehicleStatusReturn { UserId = r.UserId, CompanyId = r.St.Company.CompanyId, LocationId = pLocationId, Name = "RO " + pRo, CurrentStatusCode = "REPAIR", CurrentStatusTitle = "In repair", CurrentStatusIndex = 2, NextStatusCode = "READY", NextStatusTitle = "Ready for pickup", NextStatusDescription = "We will let you know when your vehicle is ready.", EstDeliveryDateValue = DateTime.Today.AddDays(2), ProgressCompletionPercentageInt = 50, DoesStatusHaveSurvey = true, SurveyLink = r.St.BaseUrl + "portal/survey?ro=" + pRo, SurveyButtonTitle = "Take the survey", JobAdmins = new List<JobAdmin> { new JobAdmin { Ro = pRo, LocationId = pLocationId, RepairLocationName = r.St.Company.Locations.FirstOrDefault()?.LocationName, Year = "2021", Make = "Toyota", Model = "Corolla", StatusCodes = new List<string> { "RECEIVED", "ESTIMATE", "REPAIR", "READY" }, StatusTitles = new List<string> { "Vehicle received", "Estimate approved", "In repair", "Ready for pickup" } } } };
+		return new VehicleStatusReturn { UserId = r.UserId, CompanyId = r.St.Company.CompanyId, LocationId = pLocationId, Name = "RO " + pRo, CurrentStatusCode = "REPAIR", CurrentStatusTitle = "In repair", CurrentStatusIndex = 2, NextStatusCode = "READY", NextStatusTitle = "Ready for pickup", NextStatusDescription = "We will let you know when your vehicle is ready.", EstDeliveryDateValue = DateTime.Today.AddDays(2), EstDeliveryDate = DateTime.Today.AddDays(2).ToString("MMMM d, yyyy"), ProgressCompletionPercentageInt = 50, DoesStatusHaveSurvey = true, SurveyLink = r.St.BaseUrl + "portal/survey?ro=" + pRo, SurveyButtonTitle = "Take the survey", JobAdmins = new List<JobAdmin> { new JobAdmin { Ro = pRo, LocationId = pLocationId, RepairLocationName = r.St.Company.Locations.FirstOrDefault()?.LocationName, Year = "2021", Make = "Toyota", Model = "Corolla", StatusCodes = new List<string> { "RECEIVED", "ESTIMATE", "REPAIR", "READY" }, StatusTitles = new List<string> { "Vehicle received", "Estimate approved", "In repair", "Ready for pickup" } } } };
 	}
 }

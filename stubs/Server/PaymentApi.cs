@@ -1,4 +1,5 @@
 // Backend stand-in: charges (declined unless Store.ChargesPaid), PayPal payments, packages bought, saved cards.
+using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
 
 namespace Server;
@@ -41,7 +42,7 @@ public static partial class Api
 			a.PaymentTransaction = Transaction(c);
 			Reprice(r.St, a);
 			r.Acc.User.LoyaltyPoints += r.St.ServiceById(a.ServiceId)?.LoyaltyPointsRewarded ?? 0;
-			r.St.Log(r.UserId, "Payment", "Paid " + a.ServiceName, amount.ToString("0.00"), a.AppointmentId, "Appointment");
+			r.St.Log(r.UserId, "Payment", "Paid " + a.ServiceName, amount.ToString("0.00"), a.AppointmentId, HistoryReferenceTypes.AppointmentPayment);
 			return ApptRet(r.St, a);
 		});
 		On("PayForCancel", r =>
@@ -60,7 +61,7 @@ public static partial class Api
 			if (a == null) return Fail<BIAppointmentReturn>("The appointment was not found.", "NotFound");
 			var c = r.St.AddCharge("gratuity", a.AppointmentId, r.UserId, r.M("GratuityAmount"), r.L("PaymentType"));
 			if (!c.Paid) return Fail<BIAppointmentReturn>(Declined, "Failure", "PaymentDeclined");
-			r.St.Log(r.UserId, "Payment", "Tip for " + a.ServiceName, c.Amount.ToString("0.00"), a.AppointmentId, "Appointment");
+			r.St.Log(r.UserId, "Payment", "Tip for " + a.ServiceName, c.Amount.ToString("0.00"), a.AppointmentId, HistoryReferenceTypes.AppointmentPayment);
 			return ApptRet(r.St, a);
 		});
 		On("PayForPostV2", r =>
@@ -90,7 +91,7 @@ public static partial class Api
 			view.PackagePurchaseStatus = "Active";
 			foreach (var s in view.Services) s.NumberAvailable = s.TotalIncluded;
 			r.St.Purchases.Add(view);
-			r.St.Log(r.UserId, "Package", "Bought " + p.PackageName, view.Total.ToString("0.00"), view.PackagePurchaseId, "Package");
+			r.St.Log(r.UserId, "Package", "Bought " + p.PackageName, view.Total.ToString("0.00"), view.PackagePurchaseId, HistoryReferenceTypes.PackagePurchase);
 			return Ok<BIPackageReturn>(x => x.Packages = new List<BIPackage> { view });
 		});
 		On("PPCreatePayment", r =>

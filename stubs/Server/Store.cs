@@ -124,6 +124,8 @@ public class Store
 	[JsonIgnore] public List<BIAppointment> Appointments { get; } = new List<BIAppointment>();
 	[JsonIgnore] public List<BIQuote> Quotes { get; } = new List<BIQuote>();
 	[JsonIgnore] public Dictionary<long, long> QuoteOwners { get; } = new Dictionary<long, long>();
+	/// <summary>The quantity asked for each quote item (the item itself has no field for it).</summary>
+	[JsonIgnore] public Dictionary<long, int> QuoteQty { get; } = new Dictionary<long, int>();
 	[JsonIgnore] public List<BIPackage> Purchases { get; } = new List<BIPackage>();
 	[JsonIgnore] public List<Charge> Charges { get; } = new List<Charge>();
 	[JsonIgnore] public Dictionary<long, List<BIUserPayment>> Cards { get; } = new Dictionary<long, List<BIUserPayment>>();
@@ -180,14 +182,15 @@ public class Store
 		}
 	}
 
-	/// <summary>Gives a customer an open copy of every company form but the sign-up forms.</summary>
+	/// <summary>Gives a customer an open copy of every company form but the sign-up forms. The answers' status is in the form's
+	/// words (Required, Inprocess, Complete, Expired), the tracking entry's in FormExtAnswerStatus (Created, Started, Submitted).</summary>
 	public void AssignForms(long pUserId)
 	{
 		foreach (var form in Forms.Where(f => f.FormType != "Signup"))
 		{
 			var dataId = NextId();
 			var guid = Guid.NewGuid().ToString("N");
-			var data = new BIFormData { Id = dataId, UserId = pUserId, CreateDate = DateTime.Now, Status = "Created", Content = JsonConvert.DeserializeObject<List<BIFormContent>>(JsonConvert.SerializeObject(form.FormData.FirstOrDefault()?.Content ?? new List<BIFormContent>())) };
+			var data = new BIFormData { Id = dataId, UserId = pUserId, CreateDate = DateTime.Now, Status = "Required", Content = JsonConvert.DeserializeObject<List<BIFormContent>>(JsonConvert.SerializeObject(form.FormData.FirstOrDefault()?.Content ?? new List<BIFormContent>())) };
 			data.Content.ForEach(q => q.AnswerId = NextId());
 			var ext = new BIFormExt { CompanyId = Company.CompanyId, CustomerId = pUserId, TrackingId = dataId, FormId = form.FormId, FormGuid = guid, AnswerId = dataId, AnswerGuid = guid, ViewerUrl = BaseUrl + "portal/form?guid=" + guid, InitiatedOn = DateTime.Now, Status = "Created", FormDescription = form.FormName, CanFill = true, CanViewForm = true, IsVisibile = true };
 			CustomerForms.Add(new CustomerForm { Ext = ext, Data = data });

@@ -1,5 +1,6 @@
 // Backend stand-in: the booking wizard's calls (reserve, update, book several, pay for several, coupon use, user information).
 using Newtonsoft.Json.Linq;
+using TelleLio.Models.Enums;
 using TelleLio.Models.Models;
 
 namespace Server;
@@ -28,7 +29,7 @@ public static partial class Api
 		a.PaidAmount += c.Amount;
 		a.PaymentTransaction = Transaction(c);
 		Reprice(r.St, a);
-		r.St.Log(a.CustomerId, "Payment", "Paid " + a.ServiceName, c.Amount.ToString("0.00"), a.AppointmentId, "Appointment");
+		r.St.Log(a.CustomerId, "Payment", "Paid " + a.ServiceName, c.Amount.ToString("0.00"), a.AppointmentId, HistoryReferenceTypes.AppointmentPayment);
 		return true;
 	}
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using Android.Host;
+using TelleLio.Models.Models;
 using TelleLio.AndroidNS;
 using Xunit;
 using static TelleLio.Tests.Steps;
@@ -47,6 +48,14 @@ namespace TelleLio.Tests
 				Assert.True(a.Quote.IsBooked);
 			}
 			AndroidHost.Tap("btnClose");
+			// Its entry in the activity history opens the appointment.
+			WaitFor("tlIcon", true);
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 2);
+			WaitFor("Booked Haircut");
+			AndroidHost.Item("fragment_activityhistory_lsv", 0);
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvSpecialRequest \"Short on the sides please\""));
+			AndroidHost.Back();
 		}
 	
 		/// Book and pay with the saved default card: declined first (the code's non-payment path), then paid.
@@ -103,7 +112,13 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("btnClose");
 			var st = fixture.Server.Store;
 			Steps.Until(() => { lock (st.Sync) { return st.CouponUses.Count > 0; } });
-			lock (st.Sync) { var a = st.Appointments.Last(); Assert.Equal((901L, 40.68m, 1), (a.AppliedDiscount.DiscountId, a.Total, st.CouponUses.Values.Single())); }
+			BIAppointment a;
+			lock (st.Sync) { a = st.Appointments.Last(); Assert.Equal((901L, 40.68m, 1), (a.AppliedDiscount.DiscountId, a.Total, st.CouponUses.Values.Single())); }
+			// The appointment's page shows the price before the code and the $4.00 it took off.
+			OpenAppointment(a);
+			WaitFor("pricing_row_right \"-$4.00\"");
+			Assert.Contains("pricing_row_right \"$40.00\"", AndroidHost.Screen());
+			AndroidHost.Back();
 		}
 
 		/// Books a haircut through the wizard and returns the server's appointment, back on Home.
@@ -134,7 +149,7 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("btnReschedule");
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
 			lock (fixture.Server.Store.Sync) { Assert.Equal(start, appt.PreviousSettings?.StartTime); Assert.NotEqual(start, appt.StartTime); }
-			WaitFor(System.DateTime.Today.Add(appt.StartTime).ToString("h:mm tt") + " - ");
+			WaitFor(System.DateTime.Today.Add(appt.StartTime).ToString("h:mm tt") + " - " + System.DateTime.Today.Add(appt.EndTime).ToString("h:mm tt"));
 			AndroidHost.Tap("btnCancel");
 			AndroidHost.Tap("button2");
 			Steps.Until(() => AndroidHost.Current is HomeActivity);

@@ -118,10 +118,13 @@ namespace TelleLio.Tests
 			Menu(0);
 			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
 			AndroidHost.Type("et_firstname", "Janet");
+			AndroidHost.Type("et_city", "Ottawa");
 			AndroidHost.Tap("btn_updateUser");
 			Shows("Your profile has been saved.");
-			Assert.Equal("Janet", mFixture.Server.Store.AccountByName("jane@example.com").User.FirstName);
+			var user = mFixture.Server.Store.AccountByName("jane@example.com").User;
+			Assert.Equal(("Janet", "Ottawa"), (user.FirstName, user.Address.City));
 			AndroidHost.Type("et_firstname", "Jane");
+			AndroidHost.Type("et_city", "");
 			AndroidHost.Tap("btn_updateUser");
 			Shows("Your profile has been saved.");
 		}
@@ -167,10 +170,10 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("llQuickNav");
 			AndroidHost.Tap("ll_nav_header");
 			Steps.Until(() => AndroidHost.Current is SelectListActivity);
-			Shows("Downtown", "Uptown");
+			Shows("tvDescription \"100 King St W, Toronto  M5X 1A9, Canada\"", "tvDescription \"2300 Yonge St, Toronto  M4P 1E4, Canada\"");
 			AndroidHost.Item("listView", 1);
 			Steps.Until(() => AndroidHost.Current is HomeActivity);
-			Shows("tv_headerTitle \"Uptown\"");
+			Shows("tv_headerTitle \"Uptown\"", "tv_headerAddress1 \"2300 Yonge St, Toronto \"");
 			// The choice is saved to the local database in the background; the app restarts once it is saved.
 			Steps.Until(() => System.Threading.Tasks.Task.Run(async () => (await (await SharedCore.DataServices.Implementation.APPUserService.NewService()).GetWithChildren(BookItApp.Auth.UserId, true))?.HomeLocation?.LocationName).Result == "Uptown");
 			Steps.Launch();
@@ -312,6 +315,7 @@ namespace TelleLio.Tests
 			finally
 			{
 				account.Deleted = false;
+				account.CompanyIds.Add(212);
 			}
 		}
 			[Fact]

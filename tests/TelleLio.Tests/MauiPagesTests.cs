@@ -140,6 +140,7 @@ namespace TelleLio.Tests
 				Steps.Until(() => AndroidHost.Screen().Contains("Lakeshore Collision"));
 				AndroidHost.Item("lv_companies", 0);
 				Steps.Until(() => AndroidHost.Current is HomeActivity && AndroidHost.Screen().Contains("tvRONumber \"RO # 4711\""));
+				Assert.Contains("tvDeliveryDate \"" + System.DateTime.Today.AddDays(2).ToString("MMMM d, yyyy") + "\"", AndroidHost.Screen());
 				AndroidHost.Tap("btnViewDetail");
 				Steps.Until(() => AndroidHost.Current is VehicleStatusActivity && Handler<SimplicityViewHandler>("VehicleStatus")?.PlatformView.Data?.Contains("In repair") == true);
 				var web = Handler<SimplicityViewHandler>("VehicleStatus").PlatformView;

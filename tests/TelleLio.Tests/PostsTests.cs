@@ -269,6 +269,12 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("button1");
 			Steps.Until(() => AndroidHost.Current is FormSummaryActivity);
 			Shows("TextView \"No\"");
+			// Opened again, the submitted form (its status from the server) offers no edit: CanEditAfterSubmit is off.
+			AndroidHost.Back();
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
+			AndroidHost.Tap("btnForm");
+			Shows("TextView \"No\"");
+			Assert.DoesNotContain("btnEditForm", AndroidHost.Screen());
 			Assert.Equal(new[] { "None", "No" }, f.Data.Content.Take(2).Select(q => q.PostedAnswer.Single()));
 			Assert.Equal("Submitted", f.Ext.Status);
 			Assert.Equal(new[] { f.Data.Content[2].AnswerId, f.Data.Content[2].AnswerId }, f.Images.Select(i => i.AnswerId));

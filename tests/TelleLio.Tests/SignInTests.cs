@@ -25,6 +25,10 @@ namespace TelleLio.Tests
 			Assert.Contains("et_username", screen);
 			Assert.Contains("et_password", screen);
 			Assert.Contains("login_btn_register \"register\"", screen);
+			// Under it, the landing lists the business's services, packages and classes (read without a login).
+			AndroidHost.Back();
+			Steps.WaitFor("lvItems items=3");
+			Assert.Contains("tv_serviceNameSection \"" + Labels.common_browseOurPackages + "\"", AndroidHost.Screen());
 		}
 
 		[Fact]
