@@ -50,6 +50,8 @@ namespace TelleLio.Tests
 			var appt = Appointment(3);
 			Open(appt);
 			WaitFor("btnApprove");
+			Assert.DoesNotContain("btnAftercare \"", AndroidHost.Screen());
+			Assert.DoesNotContain("btnForm \"", AndroidHost.Screen());
 			AndroidHost.Tap("btnApprove");
 			Steps.Until(() => appt.StatusId == 2);
 			Steps.Until(() => !AndroidHost.Screen().Contains("btnApprove"));

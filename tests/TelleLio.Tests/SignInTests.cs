@@ -196,6 +196,7 @@ namespace TelleLio.Tests
 		public void RecoverExistingAccountBySmsCodeAndSetNewPassword()
 		{
 			FillRegistration("jane@example.com", "Secret123", "Secret123");
+			Assert.DoesNotContain("btnRecoverAccount", AndroidHost.Screen());
 			AndroidHost.Tap("btnRegister");
 			Steps.Until(() => AndroidHost.Screen().Contains("btnRecoverAccount"));
 			AndroidHost.Tap("btnRecoverAccount");
