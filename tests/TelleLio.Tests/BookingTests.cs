@@ -104,6 +104,10 @@ namespace TelleLio.Tests
 			var st = fixture.Server.Store;
 			Steps.Until(() => { lock (st.Sync) { return st.CouponUses.Count > 0; } });
 			lock (st.Sync) { var a = st.Appointments.Last(); Assert.Equal((901L, 40.68m, 1), (a.AppliedDiscount.DiscountId, a.Total, st.CouponUses.Values.Single())); }
+			OpenAppointment(st.Appointments.Last());
+			WaitFor("pricing_row_left \"PROMO\"", true);
+			Assert.Contains("LoadingButton \"SPRING10\"", AndroidHost.Screen());
+			AndroidHost.Back();
 		}
 
 		/// Books a haircut through the wizard and returns the server's appointment, back on Home.

@@ -91,6 +91,9 @@ namespace TelleLio.Tests
 			Shows("Haircut", "$40.00", "Colour");
 			AndroidHost.Item("lvCategories", 0);
 			Shows("Haircut\\nA cut and style", "45 min  $40.00", "Book Appointment");
+			AndroidHost.Tap("LoadingButton");
+			Steps.Until(() => AndroidHost.Current is WizardActivity && AndroidHost.Screen().Contains("Downtown\\n100 King St W"));
+			AndroidHost.Back();
 		}
 
 		[Fact]

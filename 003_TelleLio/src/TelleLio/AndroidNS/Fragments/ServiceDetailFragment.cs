@@ -35,7 +35,7 @@ namespace TelleLio.AndroidNS.fragments
 						btnBook.ShowLoading();
 						var biService = await DataHelper.GetService(BookItApp.Auth, serviceId);
 						btnBook.HideLoading();
-						AWHelper.OpenWizard(Activity, new WizardBundle { PreSelectedService = biService, CategoryId = service.ServiceCategoryId });
+						AWHelper.OpenWizard(Activity, new WizardBundle { State = SharedCore.Enums.AWStates.CreateServiceAppointment, PreSelectedService = biService, CategoryId = service.ServiceCategoryId });
 					};
 				});
 			});
