@@ -22,9 +22,9 @@ namespace SharedCore.Domain
             Brand = pItem.Brand;
             Country = pItem.Country;
             // The server's Type field is the card's funding type; this class's own Type is a
-            // ProcessPaymentType value, starting at None.
+            // ProcessPaymentType value, and a stored card is paid through Stripe.
             FundingType = pItem.Type;
-            Type = (long)ProcessPaymentType.None;
+            Type = (long)ProcessPaymentType.Stripe;
         }
 
         [PrimaryKey]
