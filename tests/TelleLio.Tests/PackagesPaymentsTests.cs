@@ -216,31 +216,30 @@ namespace TelleLio.Tests
 				WaitFor("1111");
 				AndroidHost.Item("lvItems", 1);
 				Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
-				WaitFor("pricing_row_details \"Visa \u2022\u2022\u2022\u2022 1111\"");
-				AndroidHost.Tap("btnPurchase");
-				AndroidHost.Tap("button2");
-				Steps.Until(() => AndroidHost.Current is SelectListActivity);
-				AndroidHost.Item("listView", 1);
-				WaitFor("The payment was declined.");
-				AndroidHost.Tap("button1");
+				foreach (var again in new[] { false, true })
+				{
+					// Opened again, the page preselects the card chosen (now the default), and buying charges that card.
+					if (again)
+					{
+						AndroidHost.Back();
+						Steps.Until(() => AndroidHost.Current is not PackageDetailActivity);
+						AndroidHost.Item("packages_list", 0);
+					}
+					var charges = St.Charges.Count;
+					WaitFor("pricing_row_details \"Visa \u2022\u2022\u2022\u2022 1111\"");
+					AndroidHost.Tap("btnPurchase");
+					AndroidHost.Tap("button2");
+					Steps.Until(() => AndroidHost.Current is SelectListActivity);
+					AndroidHost.Item("listView", 1);
+					WaitFor("The payment was declined.");
+					AndroidHost.Tap("button1");
+					lock (St.Sync) { Assert.Equal(1, St.Charges.Skip(charges).Single().PaymentType); }
+				}
 				lock (St.Sync)
 				{
 					Assert.Contains(St.Charges, c => c.Kind == "package" && c.RefId == 601 && c.UserId == jane && c.PaymentType == 1 && !c.Paid);
 					Assert.DoesNotContain(St.Purchases, p => p.PackageId == 601 && p.UserId == jane);
 				}
-				// Opened again, the page preselects the card chosen (now the default), and buying charges that card.
-				var charges = St.Charges.Count;
-				AndroidHost.Back();
-				Steps.Until(() => AndroidHost.Current is not PackageDetailActivity);
-				AndroidHost.Item("packages_list", 0);
-				WaitFor("pricing_row_details \"Visa \u2022\u2022\u2022\u2022 1111\"");
-				AndroidHost.Tap("btnPurchase");
-				AndroidHost.Tap("button2");
-				Steps.Until(() => AndroidHost.Current is SelectListActivity);
-				AndroidHost.Item("listView", 1);
-				WaitFor("The payment was declined.");
-				AndroidHost.Tap("button1");
-				lock (St.Sync) { Assert.Equal(1, St.Charges.Skip(charges).Single().PaymentType); }
 			}
 			finally
 			{
