@@ -157,6 +157,7 @@ namespace TelleLio.Tests
 		public void ForgotPasswordByEmailSendsResetCode()
 		{
 			Steps.LogOut();
+			Assert.Contains("btnForgotPassword \"forgot password?\"", AndroidHost.Screen());
 			AndroidHost.Tap("btnForgotPassword");
 			AndroidHost.Tap("button1");
 			AndroidHost.Type("EditText", "jane@example.com");
