@@ -18,35 +18,59 @@ namespace TelleLio.Tests
 		}
 
 		/// The wizard to the first free time, a special request, then the review page with the reserved quote.
-		static void WizardToReview(string pRequest, bool pAddOn = false)
+		static void WizardToReview(string pRequest, bool pAddOn = false, bool pPhoto = false)
 		{
 			Steps.BookingWizard(pAddOn: pAddOn);
 			WaitFor("etContentArea");
 			AndroidHost.Type("etContentArea", pRequest);
 			AndroidHost.Back();
+			if (pPhoto)
+			{
+				AndroidHost.Tap("ImageView");
+				AndroidHost.Tap("button2");
+				AndroidHost.AnswerPick(PostsTests.PngFile());
+			}
 			AndroidHost.Tap("btnSubmit");
 			WaitFor("btnBookAndPay");
 		}
 
+		/// With a photo on the special request; the booked appointment's page shows the uploaded photo.
 		[Fact]
 		public void BookAnAppointmentThroughTheWizard()
 		{
-			WizardToReview("Short on the sides please", true);
-			var screen = AndroidHost.Screen();
-			Assert.Contains("tvWhatDetail \"Haircut\"", screen);
-			Assert.Contains("tvSpecialRequest \"Short on the sides please\"", screen);
-			Assert.Contains("pricing_row_right \"$56.50\"", screen);
-			lock (fixture.Server.Store.Sync) { Assert.Contains(fixture.Server.Store.Quotes, q => !q.IsBooked && q.Items.Any(i => i.ServiceId == 101)); }
-			AndroidHost.Tap("btnBook");
-			Steps.Until(() => AndroidHost.Current is ResultActivity);
-			Assert.Contains("Your appointment is confirmed.", AndroidHost.Screen());
-			lock (fixture.Server.Store.Sync)
+			var options = fixture.Server.Store.ServiceById(101).SpecialOptions;
+			options.RequestPhotosAllowed = 1;
+			try
 			{
-				var a = fixture.Server.Store.Appointments.Last();
-				Assert.Equal(("Haircut", "Short on the sides please", 2L, "Wash"), (a.ServiceName, a.SpecialRequest, a.StatusId, a.PurchasedAddOns.Single().Name));
-				Assert.True(a.Quote.IsBooked);
+				WizardToReview("Short on the sides please", true, true);
+				var screen = AndroidHost.Screen();
+				Assert.Contains("tvWhatDetail \"Haircut\"", screen);
+				Assert.Contains("tvSpecialRequest \"Short on the sides please\"", screen);
+				Assert.Contains("pricing_row_right \"$56.50\"", screen);
+				lock (fixture.Server.Store.Sync) { Assert.Contains(fixture.Server.Store.Quotes, q => !q.IsBooked && q.Items.Any(i => i.ServiceId == 101)); }
+				AndroidHost.Tap("btnBook");
+				Steps.Until(() => AndroidHost.Current is ResultActivity);
+				Assert.Contains("Your appointment is confirmed.", AndroidHost.Screen());
+				TelleLio.Models.Models.BIAppointment a;
+				lock (fixture.Server.Store.Sync)
+				{
+					a = fixture.Server.Store.Appointments.Last();
+					Assert.Equal(("Haircut", "Short on the sides please", 2L, "Wash"), (a.ServiceName, a.SpecialRequest, a.StatusId, a.PurchasedAddOns.Single().Name));
+					Assert.True(a.Quote.IsBooked);
+					Assert.Single(fixture.Server.Store.Photos["APPT" + a.AppointmentId]);
+				}
+				AndroidHost.Tap("btnClose");
+				OpenAppointment(a);
+				WaitFor("ivSpecialRequest");
+				AndroidHost.Tap("llSpecialRequest");
+				Steps.Until(() => AndroidHost.Current is SpecialRequestActivity);
+				AndroidHost.Back();
+				AndroidHost.Back();
 			}
-			AndroidHost.Tap("btnClose");
+			finally
+			{
+				options.RequestPhotosAllowed = 0;
+			}
 		}
 	
 		/// Book and pay with the saved default card: declined first (the code's non-payment path), then paid.

@@ -235,7 +235,7 @@ namespace TelleLio.Tests
 			Assert.DoesNotContain(st.Posts, p => p.PostId == id);
 		}
 	
-		static string PngFile()
+		internal static string PngFile()
 		{
 			var photo = System.IO.Path.GetTempFileName();
 			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));

@@ -252,6 +252,9 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     foreach (var item in wRet.Payloads)
                     {
+                        // One payload per appointment sent, in order: the local item takes its
+                        // booked id, which the request photos are uploaded to.
+                        mAppointments[wRet.Payloads.IndexOf(item)].CopyFromReturn(item.Appointment, true);
                         // The server may drop a coupon that no longer applies; the local copy is
                         // cleared to match, so the results and the coupon claim below do not count
                         // it.
@@ -427,9 +430,18 @@ namespace TelleLio.AndroidNS.fragments
                         }
                     }
                 }
-                // This is reached even when booking fails or wRet is null; in that case both error
-                // maps are empty and the success path runs.
-                mActivity.RunOnUiThread(() => ContinueBookingResults(pPaymentRequired, bookingErrors, paymentErrors));
+                // When photos exist, results are shown only after the upload queue finishes,
+                // through its callback.
+                if (wRet != null && wRet.Success && mAppointments.Any(x => x.SpecialRequestPhotos.Count > 0))
+                {
+                    await QueueUpload(() => ContinueBookingResults(pPaymentRequired, bookingErrors, paymentErrors));
+                }
+                else
+                {
+                    // This is reached even when booking fails or wRet is null; in that case both error
+                    // maps are empty and the success path runs.
+                    mActivity.RunOnUiThread(() => ContinueBookingResults(pPaymentRequired, bookingErrors, paymentErrors));
+                }
             });
         }
 
