@@ -161,6 +161,7 @@ namespace TelleLio.Tests
 		public void ForgotPasswordByEmailSendsResetCode()
 		{
 			Steps.LogOut();
+			Assert.Contains("btnForgotPassword \"forgot password?\"", AndroidHost.Screen());
 			AndroidHost.Tap("btnForgotPassword");
 			AndroidHost.Tap("button1");
 			AndroidHost.Type("EditText", "jane@example.com");
@@ -200,6 +201,7 @@ namespace TelleLio.Tests
 		public void RecoverExistingAccountBySmsCodeAndSetNewPassword()
 		{
 			FillRegistration("jane@example.com", "Secret123", "Secret123");
+			Assert.DoesNotContain("btnRecoverAccount", AndroidHost.Screen());
 			AndroidHost.Tap("btnRegister");
 			Steps.Until(() => AndroidHost.Screen().Contains("btnRecoverAccount"));
 			AndroidHost.Tap("btnRecoverAccount");
