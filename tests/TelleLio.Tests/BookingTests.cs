@@ -69,6 +69,7 @@ namespace TelleLio.Tests
 				AndroidHost.Back();
 				// Its entry in the activity history opens the appointment.
 				WaitFor("tlIcon", true);
+				AndroidHost.Item("tlIcon", (int)HomeTabs.Home);
 				AndroidHost.Tap("llQuickNav");
 				AndroidHost.Item("left_drawer", 2);
 				WaitFor("Booked Haircut");
