@@ -362,7 +362,7 @@ public static partial class Api
 			var waits = r.St.Sessions.SelectMany(s => s.Waiting.Where(w => w.UserId == r.UserId).Select(w => (s, w.WaitId))).ToList();
 			return Ok<BIAppointmentReturn>(x =>
 			{
-				x.Appointments = mine.Where(a => a.StatusId == 2).ToList();
+				x.Appointments = mine.Where(a => a.StatusId == 2 || a.StatusId == 3).ToList();
 				x.PendingAppointments = mine.Where(a => a.StatusId == 1).ToList();
 				x.CompleteAppointments = mine.Where(a => a.StatusId == 6 && !a.IsReviewed && !a.ReviewSkipped).ToList();
 				x.CancelledAppointments = mine.Where(a => a.StatusId == 5).ToList();

@@ -121,7 +121,9 @@ public class Store
 
 	[JsonIgnore] public List<ClassSession> Sessions { get; } = new List<ClassSession>();
 	[JsonIgnore] public Dictionary<string, (long UserId, DateTime Expires)> Tokens { get; } = new Dictionary<string, (long, DateTime)>();
-	[JsonIgnore] public List<BIAppointment> Appointments { get; } = new List<BIAppointment>();
+	/// <summary>The seeded appointments; each one's date is AppointmentDays (days from today) away.</summary>
+	public List<BIAppointment> Appointments { get; } = new List<BIAppointment>();
+	public Dictionary<long, int> AppointmentDays { get; set; } = new Dictionary<long, int>();
 	[JsonIgnore] public List<BIQuote> Quotes { get; } = new List<BIQuote>();
 	[JsonIgnore] public Dictionary<long, long> QuoteOwners { get; } = new Dictionary<long, long>();
 	/// <summary>The quantity asked for each quote item (the item itself has no field for it).</summary>
@@ -159,6 +161,8 @@ public class Store
 		}
 		foreach (var s in store.Staff)
 			s.Employee.CompanyId = store.Company.CompanyId;
+		foreach (var a in store.Appointments)
+			(a.AppointmentDate, a.AppointmentGuid, a.CreatedOn, a.CancellationOptions) = (DateTime.Today.AddDays(store.AppointmentDays.GetValueOrDefault(a.AppointmentId)), Guid.NewGuid(), DateTime.Now, store.ServiceById(a.ServiceId)?.CancellationOptions);
 		store.BuildSessions(DateTime.Today);
 		foreach (var acc in store.Accounts.Where(x => x.User.RoleId == 1))
 			store.AssignForms(acc.User.UserId);

@@ -44,16 +44,27 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvWhatDetail"));
 		}
 
+		/// jane's seeded colour, moved by the business and waiting for her (status 3), is listed on Home; accepting it books it.
 		[Fact]
 		public void ApproveAnEditedAppointment()
 		{
-			var appt = Appointment(3);
-			Open(appt);
-			WaitFor("btnApprove");
-			AndroidHost.Tap("btnApprove");
-			Steps.Until(() => appt.StatusId == 2);
-			Steps.Until(() => !AndroidHost.Screen().Contains("btnApprove"));
-			AndroidHost.Back();
+			var appt = St.Appointments.First(x => x.AppointmentId == 5002);
+			Steps.LogIn();
+			try
+			{
+				WaitFor("tvApptService \"Colour x 1 spot\"");
+				var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("listView_Appointments")).Skip(1).Where(l => l.StartsWith("                LinearLayout") || l.Contains("Colour x 1 spot")).ToList();
+				AndroidHost.Item("listView_Appointments", rows.FindIndex(l => l.Contains("Colour")) - 1);
+				Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("btnApprove"));
+				AndroidHost.Tap("btnApprove");
+				Steps.Until(() => appt.StatusId == 2);
+				Steps.Until(() => !AndroidHost.Screen().Contains("btnApprove"));
+				AndroidHost.Back();
+			}
+			finally
+			{
+				lock (St.Sync) { appt.StatusId = 3; }
+			}
 		}
 
 		/// The "+ Choose Add-ons" row offers the service's add-ons that take no extra time; the one added is priced by the server.

@@ -53,7 +53,7 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("llQuickNav");
 			AndroidHost.Item("left_drawer", 2);
 			WaitFor("Booked Haircut");
-			AndroidHost.Item("fragment_activityhistory_lsv", 0);
+			AndroidHost.Item("fragment_activityhistory_lsv", int.Parse(System.Text.RegularExpressions.Regex.Match(AndroidHost.Screen(), @"activityhistory_lsv items=(\d+)").Groups[1].Value) - 1); // the newest entry is last
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvSpecialRequest \"Short on the sides please\""));
 			AndroidHost.Back();
 		}
@@ -119,6 +119,69 @@ namespace TelleLio.Tests
 			WaitFor("pricing_row_right \"-$4.00\"");
 			Assert.Contains("pricing_row_right \"$40.00\"", AndroidHost.Screen());
 			AndroidHost.Back();
+		}
+
+		/// Job 9: a manicure for two spots with a photo in its special request; the server books and prices both spots.
+		[Fact]
+		public void BookAManicureForTwoWithAPhoto()
+		{
+			NewBooking(1, 0);
+			WaitFor("nsQty items=4");
+			AndroidHost.Item("nsQty", 1);
+			AndroidHost.Tap("btnDone");
+			WaitFor("lvAddOns");
+			AndroidHost.Tap("btnDone");
+			WaitFor("Bea Lane");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			WaitFor("tvInstructions \"Add a photo of a design you like.\"");
+			AndroidHost.Type("etContentArea", "Like this");
+			AndroidHost.Back();
+			AndroidHost.Tap("ImageView");
+			AndroidHost.Tap("button2");
+			var photo = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllBytes(photo, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+			AndroidHost.AnswerPick(photo);
+			AndroidHost.Tap("btnSubmit");
+			WaitFor("tvWhatDetail \"Manicure x 2 spots\"");
+			Assert.Contains("ivSpecialRequest", AndroidHost.Screen());
+			Assert.Contains("pricing_row_right \"$50.00\"", AndroidHost.Screen());
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			var st = fixture.Server.Store;
+			BIAppointment a;
+			lock (st.Sync) { a = st.Appointments.Last(); Assert.Equal(("Manicure", 2, 50m, "Like this"), (a.ServiceName, a.Qty, a.Price, a.SpecialRequest)); }
+			AndroidHost.Tap("btnClose");
+			lock (st.Sync) { st.Appointments.Remove(a); }
+		}
+
+		/// Job 9: a blow-dry at the customer's address; the address is found (in the mobile area) and the booking is mobile.
+		[Fact]
+		public void BookABlowDryAtHome()
+		{
+			NewBooking(0, 2);
+			WaitFor("Mobile Service");
+			AndroidHost.Item("lvLocations", 1);
+			WaitFor("etAddress1");
+			AndroidHost.Type("etAddress1", "1 Main Street");
+			AndroidHost.Type("etCity", "Toronto");
+			AndroidHost.Type("etPostal", "M5V 1A1");
+			AndroidHost.Back();
+			AndroidHost.Tap("btnCheckMobile");
+			WaitFor("title \"Within Service Area\"");
+			AndroidHost.Tap("button2");
+			WaitFor("Alex Stone");
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			WaitFor("btnBook");
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			var st = fixture.Server.Store;
+			lock (st.Sync)
+			{
+				var a = st.Appointments.Last();
+				Assert.Equal(("Blow-dry", true), (a.ServiceName, a.IsMobile));
+				st.Appointments.Remove(a);
+			}
+			AndroidHost.Tap("btnClose");
 		}
 
 		/// Books a haircut through the wizard and returns the server's appointment, back on Home.

@@ -62,14 +62,14 @@ namespace TelleLio.Tests
 		[Fact]
 		public void HomeShowsCompanyPagesAndMenu()
 		{
-			// Appointments other tests booked for jane are cancelled, so the home page has none upcoming.
+			// Appointments other tests booked for jane are cancelled, so the home page lists only her seeded colour that waits for her.
 			var store = mFixture.Server.Store;
 			lock (store.Sync)
 			{
 				store.Appointments.Where(x => x.CustomerId == store.AccountByName("jane@example.com").User.UserId && x.StatusId <= 2).ToList().ForEach(x => x.StatusId = 5);
 			}
 			Steps.Launch();
-			Shows("Welcome, Jane", "120 Points", "Spring promo", "Styling lookbook", "Braiding tutorial", "Caring for coloured hair", "No upcoming appointments");
+			Shows("Welcome, Jane", "120 Points", "Spring promo", "Styling lookbook", "Braiding tutorial", "Caring for coloured hair", "tvStatus \"Edited\"", "tvApptService \"Colour x 1 spot\"");
 			AndroidHost.Tap("llQuickNav");
 			Shows("Jane Doe", "Referral Code: JANE1001", "Downtown", "Account", "Feedback", "Log Out");
 			AndroidHost.Back();
@@ -327,6 +327,9 @@ namespace TelleLio.Tests
 			AndroidHost.Item("packages_list", 0);
 			Steps.Until(() => AndroidHost.Current is not HomeActivity);
 			Shows("Five haircuts, use them within a year.");
+			AndroidHost.Tap("btnIncludedItems");
+			Shows("textView_listDescription \"5 x Haircut\"", "One haircut per visit.", "Use the five haircuts within one year of purchase.");
+			AndroidHost.Back();
 			AndroidHost.Back();
 			Steps.Until(() => AndroidHost.Current is HomeActivity);
 			AndroidHost.Item("tlIcon", 4);
@@ -338,7 +341,9 @@ namespace TelleLio.Tests
 			[Fact]
 		public void MyPackagesListsWhatWasBought()
 		{
-			var bought = new TelleLio.Models.Models.BIPackage { PackageId = 601, PackageName = "Haircut 5-pack", PackageType = "Package", ExpiryDescription = "Expires one year after purchase", UserId = 1001, PackagePurchaseId = 99001, IsPurchased = true, PackagePurchaseStatus = "Active", PurchaseDate = DateTime.Now, PurchaseExpirationDate = DateTime.Today.AddYears(1) };
+			var bought = Newtonsoft.Json.JsonConvert.DeserializeObject<TelleLio.Models.Models.BIPackage>(Newtonsoft.Json.JsonConvert.SerializeObject(mFixture.Server.Store.Packages.First(p => p.PackageId == 601)));
+			(bought.PackageType, bought.UserId, bought.PackagePurchaseId, bought.IsPurchased, bought.PackagePurchaseStatus, bought.PurchaseDate, bought.PurchaseExpirationDate) = ("Package", 1001, 99001, true, "Active", DateTime.Now, DateTime.Today.AddYears(1));
+			(bought.Services[0].NumberAvailable, bought.TotalServicesIncluded) = (5, 5);
 			mFixture.Server.Store.Purchases.Add(bought);
 			try
 			{
@@ -346,6 +351,16 @@ namespace TelleLio.Tests
 				Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 				Menu(4);
 				Shows("Haircut 5-pack", "ACTIVE", "Expires: Expires one year after purchase");
+				// Its "book" opens the wizard for the package's haircut.
+				AndroidHost.Item("lvPackages", 0);
+				Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
+				AndroidHost.Tap("btnBookService");
+				Steps.Until(() => AndroidHost.Current is WizardActivity);
+				Shows("navTitle \"Choose Staff\"");
+				AndroidHost.Tap("imgBtnClose");
+				AndroidHost.Tap("button1");
+				Steps.Until(() => AndroidHost.Screen().StartsWith("[PackageDetailActivity]"));
+				AndroidHost.Back();
 				AndroidHost.Back();
 			}
 			finally

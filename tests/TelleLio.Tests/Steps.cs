@@ -72,15 +72,7 @@ namespace TelleLio.Tests
 		/// and Alex; for an in-app consultation it accepts the offer and stops there, otherwise it adds the first add-on (Wash) if asked and picks the first free time.
 		public static void BookingWizard(bool pInAppConsult = false, bool pAddOn = false)
 		{
-			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
-			LogIn();
-			WaitFor("tlIcon", true);
-			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
-			AndroidHost.Tap("ivAddAppointment");
-			WaitFor("Hair", true);
-			AndroidHost.Item("listview", 0);
-			WaitFor("Haircut");
-			AndroidHost.Item("lvCategories", 0);
+			NewBooking(0, 0);
 			if (pInAppConsult)
 			{
 				WaitFor("message \"This Service offers an in-app consultation.");
@@ -102,6 +94,20 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("btnDone");
 			WaitFor("Alex Stone");
 			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+		}
+
+		/// Logs in with company 212 chosen and opens the booking wizard from the Appointments tab on service pService of category pCategory.
+		public static void NewBooking(int pCategory, int pService)
+		{
+			AndroidHost.Run(() => TelleLio.AndroidNS.Helpers.StaticPreferences.SaveBusinessSettings("Sample Studio", 212, "CA", Android.App.Application.Context));
+			LogIn();
+			WaitFor("tlIcon", true);
+			AndroidHost.Item("tlIcon", (int)HomeTabs.Appointments);
+			AndroidHost.Tap("ivAddAppointment");
+			WaitFor("Hair", true);
+			AndroidHost.Item("listview", pCategory);
+			Until(() => AndroidHost.Screen() is var s && s.Contains("lvCategories items=") && !s.Contains("lvCategories items=0"));
+			AndroidHost.Item("lvCategories", pService);
 		}
 
 		/// From Home: the Appointments tab, the appointment's day on the calendar, then its row (found by its start time).
