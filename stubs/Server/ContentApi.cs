@@ -108,6 +108,11 @@ public static partial class Api
 			return Ok<BIPostReturn>(x => x.Posts = r.St.Posts.Where(p => p.PostType == r.L("PostType") && (!p.IsDraft || r.Acc.User.RoleId != 1) && (p.ExpireOn == null || p.ExpireOn > DateTime.Now))
 				.OrderByDescending(p => p.CreatedOn).Skip(page * 10).Take(10).Select(p => PostView(r, p, (int)r.L("Type"))).ToList());
 		});
+		On("GetPostV2", r =>
+		{
+			var p = r.St.Posts.FirstOrDefault(x => x.PostId == r.L("PostId") && (!x.IsDraft || r.Acc.User.RoleId != 1));
+			return p == null ? Fail<BIPostReturn>("The post was not found.", "NotFound") : Ok<BIPostReturn>(x => x.Posts = new List<BIPost> { PostView(r, p, 0) });
+		});
 		On("GetPostResourcesV2", r =>
 		{
 			var p = r.St.Posts.FirstOrDefault(x => x.PostId == r.L("PostId"));

@@ -218,11 +218,11 @@ namespace TelleLio.Tests
 			AndroidHost.Item("admin_post_history_tabhost", 2);
 			Shows("tvHistoryTitle \"Summer care\"");
 			AndroidHost.Item("lsvBlogHistory", 0);
-			Shows("tvHeaderTitle");
-			AndroidHost.Item("spnSections", 3);
+			Shows("txtContent \"Keep it cool\"");
+			Assert.Contains("txtTitle \"Summer care\"", AndroidHost.Screen());
 			AndroidHost.Type("txtTitle", "Summer hair care");
 			AndroidHost.Tap("tvDialogPost");
-			Steps.Until(() => st.Posts.Single(p => p.PostId == id).Title == "Summer hair care");
+			Steps.Until(() => st.Posts.Single(p => p.PostId == id) is { Title: "Summer hair care", Body: "Keep it cool", PostType: 3 });
 			AndroidHost.Tap("llQuickNav");
 			AndroidHost.Item("left_drawer", 7);
 			AndroidHost.Item("admin_post_history_tabhost", 2);

@@ -178,6 +178,25 @@ namespace TelleLio.AndroidNS.fragments
             landingPages = await core.GetLandingPages();
 
             actionButtons = await core.GetActionButtons();
+
+            // A post opened from the post history is loaded into the draft the form shows, in the
+            // form's own terms (the section is the post type, a percent discount is shown as 15).
+            if (Arguments?.GetString("postId") != null && (await new WebHandler().GetPost(mAuth, draft.PostId, 0))?.Posts?.FirstOrDefault() is BIPost post)
+            {
+                draft.Title = post.Title;
+                draft.Content = post.Body;
+                draft.Code = post.Code;
+                draft.Link = post.Link;
+                draft.Section = (int)post.PostType;
+                draft.PublicContent = post.IsPublic;
+                draft.ContentPrice = post.Price;
+                draft.AlbumId = post.GalleryId;
+                draft.Album = post.GalleryName;
+                draft.Expires = post.ExpireOn != null;
+                draft.Expiry = post.ExpireOn;
+                draft.DiscountIsDollarValue = post.PromoDiscountDollar == true;
+                draft.Discount = (post.PromoDiscount ?? 0) * (draft.DiscountIsDollarValue ? 1 : 100);
+            }
             progress.Dismiss();
 
             spnSections = view.FindViewById<Spinner>(Resource.Id.spnSections);
