@@ -183,7 +183,7 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("btnReviewAppt"));
 			AndroidHost.Tap("btnReviewAppt");
 			Steps.Until(() => AndroidHost.Current is RateAppointmentActivity);
-			Assert.Contains("tvTipTier2Dollar \"$6.00\"", AndroidHost.Screen());
+			Assert.DoesNotContain("tvTipTier2Dollar", AndroidHost.Screen());
 			AndroidHost.Tap("UpvoteImageView4");
 			AndroidHost.Type("etContentArea", "Lovely cut");
 			AndroidHost.Back();
@@ -192,6 +192,7 @@ namespace TelleLio.Tests
 			System.Threading.Thread.Sleep(1500);
 			Assert.DoesNotContain("[toast]", AndroidHost.Screen());
 			lock (fixture.Server.Store.Sync) { var r = fixture.Server.Store.Reviews.Single(x => x.AppointmentId == appt.AppointmentId); Assert.Equal((4m, "Lovely cut"), (r.Rating, r.Comments)); }
+			Assert.Contains("tvTipTier2Dollar \"$6.00\"", AndroidHost.Screen());
 			AndroidHost.Tap("tvTipTier2Percentage");
 			AndroidHost.Tap("btnSubmitTip");
 			WaitFor("title \"Tip $6.00\"");
