@@ -179,8 +179,8 @@ namespace TelleLio.AndroidNS.fragments
 
             actionButtons = await core.GetActionButtons();
 
-            // A post opened from the post history is loaded into the draft the form shows, in the
-            // form's own terms (the section is the post type, a percent discount is shown as 15).
+            // A post opened from the post history is loaded into the draft the form shows (the
+            // section is the post type).
             if (Arguments?.GetString("postId") != null && (await new WebHandler().GetPost(mAuth, draft.PostId, 0))?.Posts?.FirstOrDefault() is BIPost post)
             {
                 draft.Title = post.Title;
@@ -195,7 +195,7 @@ namespace TelleLio.AndroidNS.fragments
                 draft.Expires = post.ExpireOn != null;
                 draft.Expiry = post.ExpireOn;
                 draft.DiscountIsDollarValue = post.PromoDiscountDollar == true;
-                draft.Discount = (post.PromoDiscount ?? 0) * (draft.DiscountIsDollarValue ? 1 : 100);
+                draft.Discount = post.PromoDiscount ?? 0;
             }
             progress.Dismiss();
 
