@@ -72,6 +72,7 @@ namespace TelleLio.Tests
 			var acc = Account(email);
 			Assert.False(acc.Activated);
 			Assert.Matches(@"^\(416\) \d{3}-\d{4}$", acc.User.PhoneNumber);
+			Assert.DoesNotContain("btn_resendEmail", AndroidHost.Screen());
 			AndroidHost.Tap("btn_cancel");
 			Steps.Until(() => AndroidHost.Current is LoginActivity);
 		}
