@@ -1,7 +1,10 @@
 // The start: does the Android host's part. It points the app at this machine, creates BookItApp through
 // the stand-in host, starts the launcher activity and prints the screen, then delivers the lines read
 // from standard input as a user would: tap <id>, type <id> <text>, done <id> (the keyboard's Done key), item <id> <position>, long <id> <position> (a long press), pick <file> (answers a gallery pick or camera capture),
-// push <key=value;...> (a push message as Firebase delivers it), open <n> / dismiss <n> (tap / swipe away notification n), back, screen, quit.
+// push <key=value;...> (a push message as Firebase delivers it), open <n> / dismiss <n> (tap / swipe away notification n),
+// keys <text> (typed key by key into the field that has focus), link [<id or text>] (follows a link of the web page shown; alone it lists them),
+// js <object>.<method> [<argument>] (what the page's script calls on the app's JS bridge), token <token> (Firebase issues a new token),
+// boot (the device has booted), back, screen, quit. A field without an id is named as the screen prints it (EditText#2) or by its hint ("First name").
 using Android.Host;
 using SharedCore;
 using SharedCore.Helpers;
@@ -29,6 +32,11 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
 	var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+	// A name with spaces (a hint) is quoted: type "First name" Ann.
+	if (parts.Length > 1 && parts[1].StartsWith('"') && line.IndexOf('"', line.IndexOf('"') + 1) is var close and > 0)
+	{
+		parts = new[] { parts[0], line.Substring(line.IndexOf('"') + 1, close - line.IndexOf('"') - 1), line.Substring(close + 1).Trim() };
+	}
 	if (parts.Length == 0)
 	{
 		continue;
@@ -51,10 +59,18 @@ while ((line = Console.ReadLine()) != null)
 				break;
 			case "open": AndroidHost.OpenNotification(int.Parse(parts[1])); break;
 			case "dismiss": AndroidHost.Run(() => AndroidHost.Notifications[int.Parse(parts[1])].DeleteIntent?.Send()); break;
+			case "keys": AndroidHost.Keys(line.Trim().Substring(4).TrimStart()); break;
+			case "link": if (AndroidHost.Link(parts.Length > 1 ? line.Trim().Substring(4).Trim() : null) is { } links) { Console.WriteLine(links); continue; } break;
+			case "js": AndroidHost.Script(parts[1], parts.Length > 2 ? new[] { parts[2] } : Array.Empty<string>()); break;
+			case "token": AndroidHost.Run(() => Firebase.Iid.FirebaseInstanceId.RefreshToken(Android.App.Application.Context, parts[1])); break;
+			case "boot":
+				AndroidHost.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
+				Console.WriteLine("[services] " + string.Join(", ", AndroidHost.Services));
+				break;
 			case "back": AndroidHost.Back(); break;
 			case "screen": break;
 			case "quit": return;
-			default: Console.WriteLine("commands: tap <id>, type <id> <text>, done <id>, item <id> <position>, long <id> <position>, pick <file>, push <key=value;...>, open <n>, dismiss <n>, back, screen, quit"); continue;
+			default: Console.WriteLine("commands: tap <id>, type <id> <text>, done <id>, item <id> <position>, long <id> <position>, pick <file>, push <key=value;...>, open <n>, dismiss <n>, keys <text>, link [<id or text>], js <object>.<method> [<argument>], token <token>, boot, back, screen, quit"); continue;
 		}
 	}
 	catch (Exception ex)

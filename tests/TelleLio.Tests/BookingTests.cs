@@ -106,25 +106,26 @@ namespace TelleLio.Tests
 			lock (st.Sync) { var a = st.Appointments.Last(); Assert.Equal((901L, 40.68m, 1), (a.AppliedDiscount.DiscountId, a.Total, st.CouponUses.Values.Single())); }
 		}
 
-		/// Books a haircut through the wizard and returns the server's appointment, back on Home.
-		TelleLio.Models.Models.BIAppointment BookHaircut(string pRequest)
+		/// Books a haircut (with the Wash add-on if asked) through the wizard and returns the server's appointment, back on Home.
+		TelleLio.Models.Models.BIAppointment BookHaircut(string pRequest, bool pAddOn = false)
 		{
-			WizardToReview(pRequest);
+			WizardToReview(pRequest, pAddOn);
 			AndroidHost.Tap("btnBook");
 			Steps.Until(() => AndroidHost.Current is ResultActivity);
 			AndroidHost.Tap("btnClose");
 			lock (fixture.Server.Store.Sync) { return fixture.Server.Store.Appointments.Last(); }
 		}
 
-		/// Job 10: the booked appointment's details and pricing, a reschedule to another time, then a cancel.
+		/// Job 10: the booked appointment (with an add-on row above the buttons) and its pricing, a reschedule to another time, then a cancel.
 		[Fact]
 		public void ViewRescheduleAndCancelAnAppointment()
 		{
-			var appt = BookHaircut("Fringe too");
+			var appt = BookHaircut("Fringe too", true);
 			OpenAppointment(appt);
 			var screen = AndroidHost.Screen();
 			Assert.Contains("tvSpecialRequest \"Fringe too\"", screen);
-			Assert.Contains("pricing_row_right \"$45.20\"", screen);
+			Assert.Contains("tvName \"Wash\"", screen);
+			Assert.Contains("pricing_row_right \"$56.50\"", screen);
 			var start = appt.StartTime;
 			AndroidHost.Tap("btnReschedule");
 			AndroidHost.Tap("button2");

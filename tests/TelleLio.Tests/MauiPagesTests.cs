@@ -52,13 +52,13 @@ namespace TelleLio.Tests
 			AndroidHost.Back();
 			AndroidHost.Tap("chkTerms");
 			Assert.Contains("btnRegister \"register\" (disabled)", AndroidHost.Screen());
-			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "validation", "true"));
+			AndroidHost.Script("jsBridge.validation", "true");
 			Steps.Until(() => !AndroidHost.Screen().Contains("btnRegister \"register\" (disabled)"));
 			AndroidHost.Tap("btnRegister");
 			Steps.Until(() => web.Scripts.Any(x => x.Contains("event: 'submit'")));
 			Assert.Equal(219, mFixture.Server.Store.AccountByName(email).User.CompanyId);
 			Assert.IsType<RegisterActivity>(AndroidHost.Current);
-			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "submitted"));
+			AndroidHost.Script("jsBridge.submitted");
 			Steps.Until(() => AndroidHost.Current is ActivationActivity);
 			AndroidHost.Tap("btn_cancel");
 			Steps.Until(() => AndroidHost.Current is LoginActivity);
@@ -90,7 +90,7 @@ namespace TelleLio.Tests
 			int before = mFixture.Server.Store.Cards.TryGetValue(userId, out var cards) ? cards.Count : 0;
 			try
 			{
-				AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "getToken", "{\"token\":\"tok_4000056655665556\",\"brand\":\"Visa\",\"last4\":\"5556\"}"));
+				AndroidHost.Script("jsBridge.getToken", "{\"token\":\"tok_4000056655665556\",\"brand\":\"Visa\",\"last4\":\"5556\"}");
 				Steps.Until(() => AndroidHost.Screen().Contains("button1"));
 				Assert.Contains("5556", AndroidHost.Screen());
 				Assert.Contains(mFixture.Server.Store.Cards[userId], c => c.InnerId == "tok_4000056655665556" && c.Last4 == "5556");
@@ -113,10 +113,10 @@ namespace TelleLio.Tests
 			var web = OpenStripePage();
 			long userId = mFixture.Server.Store.Accounts.First(a => a.User.UserName == "jane@example.com").User.UserId;
 			int before = mFixture.Server.Store.Cards.TryGetValue(userId, out var cards) ? cards.Count : 0;
-			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "showError", "Your card number is incomplete."));
+			AndroidHost.Script("jsBridge.showError", "Your card number is incomplete.");
 			Steps.Until(() => AndroidHost.Screen().Contains("[toast] Your card number is incomplete."));
 			// getToken data without a last4 key is dropped by StripeFormView: no card is sent.
-			AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "getToken", "{\"token\":\"tok_x\"}"));
+			AndroidHost.Script("jsBridge.getToken", "{\"token\":\"tok_x\"}");
 			Steps.Until(() => web.Scripts.Contains("hideBtnLoading();"));
 			Assert.Equal(before, mFixture.Server.Store.Cards.TryGetValue(userId, out cards) ? cards.Count : 0);
 			Assert.IsType<AddPaymentMethodActivity>(AndroidHost.Current);
@@ -149,7 +149,7 @@ namespace TelleLio.Tests
 				Assert.Contains("{\"Title\":\"Ready for pickup\",\"Completed\":false", web.Data);
 				Assert.Contains(web.Scripts, s => s.Contains(SimplicityViewHandler.JSGetFormFunction));
 				// The page's survey link: the screen closes and the survey opens signed in.
-				AndroidHost.Run(() => web.CallJavascriptInterface("jsBridge", "goToSurvey", mFixture.Server.Url + "portal/survey?ro=4711"));
+				AndroidHost.Script("jsBridge.goToSurvey", mFixture.Server.Url + "portal/survey?ro=4711");
 				Steps.Until(() => AndroidHost.Current is AuthWebviewActivity);
 				Assert.Equal(mFixture.Server.Url + "portal/survey?ro=4711", AndroidHost.Current.FindViewById<WebView>(Resource.Id.wvMain).Url);
 				AndroidHost.Back();

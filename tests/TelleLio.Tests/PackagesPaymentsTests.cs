@@ -40,8 +40,11 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is ClassDetailActivity);
 		}
 
-		[Fact]
-		public void BookAClass()
+		/// Books the first class; with PayPal it books and pays, the approval page showing in the class page's own fragment_content.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void BookAClass(bool pWithPayPal)
 		{
 			var session = NextSession();
 			var jane = fixture.Server.Store.Accounts.First(a => a.User.Email == "jane@example.com").User.UserId;
@@ -53,19 +56,31 @@ namespace TelleLio.Tests
 				AndroidHost.Tap("btn_book");
 				Steps.Until(() => AndroidHost.Current is WizardActivity);
 				WaitFor("pricing_row_right \"$22.60\"");
-				AndroidHost.Tap("btnBook");
+				if (pWithPayPal)
+				{
+					WaitFor("btnBookAndPay \"book and pay\"");
+					AndroidHost.Tap("btnBookAndPay");
+					AndroidHost.Tap("button2");
+					lock (St.Sync) { St.ChargesPaid = true; }
+					PayPal();
+				}
+				else
+				{
+					AndroidHost.Tap("btnBook");
+				}
 				Steps.Until(() => AndroidHost.Current is ResultActivity);
 				Assert.Contains("Your class is booked.", AndroidHost.Screen());
 				lock (St.Sync)
 				{
 					Assert.Contains(jane, session.Booked);
 					Assert.Contains(St.Appointments, a => a.ClassScheduleMasterId == session.Id && a.CustomerId == jane && a.StatusId == 2);
+					Assert.Equal(pWithPayPal, St.Charges.Any(c => c.UserId == jane && c.PaymentType == 2 && c.Amount == 22.6m && c.Paid));
 				}
 				AndroidHost.Tap("btnClose");
 			}
 			finally
 			{
-				lock (St.Sync) { session.Booked.Remove(jane); St.Appointments.RemoveAll(a => a.ClassScheduleMasterId == session.Id); }
+				lock (St.Sync) { St.ChargesPaid = false; session.Booked.Remove(jane); St.Appointments.RemoveAll(a => a.ClassScheduleMasterId == session.Id); St.Charges.RemoveAll(c => c.UserId == jane && c.Amount == 22.6m); }
 			}
 		}
 
@@ -103,11 +118,7 @@ namespace TelleLio.Tests
 		void PayPal(string pLink = "approve")
 		{
 			Steps.Until(() => AndroidHost.Screen().Contains("WebView"));
-			var web = AndroidHost.Run(() => ((AndroidX.Fragment.App.FragmentActivity)AndroidHost.Current).SupportFragmentManager.Fragments
-				.OfType<TelleLio.AndroidNS.MauiFragments.MauiPageFragment>().Select(f => f.MauiPageView?._handler).OfType<PayPalExpressCheckout.PayPalWebViewHandler>().First().PlatformView);
-			var page = new System.Net.Http.HttpClient().GetStringAsync(web.Url).Result;
-			var href = System.Text.RegularExpressions.Regex.Match(page, "id=\"" + pLink + "\" href=\"/([^\"]+)\"").Groups[1].Value;
-			AndroidHost.Run(() => web.Navigate(fixture.Server.Url + System.Net.WebUtility.HtmlDecode(href)));
+			AndroidHost.Link(pLink);
 		}
 
 		/// From the Services tab: Packages (after the categories), then the package listed there.

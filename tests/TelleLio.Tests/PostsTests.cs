@@ -110,18 +110,12 @@ namespace TelleLio.Tests
 			return a;
 		}
 
-		// The detail screen currently holds a second, unwired copy of its layout (appointments' area), so the chat fragment's own views are used.
-		static Android.Views.View ChatView() => ((AppointmentDetailActivity)AndroidHost.Current).mPage.ChildFragmentManager.FindFragmentByTag("ChatFragment").View;
-
 		[Fact]
 		public void Chat_SendsTextToTheAppointmentsHub()
 		{
 			var a = OpenAppointmentChat();
-			AndroidHost.Run(() =>
-			{
-				ChatView().FindViewById<Android.Widget.EditText>(Resource.Id.fragment_chat_etMessage).Text = "Is 10 still fine?";
-				ChatView().FindViewById(Resource.Id.fragment_chat_btnSend).PerformClick();
-			});
+			AndroidHost.Type("fragment_chat_etMessage", "Is 10 still fine?");
+			AndroidHost.Tap("fragment_chat_btnSend");
 			Steps.Until(() => mFixture.Server.Store.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "Is 10 still fine?" && c.SentById == 1001));
 			Shows("Is 10 still fine?");
 		}
@@ -130,7 +124,7 @@ namespace TelleLio.Tests
 		public void Chat_SendsAPhotoFromTheGalleryWithACaption_AndPreviewsIt()
 		{
 			var a = OpenAppointmentChat();
-			AndroidHost.Run(() => ChatView().FindViewById(Resource.Id.fragment_chat_btnAttachPhoto).PerformClick());
+			AndroidHost.Tap("fragment_chat_btnAttachPhoto");
 			Assert.Contains("Send a Photo", AndroidHost.Screen());
 			AndroidHost.Tap("button2");
 			AndroidHost.AnswerPick(PngFile());
@@ -138,7 +132,7 @@ namespace TelleLio.Tests
 			AndroidHost.Type("etMessageComposer", "My new colour");
 			AndroidHost.Tap("btnSend");
 			Steps.Until(() => mFixture.Server.Store.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "My new colour" && c.HasBinaryContent && c.BinaryContent.Length > 0));
-			AndroidHost.Run(() => ChatView().FindViewById<Android.Widget.ListView>(Resource.Id.fragment_chat_lvChats).PerformItemClick(null, 0, 0));
+			AndroidHost.Item("fragment_chat_lvChats", 0);
 			Steps.Until(() => AndroidHost.Current is PreviewPhotoActivity);
 			Shows("viewpager page=0/1");
 		}

@@ -202,17 +202,17 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is RecoverAccountActivity);
 			AndroidHost.Tap("btnSendCode");
 			Steps.Until(() => Account("jane@example.com").RecoveryCode != null && AndroidHost.Screen().Contains("llCodeContainer"));
+			// Typed key by key, each digit moves focus to the next box; a wrong code is refused.
+			AndroidHost.Keys(Account("jane@example.com").RecoveryCode == "999999" ? "999998" : "999999");
+			Steps.Until(() => AndroidHost.Screen().Contains("tvCodeError"));
 			AndroidHost.SendBroadcast(Android.Provider.Telephony.Sms.Intents.CreateReceivedIntent("+14165550000", "Your verification code is " + Account("jane@example.com").RecoveryCode));
 			Steps.Until(() => AndroidHost.Current is UpdateRecoveredAccountActivity);
 			AndroidHost.Type("txtUsername", "jane@example.com");
 			AndroidHost.Type("txtPassword", "Sample123");
 			AndroidHost.Type("txtConfirmPassword", "Sample123");
 			// The phone and its confirmation are fields without ids that the screen adds to llEmailPhoneContainer.
-			AndroidHost.Run(() =>
-			{
-				var box = AndroidHost.Current.FindViewById<Android.Views.ViewGroup>(Resource.Id.llEmailPhoneContainer);
-				foreach (var et in Enumerable.Range(0, box.ChildCount).Select(box.GetChildAt).OfType<Android.Widget.EditText>().Skip(1)) { et.Text = "4165550100"; }
-			});
+			AndroidHost.Type("EditText#2", "4165550100");
+			AndroidHost.Type("EditText#3", "4165550100");
 			AndroidHost.Back();
 			AndroidHost.Tap("btnUpdate");
 			Steps.Until(() => AndroidHost.Current is not UpdateRecoveredAccountActivity);

@@ -1,10 +1,13 @@
 // Stand-in of the Android device for the start program and tests (stubs/Android): starts the app, prints the screen and delivers taps, text, list picks and back.
 // Ids: a view is named by its Resource.Id name; dialog buttons are button1 (positive), button2 (negative), button3 (neutral); dialog texts are title and message;
 // a toolbar's up arrow is "up"; Item(id, n) picks row n of a list/grid (header rows count), spinner, recycler or tab layout, page n of a view pager, or pulls a swipe-refresh layout.
-// A view without an id is named by its type name, as the screen prints it (the first visible one matches).
+// A view without an id is named by its type name, as the screen prints it (the first visible one matches); a field (EditText) without an id also by its hint,
+// and the screen numbers such fields after the first: EditText#2, EditText#3, ... Of overlapping views (a frame stacks its children) the one on top is found first.
+// Keys types key by key into the field that has focus; Link follows a link of the web page shown and Script calls what its script calls (the app's JS bridge).
 // Back first dismisses the soft keyboard when a text field of the top screen has focus (it clears that focus, as the keyboard-dismiss gesture does); the next Back goes back.
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
 using Android.Views;
@@ -66,6 +69,9 @@ namespace Android.Host
 		public static T Run<T>(Func<T> func) { var r = HostCore.Run(func); WaitIdle(); return r; }
 		public static void WaitIdle(int timeoutMs = 10000) => HostCore.WaitIdle(timeoutMs);
 
+		/// The app's services that run (started and not stopped).
+		public static IReadOnlyList<string> Services => HostCore.Run(() => HostCore.Services.Keys.Select(t => t.Name).ToList());
+
 		public static void SendBroadcast(Intent intent) { HostCore.SendBroadcast(intent, false); WaitIdle(); }
 
 		public static void OpenNotification(int index)
@@ -117,6 +123,58 @@ namespace Android.Host
 			});
 			WaitIdle();
 		}
+
+		/// Types pText as a keyboard does: one key at a time into the field that has focus when the key arrives.
+		public static void Keys(string pText)
+		{
+			BeginAction();
+			foreach (var key in pText)
+			{
+				HostCore.Run(() =>
+				{
+					var field = HostCore.FocusedView as EditText;
+					if (field == null || !field.IsShown || field.RootView != TopRoot()) { throw new InvalidOperationException("No text field has focus\n" + ScreenText()); }
+					field.Text += key;
+				});
+				WaitIdle();
+			}
+		}
+
+		/// Follows the link (an &lt;a&gt; named by its id or its text) of the page the top screen's web view shows: its own HTML, or the page at
+		/// its URL. The web view navigates and the app's client sees it as on a device. With no name, lists the page's links.
+		public static string Link(string pName)
+		{
+			BeginAction();
+			var (web, page, url) = HostCore.Run(() => { var w = ShownWebView(); return (w, w.Data, w.BaseUrl ?? w.Url); });
+			page ??= new System.Net.Http.HttpClient().GetStringAsync(url).Result;
+			var links = Regex.Matches(page, "<a\\b([^>]*)>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
+				.Select(m => (Id: Attribute(m.Groups[1].Value, "id"), Text: System.Net.WebUtility.HtmlDecode(Regex.Replace(m.Groups[2].Value, "<[^>]*>", "")).Trim(), Href: Attribute(m.Groups[1].Value, "href")))
+				.Where(l => l.Href != null).ToList();
+			if (string.IsNullOrEmpty(pName)) { return links.Count == 0 ? "[link] none" : string.Join(Environment.NewLine, links.Select(l => "[link] " + (l.Id ?? l.Text) + " \"" + l.Text + "\" -> " + l.Href)); }
+			var link = links.FirstOrDefault(l => string.Equals(l.Id, pName, StringComparison.OrdinalIgnoreCase) || string.Equals(l.Text, pName, StringComparison.OrdinalIgnoreCase));
+			if (link.Href == null) { throw new ArgumentException("No link '" + pName + "' on the page " + url); }
+			HostCore.Run(() => web.Navigate(new Uri(new Uri(url), link.Href).ToString()));
+			WaitIdle();
+			return null;
+		}
+
+		static string Attribute(string pTag, string pName)
+		{
+			var m = Regex.Match(pTag, "(?<![\\w-])" + pName + "\\s*=\\s*[\"']([^\"']*)[\"']", RegexOptions.IgnoreCase);
+			return m.Success ? System.Net.WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+		}
+
+		/// Does what the shown page's own script does: calls pCall ("jsBridge.getToken") on an object the app gave the page, with pArgs.
+		public static void Script(string pCall, params string[] pArgs)
+		{
+			BeginAction();
+			var dot = pCall.LastIndexOf('.');
+			HostCore.Run(() => ShownWebView().CallJavascriptInterface(pCall.Substring(0, Math.Max(dot, 0)), pCall.Substring(dot + 1), pArgs));
+			WaitIdle();
+		}
+
+		/// The web view of the top screen (of several, the last shown lies on top).
+		static Android.Webkit.WebView ShownWebView() => Shown(TopRoot()).OfType<Android.Webkit.WebView>().LastOrDefault(OnCurrentPage) ?? throw new InvalidOperationException("No web page shows\n" + ScreenText());
 
 		public static void Editor(string idName, Android.Views.InputMethods.ImeAction action)
 		{
@@ -207,7 +265,39 @@ namespace Android.Host
 
 		static View TopRoot() => (View)TopDialog()?.Decor ?? HostCore.Top?.Decor ?? throw new InvalidOperationException("No activity is showing");
 
-		static View FindVisible(View root, string idName) => root.Find(v => v.IsShown && Matches(v, idName) && OnCurrentPage(v));
+		static View FindVisible(View root, string idName)
+		{
+			var hash = idName.LastIndexOf('#');
+			if (hash > 0 && int.TryParse(idName.Substring(hash + 1), out var n))
+			{
+				return Shown(root).Where(v => v is EditText && IdName(v.Id) == null && string.Equals(v.GetType().Name, idName.Substring(0, hash), StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(n - 1);
+			}
+			return FindOnTop(root, v => v.IsShown && Matches(v, idName) && OnCurrentPage(v));
+		}
+
+		/// Depth first; a frame's children overlap and the one added last lies on top, so it is searched first.
+		static View FindOnTop(View v, Func<View, bool> match)
+		{
+			if (match(v)) { return v; }
+			if (v is not ViewGroup g) { return null; }
+			var children = g.mChildren.ToList();
+			if (g is FrameLayout) { children.Reverse(); }
+			return children.Select(c => FindOnTop(c, match)).FirstOrDefault(f => f != null);
+		}
+
+		/// The views the screen prints, in its order.
+		static IEnumerable<View> Shown(View v)
+		{
+			if (v.Visibility != ViewStates.Visible) { yield break; }
+			yield return v;
+			if (v is not ViewGroup g) { yield break; }
+			foreach (var c in g.mChildren.ToList())
+			{
+				if (g is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(c)) { continue; }
+				if (g is AndroidX.DrawerLayout.Widget.DrawerLayout dl && dl.IsHiddenDrawer(c)) { continue; }
+				foreach (var s in Shown(c)) { yield return s; }
+			}
+		}
 
 		/// A view inside a view pager's other pages (or a copy attached to the pager itself) is not on screen.
 		static bool OnCurrentPage(View v)
@@ -216,7 +306,8 @@ namespace Android.Host
 			return true;
 		}
 
-		static bool Matches(View v, string idName) => string.Equals(IdName(v.Id) ?? v.GetType().Name, idName, StringComparison.OrdinalIgnoreCase);
+		static bool Matches(View v, string idName) => string.Equals(IdName(v.Id) ?? v.GetType().Name, idName, StringComparison.OrdinalIgnoreCase)
+			|| (v is EditText { Hint: { } hint } && IdName(v.Id) == null && string.Equals(hint, idName, StringComparison.OrdinalIgnoreCase));
 
 		internal static string IdName(int id)
 		{
@@ -235,14 +326,16 @@ namespace Android.Host
 			else
 			{
 				sb.AppendLine("[" + a.GetType().Name + "]" + (string.IsNullOrEmpty(a.Title) ? "" : " " + a.Title));
-				foreach (var c in a.Decor.mChildren.ToList()) { Print(sb, c, 1); }
+				var fields = new Dictionary<string, int>();
+				foreach (var c in a.Decor.mChildren.ToList()) { Print(sb, c, 1, fields); }
 			}
 			List<Dialog> dialogs;
 			lock (HostCore.Dialogs) { dialogs = HostCore.Dialogs.Where(OnTop).ToList(); }
 			foreach (var d in dialogs)
 			{
 				sb.AppendLine("[dialog " + d.GetType().Name + "]" + (d is AlertDialog || d.TitleText == null ? "" : " " + d.TitleText));
-				foreach (var c in d.Decor.mChildren.ToList()) { Print(sb, c, 1); }
+				var fields = new Dictionary<string, int>();
+				foreach (var c in d.Decor.mChildren.ToList()) { Print(sb, c, 1, fields); }
 			}
 			lock (HostCore.Toasts) { foreach (var t in HostCore.Toasts) { sb.AppendLine("[toast] " + t); } }
 			int n;
@@ -251,10 +344,11 @@ namespace Android.Host
 			return sb.ToString();
 		}
 
-		static void Print(StringBuilder sb, View v, int depth)
+		static void Print(StringBuilder sb, View v, int depth, Dictionary<string, int> pFields)
 		{
 			if (v.Visibility != ViewStates.Visible) { return; }
 			var name = IdName(v.Id) ?? v.GetType().Name;
+			if (v is EditText && IdName(v.Id) == null && (pFields[name] = pFields.GetValueOrDefault(name) + 1) > 1) { name += "#" + pFields[name]; }
 			var line = new StringBuilder(new string(' ', depth * 2)).Append(name);
 			switch (v)
 			{
@@ -286,7 +380,7 @@ namespace Android.Host
 			{
 				if (g is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(c)) { continue; }
 				if (g is AndroidX.DrawerLayout.Widget.DrawerLayout dl && dl.IsHiddenDrawer(c)) { continue; }
-				Print(sb, c, depth + 1);
+				Print(sb, c, depth + 1, pFields);
 			}
 		}
 

@@ -134,9 +134,9 @@ namespace TelleLio.AndroidNS.fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
             base.OnCreateView(inflater, container, savedInstanceState);
-            // The layout is inflated twice: the first attaches a copy to the container and is kept
-            // in mLayout, while the returned, unattached view is the one OnViewCreated wires up.
-            mLayout = LayoutInflater.Inflate(Resource.Layout.content_confirm_quote, container);
+            // The layout is inflated twice: the first, unattached copy is kept in mLayout, while the
+            // returned view is the one OnViewCreated wires up (its fragment_content shows PayPal).
+            mLayout = LayoutInflater.Inflate(Resource.Layout.content_confirm_quote, container, false);
             mParentContainer = container;
             return inflater.Inflate(Resource.Layout.content_confirm_quote, container, false);
         }
