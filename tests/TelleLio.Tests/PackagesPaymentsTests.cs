@@ -301,7 +301,7 @@ namespace TelleLio.Tests
 				AndroidHost.Tap("btn_book");
 				Steps.Until(() => AndroidHost.Current is WizardActivity);
 				WaitFor("pricing_row_right \"$0.00\"");
-				Assert.Contains("btnRedeemFromPackage \"Redeemed from Membership\"", AndroidHost.Screen());
+				WaitFor("btnRedeemFromPackage \"Redeemed from Membership\"");
 				AndroidHost.Tap("btnBook");
 				Steps.Until(() => AndroidHost.Current is ResultActivity);
 				lock (St.Sync)
