@@ -74,7 +74,8 @@ public static partial class Api
 		}, false);
 		On("Logout", r =>
 		{
-			r.St.Tokens.Remove(r.Http.Request.Headers["Token"].ToString());
+			// The session ends at the business logged out of; the user's accounts at other businesses share the token.
+			r.St.SignedOut.Add((r.Http.Request.Headers["Token"].ToString(), r.L("CompanyId")));
 			return Ok<SvcReturn>();
 		}, false);
 		On("GetCompaniesByNameOrId", r =>
@@ -170,7 +171,7 @@ public static partial class Api
 			// The profile goes at the business asked for; the user's accounts at other businesses stay signed in.
 			r.Acc.CompanyIds.Remove(r.L("CompanyId"));
 			r.Acc.Deleted = r.Acc.CompanyIds.Count == 0;
-			r.St.Tokens.Remove(r.Http.Request.Headers["Token"].ToString());
+			r.St.SignedOut.Add((r.Http.Request.Headers["Token"].ToString(), r.L("CompanyId")));
 			Info($"profile deleted at {r.L("CompanyId")}: {r.Acc.User.UserName} ({r.S("Reason")})");
 			return Ok<BIUserReturn>(x => x.Users = new List<BIUser>());
 		});

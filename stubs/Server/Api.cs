@@ -146,7 +146,7 @@ public static partial class Api
 			return ret;
 		}
 		var token = r.Http.Request.Headers["Token"].ToString();
-		if (!string.IsNullOrEmpty(token) && r.St.Tokens.TryGetValue(token, out var t))
+		if (!string.IsNullOrEmpty(token) && r.St.Tokens.TryGetValue(token, out var t) && !r.St.SignedOut.Contains((token, r.L("CompanyId"))))
 		{
 			if (t.Expires < DateTime.Now)
 			{

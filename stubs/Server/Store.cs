@@ -121,6 +121,8 @@ public class Store
 
 	[JsonIgnore] public List<ClassSession> Sessions { get; } = new List<ClassSession>();
 	[JsonIgnore] public Dictionary<string, (long UserId, DateTime Expires)> Tokens { get; } = new Dictionary<string, (long, DateTime)>();
+	/// <summary>Sessions ended at one business: the device keeps one token for the user's accounts at several businesses.</summary>
+	[JsonIgnore] public HashSet<(string Token, long CompanyId)> SignedOut { get; } = new HashSet<(string, long)>();
 	/// <summary>The seeded appointments; each one's date is AppointmentDays (days from today) away.</summary>
 	public List<BIAppointment> Appointments { get; } = new List<BIAppointment>();
 	public Dictionary<long, int> AppointmentDays { get; set; } = new Dictionary<long, int>();

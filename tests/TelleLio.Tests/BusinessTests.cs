@@ -135,6 +135,26 @@ namespace TelleLio.Tests
 			ShowsHomeOf(212, "Sample Studio");
 		}
 
+		/// Deleting the profile at the business just added removes jane there only; the app switches to her account at 212, still signed in.
+		[Fact]
+		public void DeleteTheProfileAtOneBusinessKeepsTheOther()
+		{
+			OpenAddBusiness(212);
+			AndroidHost.Item("lv_companies", 1);
+			ShowsHomeOf(213, "Sample Spa");
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 0);
+			AndroidHost.Tap("fragment_account_submenu_rl_account_profile");
+			AndroidHost.Tap("btn_deleteUser");
+			AndroidHost.Type("EditText", "Moving away");
+			AndroidHost.Tap("button2");
+			ShowsHomeOf(212, "Sample Studio");
+			Steps.Until(() => AndroidHost.Screen().Contains("Welcome, Jane"));
+			Assert.False(JaneBelongsTo(213));
+			Assert.True(JaneBelongsTo(212));
+			Assert.False(mFixture.Server.Store.AccountByName("jane@example.com").Deleted);
+		}
+
 		[Fact]
 		public void PickFromMoreAfterLinkPromptAddsBusiness()
 		{
