@@ -205,7 +205,7 @@ namespace TelleLio.Tests
 			lock (st.Sync)
 			{
 				var a = st.Appointments.Last();
-				Assert.Equal(("Blow-dry", true), (a.ServiceName, a.IsMobile));
+				Assert.Equal(("Blow-dry", true, "Toronto"), (a.ServiceName, a.IsMobile, a.MobileAddress?.City));
 				st.Appointments.Remove(a);
 			}
 			AndroidHost.Tap("btnClose");

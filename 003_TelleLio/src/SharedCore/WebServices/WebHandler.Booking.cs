@@ -54,7 +54,7 @@ namespace SharedCore.WebServices
                 Appointments = pAppointments.Select(a => new
                 {
                     a.AppointmentId, a.ServiceId, a.AppointmentDate, a.TimeFrom, a.TimeTo, a.ClientId, a.QuoteItemId,
-                    a.CouponId, a.PackagePurchaseId, a.IsMobile, a.SpecialRequestMessage, StaffId = a.Staff?.EmployeeId,
+                    a.CouponId, a.PackagePurchaseId, a.IsMobile, MobileAddress = a.MobileAddress?.ToBIAddress(), a.SpecialRequestMessage, StaffId = a.Staff?.EmployeeId,
                     LocationId = a.StoreLocation?.LocationId
                 }).ToList(),
                 PaymentType = pPayment?.Type ?? 0,
