@@ -263,7 +263,8 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("button1");
 			Steps.Until(() => AndroidHost.Current is FormSummaryActivity);
 			Shows("TextView \"No\"");
-			// Opened again, the submitted form (its status from the server) offers no edit: CanEditAfterSubmit is off.
+			// The submitted form (its status from the server, stored on the device) offers no edit, then and opened again: CanEditAfterSubmit is off.
+			Assert.DoesNotContain("btnEditForm", AndroidHost.Screen());
 			AndroidHost.Back();
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
 			AndroidHost.Tap("btnForm");

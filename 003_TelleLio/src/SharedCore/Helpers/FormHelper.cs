@@ -937,7 +937,7 @@ namespace SharedCore.Helpers
                             if (mUseDatabase)
                             {
 
-                                APPFormService db = new APPFormService();
+                                APPFormService db = await APPFormService.NewService();
                                 await db.UpdateUserForms(ret.Form, pCustId, true);
                             }
                         }
@@ -1001,7 +1001,7 @@ namespace SharedCore.Helpers
                             if (mUseDatabase)
                             {
 
-                                APPFormService db = new APPFormService();
+                                APPFormService db = await APPFormService.NewService();
                                 // The last argument differs from the post path, true there and
                                 // false here, when the returned form is written to the local
                                 // store.
