@@ -276,6 +276,9 @@ namespace TelleLio.Tests
 			WaitFor("title \"Tip $6.00\"");
 			AndroidHost.Tap("button3");
 			AndroidHost.Back();
+			// The appointment's page shows the review: its stars and comment.
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity);
+			WaitFor("tvRatingComment \"\"Lovely cut\"\"");
 		}
 	}
 }
