@@ -132,6 +132,7 @@ namespace TelleLio.Tests
 		public void OutOfDateVersionOpensUpdatePrompt()
 		{
 			Steps.LogOut();
+			var version = mFixture.Server.Store.MinAppVersion;
 			mFixture.Server.Store.MinAppVersion = "999.0";
 			try
 			{
@@ -141,7 +142,7 @@ namespace TelleLio.Tests
 			}
 			finally
 			{
-				mFixture.Server.Store.MinAppVersion = "0";
+				mFixture.Server.Store.MinAppVersion = version;
 			}
 		}
 

@@ -114,7 +114,7 @@ namespace Android.Host
 			var type = intent?.Component?.ManagedType ?? FindType(intent?.Component?.ClassName);
 			if (type == null || !typeof(Activity).IsAssignableFrom(type))
 			{
-				Console.Error.WriteLine("[android] no activity for intent " + intent?.Action + " " + intent?.Component?.ClassName);
+				Console.Error.WriteLine("[android] no activity for intent " + intent?.Action + " " + (intent?.Component?.ClassName ?? intent?.DataString));
 				// A request to another app (a gallery or camera) waits for AndroidHost.AnswerPick.
 				if (requestCode >= 0) { PendingPick = (intent, requestCode, caller ?? from as Activity); }
 				return;
