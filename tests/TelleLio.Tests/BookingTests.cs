@@ -19,68 +19,43 @@ namespace TelleLio.Tests
 		}
 
 		/// The wizard to the first free time, a special request, then the review page with the reserved quote.
-		static void WizardToReview(string pRequest, bool pAddOn = false, bool pPhoto = false)
+		static void WizardToReview(string pRequest, bool pAddOn = false)
 		{
 			Steps.BookingWizard(pAddOn: pAddOn);
 			WaitFor("etContentArea");
 			AndroidHost.Type("etContentArea", pRequest);
 			AndroidHost.Back();
-			if (pPhoto)
-			{
-				AndroidHost.Tap("ImageView");
-				AndroidHost.Tap("button2");
-				AndroidHost.AnswerPick(PostsTests.PngFile());
-			}
 			AndroidHost.Tap("btnSubmit");
 			WaitFor("btnBookAndPay");
 		}
 
-		/// With a photo on the special request; the booked appointment's page shows the uploaded photo.
 		[Fact]
 		public void BookAnAppointmentThroughTheWizard()
 		{
-			var options = fixture.Server.Store.ServiceById(101).SpecialOptions;
-			options.RequestPhotosAllowed = 1;
-			try
+			WizardToReview("Short on the sides please", true);
+			var screen = AndroidHost.Screen();
+			Assert.Contains("tvWhatDetail \"Haircut\"", screen);
+			Assert.Contains("tvSpecialRequest \"Short on the sides please\"", screen);
+			Assert.Contains("pricing_row_right \"$56.50\"", screen);
+			lock (fixture.Server.Store.Sync) { Assert.Contains(fixture.Server.Store.Quotes, q => !q.IsBooked && q.Items.Any(i => i.ServiceId == 101)); }
+			AndroidHost.Tap("btnBook");
+			Steps.Until(() => AndroidHost.Current is ResultActivity);
+			Assert.Contains("Your appointment is confirmed.", AndroidHost.Screen());
+			lock (fixture.Server.Store.Sync)
 			{
-				WizardToReview("Short on the sides please", true, true);
-				var screen = AndroidHost.Screen();
-				Assert.Contains("tvWhatDetail \"Haircut\"", screen);
-				Assert.Contains("tvSpecialRequest \"Short on the sides please\"", screen);
-				Assert.Contains("pricing_row_right \"$56.50\"", screen);
-				lock (fixture.Server.Store.Sync) { Assert.Contains(fixture.Server.Store.Quotes, q => !q.IsBooked && q.Items.Any(i => i.ServiceId == 101)); }
-				AndroidHost.Tap("btnBook");
-				Steps.Until(() => AndroidHost.Current is ResultActivity);
-				Assert.Contains("Your appointment is confirmed.", AndroidHost.Screen());
-				TelleLio.Models.Models.BIAppointment a;
-				lock (fixture.Server.Store.Sync)
-				{
-					a = fixture.Server.Store.Appointments.Last();
-					Assert.Equal(("Haircut", "Short on the sides please", 2L, "Wash"), (a.ServiceName, a.SpecialRequest, a.StatusId, a.PurchasedAddOns.Single().Name));
-					Assert.True(a.Quote.IsBooked);
-					Assert.Single(fixture.Server.Store.Photos["APPT" + a.AppointmentId]);
-				}
-				AndroidHost.Tap("btnClose");
-				OpenAppointment(a);
-				WaitFor("ivSpecialRequest");
-				AndroidHost.Tap("llSpecialRequest");
-				Steps.Until(() => AndroidHost.Current is SpecialRequestActivity);
-				AndroidHost.Back();
-				AndroidHost.Back();
-				// Its entry in the activity history opens the appointment.
-				WaitFor("tlIcon", true);
-				AndroidHost.Item("tlIcon", (int)HomeTabs.Home);
-				AndroidHost.Tap("llQuickNav");
-				AndroidHost.Item("left_drawer", 2);
-				WaitFor("Booked Haircut");
-				AndroidHost.Item("fragment_activityhistory_lsv", int.Parse(System.Text.RegularExpressions.Regex.Match(AndroidHost.Screen(), @"activityhistory_lsv items=(\d+)").Groups[1].Value) - 1); // the newest entry is last
-				Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvSpecialRequest \"Short on the sides please\""));
-				AndroidHost.Back();
+				var a = fixture.Server.Store.Appointments.Last();
+				Assert.Equal(("Haircut", "Short on the sides please", 2L, "Wash"), (a.ServiceName, a.SpecialRequest, a.StatusId, a.PurchasedAddOns.Single().Name));
+				Assert.True(a.Quote.IsBooked);
 			}
-			finally
-			{
-				options.RequestPhotosAllowed = 0;
-			}
+			AndroidHost.Tap("btnClose");
+			// Its entry in the activity history opens the appointment.
+			WaitFor("tlIcon", true);
+			AndroidHost.Tap("llQuickNav");
+			AndroidHost.Item("left_drawer", 2);
+			WaitFor("Booked Haircut");
+			AndroidHost.Item("fragment_activityhistory_lsv", int.Parse(System.Text.RegularExpressions.Regex.Match(AndroidHost.Screen(), @"activityhistory_lsv items=(\d+)").Groups[1].Value) - 1); // the newest entry is last
+			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvSpecialRequest \"Short on the sides please\""));
+			AndroidHost.Back();
 		}
 	
 		/// Book and pay with the saved default card: declined first (the code's non-payment path), then paid.
@@ -165,9 +140,7 @@ namespace TelleLio.Tests
 			AndroidHost.Back();
 			AndroidHost.Tap("ImageView");
 			AndroidHost.Tap("button2");
-			var photo = System.IO.Path.GetTempFileName();
-			System.IO.File.WriteAllBytes(photo, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
-			AndroidHost.AnswerPick(photo);
+			AndroidHost.AnswerPick(PostsTests.PngFile());
 			AndroidHost.Tap("btnSubmit");
 			WaitFor("tvWhatDetail \"Manicure x 2 spots\"");
 			Assert.Contains("ivSpecialRequest", AndroidHost.Screen());
@@ -176,8 +149,20 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is ResultActivity);
 			var st = fixture.Server.Store;
 			BIAppointment a;
-			lock (st.Sync) { a = st.Appointments.Last(); Assert.Equal(("Manicure", 2, 50m, "Like this"), (a.ServiceName, a.Qty, a.Price, a.SpecialRequest)); }
+			lock (st.Sync)
+			{
+				a = st.Appointments.Last();
+				Assert.Equal(("Manicure", 2, 50m, "Like this"), (a.ServiceName, a.Qty, a.Price, a.SpecialRequest));
+				Assert.Single(st.Photos["APPT" + a.AppointmentId]);
+			}
+			// The booked appointment's page opens the request with its uploaded photo.
 			AndroidHost.Tap("btnClose");
+			OpenAppointment(a);
+			WaitFor("ivSpecialRequest");
+			AndroidHost.Tap("llSpecialRequest");
+			Steps.Until(() => AndroidHost.Current is SpecialRequestActivity);
+			AndroidHost.Back();
+			AndroidHost.Back();
 			lock (st.Sync) { st.Appointments.Remove(a); }
 		}
 

@@ -121,7 +121,9 @@ namespace TelleLio.Tests
 			var time = "tvStartTime \"" + System.DateTime.Today.Add(pAppt.StartTime).ToString("h:mm tt") + "\"";
 			WaitFor(time);
 			var rows = AndroidHost.Screen().Split('\n').SkipWhile(l => !l.Contains("lvMyAppts")).Skip(1).TakeWhile(l => l.StartsWith("                  ")).ToList();
-			AndroidHost.Item("lvMyAppts", rows.Take(rows.FindIndex(l => l.Contains(time))).Count(l => !l.StartsWith("                   ")) - 1);
+			var items = new System.Collections.Generic.List<string>();
+			rows.ForEach(l => { if (l.StartsWith("                   ")) items[^1] += l; else items.Add(l); });
+			AndroidHost.Item("lvMyAppts", items.FindIndex(r => r.Contains(time) && r.Contains(pAppt.ServiceName)));
 			Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvWhatDetail"));
 		}
 	}
