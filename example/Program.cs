@@ -33,9 +33,9 @@ while ((line = Console.ReadLine()) != null)
 {
 	var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 	// A name with spaces (a hint) is quoted: type "First name" Ann.
-	if (parts.Length > 1 && parts[1].StartsWith('"') && line.IndexOf('"', line.IndexOf('"') + 1) is var close and > 0)
+	if (parts.Length > 1 && parts[1].StartsWith('"') && line.Split('"', 3) is { Length: 3 } quoted)
 	{
-		parts = new[] { parts[0], line.Substring(line.IndexOf('"') + 1, close - line.IndexOf('"') - 1), line.Substring(close + 1).Trim() };
+		parts = new[] { parts[0], quoted[1], quoted[2].Trim() };
 	}
 	if (parts.Length == 0)
 	{

@@ -110,7 +110,7 @@ namespace TelleLio.Tests
 			AndroidHost.Item("lvCategories", pService);
 		}
 
-		/// From Home: the Appointments tab, the appointment's day on the calendar, then its row (found by its start time).
+		/// From Home: the Appointments tab, the appointment's day on the calendar, then its row (found by its start time and service).
 		public static void OpenAppointment(TelleLio.Models.Models.BIAppointment pAppt)
 		{
 			WaitFor("tlIcon", true);

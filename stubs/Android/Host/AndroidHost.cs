@@ -291,13 +291,12 @@ namespace Android.Host
 			if (v.Visibility != ViewStates.Visible) { yield break; }
 			yield return v;
 			if (v is not ViewGroup g) { yield break; }
-			foreach (var c in g.mChildren.ToList())
-			{
-				if (g is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(c)) { continue; }
-				if (g is AndroidX.DrawerLayout.Widget.DrawerLayout dl && dl.IsHiddenDrawer(c)) { continue; }
-				foreach (var s in Shown(c)) { yield return s; }
-			}
+			foreach (var s in ShownChildren(g).SelectMany(Shown)) { yield return s; }
 		}
+
+		/// A group's children as the screen prints them: a view pager's current page only, no hidden drawer.
+		static IEnumerable<View> ShownChildren(ViewGroup g) => g.mChildren.ToList().Where(c =>
+			!(g is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(c)) && !(g is AndroidX.DrawerLayout.Widget.DrawerLayout dl && dl.IsHiddenDrawer(c)));
 
 		/// A view inside a view pager's other pages (or a copy attached to the pager itself) is not on screen.
 		static bool OnCurrentPage(View v)
@@ -376,12 +375,7 @@ namespace Android.Host
 			if (v is TextView { Error: { Length: > 0 } err }) { line.Append(" error=\"").Append(Flat(err)).Append('"'); }
 			sb.AppendLine(line.ToString());
 			if (v is not ViewGroup g) { return; }
-			foreach (var c in g.mChildren.ToList())
-			{
-				if (g is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(c)) { continue; }
-				if (g is AndroidX.DrawerLayout.Widget.DrawerLayout dl && dl.IsHiddenDrawer(c)) { continue; }
-				Print(sb, c, depth + 1, pFields);
-			}
+			foreach (var c in ShownChildren(g)) { Print(sb, c, depth + 1, pFields); }
 		}
 
 		static string Flat(string s) => s?.Replace("\r", "").Replace("\n", "\\n");

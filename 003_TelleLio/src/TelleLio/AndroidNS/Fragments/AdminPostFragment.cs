@@ -181,7 +181,7 @@ namespace TelleLio.AndroidNS.fragments
 
             // A post opened from the post history is loaded into the draft the form shows (the
             // section is the post type).
-            if (Arguments?.GetString("postId") != null && (await new WebHandler().GetPost(mAuth, draft.PostId, 0))?.Posts?.FirstOrDefault() is BIPost post)
+            if (draft.PostId > 0 && (await WebHandler.Instance.GetPost(mAuth, draft.PostId, 0))?.Posts?.FirstOrDefault() is BIPost post)
             {
                 draft.Title = post.Title;
                 draft.Content = post.Body;

@@ -252,16 +252,15 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     foreach (var item in wRet.Payloads)
                     {
-                        // One payload per appointment sent, in order: the local item takes its
-                        // booked id, which the request photos are uploaded to.
-                        mAppointments[wRet.Payloads.IndexOf(item)].CopyFromReturn(item.Appointment, true);
+                        // One payload per appointment sent, in order (new items have no id yet): the
+                        // local item takes its booked id, which the request photos are uploaded to.
+                        APPAppointmentItem itemToEdit = mAppointments[wRet.Payloads.IndexOf(item)];
+                        itemToEdit.CopyFromReturn(item.Appointment, true);
                         // The server may drop a coupon that no longer applies; the local copy is
                         // cleared to match, so the results and the coupon claim below do not count
                         // it.
                         if (item.WasAppliedCouponRemoved == true)
                         {
-                            // One payload per appointment sent, in order (new items have no id yet).
-                            APPAppointmentItem itemToEdit = mAppointments[wRet.Payloads.IndexOf(item)];
                             itemToEdit.PricingDetails.AppliedDiscount = null;
                             itemToEdit.CouponId = null;
                         }
