@@ -113,7 +113,7 @@ public static partial class Api
 				return Fail<SvcReturn>("An account with this email already exists.", "Failure", "AccountAlreadyExists").With(x => x.AdditionalData = "Email");
 			if (!string.IsNullOrEmpty(phone) && r.St.Accounts.Any(x => !x.Deleted && Digits(x.User.PhoneNumber) == Digits(phone)))
 				return Fail<SvcReturn>("An account with this phone number already exists.", "Failure", "AccountAlreadyExists").With(x => x.AdditionalData = "PhoneNumber");
-			var company = r.L("CompanyId") == 0 ? r.St.Company.CompanyId : r.L("CompanyId");
+			var company = r.CompanyId;
 			var a = new Account { PasswordHash = r.S("Password"), Activated = false, ActivationCode = NewCode(4), CompanyIds = { company } };
 			a.User = new BIUser { UserId = r.St.NextId(), CompanyId = company, RoleId = 1, UserName = name, ReferralCode = "REF" + Random.Shared.Next(10000, 99999) };
 			CopyProfile(r, a.User);

@@ -59,6 +59,8 @@ public class Req
 	public Account Acc;
 	public IFormCollection Form;
 	public long UserId => Acc?.User.UserId ?? 0;
+	/// <summary>The business the request is for: its CompanyId, or the seeded company while the app has chosen none.</summary>
+	public long CompanyId => L("CompanyId") != 0 ? L("CompanyId") : St.Company.CompanyId;
 
 	public JToken this[string k] => B?.GetValue(k, StringComparison.OrdinalIgnoreCase) ?? (Form != null && Form.ContainsKey(k) ? new JValue(Form[k].ToString()) : null);
 	public long L(string k) { var t = this[k]; return t == null || t.Type == JTokenType.Null || t.ToString() == "" ? 0 : Convert.ToInt64(t.ToObject<decimal>()); }

@@ -115,6 +115,8 @@ public static partial class Api
 		a.AvailableAddOns = st.ServiceById(a.ServiceId)?.AddOns ?? new List<BIAddOn>();
 		a.AppointmentDateStr = a.AppointmentDate.ToString("yyyy-MM-dd");
 		SetStatus(a, a.StatusId);
+		// The app prices a returned appointment from the first item of its quote: this appointment's own line.
+		a.Quote = new BIQuote { QuoteId = a.Quote?.QuoteId ?? 0, IsBooked = true, Items = new List<BIQuoteItem> { ApptQuote(st, a) } };
 		return a;
 	}
 
@@ -168,7 +170,7 @@ public static partial class Api
 	{
 		var st = r.St;
 		var customer = r.L("CustomerId") != 0 && r.Acc.User.RoleId != 1 ? r.L("CustomerId") : r.UserId;
-		var a = new BIAppointment { AppointmentId = st.NextId(), AppointmentGuid = Guid.NewGuid(), CompanyId = st.Company.CompanyId, CustomerId = customer, CreatedOn = DateTime.Now, SpecialRequest = r.S("SpecialRequest"), IsMobile = r.Bo("MobileService"), MobileAddress = r.O<BIAddress>("MobileAddress"), PurchasedAddOns = new List<BIAddOn>(), Qty = 1 };
+		var a = new BIAppointment { AppointmentId = st.NextId(), AppointmentGuid = Guid.NewGuid(), CompanyId = r.CompanyId, CustomerId = customer, CreatedOn = DateTime.Now, SpecialRequest = r.S("SpecialRequest"), IsMobile = r.Bo("MobileService"), MobileAddress = r.O<BIAddress>("MobileAddress"), PurchasedAddOns = new List<BIAddOn>(), Qty = 1 };
 		var sessionId = r.L("ClassScheduleMasterId");
 		if (sessionId != 0)
 		{
@@ -358,7 +360,7 @@ public static partial class Api
 		On("GetAppointments", r =>
 		{
 			Settle(r.St);
-			var mine = r.St.Appointments.Where(a => a.CustomerId == r.UserId || a.EmployeeId == r.UserId).Select(a => ApptView(r.St, a)).OrderBy(a => a.AppointmentDate + a.StartTime).ToList();
+			var mine = r.St.Appointments.Where(a => (a.CustomerId == r.UserId || a.EmployeeId == r.UserId) && a.CompanyId == r.CompanyId).Select(a => ApptView(r.St, a)).OrderBy(a => a.AppointmentDate + a.StartTime).ToList();
 			var waits = r.St.Sessions.SelectMany(s => s.Waiting.Where(w => w.UserId == r.UserId).Select(w => (s, w.WaitId))).ToList();
 			return Ok<BIAppointmentReturn>(x =>
 			{
@@ -366,7 +368,7 @@ public static partial class Api
 				x.PendingAppointments = mine.Where(a => a.StatusId == 1).ToList();
 				x.CompleteAppointments = mine.Where(a => a.StatusId == 6 && !a.IsReviewed && !a.ReviewSkipped).ToList();
 				x.CancelledAppointments = mine.Where(a => a.StatusId == 5).ToList();
-				x.InAppConsultations = r.St.Consultations.Where(c => c.Customer?.UserId == r.UserId).ToList();
+				x.InAppConsultations = r.St.Consultations.Where(c => c.Customer?.UserId == r.UserId && c.CompanyId == r.CompanyId).ToList();
 				x.ClassWaitingList = waits.Select(w => WaitView(r.St, w.s, w.WaitId)).ToList();
 			});
 		});
@@ -376,7 +378,7 @@ public static partial class Api
 			var from = r.D("StartDate") ?? DateTime.MinValue;
 			var to = r.L("NumberOfDays") > 0 ? from.AddDays(r.L("NumberOfDays")) : DateTime.MaxValue;
 			var who = r.L("CustomerId") != 0 ? r.L("CustomerId") : r.UserId;
-			return Ok<BIAppointmentReturn>(x => x.Appointments = r.St.Appointments.Where(a => (a.CustomerId == who || a.EmployeeId == who) && a.AppointmentDate >= from.Date && a.AppointmentDate < to && (who == r.UserId || r.Acc.User.RoleId != 1)).Select(a => ApptView(r.St, a)).ToList());
+			return Ok<BIAppointmentReturn>(x => x.Appointments = r.St.Appointments.Where(a => (a.CustomerId == who || a.EmployeeId == who) && a.CompanyId == r.CompanyId && a.AppointmentDate >= from.Date && a.AppointmentDate < to && (who == r.UserId || r.Acc.User.RoleId != 1)).Select(a => ApptView(r.St, a)).ToList());
 		});
 		On("GetAppointmentPhotos", r =>
 		{

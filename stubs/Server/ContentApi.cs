@@ -207,7 +207,7 @@ public static partial class Api
 			var c = r.St.Consultations.FirstOrDefault(x => x.ServiceConsultationId == r.L("ConsultId") && x.Customer?.UserId == r.UserId);
 			if (c == null)
 			{
-				c = new BIServiceConsultation { ServiceConsultationId = r.St.NextId(), CompanyId = r.St.Company.CompanyId, CreatedOn = DateTime.Now, CreatedBy = r.Acc.User, Customer = r.Acc.User, Photos = new List<BIServiceConsultationPhoto>(), Messages = new List<BIChat>() };
+				c = new BIServiceConsultation { ServiceConsultationId = r.St.NextId(), CompanyId = r.CompanyId, CreatedOn = DateTime.Now, CreatedBy = r.Acc.User, Customer = r.Acc.User, Photos = new List<BIServiceConsultationPhoto>(), Messages = new List<BIChat>() };
 				r.St.Consultations.Add(c);
 				r.St.Log(r.UserId, "Consultation", "Consultation requested", svc.ServiceName, c.ServiceConsultationId, HistoryReferenceTypes.InAppConsultationSubmitted);
 			}

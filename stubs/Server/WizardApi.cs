@@ -15,7 +15,7 @@ public static partial class Api
 		{
 			["QuoteHeaderId"] = r.St.Quotes.FirstOrDefault(q => q.Items.Any(i => i.ItemId == item))?.QuoteId ?? 0,
 			["EmployeeId"] = a["StaffId"] ?? a["ProviderId"], ["StartTime"] = a["TimeFrom"], ["SpecialRequest"] = a["SpecialRequestMessage"] ?? a["Notes"],
-			["MobileService"] = a["IsMobile"], ["DiscountId"] = a["CouponId"]
+			["MobileService"] = a["IsMobile"], ["DiscountId"] = a["CouponId"], ["CompanyId"] = r.L("CompanyId")
 		};
 		return (BIAppointmentReturn)Book(new Req { St = r.St, B = b, Http = r.Http, Acc = r.Acc });
 	}

@@ -44,7 +44,7 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is AppointmentDetailActivity && AndroidHost.Screen().Contains("tvWhatDetail"));
 		}
 
-		/// jane's seeded colour, moved by the business and waiting for her (status 3), is listed on Home; accepting it books it.
+		/// jane's seeded colour, moved by the business and waiting for her (status 3), is listed on Home; accepting it books it at its price.
 		[Fact]
 		public void ApproveAnEditedAppointment()
 		{
@@ -61,6 +61,8 @@ namespace TelleLio.Tests
 				AndroidHost.Tap("btnApprove");
 				Steps.Until(() => appt.StatusId == 2);
 				Steps.Until(() => !AndroidHost.Screen().Contains("btnApprove"));
+				// The page is repriced from the returned appointment's quote.
+				Assert.Contains("pricing_row_right \"$135.60\"", AndroidHost.Screen());
 				AndroidHost.Back();
 			}
 			finally

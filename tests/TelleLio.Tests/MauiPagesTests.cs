@@ -140,6 +140,8 @@ namespace TelleLio.Tests
 				Steps.Until(() => AndroidHost.Screen().Contains("Lakeshore Collision"));
 				AndroidHost.Item("lv_companies", 0);
 				Steps.Until(() => AndroidHost.Current is HomeActivity && AndroidHost.Screen().Contains("tvRONumber \"RO # 4711\""));
+				// Home lists this business's appointments only: none of jane's at Sample Studio.
+				Steps.Until(() => AndroidHost.Screen().Contains("No upcoming appointments"));
 				Assert.Contains("tvDeliveryDate \"" + System.DateTime.Today.AddDays(2).ToString("MMMM d, yyyy") + "\"", AndroidHost.Screen());
 				AndroidHost.Tap("btnViewDetail");
 				Steps.Until(() => AndroidHost.Current is VehicleStatusActivity && Handler<SimplicityViewHandler>("VehicleStatus")?.PlatformView.Data?.Contains("In repair") == true);

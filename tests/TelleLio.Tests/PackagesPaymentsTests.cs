@@ -204,8 +204,6 @@ namespace TelleLio.Tests
 				WaitFor(Messages.pay_card_deleted);
 				AndroidHost.Tap("button1");
 				lock (St.Sync) { Assert.Equal(new[] { "card_a" }, St.Cards[jane].Select(c => c.CardId)); }
-				// The list reloads when pulled (popping the detail does not resume the screen).
-				AndroidHost.Item("srlRefreshHome", 0);
 				Steps.Until(() => !AndroidHost.Screen().Contains("1111"));
 				Assert.Contains("4242", AndroidHost.Screen());
 			}

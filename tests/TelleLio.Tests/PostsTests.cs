@@ -311,6 +311,8 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("tvDialogPost");
 			Shows("1/1 Uploaded!");
 			AndroidHost.Tap("button1");
+			Shows("tvDgSave");
+			Assert.IsType<HomeActivity>(AndroidHost.Current);
 			var post = st.Posts.Single(p => p.Title == "New colour");
 			Assert.Equal(System.IO.File.ReadAllBytes(PngFile()), Convert.FromBase64String(post.Resources.Single().FileDataB64));
 			lock (st.Sync) { st.Posts.Remove(post); }

@@ -210,10 +210,13 @@ namespace TelleLio.Tests
 			Steps.Until(() => AndroidHost.Current is RecoverAccountActivity);
 			AndroidHost.Tap("btnSendCode");
 			Steps.Until(() => Account("jane@example.com").RecoveryCode != null && AndroidHost.Screen().Contains("llCodeContainer"));
-			// Typed key by key, each digit moves focus to the next box; a wrong code is refused.
-			AndroidHost.Keys(Account("jane@example.com").RecoveryCode == "999999" ? "999998" : "999999");
+			// A wrong code from an SMS (no digit in common with the right one) fills the boxes and is refused.
+			var code = Account("jane@example.com").RecoveryCode;
+			AndroidHost.SendBroadcast(Android.Provider.Telephony.Sms.Intents.CreateReceivedIntent("+14165550000", "Your verification code is " + string.Concat(code.Select(c => (char)('1' + (c - '0') % 9)))));
 			Steps.Until(() => AndroidHost.Screen().Contains("tvCodeError"));
-			AndroidHost.SendBroadcast(Android.Provider.Telephony.Sms.Intents.CreateReceivedIntent("+14165550000", "Your verification code is " + Account("jane@example.com").RecoveryCode));
+			// Typed again key by key from the first box: each box selects its digit on focus, so the new one replaces it.
+			AndroidHost.Tap("EditText");
+			AndroidHost.Keys(code);
 			Steps.Until(() => AndroidHost.Current is UpdateRecoveredAccountActivity);
 			AndroidHost.Type("txtUsername", "jane@example.com");
 			AndroidHost.Type("txtPassword", "Sample123");

@@ -2,7 +2,8 @@
 // Ids: a view is named by its Resource.Id name; dialog buttons are button1 (positive), button2 (negative), button3 (neutral); dialog texts are title and message;
 // a toolbar's up arrow is "up"; Item(id, n) picks row n of a list/grid (header rows count), spinner, recycler or tab layout, page n of a view pager, or pulls a swipe-refresh layout.
 // A view without an id is named by its type name, as the screen prints it (the first visible one matches); a field (EditText) without an id also by its hint,
-// and the screen numbers such fields after the first: EditText#2, EditText#3, ... Of overlapping views (a frame stacks its children) the one on top is found first.
+// and the screen numbers such fields after the first: EditText#2, EditText#3, ... Of overlapping views (a frame stacks its children) the one on top is found first;
+// name#n names the n-th shown view of that name in the screen's order (btnAdd#2).
 // Keys types key by key into the field that has focus; Link follows a link of the web page shown and Script calls what its script calls (the app's JS bridge).
 // Back first dismisses the soft keyboard when a text field of the top screen has focus (it clears that focus, as the keyboard-dismiss gesture does); the next Back goes back.
 using System.Reflection;
@@ -124,7 +125,7 @@ namespace Android.Host
 			WaitIdle();
 		}
 
-		/// Types pText as a keyboard does: one key at a time into the field that has focus when the key arrives.
+		/// Types pText as a keyboard does: one key at a time into the field that has focus when the key arrives, replacing its selected text.
 		public static void Keys(string pText)
 		{
 			BeginAction();
@@ -134,7 +135,9 @@ namespace Android.Host
 				{
 					var field = HostCore.FocusedView as EditText;
 					if (field == null || !field.IsShown || field.RootView != TopRoot()) { throw new InvalidOperationException("No text field has focus\n" + ScreenText()); }
-					field.Text += key;
+					var text = field.Text;
+					var from = Math.Min(field.SelectionStart, text.Length);
+					field.Text = text.Substring(0, from) + key + text.Substring(Math.Clamp(field.SelectionEnd, from, text.Length));
 				});
 				WaitIdle();
 			}
@@ -270,7 +273,7 @@ namespace Android.Host
 			var hash = idName.LastIndexOf('#');
 			if (hash > 0 && int.TryParse(idName.Substring(hash + 1), out var n))
 			{
-				return Shown(root).Where(v => v is EditText && IdName(v.Id) == null && string.Equals(v.GetType().Name, idName.Substring(0, hash), StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(n - 1);
+				return Shown(root).Where(v => Matches(v, idName.Substring(0, hash))).ElementAtOrDefault(n - 1);
 			}
 			return FindOnTop(root, v => v.IsShown && Matches(v, idName) && OnCurrentPage(v));
 		}

@@ -84,6 +84,14 @@ namespace TelleLio.AndroidNS
             mIsForPaymentSelection = Intent.GetBooleanExtra("isForSelection", false);
             mLvItems = FindViewById<ListView>(Resource.Id.lvItems);
             mLvItems.ItemClick += ClickItem;
+            // Popping the detail fragment does not resume this screen, so the list reloads when it closes.
+            SupportFragmentManager.BackStackChanged += (s, e) =>
+            {
+                if (SupportFragmentManager.BackStackEntryCount == 0)
+                {
+                    GetPaymentMethods();
+                }
+            };
 
             var srlRefreshHome = FindViewById<SwipeRefreshLayout>(Resource.Id.srlRefreshHome);
             srlRefreshHome.Refresh += delegate
@@ -152,8 +160,7 @@ namespace TelleLio.AndroidNS
         {
             base.OnResume();
             // The list reloads every time the screen comes back, including after
-            // AddPaymentMethodActivity or the detail fragment closes, so a new card shows up
-            // without a manual refresh.
+            // AddPaymentMethodActivity closes, so a new card shows up without a manual refresh.
             GetPaymentMethods();
         }
 

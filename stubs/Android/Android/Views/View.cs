@@ -166,7 +166,7 @@ namespace Android.Views
 		public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
 		public bool RequestFocus() { Android.Host.HostCore.FocusedView = this; OnFocusChanged(true); return true; }
 		public void ClearFocus() { if (IsFocused) { Android.Host.HostCore.FocusedView = null; OnFocusChanged(false); } }
-		internal void OnFocusChanged(bool hasFocus)
+		internal virtual void OnFocusChanged(bool hasFocus)
 		{
 			mFocusListener?.OnFocusChange(this, hasFocus);
 			FocusChange?.Invoke(this, new FocusChangeEventArgs(true, hasFocus));

@@ -47,8 +47,8 @@ namespace Android.Widget
 		public Color CurrentTextColor => new Color(TextColors?.DefaultColor ?? unchecked((int)0xFF000000));
 		public ColorStateList TextColors { get; private set; }
 		public ColorStateList HintTextColors { get; private set; }
-		public int SelectionStart { get; private set; }
-		public int SelectionEnd { get; private set; }
+		public int SelectionStart { get; internal set; }
+		public int SelectionEnd { get; internal set; }
 		public bool AllCaps { get; private set; }
 		public IEditable EditableText => mText as IEditable ?? new SpannableStringBuilder(mText);
 		Drawable[] mCompound = new Drawable[4];
@@ -115,7 +115,15 @@ namespace Android.Widget
 		public void SetEms(int ems) { }
 		public void SetRawInputType(InputTypes type) => InputType = type;
 		public void SetImeActionLabel(ICharSequence label, ImeAction actionId) { }
-		public void SetSelectAllOnFocus(bool selectAllOnFocus) { }
+		bool mSelectAllOnFocus;
+		public void SetSelectAllOnFocus(bool selectAllOnFocus) => mSelectAllOnFocus = selectAllOnFocus;
+
+		/// A field set to select all on focus selects its text as it gains focus, before the focus listeners run.
+		internal override void OnFocusChanged(bool hasFocus)
+		{
+			if (hasFocus && mSelectAllOnFocus) { SelectionStart = 0; SelectionEnd = Text.Length; }
+			base.OnFocusChanged(hasFocus);
+		}
 		public void SetError(string error, Drawable icon) => Error = error;
 		public void SetCursorVisible(bool visible) { }
 		public void SetTextIsSelectable(bool selectable) { }
@@ -168,9 +176,9 @@ namespace Android.Widget
 		public EditText(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
 		public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Focusable = true; }
 		protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-		public void SetSelection(int index) { }
-		public void SetSelection(int start, int stop) { }
-		public void SelectAll() { }
+		public void SetSelection(int index) => SetSelection(index, index);
+		public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
+		public void SelectAll() => SetSelection(0, Text.Length);
 	}
 
 	public partial class Button : TextView

@@ -1139,7 +1139,7 @@ namespace TelleLio.AndroidNS.fragments
 
                 ProgressView.ChangeProgressText(string.Format("{0} out of {1} Uploaded!", uploadSuccessCount, mTotalResourceToUpload));
                 ProgressView.FinishProgress();
-                // The dialog text depends on IsDraft. Either button closes the hosting activity.
+                // The dialog text depends on IsDraft. OK closes this page and returns to the one it was opened from.
                 if (post.IsDraft)
                 {
                     var builder = new Android.App.AlertDialog.Builder(Context);
@@ -1147,7 +1147,7 @@ namespace TelleLio.AndroidNS.fragments
                     builder.SetMessage(string.Format("Draft Saved Successfully!"));
                     builder.SetPositiveButton("OK", (senderAlert, args) =>
                     {
-                        Activity.Finish();
+                        FragmentManager.PopBackStack();
                     });
                     //Create and show the alert
                     builder.Show();
@@ -1159,7 +1159,7 @@ namespace TelleLio.AndroidNS.fragments
                     builder.SetMessage(string.Format("{0}/{1} Uploaded!", uploadSuccessCount, mTotalResourceToUpload));
                     builder.SetPositiveButton("OK", (senderAlert, args) =>
                     {
-                        Activity.Finish();
+                        FragmentManager.PopBackStack();
                     });
                     //Create and show the alert
                     builder.Show();
