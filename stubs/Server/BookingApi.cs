@@ -136,7 +136,7 @@ public static partial class Api
 		};
 	}
 
-	static BIAppointmentReturn ApptRet(Store st, BIAppointment a) { return Ok<BIAppointmentReturn>(x => { x.Appointments = new List<BIAppointment> { ApptView(st, a) }; x.AppointmentQuote = ApptQuote(st, a); }); }
+	static BIAppointmentReturn ApptRet(Store st, BIAppointment a) { return Ok<BIAppointmentReturn>(x => { x.Appointments = new List<BIAppointment> { ApptView(st, a) }; x.AppointmentQuote = a.Quote.Items[0]; }); }
 
 	static BIAppointment MyAppt(Req r) { return r.St.Appointments.FirstOrDefault(x => x.AppointmentId == r.L("AppointmentId") && (x.CustomerId == r.UserId || x.EmployeeId == r.UserId)); }
 
