@@ -44,6 +44,9 @@ namespace TelleLio.Tests
 			Assert.Matches(@"frame\.setAttribute\('src', 'http://127\.0\.0\.1:\d+/portal/form\?formId=702&session=[^']*&type=2'\)", web.Data);
 			// The page's load-finished broadcast reached FormExtViewHandlerChangeListener: the loading dialog is gone.
 			Steps.Until(() => !AndroidHost.Screen().Contains("ProgressDialog"));
+			// A fractional height from the form grows the frame to it plus the margins.
+			AndroidHost.Script("jsBridge.resize", "320.5");
+			Steps.Until(() => web.Scripts.Any(x => x.Contains("style.height='421px'")));
 			var email = "f" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
 			foreach (var (id, text) in new[] { ("txtFirstName", "Ann"), ("txtLastName", "Fox"), ("txtPhoneNumber", "416" + Random.Shared.Next(1000000, 9999999)), ("txtEmailAddress", email), ("txtPassword", "Secret123"), ("txtConfirmPassword", "Secret123") })
 			{

@@ -132,7 +132,7 @@ namespace CustomControls.Android
 
             TelleLioApp.CurrentActivity.RunOnUiThread(() =>
             {
-                int heightWithMargin = int.Parse(data) + 50;
+                int heightWithMargin = (int)Math.Ceiling(double.Parse(data, System.Globalization.CultureInfo.InvariantCulture)) + 50;
 
                 mWebView.EvaluateJavascript($"document.getElementById('iframe').style.height='{heightWithMargin + 50}px'", null);
 

@@ -93,7 +93,7 @@ namespace SharedCore.CustomControls
         }
 
         /// <summary>
-        /// pData is JSON; for "resize" it must parse as an int (e.g. "320"), for "validation" as a
+        /// pData is JSON; for "resize" it must parse as a number (e.g. "320.5"), for "validation" as a
         /// bool ("true"). A parse failure is logged and the handler is not called. Unknown script
         /// names do nothing.
         /// </summary>
@@ -104,7 +104,7 @@ namespace SharedCore.CustomControls
                 switch (pScriptName)
                 {
                     case "resize":
-                        int resize = JsonConvert.DeserializeObject<int>(pData);
+                        int resize = (int)Math.Ceiling(JsonConvert.DeserializeObject<double>(pData));
                         mResizeAction?.Invoke(resize);
                         break;
                     case "validation":
