@@ -43,6 +43,7 @@ namespace CustomControls.Android
 
             PlatformView.SetWebViewClient(new JSSimplicityWebViewClient());
             PlatformView.Settings.DomStorageEnabled = true;
+            PlatformView.Settings.JavaScriptEnabled = true;
 
             SharedCore.CustomControls.Simplicity.SimplicityFormModel model = VirtualView.formView.mStatus;
             if (model != null)
