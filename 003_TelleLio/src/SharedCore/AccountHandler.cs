@@ -64,13 +64,20 @@ namespace SharedCore
 					auth = new AuthServices.LocalAuth(pContext.ApplicationContext.PackageName);
 
 					// Company, user and staff are loaded off the UI thread. The loading dialog is
-					// closed and Home is opened only after all three have finished.
+					// closed and Home is opened only after all three have finished or one has failed.
 					ThreadPool.QueueUserWorkItem(async (state) =>
 					{
-						BookItApp.Auth = auth;
-						BookItApp.CurrentCompany = await DataHelper.GetCompany(auth);
-						BookItApp.CurrentUser = await DataHelper.GetLocalUserData(auth);
-						BookItApp.AllStaff = await (await APPUserService.NewService()).GetAllWithChildren(x => x.RoleId != Roles.CustomerUser);
+						try
+						{
+							BookItApp.Auth = auth;
+							BookItApp.CurrentCompany = await DataHelper.GetCompany(auth);
+							BookItApp.CurrentUser = await DataHelper.GetLocalUserData(auth);
+							BookItApp.AllStaff = await (await APPUserService.NewService()).GetAllWithChildren(x => x.RoleId != Roles.CustomerUser);
+						}
+						catch (Exception ex)
+						{
+							LogError(ex);
+						}
 
 						pContext.RunOnUiThread(() =>
 						{
@@ -88,9 +95,23 @@ namespace SharedCore
 
 		/// <summary>
 		/// This flag allows only one session alert at a time, shared by the unauthorized and
-		/// expired cases. It is cleared only when the alert's callback runs.
+		/// expired cases. It is cleared when the alert's callback runs, or when no alert could be shown.
 		/// </summary>
 		static bool IsShowingSessionExpiredAlert = false;
+		static readonly object SessionAlertLock = new object();
+
+		private static bool TryBeginSessionAlert()
+		{
+			lock (SessionAlertLock)
+			{
+				if (IsShowingSessionExpiredAlert)
+				{
+					return false;
+				}
+				IsShowingSessionExpiredAlert = true;
+				return true;
+			}
+		}
 		public static void HandleUnauthorized(SharedCore.AuthServices.LocalAuth pAuthUsed)
 		{
 			//Check to ensure current user is the one who is unauthorized
@@ -98,7 +119,7 @@ namespace SharedCore
 
 			// The alert is shown only when the failed request was made as the currently signed-in
 			// user, so a stale call made for a switched-away account is ignored.
-			if (currentAuth != null && !IsShowingSessionExpiredAlert && pAuthUsed.UserId == currentAuth.UserId)
+			if (currentAuth != null && pAuthUsed.UserId == currentAuth.UserId && TryBeginSessionAlert())
 			{
 				try
 				{
@@ -116,10 +137,14 @@ namespace SharedCore
 								});
 						});
 					}
+					else
+					{
+						IsShowingSessionExpiredAlert = false;
+					}
 				}
 				catch (Exception)
 				{
-
+					IsShowingSessionExpiredAlert = false;
 				}
 			}
 		}
@@ -129,7 +154,7 @@ namespace SharedCore
 			//Check to ensure current user is the one who is unauthorized
 			var currentAuth = new SharedCore.AuthServices.LocalAuth(Android.App.Application.Context.PackageName);
 
-			if (currentAuth != null && !IsShowingSessionExpiredAlert && pAuthUsed.UserId == currentAuth.UserId)
+			if (currentAuth != null && pAuthUsed.UserId == currentAuth.UserId && TryBeginSessionAlert())
 			{
 				try
 				{
@@ -144,10 +169,14 @@ namespace SharedCore
 							});
 						});
 					}
+					else
+					{
+						IsShowingSessionExpiredAlert = false;
+					}
 				}
 				catch (Exception)
 				{
-
+					IsShowingSessionExpiredAlert = false;
 				}
 			}
 		}
@@ -213,9 +242,10 @@ namespace SharedCore
 			var FCMToken = StaticPreferences.GetCurrentFirebaseToken(context);
 			try
 			{
-				FCMToken = Firebase.Iid.FirebaseInstanceId.Instance.Token;
-				if (!string.IsNullOrEmpty(FCMToken) && FCMToken != null)
+				var liveToken = Firebase.Iid.FirebaseInstanceId.Instance.Token;
+				if (!string.IsNullOrEmpty(liveToken) && liveToken != null)
 				{
+					FCMToken = liveToken;
 					StaticPreferences.SetCurrentFirebaseToken(context, FCMToken);
 				}
 			}

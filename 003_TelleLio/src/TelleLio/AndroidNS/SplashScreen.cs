@@ -35,9 +35,16 @@ namespace TelleLio.AndroidNS
 			{
 				ThreadPool.QueueUserWorkItem(async state =>
 				{
-					BookItApp.CurrentCompany = await DataHelper.GetCompany(auth);
-					BookItApp.CurrentUser = await DataHelper.GetLocalUserData(auth);
-					BookItApp.AllStaff = await (await APPUserService.NewService()).GetAllWithChildren(x => x.RoleId != Roles.CustomerUser);
+					try
+					{
+						BookItApp.CurrentCompany = await DataHelper.GetCompany(auth);
+						BookItApp.CurrentUser = await DataHelper.GetLocalUserData(auth);
+						BookItApp.AllStaff = await (await APPUserService.NewService()).GetAllWithChildren(x => x.RoleId != Roles.CustomerUser);
+					}
+					catch (System.Exception ex)
+					{
+						SharedCore.AccountHandler.LogError(ex);
+					}
 					RunOnUiThread(() => Open(typeof(HomeActivity)));
 				});
 			}
