@@ -122,6 +122,13 @@ namespace SharedCore.AuthServices
                     long.TryParse(pAccount.Properties["RoleId"], out roleId);
                 }
                 RoleId = roleId;
+
+                int loginMethod = 0;
+                if (pAccount.Properties.ContainsKey("LoginMethod"))
+                {
+                    int.TryParse(pAccount.Properties["LoginMethod"], out loginMethod);
+                }
+                LoginMethod = loginMethod;
             }
         }
 
