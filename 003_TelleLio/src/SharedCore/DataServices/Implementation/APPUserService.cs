@@ -191,10 +191,7 @@ namespace SharedCore.DataServices.Implementation
                 {
 
                
-                    var deletedUsers = (await GetAll()).ToList();
-                    await DeleteAll(deletedUsers);
-                    var rebuildList = pUsers.Select(r => new APPUser(r)).ToList();
-                    await InsertAll(rebuildList);
+                    await UpdateCompanyClients(pUsers, pAuth, false);
               
                     
                 }
