@@ -84,11 +84,10 @@ namespace SharedCore.Domain
 
 		public override bool Equals(object obj)
 		{
-			// Passing an object of another type, or null, throws ArgumentException instead of
-			// returning false.
+			// Passing an object of another type, or null, returns false.
 			if (!(obj is APPActivityHistory))
 			{
-				throw new ArgumentException("obj is not of the same type");
+				return false;
 			}
 			var item2 = obj as APPActivityHistory;
 

@@ -35,14 +35,13 @@ namespace SharedCore.Domain
 		}
 		
 		/// <summary>
-		/// Passing null or any other type throws ArgumentException rather than returning false.
-		/// Collections that compare against mixed objects will throw.
+		/// Passing null or any other type returns false.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
 			if (!(obj is APPPackageItem))
             {
-                throw new ArgumentException("obj is not of the same type");
+                return false;
 			}
 			var bracket = obj as APPPackageItem;
             if (bracket == null) return false;

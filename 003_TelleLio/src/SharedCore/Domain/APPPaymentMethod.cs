@@ -67,7 +67,7 @@ namespace SharedCore.Domain
         public override bool Equals(Object obj)
         {
             if (!(obj is APPPaymentMethod))
-                throw new ArgumentException("obj is not of the same type");
+                return false;
 
             return CardId.Equals(((APPPaymentMethod)obj).CardId);
         }

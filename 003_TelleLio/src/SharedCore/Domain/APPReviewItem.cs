@@ -60,13 +60,13 @@ namespace SharedCore.Domain
 
 
 		/// <summary>
-		/// Passing a non-review object or null throws ArgumentException instead of returning false.
+		/// Passing a non-review object or null returns false.
 		/// The null check below is never reached with null, because the type test fails first.
 		/// </summary>
 		public override bool Equals(object obj)
         {
 				if(!(obj is APPReviewItem)) {
-				throw new ArgumentException("obj is not of the same type");
+				return false;
 			}
 			var bracket = obj as APPReviewItem;
             if (bracket == null) return false;
