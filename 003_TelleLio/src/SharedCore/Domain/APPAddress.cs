@@ -139,7 +139,7 @@ namespace SharedCore.Domain
 			addressCopy.Address1 = Address1;
 			addressCopy.Address2 = Address2;
 			addressCopy.Address3 = Address3;
-			addressCopy.Address1 = Address1;
+			addressCopy.AddressId = AddressId;
 			addressCopy.City = City;
 			addressCopy.ProvinceCode = ProvinceCode;
 			addressCopy.ProvinceName = ProvinceName;
