@@ -154,7 +154,7 @@ namespace SharedCore.Domain
 		public override bool Equals(Object obj)
 		{
 			if (!(obj is APPClassSchedule))
-				throw new ArgumentException("obj is not of the same type");
+				return false;
 
 			return ClassId.Equals(((APPClassSchedule)obj).ClassId);
 		}
