@@ -81,7 +81,7 @@ namespace SharedCore.Domain
                 {
                     if (!string.IsNullOrEmpty(AnswerOptionsSerialized))
                     {
-                        list = JsonConvert.DeserializeObject<List<string>>(AnswerOptionsSerialized);
+                        list = JsonConvert.DeserializeObject<List<string>>(AnswerOptionsSerialized) ?? new List<string>();
                     }
                 }
                 catch (Exception)
@@ -108,7 +108,7 @@ namespace SharedCore.Domain
                 {
                     if (!string.IsNullOrEmpty(PostedAnswerSerialized))
                     {
-                        list = JsonConvert.DeserializeObject<List<string>>(PostedAnswerSerialized);
+                        list = JsonConvert.DeserializeObject<List<string>>(PostedAnswerSerialized) ?? new List<string>();
                     }
                 }
                 catch (Exception)
