@@ -26,7 +26,7 @@ namespace SharedCore.Domain
 		public override bool Equals(Object obj)
 		{
 			if (!(obj is APPLoyaltyPoints))
-				throw new ArgumentException("obj is not of the same type");
+				return false;
 
 			return Id.Equals(((APPLoyaltyPoints)obj).Id);
 		}
