@@ -48,7 +48,7 @@ namespace SharedCore.Domain
 		public override bool Equals(Object obj)
 		{
 			if (!(obj is APPLoyaltyTier))
-				throw new ArgumentException("obj is not of the same type");
+				return false;
 
 			return TierId.Equals(((APPLoyaltyTier)obj).TierId);
 		}
