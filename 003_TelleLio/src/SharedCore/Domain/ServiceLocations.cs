@@ -23,6 +23,14 @@ namespace SharedCore.Domain
             return Object.Equals(ServiceId, other.ServiceId) && Object.Equals(LocationId, other.LocationId);
         }
 
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return (ServiceId.GetHashCode() * 397) ^ LocationId.GetHashCode();
+            }
+        }
+
         public ServiceLocations() { }
     }
 }
