@@ -2067,8 +2067,8 @@ namespace SharedCore.Helpers
         }
 
         /// <summary>
-        /// Any non-null response replaces the stored packages, even one that reports failure. Only
-        /// a null response falls back to the database copy.
+        /// Only a successful response with a package list replaces the stored packages; any other
+        /// response falls back to the database copy.
         /// </summary>
         public static async Task<List<APPUserPackages>> DownloadMyPackages(LocalAuth pAuth)
         {
@@ -2077,7 +2077,7 @@ namespace SharedCore.Helpers
             var webHandler = new WebHandler();
             var ret = await webHandler.GetMyPackages(pAuth);
             var svc = await APPUserPackagesService.NewService();
-            if (ret != null)
+            if (ret != null && ret.Success && ret.Packages != null)
             {
                 await svc.UpdateUserPackages(ret.Packages);
 
