@@ -774,7 +774,7 @@ namespace SharedCore.Helpers
                              Action pSuccessCallback,
                              Action<string> pErrorCallBack) {
 
-            await PostAnswers(pAuth, pCustId, async () => {
+            Func<Task> _uploadPhotos = async () => {
 
                     if (mQuestions.Where(x => x.AnswerTypeEnum == FormAnswerType.PhotoUpload).ToList().Count > 0) {
                         WebHandler _handler = new WebHandler();
@@ -847,9 +847,8 @@ namespace SharedCore.Helpers
                                                                      photo.Photo.DataBytes,
                                                                      photo.Photo.AnswerId,
                                                                      photo.Photo.PhotoId);
-                                    // Failed uploads are counted nowhere. The success callback
-                                    // still runs after the loop, even when some or all photos
-                                    // failed.
+                                    // Successful uploads are counted. After the loop, any
+                                    // failed photo is reported as an error instead of success.
                                     if (ret != null && ret.Success)
                                     {
                                         uploadSuccessCount += 1;
@@ -888,11 +887,31 @@ namespace SharedCore.Helpers
 
                         mWizardDelegate.HideUploadProgress();
 
+                        if (uploadSuccessCount < _photosToUpload.Count)
+                        {
+                            pErrorCallBack(Labels.common_connectionError);
+                            return;
+                        }
+
                     }
 
                     pSuccessCallback();
 
-                }, pErrorCallBack);
+                };
+            Task _uploadTask = null;
+            await PostAnswers(pAuth, pCustId, () => { _uploadTask = _uploadPhotos(); }, pErrorCallBack);
+            if (_uploadTask != null)
+            {
+                try
+                {
+                    await _uploadTask;
+                }
+                catch (Exception ex)
+                {
+                    mWizardDelegate.HideUploadProgress();
+                    pErrorCallBack(ex.Message);
+                }
+            }
         }
 
         /// <summary>
@@ -973,7 +992,7 @@ namespace SharedCore.Helpers
         {
             await SaveLocalAnswer(this.mWizardDelegate.CurrentFormQuestionId,
                                    mWizardDelegate.CurrentPageAnswer);
-            await UploadAnswers(pAuth, pCustId, async () => {
+            Func<Task> _finishForm = async () => {
 
                 WebHandler _handler = new WebHandler();
 
@@ -1024,7 +1043,20 @@ namespace SharedCore.Helpers
 
 
 
-            }, pErrorCallBack);
+            };
+            Task _finishTask = null;
+            await UploadAnswers(pAuth, pCustId, () => { _finishTask = _finishForm(); }, pErrorCallBack);
+            if (_finishTask != null)
+            {
+                try
+                {
+                    await _finishTask;
+                }
+                catch (Exception ex)
+                {
+                    pErrorCallBack(ex.Message);
+                }
+            }
         }
 
 
