@@ -229,7 +229,7 @@ namespace SharedCore.Helpers
 			if (!String.IsNullOrEmpty(numbers))
 			{
 				// A failed parse leaves rValue at 0, so any unparseable text yields 0.
-				decimal.TryParse(numbers, out rValue);
+				decimal.TryParse(numbers, NumberStyles.Number, CultureInfo.InvariantCulture, out rValue);
 			}
 
 			return rValue;
