@@ -40,7 +40,7 @@ namespace SharedCore.Helpers
 			string rvalue = phone;
 
 
-			string numbers = SharedStaticHelper.GetNumbersOnly(phone);
+			string numbers = new string((SharedStaticHelper.GetNumbersOnly(phone) ?? "").Where(ch => ch >= '0' && ch <= '9').ToArray());
 
 			if (!String.IsNullOrWhiteSpace(numbers))
 			{
