@@ -116,7 +116,7 @@ namespace SharedCore.WebServices
                 request.Content = new StringContent(jsonObject.ToString(), Encoding.UTF8, "application/json");
 
                 var resultReq = client.SendAsync(request);
-                var r = resultReq.Result;
+                var r = await resultReq;
                 result = await r.Content.ReadAsStringAsync();
                 // The body is deserialized before the empty check, so an empty body gives a null
                 // result and the header step below is skipped.
