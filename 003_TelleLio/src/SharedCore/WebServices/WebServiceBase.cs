@@ -45,8 +45,8 @@ namespace SharedCore.WebServices
         private int uploadTimeout = 900000;
         private int downloadTimeout = 900000;
         /// <summary>
-        /// Passed to TimeSpan.FromSeconds below, so the client and per-request timeouts are 60000
-        /// seconds.
+        /// Passed to TimeSpan.FromMilliseconds below, so the client and per-request timeouts are
+        /// 60000 milliseconds.
         /// </summary>
         private static int mConnectionTimeOut = 60000;
         /// <summary>
@@ -127,7 +127,7 @@ namespace SharedCore.WebServices
                     _client = new HttpClient(new TimeoutHandler(new Xamarin.Android.Net.AndroidClientHandler { }))
                     {
                         BaseAddress = new Uri(SharedConfig.ServiceEndpoint),
-                        Timeout = System.TimeSpan.FromSeconds(mConnectionTimeOut)
+                        Timeout = System.TimeSpan.FromMilliseconds(mConnectionTimeOut)
                     };
 
                     return _client;
@@ -339,7 +339,7 @@ namespace SharedCore.WebServices
             {
                 using (var request = new HttpRequestMessage(HttpMethod.Post, methodUrl + "/"))
                 {
-                    request.SetTimeout(System.TimeSpan.FromSeconds(mConnectionTimeOut));
+                    request.SetTimeout(System.TimeSpan.FromMilliseconds(mConnectionTimeOut));
                     request.Content = new StringContent(requestParams, Encoding.UTF8, "application/json");
 
                     if (pAuth != null)
