@@ -113,7 +113,7 @@ namespace TelleLio.AndroidNS.Adapters
             textView3.Text = item.BlogDescription;
 
             // Only the first resource is used as the thumbnail. With no resources the ImageView is
-            // not touched, so a recycled row can keep the previous post's image.
+            // cleared.
             if (item.Resources.Count > 0)
             {
                 if (item.Resources.First().FileData == null)
@@ -131,6 +131,10 @@ namespace TelleLio.AndroidNS.Adapters
                     view.FindViewById<ImageView>(Resource.Id.imageView1).SetScaleType(ImageView.ScaleType.CenterCrop);
                     view.FindViewById<ImageView>(Resource.Id.imageView1).SetImageBitmap(bitmap);
                 }
+            }
+            else
+            {
+                view.FindViewById<ImageView>(Resource.Id.imageView1).SetImageBitmap(null);
             }
 
             return view;
