@@ -272,6 +272,11 @@ namespace TelleLio.AndroidNS.Adapters
                     holder = view.Tag as EmptyViewHolder;
                 }
 
+                if (holder.titleClick != null)
+                    holder.tvTitle.Click -= holder.titleClick;
+                if (holder.bookClick != null)
+                    holder.btnBook.Click -= holder.bookClick;
+
                 // Without client booking, the row becomes tappable text with a call link. With it,
                 // a Book button is shown.
                 if (!BookItApp.CurrentCompany.AllowClientBooking)
@@ -305,9 +310,9 @@ namespace TelleLio.AndroidNS.Adapters
                     builder.Append(toBookSpanStr);
 
                     holder.tvTitle.TextFormatted = builder;
-                    // A new handler is attached on every bind. A recycled view gathers handlers,
-                    // and one tap runs each of them. The same applies to btnBook.Click below.
-                    holder.tvTitle.Click += (s,e) => 
+                    // The handler is kept in the holder so the next bind detaches it before adding
+                    // a new one. The same applies to btnBook.Click below.
+                    holder.titleClick = (s,e) => 
                     {
                         // Does nothing when there is no user, no home location, or no phone
                         // number.
@@ -348,6 +353,7 @@ namespace TelleLio.AndroidNS.Adapters
                             }
                         }
                     }; // call the studio
+                    holder.tvTitle.Click += holder.titleClick;
                 }
                 else
                 {
@@ -357,12 +363,13 @@ namespace TelleLio.AndroidNS.Adapters
                     holder.btnBook.TextSize = BookItApp.Theme.TextFontSize;
                     holder.btnBook.Text = Labels.appt_bookNow;
                     // Opens the booking wizard at the service-appointment state.
-                    holder.btnBook.Click += (s,e) => 
+                    holder.bookClick = (s,e) => 
                     {
                         WizardBundle bundle = new WizardBundle();
                         bundle.State = AWStates.CreateServiceAppointment;
                         AWHelper.OpenWizard(context, bundle);
                     }; // book in another
+                    holder.btnBook.Click += holder.bookClick;
                 }
 
                 return view;
@@ -643,6 +650,8 @@ namespace TelleLio.AndroidNS.Adapters
         {
             public ThemeTextView tvTitle;
             public Button btnBook;
+            public EventHandler titleClick;
+            public EventHandler bookClick;
         }
     }
 }
