@@ -225,8 +225,8 @@ namespace TelleLio.AndroidNS.Adapters
                 // Out sizes are set here only as inputs to CalculateInSampleSize; the decoder
                 // overwrites them, and the sample size is what shrinks the bitmap in memory.
                 options.OutHeight = item.Resources.First().Height;
-                options.OutWidth = mContext.Resources.DisplayMetrics.WidthPixels;
-                options.InSampleSize = Helpers.StaticHelper.CalculateInSampleSize(options, item.Resources.First().Width, item.Resources.First().Height);
+                options.OutWidth = item.Resources.First().Width;
+                options.InSampleSize = Helpers.StaticHelper.CalculateInSampleSize(options, mContext.Resources.DisplayMetrics.WidthPixels, mContext.Resources.DisplayMetrics.HeightPixels);
 
                 // Decode failures are ignored so one bad resource leaves its page blank instead of
                 // breaking the pager.

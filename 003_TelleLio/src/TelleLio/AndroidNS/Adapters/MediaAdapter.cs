@@ -124,9 +124,9 @@ namespace TelleLio.AndroidNS.Adapters
                         try
                         {
                             BitmapFactory.Options options = new BitmapFactory.Options();
-                            options.OutHeight = mOutHeight > 0 ? mOutHeight : item.Height;
-                            options.OutWidth = mOutWidth > 0 ? mOutWidth : item.Width;
-                            options.InSampleSize = StaticHelper.CalculateInSampleSize(options, item.Width, item.Height);
+                            options.OutHeight = item.Height;
+                            options.OutWidth = item.Width;
+                            options.InSampleSize = StaticHelper.CalculateInSampleSize(options, mOutWidth > 0 ? mOutWidth : item.Width, mOutHeight > 0 ? mOutHeight : item.Height);
 
                             Bitmap bitmap; 
 

@@ -310,9 +310,9 @@ namespace TelleLio.AndroidNS.Adapters
                             try
                             {
                                 var options = new BitmapFactory.Options();
-                                options.OutHeight = pResources.First().Height;
-                                options.OutWidth = mContext.Resources.DisplayMetrics.WidthPixels;
-                                options.InSampleSize = StaticHelper.CalculateInSampleSize(options, resource.Width, resource.Height);
+                                options.OutHeight = resource.Height;
+                                options.OutWidth = resource.Width;
+                                options.InSampleSize = StaticHelper.CalculateInSampleSize(options, mContext.Resources.DisplayMetrics.WidthPixels, pResources.First().Height);
 
                                 var bitmap = BitmapFactory.DecodeByteArray(resource.FileData, 0, resource.FileData.Length, options);
 

@@ -306,12 +306,12 @@ namespace TelleLio.AndroidNS.Adapters
                             try
                             {
                                 var opt = new BitmapFactory.Options();
-                                // Out sizes are set beforehand so the sample-size helper can
-                                // compare the target size with the resource's own width and
-                                // height.
-                                opt.OutHeight = pResources.First().Height;
-                                opt.OutWidth = mContext.Resources.DisplayMetrics.WidthPixels;
-                                opt.InSampleSize = StaticHelper.CalculateInSampleSize(opt, item.Width, item.Height);
+                                // Out sizes are set beforehand to the resource's own width and
+                                // height so the sample-size helper can compare them with the
+                                // target size.
+                                opt.OutHeight = item.Height;
+                                opt.OutWidth = item.Width;
+                                opt.InSampleSize = StaticHelper.CalculateInSampleSize(opt, mContext.Resources.DisplayMetrics.WidthPixels, pResources.First().Height);
 
                                 var bitmap = BitmapFactory.DecodeByteArray(item.FileData, 0, item.FileData.Length, opt);
                                 // Bitmaps are added by posted callbacks, so the list may still be

@@ -333,11 +333,11 @@ namespace TelleLio.AndroidNS.Adapters
 							try
 							{
 								BitmapFactory.Options options = new BitmapFactory.Options();
-								options.OutHeight = pResources.First().Height;
-								options.OutWidth = mContext.Resources.DisplayMetrics.WidthPixels;
+								options.OutHeight = r.Height;
+								options.OutWidth = r.Width;
 								// The sample size is based on each resource's own Width and Height
 								// compared with the screen width and the first resource's height.
-								options.InSampleSize = StaticHelper.CalculateInSampleSize(options, r.Width, r.Height);
+								options.InSampleSize = StaticHelper.CalculateInSampleSize(options, mContext.Resources.DisplayMetrics.WidthPixels, pResources.First().Height);
 								var bitmap = BitmapFactory.DecodeByteArray(r.FileData, 0, r.FileData.Length, options);
 								// The bitmap is added to temp in a posted UI-thread action. The
 								// list is cached and handed to the pager while it may still be
