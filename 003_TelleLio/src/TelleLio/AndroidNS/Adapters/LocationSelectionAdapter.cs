@@ -93,6 +93,8 @@ namespace TelleLio.AndroidNS.Adapters
             // Runs on the thread pool; the async lambda is fire-and-forget, so an exception after
             // the first await is not seen by the caller.
             ThreadPool.QueueUserWorkItem(async (state) => {
+                try
+                {
                 var service = await APPUserService.NewService();
 
                 var user = TelleLioApp.CurrentUser;
@@ -103,6 +105,11 @@ namespace TelleLio.AndroidNS.Adapters
                 user.HomeLocation = loc;
 
                 await service.InsertOrUpdateUserData(user, false);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
             });
         }
 
