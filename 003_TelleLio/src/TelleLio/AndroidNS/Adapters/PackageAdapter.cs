@@ -152,21 +152,24 @@ namespace TelleLio.AndroidNS.Adapters
                 }
             }
 
+            ivPackagePhoto.SetImageDrawable(null);
+            var photoToken = new Java.Lang.Object();
+            ivPackagePhoto.Tag = photoToken;
             if (item.Photo != null)
             {
                 ivPackagePhoto.Visibility = ViewStates.Visible;
                 ivPackagePhoto.ClipToOutline = true;
 
-                // Decoding runs off the UI thread and the bitmap is set back on it. Nothing stops
-                // a slow decode from landing on a row that has since been recycled for another
-                // item. A null result (undecodable bytes) leaves the old image in place.
+                // Decoding runs off the UI thread and the bitmap is set back on it. A decode is
+                // applied only if the row still shows the bind that started it. A null result
+                // (undecodable bytes) leaves the row without an image.
                 new System.Threading.Thread(new System.Threading.ThreadStart(delegate
                 {
                     var imageBitmap = BitmapFactory.DecodeByteArray(item.Photo, 0, item.Photo.Length);
 
                     ((Activity)mContext).RunOnUiThread(() =>
                     {
-                        if (imageBitmap != null)
+                        if (imageBitmap != null && photoToken.Equals(ivPackagePhoto.Tag))
                         {
                             ivPackagePhoto.SetImageBitmap(imageBitmap);
                         }
