@@ -183,11 +183,11 @@ namespace TelleLio.AndroidNS.Adapters
             tvPromoCode.Visibility = ViewStates.Gone;
             btnLink.Visibility = ViewStates.Gone;
 
-            // The locked branch writes LockDescription but does not change the description view's
-            // visibility. A recycled row keeps whatever visibility the unlocked branch last set.
+            // The locked branch writes LockDescription and shows the description view.
             if (isLocked)
             {
                 view.FindViewById<TextView>(Resource.Id.tvPhotoDescription).Text = photo.LockDescription;
+                view.FindViewById<TextView>(Resource.Id.tvPhotoDescription).Visibility = ViewStates.Visible;
                 tvPromoCode.Visibility = ViewStates.Gone;
                 btnLink.Visibility = ViewStates.Gone;
             }
@@ -238,8 +238,10 @@ namespace TelleLio.AndroidNS.Adapters
                 }
             }
             // When the first resource has no file data, the pager is made invisible but keeps its
-            // space. In that case LoadResources is not called, so the dots keep their previous
-            // state.
+            // space. The pager adapter and dots are cleared first so a recycled row does not keep
+            // the previous post's state when LoadResources is not called.
+            pager.Adapter = null;
+            mView.FindViewById<TabLayout>(Resource.Id.tabDots).Visibility = ViewStates.Gone;
             if (photo.Resources.Count > 0)
             {
                 if (photo.Resources.First().FileData == null)
