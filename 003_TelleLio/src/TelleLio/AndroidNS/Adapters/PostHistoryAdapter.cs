@@ -77,8 +77,10 @@ namespace TelleLio.AndroidNS.Adapters
             //Fill in your items here
             var post = posts[position];
 
-            // Only the first resource's bytes are ever shown. When there is no resource or its
-            // data is null, no bitmap is set here, so the image view keeps what it already held.
+            // Only the first resource's bytes are ever shown. The image view is cleared first, so
+            // it stays empty when there is no resource or its data is null.
+            holder.ivHistory.SetImageBitmap(null);
+            holder.BoundPost = post;
             if(post.Resources.Count > 0 && post.Resources[0].FileData != null)
             {
                 // Decoding runs on a background thread to keep scrolling smooth. The bitmap can
@@ -91,7 +93,7 @@ namespace TelleLio.AndroidNS.Adapters
                     {
                         // DecodeByteArray returns null when the bytes are not a decodable image;
                         // the view is then left unchanged.
-                        if (bitmap != null)
+                        if (bitmap != null && holder.BoundPost == post)
                         {
                             holder.ivHistory.SetImageBitmap(bitmap);
                         }
@@ -183,6 +185,7 @@ namespace TelleLio.AndroidNS.Adapters
             public TextView tvHistoryExpiry { get; set; }
             public ImageView ivHistoryView { get; set; }
             public ImageView ivHistoryEdit { get; set; }
+            public BIPost BoundPost { get; set; }
         }
     }
 }
