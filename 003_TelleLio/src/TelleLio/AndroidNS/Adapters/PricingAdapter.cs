@@ -472,6 +472,7 @@ namespace TelleLio.AndroidNS.Adapters
                 // handler, so handlers do not pile up on recycled rows.
                 llMiddleView.Visibility = ViewStates.Gone;
                 llMiddleView.RemoveAllViews();
+                tvMiddleDetail.Visibility = ViewStates.Visible;
                 // With variable prices, the middle text is replaced by a button that opens a
                 // dialog listing each price object's name, description and amount. A missing
                 // PriceAmount shows as currency 0.
@@ -1025,14 +1026,15 @@ namespace TelleLio.AndroidNS.Adapters
                 Changed = false
             });
 
-            // Each charge key is built from ChargeId. If two charges share an id, Dictionary.Add
-            // throws. Charges are listed only when they are marked for the receipt and have a
+            // Each charge key is built from ChargeId. If two charges share an id, only the first
+            // is listed. Charges are listed only when they are marked for the receipt and have a
             // positive amount. They still show real amounts when prices are hidden.
             foreach(var x in mItems.Where(r => r.AdditionalCharges != null).SelectMany(r => r.AdditionalCharges))
             {
                 if(x.DefaultDisplayOnReceipt.GetValueOrDefault() && x.ChargeAmount > 0)
                 {
                     var key = "CHARGE_" + x.ChargeId.ToString();
+                    if (!mCellDetails.ContainsKey(key))
                     mCellDetails.Add(key, new DisplayDetail
                     {
                         Title = x.ChargeDisplayName,
