@@ -172,7 +172,7 @@ namespace TelleLio.AndroidNS.Adapters
             tvPromoCode.Text = photo.Code;
 
             Button btnLink = view.FindViewById<Button>(Resource.Id.btnLink);
-            btnLink.Text = photo.Link?.ToLower();
+            btnLink.Text = photo.Link;
             // Removing before adding keeps exactly one TapURl handler on a recycled button.
             btnLink.Click -= TapURl;
             btnLink.Click += TapURl;
@@ -227,7 +227,7 @@ namespace TelleLio.AndroidNS.Adapters
                     btnLink.Visibility = ViewStates.Visible;
                     var valueString = new SpannableStringBuilder();
 
-                    var resultPromoLink = new SpannableString(photo.Link.ToLower());
+                    var resultPromoLink = new SpannableString(photo.Link);
                     resultPromoLink.SetSpan(new ForegroundColorSpan(Color.Black), 0, resultPromoLink.Length(), SpanTypes.ExclusiveExclusive);
                     resultPromoLink.SetSpan(new UnderlineSpan(), 0, resultPromoLink.Length(), SpanTypes.ExclusiveExclusive);
                     resultPromoLink.SetSpan(new CustomTypefaceSpan(BookItApp.Theme.SubtitleFont), 0, resultPromoLink.Length(), SpanTypes.ExclusiveExclusive);
@@ -265,13 +265,13 @@ namespace TelleLio.AndroidNS.Adapters
             string url = ((TextView)sender).Text;
 
 
-            if (!url.StartsWith("http://") && !url.StartsWith("https://"))
+            if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 url = "http://" + url;
             }
             var uri = Android.Net.Uri.Parse(url);
             var intent = new Intent(Intent.ActionView);
-            intent.SetData(uri);
+            intent.SetDataAndNormalize(uri);
             mContext.StartActivity(intent);
         }
 

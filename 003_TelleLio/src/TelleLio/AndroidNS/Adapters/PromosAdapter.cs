@@ -184,6 +184,7 @@ namespace TelleLio.AndroidNS.Adapters
             if (isLocked)
             {
                 view.FindViewById<TextView>(Resource.Id.tv_promoDescription).Text = promo.LockDescription;
+                view.FindViewById<TextView>(Resource.Id.tv_promoDescription).Visibility = ViewStates.Visible;
 
                 tvCode.Visibility = ViewStates.Gone;
                 tvPromoURL.Visibility = ViewStates.Gone;
@@ -236,9 +237,9 @@ namespace TelleLio.AndroidNS.Adapters
 
                     var builder = new SpannableStringBuilder();
 
-                    // The link is shown lowercased and underlined; the click handler reads this
+                    // The link is shown underlined; the click handler reads this
                     // displayed text.
-                    SpannableString promoUrl = new SpannableString(promo.PromoURL.ToLower());
+                    SpannableString promoUrl = new SpannableString(promo.PromoURL);
                     promoUrl.SetSpan(new ForegroundColorSpan(Color.Black), 0, promoUrl.Length(), 0);
                     promoUrl.SetSpan(new UnderlineSpan(), 0, promoUrl.Length(), 0);
                     promoUrl.SetSpan(new CustomTypefaceSpan(BookItApp.Theme.SubtitleFont), 0, promoUrl.Length(), 0);
@@ -250,9 +251,16 @@ namespace TelleLio.AndroidNS.Adapters
             }
 
             // Carousel images load only when the first resource already has its file data.
+            var layoutPager = view.FindViewById<RelativeLayout>(Resource.Id.layout_pager);
             if (promo.Resources.Count > 0 && promo.Resources.First().FileData != null)
             {
+                layoutPager.Visibility = ViewStates.Visible;
                 LoadResources(promo.Resources, promo.PostId);
+            }
+            else
+            {
+                layoutPager.Visibility = ViewStates.Gone;
+                view.FindViewById<View>(Resource.Id.tab_layout).Visibility = ViewStates.Gone;
             }
 
             return view;
@@ -261,14 +269,14 @@ namespace TelleLio.AndroidNS.Adapters
         private void TvPromoURL_Click(object sender, EventArgs e)
         {
             var sentText = ((TextView)sender).Text;
-            if (!sentText.StartsWith("http://") && !sentText.StartsWith("https://"))
+            if (!sentText.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !sentText.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 sentText = "http://" + sentText;
             }
 
             var uri = Uri.Parse(sentText);
             var intent = new Intent(Intent.ActionView);
-            intent.SetData(uri);
+            intent.SetDataAndNormalize(uri);
             mContext.StartActivity(intent);
         }
 
