@@ -28,7 +28,7 @@ namespace TelleLio.AndroidNS.Adapters
 	/// </summary>
 	public class ServiceAdapter : BaseAdapter<APPService>
 	{
-		private List<APPService> mItems;
+		private List<APPService> mItems = new List<APPService>();
 		private Context mContext;
 		private long mSelectedLocationId;
 		const int mMaxShowDescLength = 128;
@@ -47,7 +47,7 @@ namespace TelleLio.AndroidNS.Adapters
 			else
 			{
 				// SetData is async void, so the constructor returns before mItems is assigned.
-				// Count and GetView must not run before the first await completes.
+				// Until the first await completes, the adapter shows an empty list.
 				SetData(pItems, pLocationId);
 			}
 			mDisableServiceIds = pDisableServiceIds;
@@ -90,6 +90,7 @@ namespace TelleLio.AndroidNS.Adapters
 				this.mItems =
 					filteredByLocation.OrderBy(x => x.Sequence).ToList();
 			}
+			( (Activity)mContext ).RunOnUiThread( NotifyDataSetChanged );
 		}
 
 		/// <summary>
@@ -271,11 +272,14 @@ namespace TelleLio.AndroidNS.Adapters
 			if ( item.PhotoData != null ) {
 				ivServicePhoto.Visibility = ViewStates.Visible;
 				ivServicePhoto.ClipToOutline = true;
+				var photoTag = new Java.Lang.Long( item.ServiceId );
+				ivServicePhoto.Tag = photoTag;
+				ivServicePhoto.SetImageDrawable( null );
 				( new Thread( () => {
 					var imageBitmap = BitmapFactory.DecodeByteArray( item.PhotoData, 0, item.PhotoData.Length );
 
 					( (Activity)mContext ).RunOnUiThread( () => {
-						if ( imageBitmap != null ) {
+						if ( imageBitmap != null && photoTag.Equals( ivServicePhoto.Tag ) ) {
 							ivServicePhoto.SetImageBitmap( imageBitmap );
 						}
 					} );
