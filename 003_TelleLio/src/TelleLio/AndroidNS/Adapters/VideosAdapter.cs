@@ -186,6 +186,7 @@ namespace TelleLio.AndroidNS.Adapters
             if (lockScreen)
             {
                 v.FindViewById<TextView>(Resource.Id.viewDescription).Text = video.LockDescription;
+                v.FindViewById<TextView>(Resource.Id.viewDescription).Visibility = ViewStates.Visible;
                 code.Visibility = ViewStates.Gone;
                 link.Visibility = ViewStates.Gone;
                 playButtonOverlay.Enabled = false;
@@ -265,6 +266,7 @@ namespace TelleLio.AndroidNS.Adapters
                 if(video.Resources.First().FileData == null)
                 {
                     pager.Visibility = ViewStates.Invisible;
+                    v.FindViewById<TabLayout>(Resource.Id.tabDots).Visibility = ViewStates.Gone;
                 }
                 else
                 {
@@ -272,6 +274,11 @@ namespace TelleLio.AndroidNS.Adapters
                     LoadResources(video.Resources, video.VideoUrl, video.PostId);
                 }
 
+            }
+            else
+            {
+                pager.Visibility = ViewStates.Invisible;
+                v.FindViewById<TabLayout>(Resource.Id.tabDots).Visibility = ViewStates.Gone;
             }
 
             return v;
