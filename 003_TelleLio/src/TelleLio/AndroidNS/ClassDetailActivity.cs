@@ -426,7 +426,8 @@ namespace TelleLio.AndroidNS
                 var msg = AppLocalization.Labels.class_spotsLeft + " " + mSchedule.SpotsAvailable;
                 tvClassStatus.SetBackgroundColor(theme.BGError);
                 tvClassStatus.Text = msg;
-                btnLeaveWaitlist.Visibility = ViewStates.Visible;
+                btnBook.Visibility = ViewStates.Visible;
+                btnBook.DisableButton();
 			} 
 			else if (!mSchedule.IsFull)
 			{
