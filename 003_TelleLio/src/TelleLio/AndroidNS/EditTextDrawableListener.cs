@@ -24,7 +24,8 @@ namespace TelleLio.AndroidNS
             // a touch within that strip on the right counts as a tap on the icon.
             if (e.RawX >= (_businessActivity.txtCompany.Right - _businessActivity.txtCompany.GetCompoundDrawables()[DRAWABLE_RIGHT].Bounds.Width()))
             {
-                _businessActivity.SearchCompanies();
+                if (e.Action == MotionEventActions.Up)
+                    _businessActivity.SearchCompanies();
                 // Returning true consumes the touch so the field does not also treat it as text
                 // input.
                 return true;
