@@ -342,11 +342,11 @@ namespace TelleLio.AndroidNS
                 image.Background = GetDrawable(Resource.Drawable.image_outline);
                 image.SetImageDrawable(GetDrawable(Resource.Drawable.add_photo));
                 image.SetScaleType(ImageView.ScaleType.CenterInside);
-                // Tag and Id are both questionId + x with x starting at 1. GetPhotosFromServer
-                // finds the view again through this Id. For question 40 with two photos, the Ids
-                // are 41 and 42.
-                image.Tag = pQuestionId + x;
-                image.Id = (int)pQuestionId + x;
+                // Tag is "questionId_x" with x starting at 1. GetPhotosFromServer finds the view
+                // again through this Tag. For question 40 with two photos, the Tags are "40_1"
+                // and "40_2".
+                image.Tag = pQuestionId + "_" + x;
+                image.Id = View.GenerateViewId();
                 // Slots start hidden and only become visible once a bitmap exists, either from
                 // posted answers now or from the server download later.
                 image.Visibility = ViewStates.Gone;
@@ -455,22 +455,23 @@ namespace TelleLio.AndroidNS
                                         // fetch isn't triggered again
                                         mFormHelper.SetPhotoAnswersFromServer(queueItem.QuestionId, ret.Images);
 
-                                        // The ID of the dynamically created Image control.
-                                        int imageId = (int)queueItem.QuestionId + i + 1;
+                                        // The Tag of the dynamically created Image control.
+                                        string imageTag = queueItem.QuestionId + "_" + (i + 1);
 
                                         // 1) Make sure the image control has been loaded on the screen
                                         // 2) It is actually an ImageView
-                                        if (mLLContainer.FindViewById(imageId) != null && mLLContainer.FindViewById(imageId) is ImageView)
+                                        if (mLLContainer.FindViewWithTag(imageTag) != null && mLLContainer.FindViewWithTag(imageTag) is ImageView)
                                         {
                                             // Convert string to images
                                             byte[] imageData = Convert.FromBase64String(photoData.Photo);
                                             Bitmap photo = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
 
                                             // Store the photo in the array in the dictionary
-                                            mSelectedPhotos[queueItem.QuestionId][i] = photo;
+                                            if (i < mSelectedPhotos[queueItem.QuestionId].Length)
+                                                mSelectedPhotos[queueItem.QuestionId][i] = photo;
 
-                                            (mLLContainer.FindViewById(imageId) as ImageView).Visibility = ViewStates.Visible;
-                                            (mLLContainer.FindViewById(imageId) as ImageView).SetImageBitmap(photo);
+                                            (mLLContainer.FindViewWithTag(imageTag) as ImageView).Visibility = ViewStates.Visible;
+                                            (mLLContainer.FindViewWithTag(imageTag) as ImageView).SetImageBitmap(photo);
                                         }
                                     }
                                     tcs.TrySetResult(true);

@@ -55,6 +55,8 @@ namespace Android.Views
 
 		public Context Context { get; internal set; }
 		public virtual int Id { get; set; } = -1;
+		static int sLastGeneratedId;
+		public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref sLastGeneratedId);
 		public Java.Lang.Object Tag { get; set; }
 		readonly Dictionary<int, Java.Lang.Object> mKeyedTags = new();
 		public Java.Lang.Object GetTag(int key) => mKeyedTags.GetValueOrDefault(key);
