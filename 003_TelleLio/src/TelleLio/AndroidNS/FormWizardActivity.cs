@@ -350,6 +350,11 @@ namespace TelleLio.AndroidNS
                     View item = mInputViews[c];
                     if (item is EditText)
                     {
+                        // The "other" field after the last radio counts only through that radio.
+                        if (c > 0 && c == mInputViews.Count - 1 && mInputViews[c - 1] is RadioButton)
+                        {
+                            continue;
+                        }
                         EditText input = item as EditText;
                         if(!string.IsNullOrEmpty(input.Text)){
                             mAnswer.Add(input.Text);
@@ -367,9 +372,9 @@ namespace TelleLio.AndroidNS
                         RadioButton radioButton = item as RadioButton;
                         if(radioButton.Checked){
                             // On a single-select page, a last input view that is an EditText marks
-                            // the "other" layout. In that case any checked radio button
-                            // contributes the text of that field instead of its own label.
-                            if(mInputViews.Count > 1 && mInputViews[mInputViews.Count - 1] is EditText){
+                            // the "other" layout. In that case the checked "other" radio, just
+                            // before it, contributes the text of that field instead of its label.
+                            if(mInputViews.Count > 1 && c == mInputViews.Count - 2 && mInputViews[mInputViews.Count - 1] is EditText){
                                 EditText input = mInputViews[mInputViews.Count - 1] as EditText;
                                 mAnswer.Add(input.Text);
                             }else{
@@ -753,7 +758,7 @@ namespace TelleLio.AndroidNS
                 // The "other" radio starts checked only when a stored answer exists and matches
                 // none of the listed options.
                 var isOtherSelected = !string.IsNullOrEmpty(selectedValue) && !pOptions.Contains(selectedValue);
-                var otherValue = selectedValue;
+                var otherValue = isOtherSelected ? selectedValue : "";
 
                 RadioButton otherRadioButton = CreateRadioInput(AppLocalization.Labels.common_other_specify, isOtherSelected);
                 otherRadioButton.Id = i++;
