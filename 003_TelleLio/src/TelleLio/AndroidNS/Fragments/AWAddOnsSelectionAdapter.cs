@@ -160,6 +160,9 @@ namespace TelleLio.AndroidNS.fragments
                 if (!String.IsNullOrEmpty(item.Photo))
                 {
                     ivPhoto.Visibility = ViewStates.Visible;
+                    ivPhoto.SetImageDrawable(null);
+                    string lPhotoTag = item.AddOnId.ToString();
+                    ivPhoto.Tag = lPhotoTag;
                     // Convert.FromBase64String throws FormatException on malformed input, and this
                     // runs on the UI thread inside GetView.
                     byte[] imageBytes = System.Convert.FromBase64String(item.Photo);
@@ -172,7 +175,7 @@ namespace TelleLio.AndroidNS.fragments
                         Bitmap imageBitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
                         ((Activity)mContext).RunOnUiThread(() =>
                         {
-                            if (imageBitmap != null)
+                            if (imageBitmap != null && ivPhoto.Tag != null && ivPhoto.Tag.ToString() == lPhotoTag)
                             {
                                 ivPhoto.SetImageBitmap(imageBitmap);
                             }
@@ -183,6 +186,7 @@ namespace TelleLio.AndroidNS.fragments
                 }
                 else
                 {
+                    ivPhoto.Tag = null;
                     ivPhoto.Visibility = ViewStates.Gone;
                 }
 
