@@ -156,7 +156,7 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         ret = AWController.mService.IsMultiQtyService;
                     }
-                    else if (AWController.mPreSelectedClass != null)
+                    else if (AWController.mPreSelectedClass != null && AWController.mPreSelectedClassSchedule != null)
                     {
                         // A class needs at least two open spots for a choice to exist. With one
                         // spot the page is skipped.
