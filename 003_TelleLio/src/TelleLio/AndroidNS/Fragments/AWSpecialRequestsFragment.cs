@@ -89,12 +89,11 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            // This inflate attaches to the container and is kept only as the Snackbar anchor. The
-            // view actually returned is a separate, unattached copy.
-            mLayout = LayoutInflater.Inflate(Resource.Layout.fragment_aw_tab_special_request, container);
+            // The view returned is also kept as the Snackbar anchor.
+            mLayout = inflater.Inflate(Resource.Layout.fragment_aw_tab_special_request, container, false);
             mParentContainer = container;
 
-            return inflater.Inflate(Resource.Layout.fragment_aw_tab_special_request, container, false);
+            return mLayout;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
@@ -374,7 +373,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         // The capture is loaded resized to the screen size. Both the stored bytes
                         // and the preview come from that resized bitmap.
-                        using (var bmp = StaticHelper.LoadAndResizeBitmap(mCurrentPicURI.Path, width, height))
+                        var bmp = StaticHelper.LoadAndResizeBitmap(mCurrentPicURI.Path, width, height);
                         {
                             var img = (ImageView)llPhotosStack.GetChildAt(mCurrentPickingViewTag - 1);
 
@@ -391,8 +390,8 @@ namespace TelleLio.AndroidNS.fragments
                                 byteData = stream.ToArray();
                             }
 
-                            // The bitmap is kept after its using block has disposed it. The
-                            // gallery branch does the same.
+                            // The bitmap is kept so the preview can be restored when the slots
+                            // are rebuilt. The gallery branch does the same.
                             mSelectedImages[mCurrentPickingViewTag - 1] = bmp;
                             mPhotoByteData[mCurrentPickingViewTag - 1] = byteData;
                         }
@@ -402,7 +401,7 @@ namespace TelleLio.AndroidNS.fragments
                         var selectedImage = data.Data;
                         using (var imageOrginal = Application.Context.ContentResolver.OpenInputStream(selectedImage))
                         {
-                            using (var bitmap = BitmapFactory.DecodeStream(imageOrginal))
+                            var bitmap = BitmapFactory.DecodeStream(imageOrginal);
                             {
                                 byte[] byteData;
 
