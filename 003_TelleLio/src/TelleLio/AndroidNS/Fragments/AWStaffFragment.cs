@@ -52,7 +52,7 @@ namespace TelleLio.AndroidNS.fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            layout = LayoutInflater.Inflate(Resource.Layout.thinlist, container);
+            layout = LayoutInflater.Inflate(Resource.Layout.thinlist, container, false);
 			mParentContainer = container;
             return inflater.Inflate(Resource.Layout.thinlist, container, false);
         }
@@ -77,12 +77,13 @@ namespace TelleLio.AndroidNS.fragments
             mSelectedItem = selectedItem;
 
             // The distance is captured at tap time because GetNextData copies it into the request.
+            mClosestMapDistance = null;
             if(mAdapter.mStaffClosestDistance != null)
             {
                 if(mAdapter.mStaffClosestDistance.ContainsKey(selectedItem.EmployeeId))
                 {
                     // If the tapped entry has no distance (for example "anyone"),
-                    // mClosestMapDistance keeps its previous value.
+                    // mClosestMapDistance stays null.
                     mClosestMapDistance = mAdapter.mStaffClosestDistance[selectedItem.EmployeeId];
                 }
             }
