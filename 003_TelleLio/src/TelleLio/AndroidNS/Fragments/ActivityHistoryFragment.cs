@@ -188,8 +188,9 @@ namespace TelleLio.AndroidNS.fragments
                             mEndOfPosts = true;
                         }
                     }
-                    // Set on every response, so at most one extra page is ever loaded.
-                    mEndOfPosts = true;
+                    // Set when a request fails, so a failed load is not retried on every scroll.
+                    if (ret == null || !ret.Success)
+                        mEndOfPosts = true;
                     adapter.NotifyDataSetChanged();
                 });
                 // Cleared right after queuing the UI update, which may still be pending.
@@ -220,6 +221,11 @@ namespace TelleLio.AndroidNS.fragments
             if (ret != null && ret.Success && ret.History != null)
                 await (await SharedCore.DataServices.Implementation.APPActivityHistoryService.NewService()).UpdateUserActivityHistory(ret.History);
             var histories = await SharedCore.Helpers.DataHelper.GetActivityHistory(BookItApp.Auth);
+            if (Activity == null)
+            {
+                HideLoading();
+                return;
+            }
             activity = histories;
             lsvHistory.HideEmptyMessage();
             // The empty message is changed here before the switch to the UI thread.
