@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -664,7 +665,7 @@ namespace TelleLio.AndroidNS.fragments
                 tvCurrentPicker = tvTimePick;
                 OpenTimePicker();
             };
-            llManualDateRange.Click += (sender, ea) =>
+            llManualDate.Click += (sender, ea) =>
             {
                 tvCurrentPicker = tvManualDatePick;
                 OpenDatePicker();
@@ -776,12 +777,12 @@ namespace TelleLio.AndroidNS.fragments
             if (rbtnDiscountD.Checked)
             {
                 tilDiscount.Hint = GetString(Resource.String.discount_amount);
-                txtDiscount.InputType = Android.Text.InputTypes.NumberFlagDecimal;
+                txtDiscount.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
             }
             else
             {
                 tilDiscount.Hint = GetString(Resource.String.discount_percent);
-                txtDiscount.InputType = Android.Text.InputTypes.Null;
+                txtDiscount.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
             }
             // Switching the discount type resets the amount to "0", so a value entered for one
             // type is not read as the other.
@@ -796,14 +797,16 @@ namespace TelleLio.AndroidNS.fragments
 
         private void OpenTimePicker()
         {
-            var timePicker = new MaterialTimePicker();
-            timePicker.Show((Activity as AndroidX.Fragment.App.FragmentActivity).SupportFragmentManager, null);
+            var cal = Java.Util.Calendar.Instance;
+            var timePicker = new TimePickerDialog(Activity, this, cal.Get(Java.Util.CalendarField.HourOfDay), cal.Get(Java.Util.CalendarField.Minute), false);
+            timePicker.Show();
         }
 
         private void OpenDatePicker()
         {
-            var datePicker = new MaterialDatePicker();
-            datePicker.Show((Activity as AndroidX.Fragment.App.FragmentActivity).SupportFragmentManager, null);
+            var cal = Java.Util.Calendar.Instance;
+            var datePicker = new DatePickerDialog(Activity, this, cal.Get(Java.Util.CalendarField.Year), cal.Get(Java.Util.CalendarField.Month), cal.Get(Java.Util.CalendarField.Date));
+            datePicker.Show();
         }
 
         private async void SaveDraft(bool isPost)
@@ -860,7 +863,7 @@ namespace TelleLio.AndroidNS.fragments
             // When parsing fails, TryParse sets the out value to DateTime.MinValue and the
             // DateTime.Now initial value is lost. Unreadable text therefore gives 01/01/0001
             // 00:00.
-            DateTime.TryParse(tvDatePick.Text, out draftDate);
+            DateTime.TryParseExact(tvDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out draftDate);
             DateTime.TryParse(tvTimePick.Text, out draftTime);
             // The date comes from the date field and the hour and minute from the time field;
             // seconds are always 0. For example, "03/15/2024" and "02:05 PM" combine to 15 Mar
@@ -871,7 +874,7 @@ namespace TelleLio.AndroidNS.fragments
             draft.Expires = chkExpiry.Checked;
             DateTime expiryDate = DateTime.Now;
             DateTime expiryTime = DateTime.Now;
-            DateTime.TryParse(tvExpiryDatePick.Text, out expiryDate);
+            DateTime.TryParseExact(tvExpiryDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out expiryDate);
             DateTime.TryParse(tvExpiryTimePick.Text, out expiryTime);
             draft.Expiry = new DateTime(expiryDate.Year, expiryDate.Month, expiryDate.Day,
                                         expiryTime.Hour, expiryTime.Minute, 0);
@@ -879,9 +882,9 @@ namespace TelleLio.AndroidNS.fragments
             DateTime manualDate = DateTime.Now;
             DateTime manualStartDate = DateTime.Now;
             DateTime manualEndDate = DateTime.Now;
-            DateTime.TryParse(tvManualDatePick.Text, out manualDate);
-            DateTime.TryParse(tvRangeDatePickStart.Text, out manualStartDate);
-            DateTime.TryParse(tvRangeDatePickEnd.Text, out manualEndDate);
+            DateTime.TryParseExact(tvManualDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out manualDate);
+            DateTime.TryParseExact(tvRangeDatePickStart.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out manualStartDate);
+            DateTime.TryParseExact(tvRangeDatePickEnd.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out manualEndDate);
             draft.ManualDate = manualDate;
             draft.ManualDateRangeStart = manualStartDate;
             draft.ManualDateRangeEnd = manualEndDate;
@@ -960,7 +963,7 @@ namespace TelleLio.AndroidNS.fragments
             // The sections list is ordered as the PostTypes numbers (1 photo ... 5 push).
             var request = new ManagePostRequest { PostId = draft.PostId > 0 ? draft.PostId : null, Title = txtTitle.Text, Body = txtContent.Text, PostType = spnSections.SelectedItemPosition,
                 IsPublic = rbtnPublic.Checked, Price = rbtnPublic.Checked ? null : price, Code = txtCode.Text, Link = txtLink.Text, PromoDiscount = draft.Discount, PromoDiscountIsDollar = rbtnDiscountD.Checked,
-                ExpireOn = chkExpiry.Checked && DateTime.TryParse(tvExpiryDatePick.Text, out var expiry) ? expiry : null, GalleryId = draft.AlbumId, GalleryName = draft.Album };
+                ExpireOn = chkExpiry.Checked && DateTime.TryParseExact(tvExpiryDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out var expiry) ? expiry : null, GalleryId = draft.AlbumId, GalleryName = draft.Album };
             // A PostId above 0 means the post already exists on the server and is updated;
             // otherwise a new one is created.
             if (draft.PostId > 0)
@@ -1020,6 +1023,7 @@ namespace TelleLio.AndroidNS.fragments
 
         public void PrepareUpload(BIPostReturn pReturn, BIUploadDraft pPost)
         {
+            CalculateUploadInfo();
             if (mTotalResourceToUpload > 0)
             {
                 new System.Threading.Thread(new System.Threading.ThreadStart(async () =>
