@@ -161,26 +161,29 @@ namespace TelleLio.AndroidNS.fragments
         }
 
     	/// <summary>
-    	/// Fetches page 0 of the current type. The cache is reset only when the current type has no
-    	/// entry yet, and the tab is then rebuilt from mSources.
+    	/// Fetches page 0 of the current type. The cache of the current type is replaced with the
+    	/// fetched page, and the tab is then rebuilt from mSources.
     	/// </summary>
     	public async Task Refresh()
         {
 
 
+			// The type is kept before the fetch, so a tab change meanwhile does not file the posts
+			// under the new tab.
+			int type = mCurrentSectionType;
 			List<BIPost> photos = await GetData(0);
 
 			if (photos != null)
 			{
-				if (!mSources.ContainsKey(mCurrentSectionType))
+				if (!mSources.ContainsKey(type))
 				{
-					mSources.Add(mCurrentSectionType, new List<BIPost>());
-
-					mAdapterItems = photos;
-					mSources[mCurrentSectionType] = photos;
-					mEndOfPost[mCurrentSectionType] = false;
-					mCurrentPage[mCurrentSectionType] = 0;
+					mSources.Add(type, new List<BIPost>());
 				}
+
+				mAdapterItems = photos;
+				mSources[type] = photos;
+				mEndOfPost[type] = false;
+				mCurrentPage[type] = 0;
 
 				// refresh the tab
 				TabChanged();
@@ -206,9 +209,9 @@ namespace TelleLio.AndroidNS.fragments
                 if (photos != null)
                 {
                     mAdapterItems = photos;
-                    mSources[mCurrentSectionType] = photos;
-                    mEndOfPost[mCurrentSectionType] = false;
-                    mCurrentPage[mCurrentSectionType] = 0;
+                    mSources[(int)BIPostTypes.Photo] = photos;
+                    mEndOfPost[(int)BIPostTypes.Photo] = false;
+                    mCurrentPage[(int)BIPostTypes.Photo] = 0;
 
                     DownloadPostThumbnails(photos);
                     TabChanged();
@@ -337,7 +340,8 @@ namespace TelleLio.AndroidNS.fragments
         /// </summary>
         private async void LoadMoreData()
         {
-            if (mEndOfPost.ContainsKey(mCurrentSectionType) && mEndOfPost[mCurrentSectionType])
+            int type = mCurrentSectionType;
+            if (mEndOfPost.ContainsKey(type) && mEndOfPost[type])
             {
                 // Do nothing if will loaded all data
                 return;
@@ -347,18 +351,18 @@ namespace TelleLio.AndroidNS.fragments
             isNewDataLoading = true;
             // Page numbers start at 0. With page 0 loaded, this asks for page 1. mCurrentPage must
             // already hold the current type, and every path that fills mSources also sets it.
-            int nextPage = mCurrentPage[mCurrentSectionType] + 1;
+            int nextPage = mCurrentPage[type] + 1;
 
             List<BIPost> posts = await GetData(nextPage);
 
             if (posts.Count > 0)
             {
-                if (!mSources.ContainsKey(mCurrentSectionType))
+                if (!mSources.ContainsKey(type))
                 {
-                    mSources[mCurrentSectionType] = new List<BIPost>();
+                    mSources[type] = new List<BIPost>();
                 }
 
-                List<BIPost> sources = mSources[mCurrentSectionType];
+                List<BIPost> sources = mSources[type];
 
                 foreach (BIPost post in posts)
                 {
@@ -367,8 +371,8 @@ namespace TelleLio.AndroidNS.fragments
 
                 // The page count moves forward only when posts came back, so an empty reply asks
                 // for the same page next time, unless the end flag stops it.
-                mCurrentPage[mCurrentSectionType] = nextPage;
-                mSources[mCurrentSectionType] = sources;
+                mCurrentPage[type] = nextPage;
+                mSources[type] = sources;
                 mAdapterItems = sources;
 
                 isNewDataLoading = false;
@@ -376,7 +380,7 @@ namespace TelleLio.AndroidNS.fragments
             }
             else
             {
-                mEndOfPost[mCurrentSectionType] = true;
+                mEndOfPost[type] = true;
                 adapter.NotifyDataSetChanged();
                 isNewDataLoading = false;
             }
@@ -426,9 +430,9 @@ namespace TelleLio.AndroidNS.fragments
 
                         // Swaps the placeholder for the fetched page 0. GetData gives back an
                         // empty list on a failed call, so the tab still shows as empty.
-                        mSources[mCurrentSectionType] = posts;
-                        mEndOfPost[mCurrentSectionType] = false;
-                        mCurrentPage[mCurrentSectionType] = 0;
+                        mSources[(int)BIPostTypes.Photo] = posts;
+                        mEndOfPost[(int)BIPostTypes.Photo] = false;
+                        mCurrentPage[(int)BIPostTypes.Photo] = 0;
 
                         DownloadPostThumbnails(posts);
                     }
@@ -448,9 +452,9 @@ namespace TelleLio.AndroidNS.fragments
 
                         List<BIPost> posts = await GetData(0);
 
-                        mSources[mCurrentSectionType] = posts;
-                        mEndOfPost[mCurrentSectionType] = false;
-                        mCurrentPage[mCurrentSectionType] = 0;
+                        mSources[(int)BIPostTypes.Video] = posts;
+                        mEndOfPost[(int)BIPostTypes.Video] = false;
+                        mCurrentPage[(int)BIPostTypes.Video] = 0;
 
                         DownloadPostThumbnails(posts);
                     }
@@ -470,9 +474,9 @@ namespace TelleLio.AndroidNS.fragments
 
                         List<BIPost> posts = await GetData(0);
 
-                        mSources[mCurrentSectionType] = posts;
-                        mEndOfPost[mCurrentSectionType] = false;
-                        mCurrentPage[mCurrentSectionType] = 0;
+                        mSources[(int)BIPostTypes.Blog] = posts;
+                        mEndOfPost[(int)BIPostTypes.Blog] = false;
+                        mCurrentPage[(int)BIPostTypes.Blog] = 0;
 
                         DownloadPostThumbnails(posts);
                     }
@@ -492,9 +496,9 @@ namespace TelleLio.AndroidNS.fragments
 
                         List<BIPost> posts = await GetData(0);
 
-                        mSources[mCurrentSectionType] = posts;
-                        mEndOfPost[mCurrentSectionType] = false;
-                        mCurrentPage[mCurrentSectionType] = 0;
+                        mSources[(int)BIPostTypes.Promo] = posts;
+                        mEndOfPost[(int)BIPostTypes.Promo] = false;
+                        mCurrentPage[(int)BIPostTypes.Promo] = 0;
 
                         DownloadPostThumbnails(posts);
                     }
@@ -514,9 +518,9 @@ namespace TelleLio.AndroidNS.fragments
 
                         List<BIPost> posts = await GetData(0);
 
-                        mSources[mCurrentSectionType] = posts;
-                        mEndOfPost[mCurrentSectionType] = false;
-                        mCurrentPage[mCurrentSectionType] = 0;
+                        mSources[(int)BIPostTypes.Push] = posts;
+                        mEndOfPost[(int)BIPostTypes.Push] = false;
+                        mCurrentPage[(int)BIPostTypes.Push] = 0;
 
                         DownloadPostThumbnails(posts);
                     }
@@ -561,7 +565,7 @@ namespace TelleLio.AndroidNS.fragments
                         post.Resources = resourceReturn.Resources;
                         // The adapter may only be touched on the UI thread, so the redraw is
                         // posted back to it.
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             // Update the resource use for this relevant mItem
                             _ = from p in adapter.posts
