@@ -304,6 +304,10 @@ namespace TelleLio.Tests
 		{
 			var st = mFixture.Server.Store;
 			StaffMenu(6);
+			// With no media in the gallery, Next does nothing.
+			int errors = AndroidHost.Errors.Count;
+			AndroidHost.Tap("tvDialogNext");
+			Assert.Equal(errors, AndroidHost.Errors.Count);
 			AndroidHost.Item("tabHost", 3);
 			AndroidHost.AnswerPick(PngFile());
 			AndroidHost.Item("spnSections", 1);

@@ -215,9 +215,10 @@ namespace TelleLio.AndroidNS.fragments
 
         private void TvDialogNext_Click(object sender, EventArgs e)
         {
-            // Always sends the item as a video, whatever its MediaType; position comes from the
-            // last tap or is 0 after a filter change.
-            ProcessMedia(true, Android.Net.Uri.FromFile(new File(filteredMedia[position].Url)));
+            // Sends the item with its own MediaType; position comes from the last tap or is 0
+            // after a filter change.
+            if (filteredMedia.Count() > 0)
+                ProcessMedia(filteredMedia[position].MediaType != (int)Constants.MediaTypes.Pic, Android.Net.Uri.FromFile(new File(filteredMedia[position].Url)));
         }
 
         private void GvGalleryPhotos_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
@@ -497,9 +498,9 @@ namespace TelleLio.AndroidNS.fragments
         {
             if (Activity.PackageManager.HasSystemFeature(Android.Content.PM.PackageManager.FeatureCamera))
             {
-                // The camera opens unless both permissions are missing; record audio is asked for
-                // first.
-                if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.RecordAudio) != Android.Content.PM.Permission.Granted &&
+                // The camera opens only when both permissions are granted; record audio is asked
+                // for first.
+                if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.RecordAudio) != Android.Content.PM.Permission.Granted ||
                     ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.Camera) != Android.Content.PM.Permission.Granted)
                 {
                     if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.RecordAudio) != Android.Content.PM.Permission.Granted)
@@ -557,8 +558,8 @@ namespace TelleLio.AndroidNS.fragments
         }
 
         /// <summary>
-        /// The result is checked again through CheckSelfPermission instead of grantResults; a
-        /// denial simply ends the flow.
+        /// The camera result is checked again through CheckSelfPermission, the video result
+        /// through grantResults; a denial simply ends the flow.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
@@ -570,7 +571,7 @@ namespace TelleLio.AndroidNS.fragments
             }
             else if (requestCode == INT_PERM_VID)
             {
-                if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.RecordAudio) == Android.Content.PM.Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                     GetVideoItems();
             }
         }
