@@ -39,6 +39,7 @@ namespace TelleLio.AndroidNS.fragments
 
         public AllergiesFragment()
         {
+            mItems = new List<APPUserAllergy>();
         }
 
         /// <summary>
