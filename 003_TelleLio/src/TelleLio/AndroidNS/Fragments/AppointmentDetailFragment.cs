@@ -567,7 +567,7 @@ namespace TelleLio.AndroidNS.fragments
         {
             // The unread count is bumped only for this appointment and only while the Chat tab
             // (position 1) is not the one showing. The consultation id is ignored here.
-            if (mAppointments != null && mAppointments.Count > 0 && pAppointmentId == mAppointments.First().AppointmentId &&  mtlControlTabs.SelectedTabPosition != 1)
+            if (mAppointments != null && mAppointments.Count > 0 && pAppointmentId == mAppointments.First().AppointmentId && mtlControlTabs != null && mtlControlTabs.SelectedTabPosition != 1)
             {
                 mAppointments.First().UnreadChatCount += 1;
                 SetChatTabIconView(mActivity, mAppointments.First().UnreadChatCount);

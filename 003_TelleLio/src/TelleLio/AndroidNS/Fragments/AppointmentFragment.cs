@@ -197,7 +197,7 @@ namespace TelleLio.AndroidNS.fragments
         public void NewChatRecieved(long pAppointmentId, long pConsultationId)
         {
             // Chats whose appointment id is zero or negative have no list row to update.
-            if (pAppointmentId > 0)
+            if (pAppointmentId > 0 && mListAdapter != null)
             {
                 mListAdapter.UpdateUnreadCountForItem(pAppointmentId);
             }
@@ -347,9 +347,9 @@ namespace TelleLio.AndroidNS.fragments
                         }
                         else
                         {
-                            // This adapter is not attached to the ListView, which keeps the one
-                            // set earlier.
+                            // This empty adapter replaces the one set earlier on the ListView.
                             mListAdapter = new AppointmentsAdapter(mActivity, new List<APPScheduleListItem>(), mSelectedDate);
+                            lvMyAppts.Adapter = mListAdapter;
                             ListViewExtensions.ShowEmptyMessage(lvMyAppts, Messages.appt_client_noUpcomingAppts, false);
                         }
                         // Lowers the list again after each download, so it sits below the
