@@ -16,7 +16,7 @@ namespace TelleLio.AndroidNS.fragments
 {
     /// <summary>
     /// Hosts the appointment pricing layout. Its items, payment flag, status and payment method go
-    /// to a PricingAdapter that is built in the constructor.
+    /// to a PricingAdapter that is built when the fragment is created.
     /// </summary>
     public class AppointmentPricingFragment : AndroidX.Fragment.App.Fragment
     {
@@ -28,6 +28,11 @@ namespace TelleLio.AndroidNS.fragments
 
         private ListView lvItems;
 
+        private List<APPPricingDetails> mItems;
+        private bool mPaymentIsReqd = true;
+        private long mStatus = 0;
+        private APPPaymentMethod mPaymentMethod = null;
+
         public AppointmentPricingFragment() : base()
         {
         }
@@ -38,23 +43,28 @@ namespace TelleLio.AndroidNS.fragments
         /// </summary>
         public AppointmentPricingFragment(List<APPPricingDetails> pItems, bool pPaymentIsReqd = true, long pStatus = 0, APPPaymentMethod pPaymentMethod = null) : base()
         {
-            mAdapter = new PricingAdapter(Activity, pItems, pPaymentIsReqd, pStatus, pPaymentMethod);
+            mItems = pItems;
+            mPaymentIsReqd = pPaymentIsReqd;
+            mStatus = pStatus;
+            mPaymentMethod = pPaymentMethod;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             mActivity = Activity;
+            if (mItems != null)
+                mAdapter = new PricingAdapter(Activity, mItems, mPaymentIsReqd, mStatus, mPaymentMethod);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            // This inflation passes container as the root. The view returned is a separate,
-            // non-attached inflation of the same layout.
-            layout = LayoutInflater.Inflate(Resource.Layout.item_appointments_pricing, container);
+            // This inflation uses container for layout parameters without attaching to it,
+            // and the same view is returned.
+            layout = inflater.Inflate(Resource.Layout.item_appointments_pricing, container, false);
             mParentContainer = container;
-            return inflater.Inflate(Resource.Layout.item_appointments_pricing, container, false);
+            return layout;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
