@@ -242,9 +242,6 @@ namespace TelleLio.AndroidNS.fragments
                         foreach (var post in morePosts)
                         {
                             morePostDue.Add(new BIBlog(post));
-                            // Adds a separate BIBlog from the one passed to DownloadPostResource,
-                            // so the two lists do not share objects.
-                            mListAdapter.mItems.Add(new BIBlog(post));
                         }
 
                         DownloadPostResource(morePostDue);
@@ -257,6 +254,12 @@ namespace TelleLio.AndroidNS.fragments
 
                     mActivity.RunOnUiThread(() =>
                     {
+                        // Adds a separate BIBlog from the one passed to DownloadPostResource,
+                        // so the two lists do not share objects.
+                        foreach (var post in morePosts)
+                        {
+                            mListAdapter.mItems.Add(new BIBlog(post));
+                        }
                         mListAdapter.NotifyDataSetChanged();
                         ((View)mLoadingFooterView).Visibility = ViewStates.Gone;
                     });
@@ -270,9 +273,11 @@ namespace TelleLio.AndroidNS.fragments
 
         private void LsvBlogs_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            // Indexes blogPosts with the row position, which assumes the adapter shows the same
-            // items in the same order. Paged items are added only to the adapter's list.
-            SelectItem(blogPosts[e.Position]);
+            // Indexes the adapter's list with the row position; the footer row lies past its end.
+            if (e.Position < mListAdapter.mItems.Count)
+            {
+                SelectItem(mListAdapter.mItems[e.Position]);
+            }
         }
 
         /// <summary>
@@ -325,7 +330,7 @@ namespace TelleLio.AndroidNS.fragments
         /// <summary>
         /// Fetches images for every post that has a resource without file data, updates the adapter
         /// row and writes the post back to the "latest_blogs.txt" cache. It walks a snapshot of
-        /// blogPosts, not the list passed in.
+        /// the list passed in.
         /// </summary>
         private void DownloadPostResource(List<BIBlog> promos)
         {
@@ -333,7 +338,7 @@ namespace TelleLio.AndroidNS.fragments
             {
                 // Copies the list so that replacing or changing blogPosts on the UI thread does
                 // not break this loop.
-                var missingFile = blogPosts.ToList();
+                var missingFile = promos.ToList();
 
                 foreach (var item in missingFile)
                 {
@@ -352,7 +357,11 @@ namespace TelleLio.AndroidNS.fragments
                                     {
                                         var index = mListAdapter.mItems.FindIndex(x => x.PostId == item.PostId);
                                         // FindIndex returns -1 when the post is no longer in the
-                                        // adapter, and then this indexer throws.
+                                        // adapter, and then the post is skipped.
+                                        if (index < 0)
+                                        {
+                                            return;
+                                        }
                                         mListAdapter.mItems[index].Resources = item.Resources;
                                         mListAdapter.NotifyDataSetChanged();
 
