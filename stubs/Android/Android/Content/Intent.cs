@@ -82,6 +82,7 @@ namespace Android.Content
 
 		public Intent SetAction(string action) { Action = action; return this; }
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
+		public Intent SetDataAndNormalize(Android.Net.Uri data) => SetData(data.NormalizeScheme());
 		public Intent SetType(string type) { Type = type; return this; }
 		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
 		public Intent SetFlags([GeneratedEnum] ActivityFlags flags) { Flags = flags; return this; }

@@ -24,6 +24,7 @@ namespace Android.Net
 		public static Uri Parse(string uriString) => new Uri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
 		public static Uri FromFile(Java.IO.File file) => new Uri("file://" + string.Join("/", file.AbsolutePath.Split('/').Select(System.Uri.EscapeDataString)));
 
+		public Uri NormalizeScheme() => Scheme == null ? this : new Uri(Scheme.ToLowerInvariant() + mText.Substring(Scheme.Length));
 		public string Scheme { get; }
 		public string Path { get; }
 		public string LastPathSegment => Path?.Split('/', StringSplitOptions.RemoveEmptyEntries).LastOrDefault();

@@ -94,9 +94,8 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            // Shows the image pager only when the first image holds data. If Resources is null
-            // here, this line throws.
-            if (blogInfo.Resources.Count > 0 && blogInfo.Resources.First().FileData != null)
+            // Shows the image pager only when the first image holds data.
+            if (blogInfo.Resources != null && blogInfo.Resources.Count > 0 && blogInfo.Resources.First().FileData != null)
             {
                 LoadResources(blogInfo.Resources);
             }
@@ -139,7 +138,7 @@ namespace TelleLio.AndroidNS.fragments
             if (!string.IsNullOrWhiteSpace(blogInfo.Link))
             {
                 SpannableStringBuilder outputUrl = new SpannableStringBuilder();
-                SpannableString url = new SpannableString($"{blogInfo.Link.ToLower()}");
+                SpannableString url = new SpannableString($"{blogInfo.Link}");
                 url.SetSpan(new ForegroundColorSpan(Color.Black), 0, url.Length(), 0);
                 url.SetSpan(new UnderlineSpan(), 0, url.Length(), 0);
                 url.SetSpan(new CustomTypefaceSpan(BookItApp.Theme.SubtitleFont), 0, url.Length(), 0);
@@ -158,15 +157,14 @@ namespace TelleLio.AndroidNS.fragments
         {
             var url = ((Android.Widget.TextView)sender).Text;
 
-            // Case-sensitive check; the link text is shown in lower case, so an upper-case scheme
-            // is not found here.
-            if (!url.StartsWith("http://") && !url.StartsWith("https://"))
+            // Case-insensitive check, as the link text is shown as given.
+            if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 url = "http://" + url;
             }
 
             var intent = new Intent(Intent.ActionView);
-            intent.SetData(Android.Net.Uri.Parse(url));
+            intent.SetDataAndNormalize(Android.Net.Uri.Parse(url));
 
             StartActivity(intent);
         }
