@@ -114,6 +114,8 @@ namespace TelleLio.Tests
 		public void Chat_SendsTextToTheAppointmentsHub()
 		{
 			var a = OpenAppointmentChat();
+			// The chat page shows its layout once.
+			Assert.Equal(2, AndroidHost.Screen().Split("fragment_chat_etMessage").Length);
 			AndroidHost.Type("fragment_chat_etMessage", "Is 10 still fine?");
 			AndroidHost.Tap("fragment_chat_btnSend");
 			Steps.Until(() => mFixture.Server.Store.Chats.Any(c => c.AppointmentId == a.AppointmentId && c.Message == "Is 10 still fine?" && c.SentById == 1001));

@@ -66,10 +66,10 @@ namespace TelleLio.AndroidNS.fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            mLayout = LayoutInflater.Inflate(Resource.Layout.AWMobile, container);
+            mLayout = inflater.Inflate(Resource.Layout.AWMobile, container, false);
             mParentContainer = container;
             // Use this to return your custom view for this Fragment
-            return inflater.Inflate(Resource.Layout.AWMobile, container, false);
+            return mLayout;
         }
          
         public override void OnViewCreated(View view, Bundle savedInstanceState)

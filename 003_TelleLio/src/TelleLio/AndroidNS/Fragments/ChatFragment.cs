@@ -91,13 +91,13 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            mLayout = LayoutInflater.Inflate(Resource.Layout.fragment_chat, container);
+            mLayout = inflater.Inflate(Resource.Layout.fragment_chat, container, false);
             mParentContainer = container;
 
             BookItApp.Auth = new SharedCore.AuthServices.LocalAuth(Activity.ApplicationContext.PackageName);
 
 
-            return inflater.Inflate(Resource.Layout.fragment_chat, container, false);
+            return mLayout;
         }
 
         /// <summary>
@@ -463,9 +463,8 @@ namespace TelleLio.AndroidNS.fragments
                 chat.SentBy = new Models.Models.BIUser() { UserId = BookItApp.Auth.UserId, FirstName = mCurrentUser.FirstName, LastName = mCurrentUser.LastName };
                 chat.CompanyId = BookItApp.Auth.CompanyId;
                 chat.Message = pMessage;
-                // Unlike text messages, this reads mRecipient without a null check, so photos
-                // assume a recipient is set.
-                chat.TargetUserId = mRecipient.UserId;
+                // As with text messages, with no recipient the target is 0.
+                chat.TargetUserId = mRecipient != null ? mRecipient.UserId : 0;
                 chat.AppointmentId = mAppointmentId;
                 chat.ConsultId = mConsultId;
                 chat.MessageGuid = Guid.NewGuid();
