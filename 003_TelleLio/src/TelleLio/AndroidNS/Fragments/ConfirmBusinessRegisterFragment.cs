@@ -34,8 +34,8 @@ namespace TelleLio.AndroidNS.fragments
         private string mBusinessCountry;
 
         /// <summary>
-        /// A parameterless constructor lets Android recreate the fragment, but then the business
-        /// fields stay at their defaults.
+        /// A parameterless constructor lets Android recreate the fragment; the business fields are
+        /// then restored from the fragment arguments in OnCreate.
         /// </summary>
         public ConfirmBusinessRegisterFragment()
         {
@@ -46,12 +46,23 @@ namespace TelleLio.AndroidNS.fragments
             mBusinessId = pCompanyId;
             mBusinessName = pCompanyName;
             mBusinessCountry = pCountry;
+            Bundle args = new Bundle();
+            args.PutLong("companyId", pCompanyId);
+            args.PutString("companyName", pCompanyName);
+            args.PutString("companyCountry", pCountry);
+            Arguments = args;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             mActivity = Activity;
+            if (Arguments != null)
+            {
+                mBusinessId = Arguments.GetLong("companyId");
+                mBusinessName = Arguments.GetString("companyName");
+                mBusinessCountry = Arguments.GetString("companyCountry");
+            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
