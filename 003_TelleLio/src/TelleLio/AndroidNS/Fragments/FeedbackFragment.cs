@@ -102,7 +102,7 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     // The text is read off the UI thread when the request is made.
                     SvcReturn ret = await SharedCore.WebServices.WebHandler.Instance.SubmitFeedback(BookItApp.Auth, txtFeedback.Text);
-                    Activity.RunOnUiThread(() =>
+                    mActivity.RunOnUiThread(() =>
                     {
                         // A null result is treated as a connection failure; a result with Success
                         // false shows the server's message.
