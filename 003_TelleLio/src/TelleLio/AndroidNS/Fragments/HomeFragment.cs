@@ -421,6 +421,10 @@ namespace TelleLio.AndroidNS.fragments
 		/// </summary>
 		public void NewChatRecieved(long pAppointmentId, long pConsultationId)
 		{
+			if (mAdapterAppointments == null) {
+				return;
+			}
+
 			if (pAppointmentId > 0) {
 				mAdapterAppointments.UpdateUnreadCountForItem(pAppointmentId, ScheduleItemType.Appointment);
 			}
