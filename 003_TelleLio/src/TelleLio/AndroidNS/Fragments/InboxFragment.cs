@@ -156,10 +156,14 @@ namespace TelleLio.AndroidNS.fragments
 
         /// <summary>
         /// Uses the service and adapter set up in OnViewCreated, so a broadcast before that
-        /// finishes would hit null fields.
+        /// finishes is ignored.
         /// </summary>
         public async void RefreshPage()
         {
+            if (_notificationDbService == null || this.adapter == null)
+            {
+                return;
+            }
             ProgressDialog progress = StaticHelper.GetLoadingDialog(this.Context);
 
             this.notifications = await _notificationDbService.GetAll();
