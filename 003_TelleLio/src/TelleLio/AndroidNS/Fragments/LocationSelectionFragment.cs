@@ -101,6 +101,17 @@ namespace TelleLio.AndroidNS.fragments
             // The adapter is replaced with whatever list comes back; an empty list gives an empty
             // ListView.
             mLocations = await DataHelper.GetCompanyLocations(TelleLioApp.Auth);
+            if (Activity == null)
+            {
+                if (!mActivity.IsFinishing && !mActivity.IsDestroyed)
+                {
+                    mActivity.RunOnUiThread(() =>
+                    {
+                        HideLoading();
+                    });
+                }
+                return;
+            }
             Activity.RunOnUiThread(() =>
             {
                 adapter = new LocationSelectionAdapter(mActivity, mLocations);
