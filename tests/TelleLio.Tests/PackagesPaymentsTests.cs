@@ -220,6 +220,13 @@ namespace TelleLio.Tests
 			try
 			{
 				OpenPackage();
+				// Back from the card list chooses nothing and keeps the page.
+				int errors = AndroidHost.Errors.Count;
+				AndroidHost.Item("listview", 3);
+				Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
+				AndroidHost.Back();
+				Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
+				Assert.Equal(errors, AndroidHost.Errors.Count);
 				AndroidHost.Item("listview", 3);
 				Steps.Until(() => AndroidHost.Current is PaymentMethodsActivity);
 				WaitFor("1111");

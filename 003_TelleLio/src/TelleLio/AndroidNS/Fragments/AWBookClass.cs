@@ -1627,7 +1627,7 @@ namespace TelleLio.AndroidNS.fragments
                     mAppointment.QuoteItemId
                     );
 
-                if (ret.Success) {
+                if (ret != null && ret.Success) {
                     // A valid code replaces any package or earlier coupon.
                     ClearRedemptionsAndDiscounts(mAppointment);
                     mAppointment.CouponId = ret.Discount.DiscountId;
@@ -1644,7 +1644,7 @@ namespace TelleLio.AndroidNS.fragments
                         ClearRedemptionsAndDiscounts(mAppointment);
                     }
                 } else {
-                    mPricingAdapter.mPromoCodeMessage = ret.Message;
+                    mPricingAdapter.mPromoCodeMessage = ret != null ? ret.Message : BookItCore.AppLocalization.Messages.common_pleaseTryAgainLater;
                     ClearRedemptionsAndDiscounts(mAppointment);
                 }
                 mActivity.RunOnUiThread(() => {

@@ -761,6 +761,11 @@ namespace TelleLio.AndroidNS.fragments
 
             if (FormsList != null && FormsList.Count > 0)
             {
+                if (FormsList.All(f => TempFormList.Contains(f)))
+                {
+                    HideLoading();
+                    return;
+                }
                 mllFormsContainer.RemoveAllViews();
                 AWController.mFormWebViewContainers = new Dictionary<long, FrameLayout>();
                 AWController.mFormPageInstances = new List<FormExtPageCS>();
@@ -1163,6 +1168,11 @@ namespace TelleLio.AndroidNS.fragments
         {
             base.OnActivityResult (requestCode, resultCode, data);
 
+            if (data == null || data.Extras == null)
+            {
+                return;
+            }
+
             // After a location is picked, the flow continues: ask for a payment method if none is
             // chosen, start PayPal checkout for Type 2, otherwise buy directly with the card.
             if (requestCode == RESULT_SELECT_LOCATION){
@@ -1327,7 +1337,7 @@ namespace TelleLio.AndroidNS.fragments
 
                 // On a valid code, the package is refetched priced with that discount, and the
                 // discount id is kept as CouponId so BuyPackage sends it.
-                if (ret.Success)
+                if (ret != null && ret.Success)
                 {
                     mAdapter.mPromoCodeApplied = pCode;
                     mAdapter.mIsPromoCodeValid = true;
@@ -1341,7 +1351,7 @@ namespace TelleLio.AndroidNS.fragments
                         mPackage.PricingDetails.AppliedDiscount = ret.Discount;
                     }
                 }else
-                    mAdapter.mPromoCodeMessage = ret.Message;
+                    mAdapter.mPromoCodeMessage = ret != null ? ret.Message : BookItCore.AppLocalization.Messages.common_pleaseTryAgainLater;
 
                 mActivity.RunOnUiThread(() => {
                     HideLoading();
