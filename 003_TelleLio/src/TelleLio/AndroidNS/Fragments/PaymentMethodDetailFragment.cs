@@ -21,7 +21,7 @@ namespace TelleLio.AndroidNS.fragments
     {
         private Activity mActivity;
         /// <summary>
-        /// Set only by the one-argument constructor; OnCreateView reads it without a null check.
+        /// Set only by the one-argument constructor; when it is null, OnCreateView goes back.
         /// </summary>
         public APPPaymentMethod mPayment;
         private ProgressDialog mProgressDialog;
@@ -84,6 +84,12 @@ namespace TelleLio.AndroidNS.fragments
 
             mTvExpiryTxt.Text = AppLocalization.Labels.pay_expiryDate;
             mTvExpiryTxt.Type = LabelType.SubtitleText;
+            if (mPayment == null)
+            {
+                // Recreated by the system without a card to show; return to the previous screen.
+                view.Post(() => mActivity.OnBackPressed());
+                return view;
+            }
             // Only the last four digits are shown, after a masking prefix.
             mTvLast4.Text = "•••• " + mPayment.Last4;
             // Month and year are written as stored, with no padding; for example 3 and 2027 show
