@@ -170,9 +170,16 @@ namespace TelleLio.AndroidNS.fragments
                 items.Add(new APPPaymentMethod { CardId = "", Type = PaymentTypePayPal, IsDefault = items.All(x => !x.IsDefault) });
             }
 
-            Activity.RunOnUiThread(() =>
+            var activity = Activity;
+            if (activity == null)
             {
-                mAdapter = new PaymentMethodsAdapter(Activity, items, mIsForPaymentSelection);
+                HideLoading();
+                return;
+            }
+
+            activity.RunOnUiThread(() =>
+            {
+                mAdapter = new PaymentMethodsAdapter(activity, items, mIsForPaymentSelection);
                 mLvItems.Adapter = mAdapter;
                 mAdapter.NotifyDataSetChanged();
                 HideLoading();
@@ -180,10 +187,11 @@ namespace TelleLio.AndroidNS.fragments
         }
 
         /// <summary>
-        /// The dialog is replaced on each call, so HideLoading dismisses only the latest one.
+        /// The dialog is replaced on each call; an earlier one is dismissed first.
         /// </summary>
         public void ShowLoading()
         {
+            mProgressDialog?.Dismiss();
             mProgressDialog = new ProgressDialog(Activity);
             mProgressDialog = Activity.GetLoadingDialog();
         }
