@@ -210,19 +210,19 @@ namespace TelleLio.AndroidNS.fragments
                     // stops all further paging.
                     int nextPage = mListAdapter.mCurrentPage + 1;
                     List<BIPost> posts = await DataHelper.GetMorePosts(BookItApp.Auth, 1, nextPage, (int)screenPx, 2);
+                    List<BIPhoto> newPosts = new List<BIPhoto>();
+                    List<BIPhoto> newItems = new List<BIPhoto>();
                     if (posts.Count > 0)
                     {
-                        List<BIPhoto> newPosts = new List<BIPhoto>();
                         foreach (BIPost post in posts)
                         {
                             // Two separate BIPhoto instances are built per post: one for the
                             // background download list and one for the adapter. mItems is appended
-                            // here off the UI thread, and the adapter is notified afterwards.
+                            // on the UI thread together with the adapter notification.
                             newPosts.Add(new BIPhoto(post));                
-                            mListAdapter.mItems.Add(new BIPhoto(post));
+                            newItems.Add(new BIPhoto(post));
                         }
 
-                        DownloadPostResource(newPosts);
                         mListAdapter.mCurrentPage = nextPage;
                     }
                     else
@@ -230,8 +230,13 @@ namespace TelleLio.AndroidNS.fragments
                         mListAdapter.mEndOfPosts = true;
                     }
                     mActivity.RunOnUiThread(() => {
+                        mListAdapter.mItems.AddRange(newItems);
                         mListAdapter.NotifyDataSetChanged();
                         mLoadingFooterView.Visibility = ViewStates.Gone;
+                        if (newPosts.Count > 0)
+                        {
+                            DownloadPostResource(newPosts);
+                        }
                     });
 
                     mListAdapter.mIsLoadingMore = false;
@@ -241,12 +246,13 @@ namespace TelleLio.AndroidNS.fragments
 
         void DownloadPostResource(List<BIPhoto> promos)
         {
+            var snapshot = mItems.ToList();
             ThreadPool.QueueUserWorkItem(async o =>
             {
                 // Iterates a snapshot of mItems, not the promos argument, so every post with a
                 // missing image is fetched, including ones appended by paging. The copy keeps
                 // concurrent appends from breaking the enumeration.
-                foreach (BIPhoto item in mItems.ToList())
+                foreach (BIPhoto item in snapshot)
                 {
                     if (item.Resources != null)
                     {    
@@ -266,8 +272,12 @@ namespace TelleLio.AndroidNS.fragments
                                         // The adapter may have been replaced by a refresh since
                                         // the download began, so the post is looked up again by
                                         // PostId in the current list. FindIndex returns -1 when it
-                                        // is gone, and indexing with -1 throws.
+                                        // is gone, and the update is then skipped.
                                         int indexInAdapter = mListAdapter.mItems.FindIndex(x => x.PostId == item.PostId);
+                                        if (indexInAdapter < 0)
+                                        {
+                                            return;
+                                        }
                                         mListAdapter.mItems[indexInAdapter].Resources = item.Resources;
                                         mListAdapter.NotifyDataSetChanged();
 
