@@ -274,7 +274,7 @@ namespace TelleLio.AndroidNS.fragments
 
                 mActivity.RunOnUiThread(() => 
                 {
-                    mPreferences = mUser.UserPreferences;
+                    mPreferences = mUser?.UserPreferences;
                     SetDetails();
                     HideLoading();
                 });
@@ -331,9 +331,12 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             int index_gender = mPreferences.FindIndex(x => x.Name == Models.Enums.UserPreferenceKey.Gender);
                             
-                            // An existing entry only gets a new Value; its DisplayValue keeps the
-                            // earlier text.
-                            if (index_gender > -1) mPreferences[index_gender].Value = selected_gender.Code;
+                            // An existing entry gets a new Value and DisplayValue.
+                            if (index_gender > -1)
+                            {
+                                mPreferences[index_gender].Value = selected_gender.Code;
+                                mPreferences[index_gender].DisplayValue = selected_gender.DisplayName;
+                            }
                             else mPreferences.Add(new APPUserPreference(Models.Enums.UserPreferenceKey.Gender, selected_gender.Code, selected_gender.DisplayName));
 
                             mTxtStaffGender.Text = selected_gender.DisplayName;
@@ -369,7 +372,11 @@ namespace TelleLio.AndroidNS.fragments
                         }
 
                         int index_excludeStaff = mPreferences.FindIndex(x => x.Name == Models.Enums.UserPreferenceKey.ExcludeStaff);
-                        if (index_excludeStaff > -1) mPreferences[index_excludeStaff].Value = string.Join(",", ids);
+                        if (index_excludeStaff > -1)
+                        {
+                            mPreferences[index_excludeStaff].Value = string.Join(",", ids);
+                            mPreferences[index_excludeStaff].DisplayValue = string.Join(", ", titles);
+                        }
                         else mPreferences.Add(new APPUserPreference(Models.Enums.UserPreferenceKey.ExcludeStaff, string.Join(",", ids), string.Join(", ", titles)));
 
                         // Shows names of matched staff only; if none matched, the label falls back
