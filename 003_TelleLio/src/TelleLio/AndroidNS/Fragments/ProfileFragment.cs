@@ -135,15 +135,25 @@ namespace TelleLio.AndroidNS.fragments
 
                 // UpdateUserDetails runs off the UI thread. HideLoading is posted back to the UI
                 // thread once the update has finished, whether it succeeded or failed.
-                await System.Threading.Tasks.Task.Run(new Action(async () =>
+                await System.Threading.Tasks.Task.Run(async () =>
                 {
-                    await UpdateUserDetails(thisView);
+                    try
+                    {
+                        await UpdateUserDetails(thisView);
+                    }
+                    catch (Exception)
+                    {
+                        mActivity.RunOnUiThread(() =>
+                        {
+                            mActivity.ToastMessage(BookItCore.AppLocalization.Messages.common_connectionError_login, ToastMessageStatus.Error, ToastLength.Long);
+                        });
+                    }
 
                     mActivity.RunOnUiThread(() =>
                     {
                         HideLoading();
                     });
-                }));
+                });
             };
 
             var deleteButton = thisView.FindViewById<Button>(Resource.Id.btn_deleteUser);
@@ -275,9 +285,9 @@ namespace TelleLio.AndroidNS.fragments
             
 
             // LoadData and SetprovAndCountry each finish on a background thread, and either can
-            // finish first. Both write the country and province fields, one from the user's
-            // address and one from the company's address, so whichever runs last decides what
-            // those fields show.
+            // finish first. Both write the country and province fields from the user's address,
+            // and SetprovAndCountry falls back to the company's address only while no user
+            // address country is known.
             LoadData(thisView);
             SetprovAndCountry();
             
@@ -386,8 +396,8 @@ namespace TelleLio.AndroidNS.fragments
 
             mUser.RequiresAccessibilityAccess = cbAccessibility.Checked;
 
-            // Address must be non-null here, because it is written without a check, unlike in
-            // SetUserDetails.
+            // A user with no stored address gets one from the form.
+            mUser.Address ??= new APPAddress();
             mUser.Address.Address1 = addr1.Text;
             mUser.Address.Address2 = addr2.Text;
             mUser.Address.Address3 = addr3.Text;
@@ -461,10 +471,10 @@ namespace TelleLio.AndroidNS.fragments
         {
             // The input types set the keyboard: capitalised words for names, a phone pad and an
             // email layout.
-            fn.InputType = Android.Text.InputTypes.TextFlagCapWords;
-            ln.InputType = Android.Text.InputTypes.TextFlagCapWords;
+            fn.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagCapWords;
+            ln.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagCapWords;
             ph.InputType = Android.Text.InputTypes.ClassPhone;
-            email.InputType = Android.Text.InputTypes.TextVariationEmailAddress;
+            email.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress;
 
             fn.Text = mUser.FirstName;
             ln.Text = mUser.LastName;
@@ -519,8 +529,8 @@ namespace TelleLio.AndroidNS.fragments
         }
 
         /// <summary>
-        /// Fills the address country and province from the company's address and wires the
-        /// tap-to-pick behaviour for both fields.
+        /// Fills the address country and province from the user's address when one is known,
+        /// otherwise from the company's, and wires the tap-to-pick behaviour for both fields.
         /// </summary>
         private void SetprovAndCountry()
         {
@@ -541,9 +551,15 @@ namespace TelleLio.AndroidNS.fragments
 
                 mActivity.RunOnUiThread(() =>
                 {
-                    mCountryList = countries.Countries;
+                    mCountryList = countries?.Countries ?? mCountryList;
 
-                    // When the company's country code matches no country, both fields keep their
+                    if (mUser != null && mUser.Address != null && !string.IsNullOrEmpty(mUser.Address.CountryCode))
+                    {
+                        countryVal = mUser.Address.CountryCode;
+                        provinceValue = mUser.Address.ProvinceCode;
+                    }
+
+                    // When the chosen country code matches no country, both fields keep their
                     // text and mSelectedCountry is not set here.
                     var countryFound = mCountryList.Where(x => x.Code == countryVal).FirstOrDefault();
                     if (countryFound != null)
@@ -839,6 +855,7 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         mSelectedCountry = t;
                         country.Text = t.Name;
+                        mUser.Address ??= new APPAddress();
                         // A new country clears the province in both the form and the user, since a
                         // province picked earlier belongs to the old country.
                         mUser.Address.CountryCode = t.Code;
@@ -861,6 +878,7 @@ namespace TelleLio.AndroidNS.fragments
                         {
                             mSelectedProvinceCode = foundProvince.Code;
                             prov.Text = foundProvince.Name;
+                            mUser.Address ??= new APPAddress();
                             mUser.Address.ProvinceCode = foundProvince.Code;
                             mUser.Address.ProvinceName = foundProvince.Name;
                         }
