@@ -214,14 +214,20 @@ namespace TelleLio.AndroidNS.fragments
                     if (posts.Count > 0)
                     {
                         List<BIPromo> downloaded = new List<BIPromo>();
+                        List<BIPromo> added = new List<BIPromo>();
                         foreach (var post in posts)
                         {
                             if (mListAdapter.mItems != null)
                             {
                                 downloaded.Add(new BIPromo(post));
-                                mListAdapter.mItems.Add(new BIPromo(post));
+                                added.Add(new BIPromo(post));
                             }
                         }
+                        mActivity.RunOnUiThread(delegate
+                        {
+                            mListAdapter.mItems.AddRange(added);
+                            mListAdapter.NotifyDataSetChanged();
+                        });
                         DownloadPostResource(downloaded);
                         // The page number advances only when the page returned items. An empty
                         // page marks the end, and later scrolls then do nothing.
@@ -247,11 +253,12 @@ namespace TelleLio.AndroidNS.fragments
 
         private void DownloadPostResource(List<BIPromo> promos)
         {
+            // This iterates over a snapshot taken on the caller's thread, because paging can
+            // append to the caller's list while this loop awaits.
+            var snapshot = promos.ToList();
             new Thread(new ThreadStart(async delegate
             {
-                // This iterates over a snapshot, because paging can append to the caller's list
-                // while this loop awaits.
-                foreach (var promo in promos.ToList())
+                foreach (var promo in snapshot)
                 {
                     if (promo.Resources != null)
                     {
@@ -272,6 +279,8 @@ namespace TelleLio.AndroidNS.fragments
                                     if (mListAdapter != null)
                                     {
                                         var selItemIndex = mListAdapter.mItems.FindIndex(x => x.PostId == promo.PostId);
+                                        if (selItemIndex < 0)
+                                            return;
                                         mListAdapter.mItems[selItemIndex].Resources = promo.Resources;
 										mListAdapter.NotifyDataSetChanged();
 
