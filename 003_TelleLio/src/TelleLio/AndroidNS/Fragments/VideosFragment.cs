@@ -295,16 +295,20 @@ namespace TelleLio.AndroidNS.fragments
                     // adapter.
                     if (posts.Count > 0)
                     {
-                        var vids = new List<BIVideo>();
-                        // Whenever I add more posts to the adapter, I need to also create a array off all posts so it can call for the files
-                        foreach (var post in posts)
+                        mActivity.RunOnUiThread(() =>
                         {
-                            vids.Add(new BIVideo(post));
-                            // Separate instances go to the adapter and to the download list from
-                            // the same post.
-                            mListAdapter.mItems.Add(new BIVideo(post));
-                        }
-                        DownloadPostResource(vids);
+                            var vids = new List<BIVideo>();
+                            // Whenever I add more posts to the adapter, I need to also create a array off all posts so it can call for the files
+                            foreach (var post in posts)
+                            {
+                                vids.Add(new BIVideo(post));
+                                // Separate instances go to the adapter and to the download list from
+                                // the same post.
+                                mListAdapter.mItems.Add(new BIVideo(post));
+                            }
+                            mListAdapter.NotifyDataSetChanged();
+                            DownloadPostResource(vids);
+                        });
                         mListAdapter.mCurrentPage = nextPage;
                     }
                     else
@@ -333,11 +337,12 @@ namespace TelleLio.AndroidNS.fragments
         void DownloadPostResource(List<BIVideo> promos)
         {
             // The promos argument is not read; every current item in mItems is scanned.
+            var snapshot = mItems.ToList();
             new System.Threading.Thread(new System.Threading.ThreadStart(async () =>
             {
                 // Iterates over a snapshot so items added by paging during the loop do not break
                 // enumeration.
-                foreach (var item in mItems.ToList())
+                foreach (var item in snapshot)
                 {
                     if (item.Resources != null)
                     {
@@ -356,6 +361,7 @@ namespace TelleLio.AndroidNS.fragments
                                         // Looked up by PostId because the adapter may have been
                                         // replaced since the loop started.
                                         int index = mListAdapter.mItems.FindIndex(x => x.PostId == item.PostId);
+                                        if (index < 0) return;
                                         mListAdapter.mItems[index].Resources = item.Resources;
                                         mListAdapter.NotifyDataSetChanged();
                                         // save to data cache
