@@ -51,7 +51,8 @@ namespace TelleLio.AndroidNS.Helpers {
         public static Bitmap ScaleDownBitmap (Bitmap bitmap, int reqWidth, int reqHeight)
 		{
 			Bitmap bm = Bitmap.CreateScaledBitmap (bitmap, reqWidth, reqHeight, true);
-			bitmap.Recycle ();
+			if (!bm.Equals (bitmap))
+				bitmap.Recycle ();
 			return bm;
 		}
 
