@@ -57,6 +57,7 @@ namespace TelleLio.AndroidNS.Helpers
                         // Home clears the whole back stack first so back leaves from home rather
                         // than returning to older pages.
                         homeActivity.FragmentManager.PopBackStackImmediate(null, Android.App.PopBackStackFlags.Inclusive);
+                        homeActivity.SupportFragmentManager.PopBackStackImmediate(null, AndroidX.Fragment.App.FragmentManager.PopBackStackInclusive);
                         fragTx.Replace(Resource.Id.fragment_container, fragment);
                         break;
                     }
