@@ -832,18 +832,18 @@ namespace TelleLio.AndroidNS.Helpers
             // base set rather than replacing it.
             if ((int)Build.VERSION.SdkInt >= 23)
             {
-                // Request code 0 and the same target service mean every notification shares one
-                // PendingIntent slot; UpdateCurrent rewrites its extras, so tapping an older
-                // notification delivers the newest payload. OneShot lets it fire only once.
-                pendingIntent = PendingIntent.GetService(pContext, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+                // A request code taken from the clock gives each notification its own
+                // PendingIntent slot, so tapping it delivers its own payload. OneShot lets it
+                // fire only once.
+                pendingIntent = PendingIntent.GetService(pContext, (int)DateTime.Now.Ticks, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             }
             else
             {
-                pendingIntent = PendingIntent.GetService(pContext, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
+                pendingIntent = PendingIntent.GetService(pContext, (int)DateTime.Now.Ticks, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             }
 
             // Dismissing the notification hands the same payload to NotificationDismissed.
-            var deleteIntent = PendingIntent.GetBroadcast(pContext, 0, new Intent(intent).SetClass(pContext, typeof(NotificationDismissed)), PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+            var deleteIntent = PendingIntent.GetBroadcast(pContext, (int)DateTime.Now.Ticks, new Intent(intent).SetClass(pContext, typeof(NotificationDismissed)), PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             // subject and body are required keys here; a payload without them throws
             // KeyNotFoundException and no notification is posted.
@@ -919,7 +919,7 @@ namespace TelleLio.AndroidNS.Helpers
                     {
                         // With neither id present this parses just "12", so all such chat
                         // notifications share id 12.
-                        int.TryParse(notificationType.ToString() + userInfo["consultId"].ToString(), out notificationId);
+                        int.TryParse(notificationType.ToString() + (userInfo.ContainsKey("consultId") ? userInfo["consultId"].ToString() : ""), out notificationId);
                     }
                     channel = CHANNEL_CHAT;
                 }
