@@ -127,7 +127,7 @@ namespace TelleLio.AndroidNS.Helpers
                 if (child is TextView || (child is Button && !(child is LoadingButton)) || child is EditText)
                 {
                     TextView text = (TextView)child;
-                    text.Typeface = text.Typeface.Style == Android.Graphics.TypefaceStyle.Bold ? FontBold : font;
+                    text.Typeface = text.Typeface?.Style == Android.Graphics.TypefaceStyle.Bold ? FontBold : font;
                     text.TextSize = theme.TextFontSize;
 
                     // EditText overrides the font chosen above with the subtitle font and a black
