@@ -148,7 +148,7 @@ namespace TelleLio.AndroidNS
                 ThreadPool.QueueUserWorkItem(async state =>
                 {
                     var svc = await APPCompanyLocationService.NewService();
-                    var location = await svc.Get(x => x.CompanyId == user.HomeLocationId);
+                    var location = await svc.Get(x => x.LocationId == user.HomeLocationId);
                     RunOnUiThread(() =>
                     {
                         if (location != null)
@@ -792,9 +792,17 @@ namespace TelleLio.AndroidNS
                 var item = JsonConvert.DeserializeObject<SelectListItem>(data.Extras.GetString("data"));
                 mHomeLocation = mAvailableStores.Where(x => x.LocationId == item.Id).First();
                 tvHomeLocation.Text = mHomeLocation.LocationName;
-                tvHomeAddress1.Text = string.Format("{0}, {1} {2}", mHomeLocation.Address.Address1, mHomeLocation.Address.City,
-                    mHomeLocation.Address.ProvinceName);
-                tvHomeAddress2.Text = string.Format("{0}, {1}", mHomeLocation.Address.PostalCode, mHomeLocation.Address.CountryName);
+                if (mHomeLocation.Address != null)
+                {
+                    tvHomeAddress1.Text = string.Format("{0}, {1} {2}", mHomeLocation.Address.Address1, mHomeLocation.Address.City,
+                        mHomeLocation.Address.ProvinceName);
+                    tvHomeAddress2.Text = string.Format("{0}, {1}", mHomeLocation.Address.PostalCode, mHomeLocation.Address.CountryName);
+                }
+                else
+                {
+                    tvHomeAddress1.Text = "";
+                    tvHomeAddress2.Text = "";
+                }
                 // The user in memory and the header are updated first. Saving to local storage
                 // runs after that in the background, and a failure is only logged.
                 BookItApp.CurrentUser.HomeLocationId = mHomeLocation.LocationId;
