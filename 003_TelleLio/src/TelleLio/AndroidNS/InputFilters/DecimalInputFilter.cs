@@ -26,7 +26,8 @@ namespace TelleLio.AndroidNS.InputFilters
 
       var destList = dest.ToList();
       // Builds the text as it would look after inserting the new input; the replaced range
-      // dstart..dend is not removed first.
+      // dstart..dend is removed first.
+      destList.RemoveRange(dstart, dend - dstart);
       destList.InsertRange(dstart, source.ToList());
 
       string destString = string.Join("", destList);
