@@ -29,6 +29,10 @@ namespace TelleLio.Tests
 			AndroidHost.Back();
 			Steps.WaitFor("lvItems items=3");
 			Assert.Contains("tv_serviceNameSection \"" + Labels.common_browseOurPackages + "\"", AndroidHost.Screen());
+			// Opened, the packages section lists each package with its price.
+			AndroidHost.Tap("ll_section#2");
+			Steps.WaitFor("tv_serviceName \"Haircut 5-pack\"");
+			Assert.Contains("tv_servicePrice \"$180.00\"", AndroidHost.Screen());
 		}
 
 		[Fact]

@@ -50,6 +50,7 @@ namespace TelleLio.AndroidNS
             public LinearLayout llServiceItem;
             public ImageView ivServicePhoto;
             public ThemeTextView tvServiceName, tvServiceHours, tvServicePrice, tvServiceShortDesc;
+            public object boundService;
         }
 
         private class SectionViewHolder : Java.Lang.Object
@@ -147,30 +148,19 @@ namespace TelleLio.AndroidNS
         private static int TYPE_SECTION = 3;
 
         /// <summary>
-        /// The count grows with the row kinds currently present: one for headers, one if categories
-        /// exist, one if services or packages exist. Android reads this value once, when the
-        /// adapter is attached, so later data changes do not raise it.
+        /// The count covers every view type value that GetItemViewType can return. Android reads
+        /// this value once, when the adapter is attached, so it must not depend on the data.
         /// </summary>
         public override int ViewTypeCount
         {
             get
             {
-                int count = 1;
-                if (mListItems.Any(x => x is APPServiceCategory))
-                {
-                    count++;
-                }
-                if (mListItems.Any(x => x is APPService) || mListItems.Any(x => x is APPPackage))
-                {
-                    count++;
-                }
-                return count;
+                return TYPE_SECTION + 1;
             }
         }
 
         /// <summary>
-        /// These return values (1 to 3) can match or exceed ViewTypeCount. For example, a list that
-        /// only has collapsed headers gives a count of 1, while type 3 is returned.
+        /// These return values (1 to 3) are all below ViewTypeCount.
         /// </summary>
         public override int GetItemViewType(int position)
         {
@@ -394,14 +384,15 @@ namespace TelleLio.AndroidNS
                         APPPackage lPackage = item as APPPackage;
 
                         // The package is mapped onto an APPService so that the shared binding code
-                        // below can be reused. Price and LengthMins are not copied, so the price
-                        // shown uses the default of the new object.
+                        // below can be reused. LengthMins is not copied, as packages show no
+                        // duration.
                         item = new APPService
                         {
                             ServiceId = lPackage.PackageId,
                             Name = lPackage.Name,
                             PhotoData = lPackage.Photo,
                             ShortDescription = lPackage.ShortDescription,
+                            Price = lPackage.Price,
                         };
                         // Packages show an item count in the hours field instead of a duration.
                         // This is why the time-length text below is skipped when lIsPackage is
@@ -423,21 +414,22 @@ namespace TelleLio.AndroidNS
                     }
                     vh.tvServicePrice.Text = StringFormatHelper.GetCurrency(service.Price);
 
-                    // The image is decoded off the UI thread and set back on it. The holder is
-                    // captured, so if the view has been recycled by the time decoding finishes,
-                    // the bitmap lands on whatever row now uses that view.
+                    // The image is decoded off the UI thread and set back on it. The bitmap is
+                    // applied only if the holder is still bound to this service.
+                    vh.boundService = service;
                     if (service.PhotoData != null)
                     {
                         vh.ivServicePhoto.Visibility = ViewStates.Visible;
                         vh.ivServicePhoto.ClipToOutline = true;
+                        vh.ivServicePhoto.SetImageDrawable(null);
                         new System.Threading.Thread(new System.Threading.ThreadStart(delegate
                         {
                             Bitmap lPhoto = Android.Graphics.BitmapFactory.DecodeByteArray(service.PhotoData, 0, service.PhotoData.Length);
                             context.RunOnUiThread(() =>
                             {
                                 // DecodeByteArray returns null for undecodable data. In that case
-                                // the previous image in the recycled view stays visible.
-                                if (lPhoto != null)
+                                // the image view stays empty.
+                                if (lPhoto != null && vh.boundService == service)
                                 {
                                     vh.ivServicePhoto.SetImageBitmap(lPhoto);
                                 }
