@@ -70,6 +70,9 @@ namespace TelleLio.Tests
 			var email = NewEmail();
 			int tokens = mFixture.Server.Store.CaptchaTokens.Count;
 			FillRegistration(email, "Secret123", "Secret123");
+			// A number typed with dashes keeps its digits in the mask.
+			var phone = Random.Shared.Next(1000000, 9999999).ToString();
+			AndroidHost.Type("txtPhoneNumber", $"416-{phone[..3]}-{phone[3..]}");
 			AndroidHost.Tap("llCountryCode");
 			Steps.Until(() => AndroidHost.Current is SelectCountryActivity);
 			AndroidHost.Item("listView", 1);
@@ -79,7 +82,7 @@ namespace TelleLio.Tests
 			Assert.True(mFixture.Server.Store.CaptchaTokens.Count > tokens);
 			var acc = Account(email);
 			Assert.False(acc.Activated);
-			Assert.Matches(@"^\(416\) \d{3}-\d{4}$", acc.User.PhoneNumber);
+			Assert.Equal($"(416) {phone[..3]}-{phone[3..]}", acc.User.PhoneNumber);
 			Assert.DoesNotContain("btn_resendEmail", AndroidHost.Screen());
 			AndroidHost.Tap("btn_cancel");
 			Steps.Until(() => AndroidHost.Current is LoginActivity);

@@ -115,6 +115,12 @@ namespace TelleLio.AndroidNS.Listeners
               newText += mCustomMask[i];
               currTextIndex++;
             }
+            else if (Char.IsLetterOrDigit(mCustomMask[i]))
+            {
+              // Drops a typed character of the wrong class and retries this slot with the next one.
+              currTextIndex++;
+              i--;
+            }
             else
             {
               newText += mCustomMask[i];
