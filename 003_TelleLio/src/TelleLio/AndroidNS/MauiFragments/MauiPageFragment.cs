@@ -65,8 +65,8 @@ namespace TelleLio.AndroidNS.MauiFragments
         {
             if (_handler.PlatformView is Android.Views.View view)
             {
-                // The child gets the coordinates this view received from its parent, unchanged.
-                view.Layout(l, t, r, b);
+                // The child fills this view, laid out in this view's own coordinates.
+                view.Layout(0, 0, r - l, b - t);
             }
         }
     }
