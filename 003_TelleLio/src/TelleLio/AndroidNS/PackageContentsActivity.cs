@@ -58,6 +58,8 @@ namespace TelleLio.AndroidNS
             mPackageId = this.Intent.GetLongExtra("packageId", 0);
 
             System.Threading.ThreadPool.QueueUserWorkItem(async state => {
+              try
+              {
                 // Loads the package and its children on a pool thread. Views are only looked up
                 // and filled on the UI thread, once the load has finished.
                 var package = await (await SharedCore.DataServices.Implementation.APPPackageService.NewService()).GetWithChildren(mPackageId, true);
@@ -142,6 +144,12 @@ namespace TelleLio.AndroidNS
                         }                        
                     });
                 }
+              }
+              catch (Exception ex)
+              {
+                  // On a load error, the views are left with their layout defaults.
+                  System.Diagnostics.Debug.WriteLine(ex);
+              }
             });
 
             // The close button is wired up before the load finishes, so the screen can be closed
