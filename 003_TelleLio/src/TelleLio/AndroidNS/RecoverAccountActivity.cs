@@ -329,10 +329,9 @@ namespace TelleLio.AndroidNS
             }
 
             var code = GetCodeFromFields();
-            // The code is only submitted when the parsed number has at least six digits, differs
-            // from the last code sent, and the edited box is not empty. A leading zero is lost in
-            // the parse, so "012345" becomes 12345 and never passes this check.
-            if (code.ToString().Length >= CODE_LENGTH && mLastSubmittedCode != code && !string.IsNullOrWhiteSpace(txtBox.Text))
+            // The code is only submitted when the boxes hold at least six digits, the number
+            // differs from the last code sent, and the edited box is not empty.
+            if (GetCodeDigitCount() >= CODE_LENGTH && mLastSubmittedCode != code && !string.IsNullOrWhiteSpace(txtBox.Text))
             {
                 BtnContinue_Click(null, null);
             }
@@ -416,8 +415,7 @@ namespace TelleLio.AndroidNS
 
         /// <summary>
         /// Concatenates the box texts and parses them as one number. Empty boxes, or any non-digit,
-        /// make the parse throw, and the result is 0, which has one digit and so fails the length
-        /// checks.
+        /// make the parse throw, and the result is 0.
         /// </summary>
         public long GetCodeFromFields()
         {
@@ -441,6 +439,17 @@ namespace TelleLio.AndroidNS
                 System.Console.WriteLine(ex);
             }
             return 0;
+        }
+
+        private int GetCodeDigitCount()
+        {
+            string valCode = "";
+            for (int i = 0; i < llCodeContainer.ChildCount; i++)
+            {
+                if (llCodeContainer.GetChildAt(i) is EditText input)
+                    valCode = valCode + input.Text;
+            }
+            return valCode.Length > 0 && valCode.All(char.IsDigit) ? valCode.Length : 0;
         }
 
         /// <summary>
@@ -608,9 +617,8 @@ namespace TelleLio.AndroidNS
         {
             SharedCore.Helper.StatusReturn sr = new SharedCore.Helper.StatusReturn(true);
 
-            // This check uses the parsed number, so it shares the leading-zero loss of
-            // GetCodeFromFields.
-            if (GetCodeFromFields().ToString().Length < this.CODE_LENGTH)
+            // This check counts the digits entered in the boxes, so leading zeros are counted.
+            if (GetCodeDigitCount() < this.CODE_LENGTH)
             {
                 sr = new SharedCore.Helper.StatusReturn(false, $"Please enter the complete {CODE_LENGTH}-digit code");
             }
