@@ -61,10 +61,9 @@ namespace TelleLio.AndroidNS
 					foreach (var item in mItems) {
 						if (item.CallingCodes.Count > 0) {
 							foreach (var callingCode in item.CallingCodes) {
-								// This copies a reference, not the object: every pass changes the
-								// same BICountry, so its rows share the last code and a name
-								// carrying every prefix, e.g. "+2 +1 Name".
-								var tmpItem = item;
+								// Each pass works on its own copy of the BICountry, so every row
+								// keeps a single code and a name with a single prefix.
+								var tmpItem = JsonConvert.DeserializeObject<BICountry> (JsonConvert.SerializeObject (item));
 								tmpItem.CallingCodes = new List<string> ();
 								tmpItem.CallingCodes.Add (callingCode);
 								tmpItem.Name = callingCode + " " + tmpItem.Name;
