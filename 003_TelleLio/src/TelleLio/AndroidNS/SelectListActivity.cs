@@ -148,9 +148,11 @@ namespace TelleLio.AndroidNS
 					// any other item clears it.
 					if (item.Id == 0) {
 						foreach (var position in mMultiSelectPositions.ToList ()) {
-							// GetChildAt takes an index among visible child views, not an adapter
-							// position, so it matches only while the list is not scrolled.
-							mListView.GetChildAt (position).RemoveSelectedView ();
+							// GetChildAt takes an index among visible child views, so the adapter
+							// position is offset by the first visible position; rows off screen have no view.
+							var child = mListView.GetChildAt (position - mListView.FirstVisiblePosition);
+							if (child != null)
+								child.RemoveSelectedView ();
 						}
 						mMultiSelectItems = new List<SelectListItem> ();
 						mMultiSelectPositions = new List<int> ();
@@ -163,11 +165,11 @@ namespace TelleLio.AndroidNS
 						if (tmpNoPosition > -1) {
 							tmpNoItem = mMultiSelectItems.Where (x => x.Id == 0).First ();
 							mMultiSelectItems.Remove(tmpNoItem);
-							// Remove(int) on a List<int> removes that value, not the entry at that
-							// index. This index comes from mMultiSelectItems and is used as the
-							// stored position.
-							mMultiSelectPositions.Remove(tmpNoPosition);
-							mListView.GetChildAt (tmpNoPosition).RemoveSelectedView ();
+							// The index comes from mMultiSelectItems, whose entries line up with
+							// mMultiSelectPositions; the stored position is offset as above.
+							int noPosition = mMultiSelectPositions[tmpNoPosition];
+							mMultiSelectPositions.RemoveAt(tmpNoPosition);
+							mListView.GetChildAt (noPosition - mListView.FirstVisiblePosition)?.RemoveSelectedView ();
 						}
 						e.View.ShowSelectedView (true);
 						mMultiSelectItems.Add (item);
