@@ -50,6 +50,8 @@ namespace TelleLio.AndroidNS.Subclasses
 
         public IRedeemableAppointmentDelegate mRedeemablesDelegate;
 
+        private System.EventHandler mRedeemClickHandler;
+
         public APPAppointmentItem mItem;
         Context mContext;
 
@@ -206,6 +208,7 @@ namespace TelleLio.AndroidNS.Subclasses
             }
             else
             {
+                llSpecialRequest.Visibility = Android.Views.ViewStates.Visible;
                 llSpecialRequest.Click += delegate
                 {
                     this.llSpecialRequest.ShowSelectedView();
@@ -249,7 +252,11 @@ namespace TelleLio.AndroidNS.Subclasses
                     }
 
                     btnRedeemFromPackage.Enabled = true;
-                    btnRedeemFromPackage.Click += delegate
+                    if (mRedeemClickHandler != null)
+                    {
+                        btnRedeemFromPackage.Click -= mRedeemClickHandler;
+                    }
+                    mRedeemClickHandler = delegate
                     {
                         // The flag flips after every tap whatever the delegate does, so taps
                         // alternate between redeem and unredeem.
@@ -264,6 +271,7 @@ namespace TelleLio.AndroidNS.Subclasses
 
                         mRedeemedFromPackage = !mRedeemedFromPackage;
                     };
+                    btnRedeemFromPackage.Click += mRedeemClickHandler;
 
                     if (pItem.PackagePurchaseId.HasValue)
                     {
@@ -314,27 +322,28 @@ namespace TelleLio.AndroidNS.Subclasses
 
             // The async delegate starts on a new thread and resumes on pool threads after each
             // await, so every view update goes through RunOnUiThread.
+            APPAppointmentItem item = mItem;
             new System.Threading.Thread(new ThreadStart(async delegate
             {
                 APPUserService svc = await APPUserService.NewService();
 
-                var response = await WebHandler.Instance.GetProfilePhotoFor(BookItApp.Auth, mItem.Staff.EmployeeId);
+                var response = await WebHandler.Instance.GetProfilePhotoFor(BookItApp.Auth, item.Staff.EmployeeId);
                 // Only a non-empty photo replaces the stored one. Otherwise the image is redrawn
-                // from whatever mItem.Staff.Photo already holds.
+                // from whatever the item's Staff.Photo already holds.
                 if (response != null && response.Success && !string.IsNullOrEmpty(response.Users[0].Photo))
                 {
                     byte[] photo = System.Convert.FromBase64String(response.Users[0].Photo);
-                    APPUser staff = await svc.GetById(mItem.Staff.EmployeeId);
+                    APPUser staff = await svc.GetById(item.Staff.EmployeeId);
                     if (staff == null)
                     {
                         // Staff not yet stored locally are built from the item's staff record
                         // before saving.
-                        staff = new APPUser(mItem.Staff);
+                        staff = new APPUser(item.Staff);
                     }
 
                     staff.Photo = photo;
 
-                    mItem.Staff.Photo = photo;
+                    item.Staff.Photo = photo;
 
                     await svc.InsertOrUpdateUserData(staff, false);
                 }
@@ -344,9 +353,9 @@ namespace TelleLio.AndroidNS.Subclasses
                 {
                     try
                     {
-                        if (mItem.Staff.Photo != null)
+                        if (item == mItem && item.Staff.Photo != null)
                         {
-                            using (Android.Graphics.Bitmap photo = Android.Graphics.BitmapFactory.DecodeByteArray(mItem.Staff.Photo, 0, mItem.Staff.Photo.Length))
+                            using (Android.Graphics.Bitmap photo = Android.Graphics.BitmapFactory.DecodeByteArray(item.Staff.Photo, 0, item.Staff.Photo.Length))
                             {
                                 ((Activity)mContext).RunOnUiThread(
                                 () =>
