@@ -176,7 +176,8 @@ namespace TelleLio.AndroidNS.Subclasses
                     {
                         // DecodeByteArray returns null for bytes it cannot decode, which is why
                         // the result is checked before it is shown.
-                        Android.Graphics.Bitmap specialRequestPhoto = Android.Graphics.BitmapFactory.DecodeByteArray(pItem.SpecialRequestPhotos.First(), 0, pItem.SpecialRequestPhotos.First().Length);
+                        var firstPhoto = pItem.SpecialRequestPhotos.First();
+                        Android.Graphics.Bitmap specialRequestPhoto = firstPhoto == null ? null : Android.Graphics.BitmapFactory.DecodeByteArray(firstPhoto, 0, firstPhoto.Length);
                         ((Activity)mContext).RunOnUiThread(
                             () =>
                             {

@@ -314,7 +314,7 @@ namespace TelleLio.AndroidNS.Subclasses
                         var imgBytes = pItem.SpecialRequestPhotos.First();
                         // Only the first photo is previewed. A decode that returns null leaves the
                         // image view unchanged.
-                        Bitmap bitmap = BitmapFactory.DecodeByteArray(imgBytes, 0, imgBytes.Length);
+                        Bitmap bitmap = imgBytes == null ? null : BitmapFactory.DecodeByteArray(imgBytes, 0, imgBytes.Length);
                         ((Android.App.Activity)mContext).RunOnUiThread(() => {
                             if (bitmap != null)
                             {
@@ -395,9 +395,8 @@ namespace TelleLio.AndroidNS.Subclasses
                 {
                     llNewWho.Visibility = ViewStates.Visible;
                     tvWhoDetail.Text = prefixOldDetail + pItem.PreviousSettings.EmployeeName;
-                    // This reads Staff without a null check, so an employee change on an item with
-                    // no staff throws.
-                    tvNewWhoDetail.Text = prefixNewDetail + pItem.Staff.FirstName + " " + pItem.Staff.LastName;
+                    // An employee change on an item with no staff shows an empty new name.
+                    tvNewWhoDetail.Text = prefixNewDetail + pItem.Staff?.FirstName + " " + pItem.Staff?.LastName;
                 }
                 if (changedLocation)
                 {
