@@ -641,7 +641,7 @@ namespace TelleLio.AndroidNS
             }
             // The same field takes an email address or a phone number. Only the hint changes with
             // pResetViaPhone.
-            emailInput.SetRawInputType(Android.Text.InputTypes.TextVariationEmailAddress);
+            emailInput.SetRawInputType(Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress);
 
             EditText companyInput = new EditText(this);
             if (SharedConfig.AppType == AppType.Single)

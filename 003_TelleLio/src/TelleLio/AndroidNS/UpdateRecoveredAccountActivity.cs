@@ -202,7 +202,7 @@ namespace TelleLio.AndroidNS
             txtEmailLabel.LayoutParameters = buttonParams;
 
             etEmail = new EditText(this);
-            etEmail.InputType = InputTypes.TextVariationEmailAddress;
+            etEmail.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
             etEmail.TextChanged += (sender, e) =>
             {
                 // Typing again resets the red colour set after an AccountAlreadyExists response.
@@ -282,7 +282,7 @@ namespace TelleLio.AndroidNS
                 txtEmailConfirmationLabel.Text = TelleLioCore.AppLocalization.Labels.widget_ConfirmEmail;
 
                 etEmailConfirmation = new EditText(this);
-                etEmailConfirmation.InputType = InputTypes.TextVariationEmailAddress;
+                etEmailConfirmation.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
                 etEmailConfirmation.TextChanged += (sender, e) =>
                 {
                     etEmailConfirmation.SetTextColor(Color.Black);
