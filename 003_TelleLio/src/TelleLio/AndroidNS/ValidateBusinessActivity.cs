@@ -102,7 +102,7 @@ namespace TelleLio.AndroidNS
                             // Adding to the back stack lets OnBackPressed pop the confirmation
                             // fragment instead of closing the activity.
                             fragmentTransaction.AddToBackStack("confirmCompany");
-                            fragmentTransaction.Commit();
+                            fragmentTransaction.CommitAllowingStateLoss();
                         }
                         else
                         {
