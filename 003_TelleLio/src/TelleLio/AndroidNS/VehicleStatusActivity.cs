@@ -118,9 +118,9 @@ namespace TelleLio.AndroidNS
 
             // A cached entry matches when any of its job admins has both the same RO and the same
             // location id.
-            if (cached != null && cached.Data != null && cached.Data.Any(r => r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId)))
+            if (cached != null && cached.Data != null && cached.Data.Any(r => r.JobAdmins != null && r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId)))
             {
-                foundCache = cached.Data.Where(r => r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId)).First();
+                foundCache = cached.Data.Where(r => r.JobAdmins != null && r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId)).First();
                 // Posted: the fragment committed in OnCreate has no page handler until its view is made.
                 pbLoader.Post(() => DisplayStatus(foundCache));
             }
@@ -152,7 +152,7 @@ namespace TelleLio.AndroidNS
                                     // The downloaded item replaces the matching cache entry or is
                                     // appended, so the cache holds at most one entry per RO and
                                     // location pair that this code writes.
-                                    var foundIndex = cached.Data.FindIndex(r => r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId));
+                                    var foundIndex = cached.Data.FindIndex(r => r.JobAdmins != null && r.JobAdmins.Any(j => j.Ro == pRo && j.LocationId == pExternalLocationId));
 
                                     if (foundIndex < 0)
                                     {
