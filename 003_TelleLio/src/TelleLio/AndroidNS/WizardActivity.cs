@@ -727,9 +727,8 @@ namespace TelleLio.AndroidNS
 					if (mQuoteForms != null)
 					{
 						// The stored FormUrl already carries the "&type=2" suffix added below, so
-						// this comparison against the raw quote URL does not match an earlier
-						// entry.
-						var aItem = mQuoteForms.Where(r => r.FormUrl == pQuote.FormUrls[i]).FirstOrDefault();
+						// the same suffix is appended to the quote URL before comparing.
+						var aItem = mQuoteForms.Where(r => r.FormUrl == pQuote.FormUrls[i] + "&type=2").FirstOrDefault();
 						if (aItem != null)
 						{
 							pageInstance = aItem.PageInstance;
@@ -1126,7 +1125,7 @@ namespace TelleLio.AndroidNS
 				return false;
 			} else
 			{
-				return true;
+				return base.OnKeyDown(keyCode, e);
 			}
 		}
 
@@ -1266,6 +1265,11 @@ namespace TelleLio.AndroidNS
             base.OnDestroy();
             try
             {
+                if (mBookingTimer != null)
+                {
+                    mBookingTimer.Stop();
+                    mBookingTimer.Dispose();
+                }
                 mRequestItem = null;
                 mAWHelper = null;
                 mCurrentQuote = null;
