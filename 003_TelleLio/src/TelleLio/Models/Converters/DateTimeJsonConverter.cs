@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
+using System.Globalization;
 
 namespace TelleLio.Models.Converters
 {
@@ -50,12 +51,12 @@ namespace TelleLio.Models.Converters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            if (existingValue == null)
+            if (reader.TokenType == JsonToken.Null)
             {
                 return null;
             }
 
-            DateTime date = (DateTime)existingValue;
+            DateTime date = reader.Value is DateTimeOffset ? ((DateTimeOffset)reader.Value).DateTime : Convert.ToDateTime(reader.Value, CultureInfo.InvariantCulture);
 
             // Returns midnight of the same day with Kind Unspecified, whatever Kind the input had.
             return new DateTime(date.Year, date.Month, date.Day);
