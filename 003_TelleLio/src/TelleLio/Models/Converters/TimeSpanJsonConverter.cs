@@ -74,7 +74,7 @@ namespace TelleLio.Models.Converters
                 else
                 {
                     // The sign is removed so "PT" sits at index 0 for the substring offsets; it is
-                    // applied to the hour value at the end.
+                    // applied to every unit at the end.
                     if (timeString.StartsWith("-"))
                     {
                         sign = "-";
@@ -96,7 +96,7 @@ namespace TelleLio.Models.Converters
                         timeStringCorrect += timeString.Substring(2, hours - 2) + "H";
                     }
 
-                    // From here hours and minutes point into the rebuilt string, and the later
+                    // From here hours and minutes point into the rebuilt string, and the parse
                     // steps take their start offsets from there.
                     hours = timeStringCorrect.IndexOf("H");
 
@@ -125,7 +125,11 @@ namespace TelleLio.Models.Converters
                     }
                     else if (timeString.IndexOf("M") != -1)
                     {
-                        timeStringCorrect += timeString.Substring(minutes + 1, seconds - minutes - 1) + "S";
+                        timeStringCorrect += timeString.Substring(timeString.IndexOf("M") + 1, seconds - timeString.IndexOf("M") - 1) + "S";
+                    }
+                    else
+                    {
+                        timeStringCorrect += timeString.Substring(hours + 1, seconds - hours - 1) + "S";
                     }
 
                     seconds = timeStringCorrect.IndexOf("S");
@@ -153,6 +157,8 @@ namespace TelleLio.Models.Converters
                     if (sign.Equals("-"))
                     {
                         hour *= -1;
+                        minute *= -1;
+                        second *= -1;
                     }
 
                     // The constructor carries overflow upward: "PT0H90M0S" gives 01:30:00.
