@@ -125,7 +125,7 @@ namespace TelleLio.AndroidNS
             tvHomeLocation.Type = LabelType.SubtitleText;
             txtCompanyName.Visibility = ViewStates.Gone;
 
-            if (SharedConfig.AppType == ApplicationType.Catalog)
+            if (SharedConfig.AppType == AppType.Catalog)
             {
                 txtCompanyName.Text = company.CompanyName;
                 txtCompanyName.Visibility = ViewStates.Visible;
@@ -205,7 +205,7 @@ namespace TelleLio.AndroidNS
 
             // Logout-all appears only in the catalog app when more than one account is saved. The
             // single logout label then names the current company to tell the two buttons apart.
-            if (SharedConfig.AppType == ApplicationType.Catalog && BookItApp.Auth.NumberOfAccountsSaved() > 1)
+            if (SharedConfig.AppType == AppType.Catalog && BookItApp.Auth.NumberOfAccountsSaved() > 1)
             {
                 btnLogoutAllAccounts.Visibility = ViewStates.Visible;
                 btnLogout.Text = AppLocalization.Labels.menu_logout + " " + BookItApp.CurrentCompany.CompanyName;
@@ -260,7 +260,7 @@ namespace TelleLio.AndroidNS
 
                 // The catalog app shares a generic message that also carries the company id, which
                 // adds one more format argument than the branded message.
-                if (SharedConfig.AppType == ApplicationType.Catalog)
+                if (SharedConfig.AppType == AppType.Catalog)
                     text = string.Format(AppLocalization.Messages.menu_referralCodeShareGeneric, company.CompanyName, user.ReferralCode, company.CompanyId,
                         BookItApp.CurrentCompany.iOSAppLink, BookItApp.CurrentCompany.AndroidAppLink);
 

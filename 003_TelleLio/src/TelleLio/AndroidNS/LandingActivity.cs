@@ -51,7 +51,7 @@ namespace TelleLio.AndroidNS
 			llRoot.AddView(btnLogin);
 			var btnRegister = new LoadingButton(this) { Id = Resource.Id.login_btn_register, Text = Labels.usr_registerBtn.ToLower() };
 			// A generic app registers at a business: its id is checked and confirmed first.
-			btnRegister.Click += (s, e) => StartActivity(new Intent(this, SharedCore.SharedConfig.AppType == ApplicationType.Generic ? typeof(ValidateBusinessActivity) : typeof(RegisterActivity)));
+			btnRegister.Click += (s, e) => StartActivity(new Intent(this, SharedCore.SharedConfig.AppType == SharedCore.AppType.Generic ? typeof(ValidateBusinessActivity) : typeof(RegisterActivity)));
 			llRoot.AddView(btnRegister);
 			SetContentView(llRoot);
 

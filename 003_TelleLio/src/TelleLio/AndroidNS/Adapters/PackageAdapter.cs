@@ -39,7 +39,7 @@ namespace TelleLio.AndroidNS.Adapters
         /// so later changes to the caller's list are not reflected. The location id parameter is
         /// accepted but never stored.
         /// </summary>
-        public PackageAdapter(Context pContext, List<SharedCoreBookIt.Domain.APPPackage> pItems, long pLocationId = 0) : base()
+        public PackageAdapter(Context pContext, List<SharedCore.Domain.APPPackage> pItems, long pLocationId = 0) : base()
         {
             mContext = pContext;
             mItems = new List<SharedCore.Domain.APPPackage>();
@@ -49,7 +49,7 @@ namespace TelleLio.AndroidNS.Adapters
             }
         }
 
-        public override SharedCoreBookIt.Domain.APPPackage this[int position]
+        public override SharedCore.Domain.APPPackage this[int position]
         {
             get { return mItems[position]; }
         }

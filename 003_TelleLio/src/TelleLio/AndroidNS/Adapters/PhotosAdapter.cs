@@ -62,7 +62,7 @@ namespace TelleLio.AndroidNS.Adapters
             mRefreshControl = pRefreshControl;
         }
 
-        public override SharedCoreBookIt.Domain.BIPhoto this[int position]
+        public override SharedCore.Domain.BIPhoto this[int position]
         {
             get { return mItems[position]; }
         }
@@ -147,7 +147,7 @@ namespace TelleLio.AndroidNS.Adapters
                     Android.App.AlertDialog alert = new Android.App.AlertDialog.Builder(mContext).Create();
                     alert.SetTitle(BookItCore.AppLocalization.Messages.post_availableForPurchase);
                     alert.SetMessage(string.Format(BookItCore.AppLocalization.Messages.post_purchase_oneTimePrice,
-                        SharedCoreBookIt.Helpers.StringFormatHelper.GetCurrency(photo.LockPrice.Value)));
+                        SharedCore.Helpers.StringFormatHelper.GetCurrency(photo.LockPrice.Value)));
                     alert.SetButton(BookItCore.AppLocalization.Labels.common_purchase, (c, ev) =>
                     {
 

@@ -204,9 +204,9 @@ namespace TelleLio.AndroidNS.Adapters
             {
                 mSelectedPaymentMethod = pCard;
 
-                if (mSelectedPaymentMethod.Type == (long)PaymentProcessingType.Stripe)
+                if (mSelectedPaymentMethod.Type == (long)TelleLio.Models.Enums.PaymentTypeEnum.Stripe)
                     mCellDetails["CARD"].Message = $"{mSelectedPaymentMethod.Brand} •••• {mSelectedPaymentMethod.Last4}";
-                else if (mSelectedPaymentMethod.Type == (long) PaymentProcessingType.PayPal)
+                else if (mSelectedPaymentMethod.Type == (long) TelleLio.Models.Enums.PaymentTypeEnum.PayPal)
                     mCellDetails["CARD"].Message = AppLocalization.Labels.pay_paypalCheckout;
 
                 mCellDetails["CARD"].Error = "";
@@ -912,9 +912,9 @@ namespace TelleLio.AndroidNS.Adapters
                 });
                 if (mSelectedPaymentMethod != null)
                 {
-                    if (mSelectedPaymentMethod.Type == (long)PaymentProcessingType.Stripe)
+                    if (mSelectedPaymentMethod.Type == (long)TelleLio.Models.Enums.PaymentTypeEnum.Stripe)
                         mCellDetails["CARD"].Message = $"{mSelectedPaymentMethod.Brand} •••• {mSelectedPaymentMethod.Last4}";
-                    else if (mSelectedPaymentMethod.Type == (long) PaymentProcessingType.PayPal)
+                    else if (mSelectedPaymentMethod.Type == (long) TelleLio.Models.Enums.PaymentTypeEnum.PayPal)
                         mCellDetails["CARD"].Message = AppLocalization.Labels.pay_paypalCheckout;
                     mCellDetails["CARD"].Error = "";
                 }

@@ -219,7 +219,7 @@ namespace TelleLio.AndroidNS.Adapters
 				var listener = new LocalOnClickListener
 				{
 					HandleOnClick = () => WebViewerActivity.OpenActivity( mContext,
-						SharedConfig.BookingEndpoint + $"Book/VariablePricing?pType={(int)EPriceType.Services}&pId={item.ServiceId}" )
+						SharedConfig.BookingEndpoint + $"Book/VariablePricing?pType={(int)VariablePriceType.Services}&pId={item.ServiceId}" )
 				};
 				btnShowVariablePriceLinks.SetOnClickListener( listener );
 

@@ -62,7 +62,7 @@ namespace TelleLio.AndroidNS.Adapters
 
 			string fileUrl = medias != null ? medias[position].Url : drafts[position].FileUrl;
 
-			if (type == (int)MediaTypes.Image)
+			if (type == (int)SharedCore.Enums.ResourceType.Image)
 			{
 
 				Com.Nostra13.Universalimageloader.Core.ImageLoader.Instance.DisplayImage(fileUrl,

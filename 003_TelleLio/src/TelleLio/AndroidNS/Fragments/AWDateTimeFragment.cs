@@ -84,7 +84,7 @@ namespace TelleLio.AndroidNS.fragments
             base.OnViewCreated(view, savedInstanceState);
 
             AndroidX.AppCompat.App.AppCompatActivity activity = (AndroidX.AppCompat.App.AppCompatActivity)Activity;
-            IAppTheme theme = BookItApp.Theme;
+            ThemeHelper.ThemeSetting theme = BookItApp.Theme;
 
             acvCalendar = view.FindViewById<AppointmentCalendarView>(Resource.Id.acv_awdatetime_calendarview);
             acvCalendar.SetChangeDelegate(this);

@@ -123,7 +123,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
     {
         base.OnViewCreated(view, savedInstanceState);
 
-        ThemeManager theme = BookItApp.Theme;
+        ThemeHelper.ThemeSetting theme = BookItApp.Theme;
         AppCompatActivity act = (AppCompatActivity)Activity;
 
         llProgressContainer = view.FindViewById<LinearLayout>(Resource.Id.progressContainer);

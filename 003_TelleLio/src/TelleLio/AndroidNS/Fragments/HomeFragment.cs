@@ -201,7 +201,7 @@ namespace TelleLio.AndroidNS.fragments
 			// accounts have a nonzero total.
 			llCompanyBox.Visibility = ViewStates.Gone;
 			tvCompanyBadge.Visibility = ViewStates.Gone;
-			if (SharedConfig.AppType == ApplicationType.MultiTenant) {
+			if (SharedConfig.AppType == AppType.MultiTenant) {
 				llCompanyBox.Visibility = ViewStates.Visible;
 				tvCompanyName.Text = TelleLioApp.CurrentCompany.CompanyName;
 			}
@@ -442,7 +442,7 @@ namespace TelleLio.AndroidNS.fragments
 		{
 			// Only multi-tenant builds have other accounts to count. tvCompanyBadge stays null
 			// until OnViewCreated has run.
-			if (SharedConfig.AppType == ApplicationType.MultiTenant && tvCompanyBadge != null) {
+			if (SharedConfig.AppType == AppType.MultiTenant && tvCompanyBadge != null) {
 				ThreadPool.QueueUserWorkItem(async state => {
 					List<LocalAuth> accs = TelleLioApp.Auth.GetAllSavedAccounts().Select(x => new LocalAuth(x)).ToList();
 					BIGenericCountReturn ret = await WebHandler.Instance.GetGenericCounts(TelleLioApp.Auth, accs.Select(x => x.UserId).ToList());
