@@ -300,18 +300,17 @@ namespace SharedCore.WebServices {
         public async Task<BIAppointmentReturn> UpdateAppointmentSubStatus( SharedCore.AuthServices.LocalAuth pAuth,
             UpdateAppointmentSubStatusRequest pRequest ) {
             BIAppointmentReturn ret = new BIAppointmentReturn();
-            UpdateAppointmentSubStatusRequest uassr = pRequest;
             // Company, app, user, password and language are overwritten from pAuth, so values the
             // caller put in these fields are never sent.
-            uassr.CompanyId = pAuth.CompanyId;
-            uassr.AppId = pAuth.CompanyId;
-            uassr.UserName = pAuth.UserName;
-            uassr.Password = pAuth.Password;
-            uassr.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.CompanyId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
             // Source is always App for this call, whatever the caller set.
-            uassr.Source = AppointmentSubStatusSource.App;
+            pRequest.Source = AppointmentSubStatusSource.App;
             string jsonData = JsonConvert.SerializeObject( new {
-                JsonData = uassr
+                JsonData = pRequest
             }, mMicrosoftDateFormatSettings );
             string jsonRet =
                 await mWebService.MakeRequest<BIAppointmentReturn>( "UpdateAppointmentSubStatus", jsonData, pAuth );
@@ -403,14 +402,13 @@ namespace SharedCore.WebServices {
             BIFormExtListReturn ret = new BIFormExtListReturn();
             // As in UpdateAppointmentSubStatus, the auth and language fields on the caller's
             // request are overwritten before sending. No Source is set here.
-            AddCustomerFormRequest afr = pRequest;
-            afr.CompanyId = pAuth.CompanyId;
-            afr.AppId = pAuth.CompanyId;
-            afr.UserName = pAuth.UserName;
-            afr.Password = pAuth.Password;
-            afr.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.CompanyId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
             string jsonData = JsonConvert.SerializeObject( new {
-                JsonData = afr
+                JsonData = pRequest
             }, mMicrosoftDateFormatSettings );
             string jsonRet =
                 await mWebService.MakeRequest<BIFormExtListReturn>( "AddCustomerForm", jsonData, pAuth );

@@ -195,14 +195,13 @@ namespace SharedCore.WebServices
 
             // req is the same object as pRequest, so these assignments change the caller's
             // instance.
-            CreateCustomerRequest req = pRequest;
-            req.CompanyId = pAuth.CompanyId;
-            req.AppId = pAuth.AppId;
-            req.UserName = pAuth.UserName;
-            req.Password = pAuth.Password;
-            req.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
 
-            string requestString = JsonConvert.SerializeObject(new { CreateCustomerRequest = req }, mMicrosoftDateFormatSettings);
+            string requestString = JsonConvert.SerializeObject(new { CreateCustomerRequest = pRequest }, mMicrosoftDateFormatSettings);
             string result = await mWebService.MakeRequest<BIUserReturn>("CreateCustomer", requestString, pAuth, true);
 
             try
@@ -313,14 +312,13 @@ namespace SharedCore.WebServices
         {
             BIUserReturn ret = new BIUserReturn();
 
-            GetCustomersRequest req = pRequest;
-            req.CompanyId = pAuth.CompanyId;
-            req.AppId = pAuth.AppId;
-            req.UserName = pAuth.UserName;
-            req.Password = pAuth.Password;
-            req.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
 
-            string requestString = JsonConvert.SerializeObject(new { GetCustomersRequest = req }, mMicrosoftDateFormatSettings);
+            string requestString = JsonConvert.SerializeObject(new { GetCustomersRequest = pRequest }, mMicrosoftDateFormatSettings);
             string result = await mWebService.MakeRequest<BIUserReturn>("GetFilteredCustomers", requestString, pAuth, true);
 
             try
@@ -512,14 +510,13 @@ namespace SharedCore.WebServices
         {
             BIUserReturn ret = new BIUserReturn();
 
-            UpdateProfileRequest req = pRequest;
-            req.CompanyId = pAuth.CompanyId;
-            req.AppId = pAuth.AppId;
-            req.UserName = pAuth.UserName;
-            req.Password = pAuth.Password;
-            req.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
 
-            string requestString = JsonConvert.SerializeObject(new { UpdateProfileRequest = req }, mMicrosoftDateFormatSettings);
+            string requestString = JsonConvert.SerializeObject(new { UpdateProfileRequest = pRequest }, mMicrosoftDateFormatSettings);
             string result = await mWebService.MakeRequest<BIUserReturn>("UpdateAllergiesFor", requestString, pAuth, true);
 
             try
@@ -542,14 +539,13 @@ namespace SharedCore.WebServices
         {
             BIUserReturn ret = new BIUserReturn();
 
-            UpdateNotificationsRequest req = pRequest;
-            req.CompanyId = pAuth.CompanyId;
-            req.AppId = pAuth.AppId;
-            req.UserName = pAuth.UserName;
-            req.Password = pAuth.Password;
-            req.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
 
-            string requestString = JsonConvert.SerializeObject(new { UpdateNotificationsRequest = req }, mMicrosoftDateFormatSettings);
+            string requestString = JsonConvert.SerializeObject(new { UpdateNotificationsRequest = pRequest }, mMicrosoftDateFormatSettings);
             string result = await mWebService.MakeRequest<BIUserReturn>("UpdateNotifications", requestString, pAuth, true);
 
             try

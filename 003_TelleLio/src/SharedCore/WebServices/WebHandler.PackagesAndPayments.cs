@@ -164,13 +164,12 @@ namespace SharedCore.WebServices
             BIClassReturn ret = new BIClassReturn();
             // This is the caller's own request object, not a copy, so the credential and language
             // fields written below stay set on pRequest after the call returns.
-            var apiRequest = pRequest;
-            apiRequest.CompanyId = pAuth.CompanyId;
-            apiRequest.AppId = pAuth.AppId;
-            apiRequest.UserName = pAuth.UserName;
-            apiRequest.Password = pAuth.Password;
-            apiRequest.Lang = SharedCore.Helpers.LanguageHelper.GetDeviceLanguage();
-            var jsonObj = JsonConvert.SerializeObject(new { request = apiRequest }, mMicrosoftDateFormatSettings);
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = SharedCore.Helpers.LanguageHelper.GetDeviceLanguage();
+            var jsonObj = JsonConvert.SerializeObject(new { request = pRequest }, mMicrosoftDateFormatSettings);
             var resp = await mWebService.MakeRequest<BIClassReturn>("CompleteClassAdmin", jsonObj, pAuth, true);
 
             try
@@ -196,13 +195,12 @@ namespace SharedCore.WebServices
             BIClassReturn ret = new BIClassReturn();
             // The caller's request object is changed in place, so pRequest still carries the
             // credentials and device language once this returns.
-            var apiRequest = pRequest;
-            apiRequest.CompanyId = pAuth.CompanyId;
-            apiRequest.AppId = pAuth.AppId;
-            apiRequest.UserName = pAuth.UserName;
-            apiRequest.Password = pAuth.Password;
-            apiRequest.Lang = SharedCore.Helpers.LanguageHelper.GetDeviceLanguage();
-            var jsonObj = JsonConvert.SerializeObject(new { request = apiRequest }, mMicrosoftDateFormatSettings);
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = SharedCore.Helpers.LanguageHelper.GetDeviceLanguage();
+            var jsonObj = JsonConvert.SerializeObject(new { request = pRequest }, mMicrosoftDateFormatSettings);
             var resp = await mWebService.MakeRequest<BIClassReturn>("CancelClassAdmin", jsonObj, pAuth, true);
 
             try
@@ -553,14 +551,13 @@ namespace SharedCore.WebServices
             BIUserReturn ret = new BIUserReturn();
             // The caller's request is filled in directly, so the credentials written here remain
             // on pRequest after the call.
-            var apiRequest = pRequest;
-            apiRequest.CompanyId = pAuth.CompanyId;
-            apiRequest.AppId = pAuth.AppId;
-            apiRequest.UserName = pAuth.UserName;
-            apiRequest.Password = pAuth.Password;
-            apiRequest.Lang = SharedCore.Helpers.LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = SharedCore.Helpers.LanguageHelper.GetDeviceLanguage();
 
-            var jsonObj = JsonConvert.SerializeObject(new { request = apiRequest }, mMicrosoftDateFormatSettings);
+            var jsonObj = JsonConvert.SerializeObject(new { request = pRequest }, mMicrosoftDateFormatSettings);
             var resp = await mWebService.MakeRequest<BIUserReturn>("UpdateCustomerPaymentM", jsonObj, pAuth, true);
             
             try

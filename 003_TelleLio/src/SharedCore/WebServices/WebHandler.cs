@@ -620,14 +620,13 @@ namespace SharedCore.WebServices
 
             // This is the caller's own object, not a copy, so the identity fields written below
             // replace the caller's values.
-            UpdateProfileRequest innerObject = pRequest;
-            innerObject.CompanyId = pAuth.CompanyId;
-            innerObject.AppId = pAuth.AppId;
-            innerObject.UserName = pAuth.UserName;
-            innerObject.Password = pAuth.Password;
-            innerObject.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
 
-            var line = new { UpdateProfileRequest = innerObject };
+            var line = new { UpdateProfileRequest = pRequest };
             var json = JsonConvert.SerializeObject(line, mMicrosoftDateFormatSettings);
 
             var result = await mWebService.MakeRequest<BIUserReturn>("UpdateMyProfile", json, pAuth, true);
@@ -652,14 +651,13 @@ namespace SharedCore.WebServices
 
             // The caller's object is changed in place, as in UpdateMyProfile; only the method name
             // sent to the server differs.
-            UpdateProfileRequest innerObject = pRequest;
-            innerObject.CompanyId = pAuth.CompanyId;
-            innerObject.AppId = pAuth.AppId;
-            innerObject.UserName = pAuth.UserName;
-            innerObject.Password = pAuth.Password;
-            innerObject.Lang = LanguageHelper.GetDeviceLanguage();
+            pRequest.CompanyId = pAuth.CompanyId;
+            pRequest.AppId = pAuth.AppId;
+            pRequest.UserName = pAuth.UserName;
+            pRequest.Password = pAuth.Password;
+            pRequest.Lang = LanguageHelper.GetDeviceLanguage();
 
-            var line = new { UpdateProfileRequest = innerObject };
+            var line = new { UpdateProfileRequest = pRequest };
             var json = JsonConvert.SerializeObject(line, mMicrosoftDateFormatSettings);
 
             var result = await mWebService.MakeRequest<BIUserReturn>("UpdateProfileFor", json, pAuth, true);
