@@ -740,7 +740,7 @@ namespace TelleLio.AndroidNS
             bool hasPerms = true;
             foreach (string perm in pPermissions)
             {
-                if ((int)ContextCompat.CheckSelfPermission(this, perm) != (int)Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(this, perm) != Permission.Granted)
                 {
                     hasPerms = false;
                 }

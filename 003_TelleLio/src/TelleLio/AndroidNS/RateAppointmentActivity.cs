@@ -994,7 +994,7 @@ namespace TelleLio.AndroidNS
             // Acts only on an OK result from the picker. The chosen method arrives as JSON under
             // "data". Storing it in mPaymentSelected before calling AddTip makes AddTip skip the
             // lookup and go straight to the confirm dialog.
-            if ((int)resultCode == (int)Result.Ok && requestCode == RESULT_SELECT_PAYMENT)
+            if (resultCode == Result.Ok && requestCode == RESULT_SELECT_PAYMENT)
             {
                 string jsonString = data.Extras.GetString("data");
                 APPPaymentMethod? paymentMethod = JsonConvert.DeserializeObject<APPPaymentMethod>(jsonString);

@@ -62,7 +62,7 @@ namespace TelleLio.AndroidNS.fragments
             tvActBarTitle.Type = LabelType.Subtitle;
             tvActBarTitle.Text = BookItCore.AppLocalization.Labels.menu_account;
 
-            var backArrowActionbar = (View)view.FindViewById<ImageView>(Resource.Id.header_toolbar_iv_back);
+            var backArrowActionbar = view.FindViewById<ImageView>(Resource.Id.header_toolbar_iv_back);
             backArrowActionbar.Clickable = true;
             backArrowActionbar.Enabled = true;
             backArrowActionbar.Click += (s, e) =>

@@ -523,7 +523,7 @@ namespace TelleLio.AndroidNS.fragments
             base.OnActivityResult(requestCode, resultCode, data);
             if (requestCode == INT_TAKE_PHOTO)
             {
-                if ((int)resultCode == (int)Result.Ok)
+                if (resultCode == Result.Ok)
                 {
                     ProcessMedia(false, pictureUri);
                 }
@@ -535,7 +535,7 @@ namespace TelleLio.AndroidNS.fragments
             }
             else if (requestCode == INT_TAKE_VIDEO)
             {
-                if ((int)resultCode == (int)Result.Ok)
+                if (resultCode == Result.Ok)
                 {
                     // The captured video's file path is read from the Data column of the returned
                     // content Uri; without a row, nothing happens.

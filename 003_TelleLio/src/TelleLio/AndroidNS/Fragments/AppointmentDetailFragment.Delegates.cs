@@ -441,7 +441,7 @@ namespace TelleLio.AndroidNS.fragments
                         HideLoading();
 
                         AWDateTimeFragment fragment = new AWDateTimeFragment(this);
-                        AndroidX.Fragment.App.FragmentTransaction transaction = ((FragmentActivity)(AppCompatActivity)mActivity).SupportFragmentManager.BeginTransaction();
+                        AndroidX.Fragment.App.FragmentTransaction transaction = ((FragmentActivity)mActivity).SupportFragmentManager.BeginTransaction();
                         transaction.Replace(Resource.Id.appts_detail_fragment_frame, fragment, "ReselectAvailability");
                         transaction.AddToBackStack("reselectAvailabilityFragment");
                         transaction.Commit();

@@ -177,7 +177,7 @@ namespace TelleLio.AndroidNS.fragments
 
             if (mShouldForceRedownload)
             {
-                var progress = StaticHelper.GetLoadingDialog(((Android.App.Activity)mActivity));
+                var progress = StaticHelper.GetLoadingDialog(mActivity);
                 var screenPx = StaticHelper.GetScreenWidthPx();
 
                 // Downloads off the UI thread; the dialog is dismissed and the list rebuilt in the

@@ -59,7 +59,7 @@ namespace TelleLio.AndroidNS.fragments
                             tbToolbar,
                             false);
 
-            View btnBack = (View)view.FindViewById<ImageView>(Resource.Id.ivMenu);
+            View btnBack = view.FindViewById<ImageView>(Resource.Id.ivMenu);
             btnBack.Clickable = true;
             btnBack.Enabled = true;
             btnBack.Click += delegate {

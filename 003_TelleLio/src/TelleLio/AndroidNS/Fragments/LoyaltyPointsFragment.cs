@@ -98,7 +98,7 @@ namespace TelleLio.AndroidNS.Fragments
             ThemeHelper.SetViewColors(activity, theme.NavBarColor, theme.NavBarTextColor, toolbar, false);
 
 
-            var backArrowActionbar = (View)view.FindViewById<ImageView>(Resource.Id.header_toolbar_iv_back);
+            var backArrowActionbar = view.FindViewById<ImageView>(Resource.Id.header_toolbar_iv_back);
             backArrowActionbar.Clickable = true;
             backArrowActionbar.Enabled = true;
             backArrowActionbar.Click += (s, e) =>

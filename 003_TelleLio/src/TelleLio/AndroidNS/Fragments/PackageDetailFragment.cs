@@ -1326,7 +1326,7 @@ namespace TelleLio.AndroidNS.fragments
 
             //dismiss keyboard
             pTextField.ClearFocus();
-            InputMethodManager imm = (InputMethodManager)((Context)mActivity).GetSystemService(Context.InputMethodService);
+            InputMethodManager imm = (InputMethodManager)mActivity.GetSystemService(Context.InputMethodService);
             imm.HideSoftInputFromWindow(pTextField.WindowToken, 0);
 
             ShowLoading();

@@ -132,7 +132,7 @@ namespace TelleLio.AndroidNS.fragments
             if (pm.Type == PaymentTypeCard)
             {
                 e.View.ShowSelectedView(false);
-                AndroidX.Fragment.App.FragmentTransaction mFragTrans = ((FragmentActivity)(AppCompatActivity)mActivity).SupportFragmentManager.BeginTransaction();
+                AndroidX.Fragment.App.FragmentTransaction mFragTrans = ((FragmentActivity)mActivity).SupportFragmentManager.BeginTransaction();
                 PaymentMethodDetailFragment detail = new PaymentMethodDetailFragment(pm);
                 mFragTrans.Replace(Resource.Id.frag_container, detail);
                 // Added to the back stack so that going back from the detail screen returns to

@@ -209,7 +209,7 @@ namespace TelleLio.AndroidNS.fragments
                     // posts, so an empty page leaves it unchanged and sets mEndOfPosts, which
                     // stops all further paging.
                     int nextPage = mListAdapter.mCurrentPage + 1;
-                    List<BIPost> posts = await DataHelper.GetMorePosts(BookItApp.Auth, 1, nextPage, (int)screenPx, 2);
+                    List<BIPost> posts = await DataHelper.GetMorePosts(BookItApp.Auth, 1, nextPage, screenPx, 2);
                     List<BIPhoto> newPosts = new List<BIPhoto>();
                     List<BIPhoto> newItems = new List<BIPhoto>();
                     if (posts.Count > 0)
