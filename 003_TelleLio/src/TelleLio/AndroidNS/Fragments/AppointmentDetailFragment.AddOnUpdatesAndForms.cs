@@ -162,7 +162,7 @@ namespace TelleLio.AndroidNS.fragments
         /// </summary>
         public void GetTimeSlots(int pAddOnIndex, BIAddOn pItem, Action completionHandler)
         {
-            async void laaa(object state)
+            async void ReserveAndRedraw(object state)
             {
                 await this.AWController.ReserveQuote(this.mAppointments[pAddOnIndex], false, this.mAppliedCouponId, this.mAppliedPackageId, this.mAppliedPurchasedPackageId);
                 this.mActivity.RunOnUiThread(() =>
@@ -174,7 +174,7 @@ namespace TelleLio.AndroidNS.fragments
                 });
             }
 
-            laaa(null);
+            ReserveAndRedraw(null);
         }
 
         void OnFormHeightChanged(SharedCore.Helper.FormValidationItem item, int height)

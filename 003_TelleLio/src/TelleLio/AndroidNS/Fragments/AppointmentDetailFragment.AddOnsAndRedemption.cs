@@ -45,10 +45,10 @@ namespace TelleLio.AndroidNS.fragments
             // rows can be removed. Otherwise the stack is a header of the list view, rebuilt from
             // scratch on each call.
             LayoutInflater lInflater = LayoutInflater.From(mActivity);
-            int sixteen = (int)StaticHelper.ConvertDpToPixels(16, mActivity);
+            int padding16Dp = (int)StaticHelper.ConvertDpToPixels(16, mActivity);
 
             View padding = new View(mActivity);
-            padding.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, sixteen);
+            padding.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, padding16Dp);
 
             // This padding is added before the stack may be cleared below. Outside the wizard,
             // RemoveAllViews removes it again when add-ons exist.
@@ -249,7 +249,7 @@ namespace TelleLio.AndroidNS.fragments
 
                         TextView tvChooseAddOns = new TextView(mActivity);
                         tvChooseAddOns.LayoutParameters = layoutParams;
-                        tvChooseAddOns.SetPadding(sixteen, sixteen, sixteen, sixteen);
+                        tvChooseAddOns.SetPadding(padding16Dp, padding16Dp, padding16Dp, padding16Dp);
                         tvChooseAddOns.TextFormatted = mSpannableText;
                         tvChooseAddOns.Clickable = true;
                         tvChooseAddOns.Enabled = true;
@@ -334,18 +334,18 @@ namespace TelleLio.AndroidNS.fragments
                         AWController.mFormWebViewContainers = new Dictionary<long, FrameLayout>();
                         AWController.mFormPageInstances = new List<FormExtPageCS>();
 
-                        var xFm = ((FragmentActivity)AWController).SupportFragmentManager;
-                        var xft = xFm.BeginTransaction();
+                        var fragmentManager = AWController.SupportFragmentManager;
+                        var transaction = fragmentManager.BeginTransaction();
                         var prevId = 0;
-                        var xInt = 0;
+                        var formIndex = 0;
                         foreach (FormValidationItem item in AWController.mQuoteForms)
                         {
-                            xInt++;
+                            formIndex++;
                             item.PageInstance = new FormExtPageCS();
                             item.PageInstance.SetUri(item.FormUrl);
-                            item.PageInstance.Index = xInt;
+                            item.PageInstance.Index = formIndex;
 
-                            var newFragment = new MauiPageFragment(item.PageInstance, xInt);
+                            var newFragment = new MauiPageFragment(item.PageInstance, formIndex);
                             mFragmentList.Add(newFragment);
 
                             var newWebView = new FrameLayout(mActivity);
@@ -368,7 +368,7 @@ namespace TelleLio.AndroidNS.fragments
                             newWebView.SetBackgroundColor(Color.White);
                             mllFormsContainer.AddView(newWebView);
 
-                            xft.Add(newWebView.Id, newFragment, item.FormUrl);
+                            transaction.Add(newWebView.Id, newFragment, item.FormUrl);
 
                             AWController.mFormWebViewContainers.Add(item.Index, newWebView);
                             item.PageInstance.Resize = (height) => OnFormHeightChanged(item, height);
@@ -389,7 +389,7 @@ namespace TelleLio.AndroidNS.fragments
                         }
                         // One transaction adds every form fragment, so all of them attach together
                         // after the containers are in place.
-                        xft.Commit();
+                        transaction.Commit();
                     }
                     else
                     {

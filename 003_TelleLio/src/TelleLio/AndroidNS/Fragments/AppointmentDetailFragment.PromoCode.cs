@@ -30,7 +30,6 @@ using Android.Util;
 using Java.IO;
 using Debug = System.Diagnostics.Debug;
 using Uri = Android.Net.Uri;
-using views = BookItCore.AppLocalization;
 using Message = Android.OS.Message;
 using Path = Android.Graphics.Path;
 
@@ -69,7 +68,7 @@ namespace TelleLio.AndroidNS.fragments
                     
                     RefreshPage();
                     
-                    ActivityExtensions.ToastMessage(mActivity, string.Format(views.Messages.appt_svcHasBeenRemoved, serviceName), ToastMessageStatus.Success);
+                    ActivityExtensions.ToastMessage(mActivity, string.Format(AppLocalization.Messages.appt_svcHasBeenRemoved, serviceName), ToastMessageStatus.Success);
                     
                     CheckEnableBookButton();
                 });
@@ -119,7 +118,7 @@ namespace TelleLio.AndroidNS.fragments
                     mListView.Invalidate();
                     mPricingAdapter.NotifyDataSetChanged();
 
-                    string msg = string.Format(views.Messages.appt_discount_appliedCode, pDiscount.DiscountCode);
+                    string msg = string.Format(AppLocalization.Messages.appt_discount_appliedCode, pDiscount.DiscountCode);
                     ActivityExtensions.ToastMessage(mActivity, msg, ToastMessageStatus.Success);
                     ToggleBookButtons();
                 });
@@ -152,7 +151,7 @@ namespace TelleLio.AndroidNS.fragments
                     mListView.Invalidate();
                     mPricingAdapter.NotifyDataSetChanged();
 
-                    string msg = string.Format(views.Messages.appt_discount_removeCode);
+                    string msg = string.Format(AppLocalization.Messages.appt_discount_removeCode);
                     ActivityExtensions.ToastMessage(mActivity, msg, ToastMessageStatus.Info);
 
                     ToggleBookButtons();
