@@ -410,7 +410,7 @@ namespace TelleLio.AndroidNS
             {
                 menuItems.Add(new MenuItem(GetString(Resource.String.new_post), NavigationHelper.PAGE_ADMIN_UPLOAD));
                 menuItems.Add(new MenuItem(GetString(Resource.String.page_title_admin_manage_history), NavigationHelper.PAGE_ADMIN_POST_HISTORY));
-                menuItems.Add(new MenuItem(GetString(Resource.String.menu_inbox), NavigationHelper.TEMP_TEST_INBOX));
+                menuItems.Add(new MenuItem(GetString(Resource.String.menu_inbox), NavigationHelper.PAGE_INBOX));
             }
             if (!string.IsNullOrWhiteSpace(BookItApp.CurrentCompany.InstagramLink))
                 menuItems.Add(new MenuItem(AppLocalization.Labels.menu_followUsOnInstagram, 2001, "instagram_brands"));

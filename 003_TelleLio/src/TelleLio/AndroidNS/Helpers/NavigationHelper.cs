@@ -37,7 +37,7 @@ namespace TelleLio.AndroidNS.Helpers
         public const int PAGE_LOGOUT_ALL = 9001;
 
         public const int TEMP_TEST_PUSH = 1000;
-        public const int TEMP_TEST_INBOX = 1001;
+        public const int PAGE_INBOX = 1001;
         public const int TEMP_TEXT_LOG = 1002;
 
         public const int LINK_COMPANY_INSTAGRAM = 2001;
@@ -226,7 +226,7 @@ namespace TelleLio.AndroidNS.Helpers
                 case PAGE_ADMIN_UPLOAD:
                 case PAGE_ADMIN_POST:
                 case PAGE_ADMIN_POST_HISTORY:
-                case TEMP_TEST_INBOX:
+                case PAGE_INBOX:
                 {
                     // The staff pages are android.app fragments on the activity's own manager, whose back
                     // stack HomeActivity.IvMenuLogo_Click and PAGE_HOME pop.
