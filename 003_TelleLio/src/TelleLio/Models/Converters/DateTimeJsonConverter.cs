@@ -22,22 +22,11 @@ namespace TelleLio.Models.Converters
             if (value is DateTime)
             {
                 DateTime date = (DateTime)value;
-                DateTimeOffset dateOffset = new DateTimeOffset(new DateTime(date.Year, date.Month, date.Day), new TimeSpan(0));
-                var isoConverter = new IsoDateTimeConverter();
-
-                var settings = new JsonSerializerSettings()
-                {
-                    DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                    DateTimeZoneHandling = DateTimeZoneHandling.Utc
-                };
-
                 // These settings stay on the writer for later values too; with Utc handling, an
                 // unspecified-kind midnight is written unchanged with a Z suffix.
                 writer.DateFormatHandling = DateFormatHandling.IsoDateFormat;
                 writer.DateTimeZoneHandling = DateTimeZoneHandling.Utc;
 
-                var test = JsonConvert.SerializeObject(dateOffset.ToUniversalTime(), settings);
-                var test2 = JsonConvert.SerializeObject(new DateTime(date.Year, date.Month, date.Day), settings);
                 // The time of day is dropped: 3:45 PM writes as T00:00:00 of the same day.
                 writer.WriteValue(new DateTime(date.Year, date.Month, date.Day));
             }
