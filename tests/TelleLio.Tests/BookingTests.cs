@@ -91,7 +91,7 @@ namespace TelleLio.Tests
 			}
 		}
 
-		/// Job 9: on the review page an unknown promo code is refused, SPRING10 takes 10% off; booking claims the coupon on the server.
+		/// On the review page an unknown promo code is refused, SPRING10 takes 10% off; booking claims the coupon on the server.
 		[Fact]
 		public void BookWithAPromoCode()
 		{
@@ -123,7 +123,7 @@ namespace TelleLio.Tests
 			AndroidHost.Back();
 		}
 
-		/// Job 9: a manicure for two spots with a photo in its special request; the server books and prices both spots.
+		/// A manicure for two spots with a photo in its special request; the server books and prices both spots.
 		[Fact]
 		public void BookAManicureForTwoWithAPhoto()
 		{
@@ -166,7 +166,7 @@ namespace TelleLio.Tests
 			lock (st.Sync) { st.Appointments.Remove(a); }
 		}
 
-		/// Job 9: a blow-dry at the customer's address; the address is found (in the mobile area) and the booking is mobile.
+		/// A blow-dry at the customer's address; the address is found (in the mobile area) and the booking is mobile.
 		[Fact]
 		public void BookABlowDryAtHome()
 		{
@@ -206,7 +206,7 @@ namespace TelleLio.Tests
 			lock (fixture.Server.Store.Sync) { return fixture.Server.Store.Appointments.Last(); }
 		}
 
-		/// Job 10: the booked appointment (with an add-on row above the buttons) and its pricing, a reschedule to another time, then a cancel.
+		/// The booked appointment (with an add-on row above the buttons) and its pricing, a reschedule to another time, then a cancel.
 		[Fact]
 		public void ViewRescheduleAndCancelAnAppointment()
 		{
@@ -232,7 +232,7 @@ namespace TelleLio.Tests
 			lock (fixture.Server.Store.Sync) { Assert.Equal(5L, appt.StatusId); }
 		}
 
-		/// Jobs 10 and 15: a past appointment from History, rated and reviewed; the tip asks how to pay.
+		/// A past appointment from History, rated and reviewed; the tip asks how to pay.
 		[Fact]
 		public void RateAndReviewAPastAppointment()
 		{

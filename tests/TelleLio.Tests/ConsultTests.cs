@@ -50,7 +50,7 @@ namespace TelleLio.Tests
 			}
 		}
 
-		/// Job 26: a booked haircut given an aftercare form on the server; its detail opens the aftercare page.
+		/// A booked haircut given an aftercare form on the server; its detail opens the aftercare page.
 		[Fact]
 		public void ReadTheAftercareOfAnAppointment()
 		{
