@@ -503,7 +503,7 @@ namespace SharedCore.Helpers
                 }
                 // The StatusId filter runs after the merge, so a delta that sets status 5 removes
                 // the cached row instead of keeping it.
-                appointmentList = appointmentList.Where((x) => { return !(x.StatusId == 5); }).ToList();
+                appointmentList = appointmentList.Where((x) => { return !(x.StatusId == AppointmentStatus.Cancelled); }).ToList();
                 DataHelper.SaveCachedListData<BICachedAppointment>(appointmentList, "cached_appointments", pAuth.UserId);
             }
             catch(Exception ex)

@@ -3,6 +3,7 @@ using TelleLio.Models.Models;
 using BookItCore.AppLocalization;
 using SharedCore.Domain;
 using SharedCore.Enums;
+using TelleLio.Models.Enums;
 
 namespace SharedCore.Helpers
 {
@@ -45,7 +46,7 @@ namespace SharedCore.Helpers
 
                         // Status ids 5 and 6 suppress the check-in prompt in the arrived and
                         // pending branches only.
-                        if (pAppt.StatusId != 6 && pAppt.StatusId != 5)
+                        if (pAppt.StatusId != AppointmentStatus.Complete && pAppt.StatusId != AppointmentStatus.Cancelled)
                         {
                             if (pAppt.AppointmentDate.Date == DateTime.Now.Date)
                             {
@@ -56,7 +57,7 @@ namespace SharedCore.Helpers
                     }
                     else
                     {
-                        if (pAppt.StatusId != 6 && pAppt.StatusId != 5)
+                        if (pAppt.StatusId != AppointmentStatus.Complete && pAppt.StatusId != AppointmentStatus.Cancelled)
                         {
                             if (pAppt.AppointmentDate.Date == DateTime.Now.Date)
                             {

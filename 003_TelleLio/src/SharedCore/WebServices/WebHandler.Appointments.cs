@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using SharedCore.AuthServices;
 using SharedCore.Helper;
 using SharedCore.Helpers;
+using TelleLio.Models.Enums;
 
 namespace SharedCore.WebServices
 {
@@ -568,7 +569,7 @@ namespace SharedCore.WebServices
                 Lang = LanguageHelper.GetDeviceLanguage(),
                 AppointmentId = pAppointmentId,
                 PaymentType = pPaymentType,
-                PaymentToken = pPaymentType == 1 ? pStripeCardToken : pPaypalPayerId,
+                PaymentToken = pPaymentType == PaymentType.Stripe ? pStripeCardToken : pPaypalPayerId,
                 TransactionUid = pPaypalPaymentId,
                 IsDeposit = pIsDeposit
             };
@@ -610,7 +611,7 @@ namespace SharedCore.WebServices
                 Lang = LanguageHelper.GetDeviceLanguage(),
                 AppointmentId = pAppointmentId,
                 PaymentType = pPaymentType,
-                PaymentToken = pPaymentType == 1 ? pStripeCardToken : pPaypalPayerId,
+                PaymentToken = pPaymentType == PaymentType.Stripe ? pStripeCardToken : pPaypalPayerId,
                 TransactionUid = pPaypalPaymentId,
                 IsForNoShow = pForNoShow
             };

@@ -8,6 +8,7 @@ using TelleLio.Models.RequestModels.Impl;
 using Newtonsoft.Json;
 using SharedCore.AuthServices;
 using SharedCore.Helper;
+using TelleLio.Models.Enums;
 
 #endregion
 
@@ -347,7 +348,7 @@ namespace SharedCore.WebServices
                 // alongside a card payment.
                 request.TransactionUid = "";
                 request.PaymentToken = pStripeCardId;
-                request.PaymentType = 1;
+                request.PaymentType = PaymentType.Stripe;
             }
             else if (!String.IsNullOrWhiteSpace(pPaypalPaymentId))
             {
@@ -357,7 +358,7 @@ namespace SharedCore.WebServices
                 // no payment fields are set at all, and pPaypalPayerId alone is never sent.
                 request.PaymentToken = pPaypalPayerId;
                 request.TransactionUid = pPaypalPaymentId;
-                request.PaymentType = 2;
+                request.PaymentType = PaymentType.PayPal;
             }
 
             var jsonObj = JsonConvert.SerializeObject(new { request = request }, mMicrosoftDateFormatSettings);

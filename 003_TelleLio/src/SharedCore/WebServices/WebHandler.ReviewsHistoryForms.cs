@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using TelleLio.Models.Models;
 using TelleLio.Models.RequestModels.Impl;
 using System.Collections.Generic;
+using TelleLio.Models.Enums;
 
 namespace SharedCore.WebServices
 {
@@ -50,7 +51,7 @@ namespace SharedCore.WebServices
                 request.PaymentToken = pStripeCardId;
                 // PaymentType 1 marks a card payment and 2 a PayPal payment. The server tells the
                 // two token layouts apart by this value.
-                request.PaymentType = 1;
+                request.PaymentType = PaymentType.Stripe;
                 request.UseCard = pStripeCardId;
             }
             else if (!string.IsNullOrWhiteSpace(pPaypalPaymentId))
@@ -60,7 +61,7 @@ namespace SharedCore.WebServices
                 // server receives.
                 request.PaymentToken = pPaypalPayerId;
                 request.TransactionUid = pPaypalPaymentId;
-                request.PaymentType = 2;
+                request.PaymentType = PaymentType.PayPal;
             }
 
             // Every request is wrapped in CommonData and serialized with the shared Microsoft date

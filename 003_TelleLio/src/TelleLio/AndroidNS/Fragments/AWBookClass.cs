@@ -607,7 +607,7 @@ namespace TelleLio.AndroidNS.fragments
                     if (pPaymentRequired) {
                         if (mPaymentSelected.Type != 2) { 
                             paymentReq = new PurchaseAppointmentRequest() {
-                                PaymentType = 1,
+                                PaymentType = PaymentType.Stripe,
                                 PaymentToken = mPaymentSelected.CardId,
                                 TransactionUid = "",
                                 IsDeposit = IsDepositBeingPaid(appt)
@@ -616,7 +616,7 @@ namespace TelleLio.AndroidNS.fragments
                             // For PayPal the payer id is sent as the token and the PayPal payment
                             // id as the transaction id.
                             paymentReq = new PurchaseAppointmentRequest() {
-                                PaymentType = 2,
+                                PaymentType = PaymentType.PayPal,
                                 PaymentToken = pPaypalPayerId,
                                 TransactionUid = pPaypalPaymentId,
                                 IsDeposit = IsDepositBeingPaid(appt)

@@ -16,6 +16,7 @@ using SharedCore.WebServices;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using Android.Widget;
+using TelleLio.Models.Enums;
 
 namespace TelleLio.AndroidNS.fragments
 {
@@ -157,7 +158,7 @@ namespace TelleLio.AndroidNS.fragments
                 mAllAppointments = new List<APPScheduleListItem>();
                 // The new List above is replaced at once by this filtered list. Only entries with
                 // StatusId 6 are kept.
-                mAllAppointments = appResult.Appointments.Where(x => x.StatusId == 6).Select(x => new APPScheduleListItem(x, ScheduleItemType.Appointment)).ToList();
+                mAllAppointments = appResult.Appointments.Where(x => x.StatusId == AppointmentStatus.Complete).Select(x => new APPScheduleListItem(x, ScheduleItemType.Appointment)).ToList();
             }
 
             // mActivity is null if OnCreate never ran, and in that case the list is not touched.

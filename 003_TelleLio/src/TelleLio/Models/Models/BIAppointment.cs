@@ -2,6 +2,7 @@ using TelleLio.Models.Converters;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using TelleLio.Models.Enums;
 
 namespace TelleLio.Models.Models
 {
@@ -56,7 +57,7 @@ namespace TelleLio.Models.Models
                     {
                         return false;
                     }
-                    if (StatusId == 6)
+                    if (StatusId == AppointmentStatus.Complete)
                     {
                         return false;
                     }
