@@ -101,7 +101,7 @@ namespace TelleLio.AndroidNS.Adapters
                 })).Start();
             }
 
-            bool isEvent = post.PostType == 5;
+            bool isEvent = post.PostType == (long)BIPostTypes.Push;
 
             holder.ivHistory.Visibility = isEvent ? ViewStates.Gone : ViewStates.Visible;
             holder.tvHistoryTitle.Text = post.Title;
