@@ -95,7 +95,7 @@ namespace SharedCore.WebServices
         /// <param name="galleryId">The gallery identifier.</param>
         /// <param name="postId">The post identifier.</param>
         /// <returns>Task&lt;SvcReturn&gt;.</returns>
-        public async Task<SvcReturn> UploadFile3(LocalAuth auth, WebServiceUploadCallbacks callback, string filename, string mimeType, byte[] bytes, long resourceType, string galleryname, long galleryId, long? postId)
+        public async Task<SvcReturn> UploadPostFile(LocalAuth auth, WebServiceUploadCallbacks callback, string filename, string mimeType, byte[] bytes, long resourceType, string galleryname, long galleryId, long? postId)
         {
             // Returned as is when the reply cannot be parsed, so the caller never receives null
             // from a parse failure.

@@ -1188,7 +1188,7 @@ namespace TelleLio.AndroidNS.fragments
                 }
             }
 
-            var uploadFileResult = await WebHandler.Instance.UploadFile3(mAuth, this, filename, mimeType, dataBytes, section, post.Album, post.AlbumId, post.PostId);
+            var uploadFileResult = await WebHandler.Instance.UploadPostFile(mAuth, this, filename, mimeType, dataBytes, section, post.Album, post.AlbumId, post.PostId);
             return uploadFileResult;
         }
 

@@ -868,7 +868,7 @@ namespace TelleLio.AndroidNS.fragments
                             // false. With PayPal (Type 2) the cancel is not sent.
                             if (mPaymentSelected.Type != 2)
                             {
-                                FinishBooking(pItems);
+                                CancelUnpaidBookings(pItems);
                             }
                         }
                         else

@@ -157,14 +157,14 @@ namespace TelleLio.AndroidNS.fragments
         }
 
         /// <summary>
-        /// pAddOnIndex indexes mAppointments. The completion handler runs on the UI thread after
+        /// pAppointmentIndex indexes mAppointments. The completion handler runs on the UI thread after
         /// the reservation and the page redraw.
         /// </summary>
-        public void GetTimeSlots(int pAddOnIndex, BIAddOn pItem, Action completionHandler)
+        public void ReserveQuoteAndRedraw(int pAppointmentIndex, BIAddOn pItem, Action completionHandler)
         {
             async void ReserveAndRedraw(object state)
             {
-                await this.AWController.ReserveQuote(this.mAppointments[pAddOnIndex], false, this.mAppliedCouponId, this.mAppliedPackageId, this.mAppliedPurchasedPackageId);
+                await this.AWController.ReserveQuote(this.mAppointments[pAppointmentIndex], false, this.mAppliedCouponId, this.mAppliedPackageId, this.mAppliedPurchasedPackageId);
                 this.mActivity.RunOnUiThread(() =>
                 {
                     this.HideLoading();

@@ -152,7 +152,7 @@ namespace TelleLio.AndroidNS.fragments {
 /// Cancels every item in pItems after a failed payment. Push is disabled so the customer is not
 /// notified of these cancellations.
 /// </summary>
-public void FinishBooking(List<APPAppointmentItem> pItems)
+public void CancelUnpaidBookings(List<APPAppointmentItem> pItems)
 {
     ThreadPool.QueueUserWorkItem(async (state) =>
     {
@@ -161,7 +161,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
 
         foreach (var appt in pItems)
         {
-            var delReq = new AppointmentUpdateRequest
+            var cancelRequest = new AppointmentUpdateRequest
             {
                 AppointmentId = appt.AppointmentId,
                 DisablePush = true,
@@ -170,7 +170,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
             };
 
             var ret = await WebHandler.Instance
-                .CancelAppointment(TelleLioApp.Auth, delReq);
+                .CancelAppointment(TelleLioApp.Auth, cancelRequest);
 
             if (ret != null)
             {
@@ -210,7 +210,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
                     {
                         mActivity.Finish();
                     },
-                    TryCancelledToCancel);
+                    RetryCancelledBookings);
                 return;
             }
 
@@ -219,7 +219,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
 
         // Retry re-reserves a quote for each cancelled appointment. Each one must still be in
         // mAppointments, because FindIndex returns -1 otherwise and the indexer throws.
-        void TryCancelledToCancel()
+        void RetryCancelledBookings()
         {
             // The current quote is dropped before new quotes are reserved.
             AWController.mCurrentQuote = null;
@@ -361,7 +361,7 @@ public void FinishBooking(List<APPAppointmentItem> pItems)
             await tcs.Task;
         }
 
-        async Task HookMethods()
+        async Task ReserveQuoteAndRefreshPricing()
         {
             // make sure it's synced
             SetupServiceDetails();
