@@ -91,7 +91,7 @@ namespace SharedCore
 			}
 		}
 
-		public static string CustomUserAgentIdentifer = string.Empty;
+		public static string CustomUserAgentIdentifier = string.Empty;
 
 		/// <summary>
 		/// This flag allows only one session alert at a time, shared by the unauthorized and

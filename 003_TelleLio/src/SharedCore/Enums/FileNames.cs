@@ -10,7 +10,7 @@ namespace SharedCore.Enums
 		public const string LatestBlogs = "latest_blogs.txt";
 		public const string LatestPromos = "latest_promos.txt";
 
-		public const string CachedPendingNotificatios = "cached_notif";
+		public const string CachedPendingNotifications = "cached_notif";
 		public const string CachedClientAllScheduledItems = "cached_client_scheduled";
 		public const string CachedAdminAppointments = "cached_appointments";
 		public const string CachedAdminConsultation = "cached_consultations";

@@ -882,7 +882,7 @@ namespace SharedCore.Helpers
         /// Saves an empty list, which the list reader treats as a miss, so afterwards no months are
         /// reported as downloaded.
         /// </summary>
-        public static void ClearTrackedkMonthDownloaded(LocalAuth pAuth)
+        public static void ClearTrackedMonthDownloaded(LocalAuth pAuth)
         {
             try
             {

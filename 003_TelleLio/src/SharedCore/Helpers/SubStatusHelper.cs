@@ -9,7 +9,7 @@ namespace SharedCore.Helpers
 {
     public static class SubstatusHelper
     {
-        public static ApptSubStatusFlags GeSubStatusFlags(APPApptSubStatusDates pAppt)
+        public static ApptSubStatusFlags GetSubStatusFlags(APPApptSubStatusDates pAppt)
         {
             var rvalue = new ApptSubStatusFlags();
 

@@ -367,8 +367,8 @@ namespace SharedCore.WebServices
                         // request.
                         if (SharedConfig.AppType == AppType.Booking)
                             agentId = "Booking";
-                        else if (!String.IsNullOrEmpty(AccountHandler.CustomUserAgentIdentifer))
-                            agentId = AccountHandler.CustomUserAgentIdentifer;
+                        else if (!String.IsNullOrEmpty(AccountHandler.CustomUserAgentIdentifier))
+                            agentId = AccountHandler.CustomUserAgentIdentifier;
                         //Add appropriate agent identifier to the user agent default header
                         if (!mClient.DefaultRequestHeaders.UserAgent.ToString().Contains(agentId))
                         {

@@ -58,7 +58,7 @@ namespace TelleLio.AndroidNS
         public APPUserPackages mUserPackage;
         private PricingAdapter mAdapter;
         private List<string> newItemSummary;
-        private bool IsUserPacakge;
+        private bool IsUserPackage;
         
         private APPPaymentMethod mSelectedPaymentMethod;
         public bool mShowingPurchasedPackage;

@@ -173,9 +173,9 @@ namespace TelleLio.AndroidNS.Adapters
 
             Button btnLink = view.FindViewById<Button>(Resource.Id.btnLink);
             btnLink.Text = photo.Link;
-            // Removing before adding keeps exactly one TapURl handler on a recycled button.
-            btnLink.Click -= TapURl;
-            btnLink.Click += TapURl;
+            // Removing before adding keeps exactly one TapURL handler on a recycled button.
+            btnLink.Click -= TapURL;
+            btnLink.Click += TapURL;
             btnLink.SetAllCaps(false);
             btnLink.SetTextColor(BookItApp.Theme.ActionColor);
             // Hidden by default. They are shown again only for unlocked posts with a non-blank
@@ -260,7 +260,7 @@ namespace TelleLio.AndroidNS.Adapters
             return view;
         }
 
-        private void TapURl(object sender, EventArgs e)
+        private void TapURL(object sender, EventArgs e)
         {
             string url = ((TextView)sender).Text;
 

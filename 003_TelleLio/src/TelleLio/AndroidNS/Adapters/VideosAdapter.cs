@@ -233,7 +233,7 @@ namespace TelleLio.AndroidNS.Adapters
                 var linkTap = new LocalOnClickListener();
                 linkTap.HandleOnClick = () =>
                 {
-                    TapURl(video.Link);
+                    TapURL(video.Link);
                    
                 };
                 link.SetOnClickListener(linkTap);
@@ -252,7 +252,7 @@ namespace TelleLio.AndroidNS.Adapters
                 var videoTap = new LocalOnClickListener();
                 videoTap.HandleOnClick = () =>
                 {
-                    TapURl(video.VideoUrl);
+                    TapURL(video.VideoUrl);
 
                 };
                 playVideo.SetOnClickListener(videoTap);
@@ -284,7 +284,7 @@ namespace TelleLio.AndroidNS.Adapters
             return v;
         }
 
-        void TapURl(string url)
+        void TapURL(string url)
         {
             try
             {

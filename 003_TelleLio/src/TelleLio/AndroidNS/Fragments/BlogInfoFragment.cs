@@ -131,7 +131,7 @@ namespace TelleLio.AndroidNS.fragments
             }
 
             Android.Widget.Button btnUrl = view.FindViewById<Android.Widget.Button>(Resource.Id.blog_url);
-            btnUrl.Click += TapURl;
+            btnUrl.Click += TapURL;
             btnUrl.SetAllCaps(false);
             btnUrl.SetTextColor(BookItApp.Theme.ActionColor);
             
@@ -153,7 +153,7 @@ namespace TelleLio.AndroidNS.fragments
             btnUrl.Visibility = string.IsNullOrEmpty(blogInfo.Link) ? ViewStates.Gone : ViewStates.Visible;
         }
 
-        private void TapURl(object sender, System.EventArgs e)
+        private void TapURL(object sender, System.EventArgs e)
         {
             var url = ((Android.Widget.TextView)sender).Text;
 

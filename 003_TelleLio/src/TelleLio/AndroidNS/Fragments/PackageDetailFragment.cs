@@ -100,7 +100,7 @@ namespace TelleLio.AndroidNS.fragments
 
         private List<string> TempFormList = new List<string>();
 
-        private bool IsUserPacakge = false;
+        private bool IsUserPackage = false;
 
         public bool mShowingPurchasedPackage = false;
         private long mPurchasedPackageId = 0;
