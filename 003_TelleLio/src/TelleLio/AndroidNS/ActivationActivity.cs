@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
 using TelleLio.AndroidNS.backend;
-using Models = TelleLio.Models.Models;
 using TelleLio.AndroidNS.Helpers;
 using BookItCore;
 using SharedCore.AuthServices;

@@ -16,7 +16,6 @@ using AndroidX.Core.Content;
 using TelleLio.Models.Enums;
 using Newtonsoft.Json;
 using Xamarin.Auth;
-using BookItCore = TelleLio.Models;
 using TelleLio.AndroidNS.Listeners;
 using TelleLio.AndroidNS.Helpers;
 using BookItCore.AppLocalization;

@@ -20,7 +20,6 @@ using Google.Android.Material.Tabs;
 using TelleLio.AndroidNS.fragments;
 using TelleLio.Models.Enums;
 using AndroidX;
-using SupportFragmentAlias = AndroidX.Fragment.App.Fragment;
 using AndroidX.SwipeRefreshLayout.Widget;
 using TelleLio.AndroidNS.Subclasses;
 using TelleLio.AndroidNS.Listeners;

@@ -14,7 +14,6 @@ using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
 using SharedCore.Helpers;
 using Fragment = AndroidX.Fragment.App.Fragment;
-using Int32 = Java.Lang.Integer;
 
 
 namespace TelleLio.AndroidNS.fragments
