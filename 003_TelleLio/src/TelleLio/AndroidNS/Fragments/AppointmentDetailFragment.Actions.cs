@@ -102,8 +102,8 @@ namespace TelleLio.AndroidNS.fragments
 
             // Setting the custom view to null first detaches the old badge view, so the new one
             // replaces it rather than stacking on it.
-            this.mtlControlTabs.GetTabAt(1).SetCustomView(null);
-            this.mtlControlTabs.GetTabAt(1).SetCustomView(lParent);
+            this.mtlControlTabs.GetTabAt((int)DetailsSegmentControlIndex.Chat).SetCustomView(null);
+            this.mtlControlTabs.GetTabAt((int)DetailsSegmentControlIndex.Chat).SetCustomView(lParent);
         }
 
         private void ClickedPricingList(object sender, AdapterView.ItemClickEventArgs e)

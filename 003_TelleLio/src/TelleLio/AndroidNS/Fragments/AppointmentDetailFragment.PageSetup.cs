@@ -247,7 +247,7 @@ namespace TelleLio.AndroidNS.fragments
 
                             if (mChatFrame.ChildCount > 0)
                             {
-                                mtlControlTabs.GetTabAt(1).Select();
+                                mtlControlTabs.GetTabAt((int)DetailsSegmentControlIndex.Chat).Select();
 
                                 SetupChatWindow();
 
@@ -319,7 +319,7 @@ namespace TelleLio.AndroidNS.fragments
 
         public void OpenChatTab()
         {
-            this.mtlControlTabs.GetTabAt(1).Select();
+            this.mtlControlTabs.GetTabAt((int)DetailsSegmentControlIndex.Chat).Select();
         }
 
         /// <summary>

@@ -31,7 +31,6 @@ using SharedCore.Enums;
 using SharedCore.Domain;
 using SharedCore.WebServices;
 using File = Java.IO.File;
-using ApptStatus = TelleLio.Models.Enums.AppointmentStatus;
 using static Android.Views.View;
 
 namespace TelleLio.AndroidNS.fragments
@@ -173,7 +172,7 @@ namespace TelleLio.AndroidNS.fragments
                         }
                     }
                 }else{
-                    if (mAppointments.First().Status != (int)ApptStatus.Cancelled){
+                    if (mAppointments.First().Status != TelleLio.Models.Enums.AppointmentStatus.Cancelled){
                         if (mAppointments.First().IsPaymentComplete){
                             paymentToBePaid = 0.0M;
                         }else{
@@ -230,7 +229,7 @@ namespace TelleLio.AndroidNS.fragments
             {
                 // Outside the wizard, the canceled and paid checks read the first appointment for
                 // every item, while the amount comes from pItem's own balance.
-                if (mAppointments.First().Status != (int)ApptStatus.Cancelled)
+                if (mAppointments.First().Status != TelleLio.Models.Enums.AppointmentStatus.Cancelled)
                 {
                     if (mAppointments.First().IsPaymentComplete)
                     {
@@ -384,7 +383,7 @@ namespace TelleLio.AndroidNS.fragments
             containerDetailsPill.AddView(tvDetailsTab);
 
             //here we apply the change to the gui object.
-            mtlControlTabs.GetTabAt(0).SetCustomView(containerDetailsPill);
+            mtlControlTabs.GetTabAt((int)DetailsSegmentControlIndex.Details).SetCustomView(containerDetailsPill);
 
             var containerChatPill = new RelativeLayout(mActivity)
             {
@@ -392,7 +391,7 @@ namespace TelleLio.AndroidNS.fragments
             };
             tvChatTab.LayoutParameters = layoutParam;
             containerChatPill.AddView(tvChatTab);
-            mtlControlTabs.GetTabAt(1).SetCustomView(containerChatPill);
+            mtlControlTabs.GetTabAt((int)DetailsSegmentControlIndex.Chat).SetCustomView(containerChatPill);
 
             mtlControlTabs.TabSelected += ToggleDetailsSegmentControl;
 
@@ -505,7 +504,7 @@ namespace TelleLio.AndroidNS.fragments
                     mActivity.RunOnUiThread(() => HideLoading());
                 });
                 SetupChatWindow();
-                if (mAppointments.First().Status == (int)ApptStatus.Complete){
+                if (mAppointments.First().Status == TelleLio.Models.Enums.AppointmentStatus.Complete){
                     mListView.AddFooterView(headerViewRating);
                 }
             } else {
@@ -567,7 +566,7 @@ namespace TelleLio.AndroidNS.fragments
         {
             // The unread count is bumped only for this appointment and only while the Chat tab
             // (position 1) is not the one showing. The consultation id is ignored here.
-            if (mAppointments != null && mAppointments.Count > 0 && pAppointmentId == mAppointments.First().AppointmentId && mtlControlTabs != null && mtlControlTabs.SelectedTabPosition != 1)
+            if (mAppointments != null && mAppointments.Count > 0 && pAppointmentId == mAppointments.First().AppointmentId && mtlControlTabs != null && mtlControlTabs.SelectedTabPosition != (int)DetailsSegmentControlIndex.Chat)
             {
                 mAppointments.First().UnreadChatCount += 1;
                 SetChatTabIconView(mActivity, mAppointments.First().UnreadChatCount);
