@@ -863,7 +863,7 @@ namespace TelleLio.AndroidNS.fragments
             // When parsing fails, TryParse sets the out value to DateTime.MinValue and the
             // DateTime.Now initial value is lost. Unreadable text therefore gives 01/01/0001
             // 00:00.
-            DateTime.TryParseExact(tvDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out draftDate);
+            TryParsePickedDate(tvDatePick.Text, out draftDate);
             DateTime.TryParse(tvTimePick.Text, out draftTime);
             // The date comes from the date field and the hour and minute from the time field;
             // seconds are always 0. For example, "03/15/2024" and "02:05 PM" combine to 15 Mar
@@ -874,7 +874,7 @@ namespace TelleLio.AndroidNS.fragments
             draft.Expires = chkExpiry.Checked;
             DateTime expiryDate = DateTime.Now;
             DateTime expiryTime = DateTime.Now;
-            DateTime.TryParseExact(tvExpiryDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out expiryDate);
+            TryParsePickedDate(tvExpiryDatePick.Text, out expiryDate);
             DateTime.TryParse(tvExpiryTimePick.Text, out expiryTime);
             draft.Expiry = new DateTime(expiryDate.Year, expiryDate.Month, expiryDate.Day,
                                         expiryTime.Hour, expiryTime.Minute, 0);
@@ -882,9 +882,9 @@ namespace TelleLio.AndroidNS.fragments
             DateTime manualDate = DateTime.Now;
             DateTime manualStartDate = DateTime.Now;
             DateTime manualEndDate = DateTime.Now;
-            DateTime.TryParseExact(tvManualDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out manualDate);
-            DateTime.TryParseExact(tvRangeDatePickStart.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out manualStartDate);
-            DateTime.TryParseExact(tvRangeDatePickEnd.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out manualEndDate);
+            TryParsePickedDate(tvManualDatePick.Text, out manualDate);
+            TryParsePickedDate(tvRangeDatePickStart.Text, out manualStartDate);
+            TryParsePickedDate(tvRangeDatePickEnd.Text, out manualEndDate);
             draft.ManualDate = manualDate;
             draft.ManualDateRangeStart = manualStartDate;
             draft.ManualDateRangeEnd = manualEndDate;
@@ -938,8 +938,15 @@ namespace TelleLio.AndroidNS.fragments
             monthOfYear++;
 
             DateTime dt = new DateTime(year, monthOfYear, dayOfMonth);
-            tvCurrentPicker.Text = dt.ToString("MM/dd/yyyy");
+            tvCurrentPicker.Text = dt.ToString(PICKED_DATE_FORMAT);
         }
+
+        /// <summary>
+        /// The date fields hold the text that OnDateSet writes, so they are read back in that same
+        /// format.
+        /// </summary>
+        const string PICKED_DATE_FORMAT = "MM/dd/yyyy";
+        static bool TryParsePickedDate(string pText, out DateTime pDate) => DateTime.TryParseExact(pText, PICKED_DATE_FORMAT, CultureInfo.CurrentCulture, DateTimeStyles.None, out pDate);
 
         private async void TvDialogPost_Click(object sender, EventArgs e)
         {
@@ -963,7 +970,7 @@ namespace TelleLio.AndroidNS.fragments
             // The sections list is ordered as the PostTypes numbers (1 photo ... 5 push).
             var request = new ManagePostRequest { PostId = draft.PostId > 0 ? draft.PostId : null, Title = txtTitle.Text, Body = txtContent.Text, PostType = spnSections.SelectedItemPosition,
                 IsPublic = rbtnPublic.Checked, Price = rbtnPublic.Checked ? null : price, Code = txtCode.Text, Link = txtLink.Text, PromoDiscount = draft.Discount, PromoDiscountIsDollar = rbtnDiscountD.Checked,
-                ExpireOn = chkExpiry.Checked && DateTime.TryParseExact(tvExpiryDatePick.Text, "MM/dd/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out var expiry) ? expiry : null, GalleryId = draft.AlbumId, GalleryName = draft.Album };
+                ExpireOn = chkExpiry.Checked && TryParsePickedDate(tvExpiryDatePick.Text, out var expiry) ? expiry : null, GalleryId = draft.AlbumId, GalleryName = draft.Album };
             // A PostId above 0 means the post already exists on the server and is updated;
             // otherwise a new one is created.
             if (draft.PostId > 0)
