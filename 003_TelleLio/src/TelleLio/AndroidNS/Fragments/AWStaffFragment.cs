@@ -52,9 +52,9 @@ namespace TelleLio.AndroidNS.fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            layout = LayoutInflater.Inflate(Resource.Layout.thinlist, container, false);
+            layout = inflater.Inflate(Resource.Layout.thinlist, container, false);
 			mParentContainer = container;
-            return inflater.Inflate(Resource.Layout.thinlist, container, false);
+            return layout;
         }
 
 		public override void OnViewCreated(View view, Bundle savedInstanceState)
