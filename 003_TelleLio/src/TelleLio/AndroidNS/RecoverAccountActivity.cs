@@ -421,18 +421,8 @@ namespace TelleLio.AndroidNS
         {
             try
             {
-                string valCode = "";
-
-                for (int i = 0; i < llCodeContainer.ChildCount; i++)
-                {
-                    var view = llCodeContainer.GetChildAt(i);
-                    if (view is EditText input)
-                    {
-                        valCode = valCode + input.Text;
-                    }
-                }
                 // Leading zeros are dropped: boxes 0,0,1,2,3,4 give 1234.
-                return Int64.Parse(valCode);
+                return Int64.Parse(GetCodeText());
             }
             catch (Exception ex)
             {
@@ -443,13 +433,26 @@ namespace TelleLio.AndroidNS
 
         private int GetCodeDigitCount()
         {
+            string valCode = GetCodeText();
+            return valCode.Length > 0 && valCode.All(char.IsDigit) ? valCode.Length : 0;
+        }
+
+        /// <summary>
+        /// The text of the code boxes, in order.
+        /// </summary>
+        private string GetCodeText()
+        {
             string valCode = "";
+
             for (int i = 0; i < llCodeContainer.ChildCount; i++)
             {
-                if (llCodeContainer.GetChildAt(i) is EditText input)
+                var view = llCodeContainer.GetChildAt(i);
+                if (view is EditText input)
+                {
                     valCode = valCode + input.Text;
+                }
             }
-            return valCode.Length > 0 && valCode.All(char.IsDigit) ? valCode.Length : 0;
+            return valCode;
         }
 
         /// <summary>
