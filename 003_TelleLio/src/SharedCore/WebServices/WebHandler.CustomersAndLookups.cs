@@ -193,8 +193,7 @@ namespace SharedCore.WebServices
         {
             BIUserReturn ret = new BIUserReturn();
 
-            // req is the same object as pRequest, so these assignments change the caller's
-            // instance.
+            // These assignments change the caller's pRequest instance.
             pRequest.CompanyId = pAuth.CompanyId;
             pRequest.AppId = pAuth.AppId;
             pRequest.UserName = pAuth.UserName;
