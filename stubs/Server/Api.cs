@@ -219,11 +219,12 @@ public static partial class Api
 			if (ok) lock (store.Sync) store.CaptchaTokens.Add(ctx.Request.Query["response"]);
 			return Results.Json(new { success = ok, challenge_ts = DateTime.UtcNow.ToString("o"), hostname = "127.0.0.1" });
 		});
-		// One result, typed as Maps types it: a postal code for a postal-code lookup, else a street address.
+		// Typed as Maps types it: a postal code for a postal-code lookup, else a street address followed, as Maps
+		// does, by the broader city result with its own (central) coordinates.
 		app.MapGet("/maps/api/geocode/json", (HttpContext ctx) => Results.Text(new JObject
 		{
 			["status"] = "OK",
-			["results"] = new JArray(new JObject
+			["results"] = new JArray(new[] { new JObject
 			{
 				["types"] = new JArray(ctx.Request.Query["components"].ToString().StartsWith("postal_code") ? "postal_code" : "street_address"),
 				["formatted_address"] = "1 Main Street, Toronto, ON M5V 1A1, Canada",
@@ -233,7 +234,13 @@ public static partial class Api
 					new JObject { ["long_name"] = "Canada", ["short_name"] = "CA", ["types"] = new JArray("country") },
 					new JObject { ["long_name"] = "M5V 1A1", ["short_name"] = "M5V 1A1", ["types"] = new JArray("postal_code") }),
 				["geometry"] = new JObject { ["location"] = new JObject { ["lat"] = 43.6426, ["lng"] = -79.3871 } }
-			})
+			}, ctx.Request.Query["components"].ToString().StartsWith("postal_code") ? null : new JObject
+			{
+				["types"] = new JArray("locality", "political"),
+				["formatted_address"] = "Toronto, ON, Canada",
+				["address_components"] = new JArray(new JObject { ["long_name"] = "Toronto", ["short_name"] = "Toronto", ["types"] = new JArray("locality") }),
+				["geometry"] = new JObject { ["location"] = new JObject { ["lat"] = 43.6532, ["lng"] = -79.3832 } }
+			} }.Where(r => r != null))
 		}.ToString(), "application/json"));
 		app.MapGet("/maps/api/distancematrix/json", () => Results.Text(new JObject
 		{

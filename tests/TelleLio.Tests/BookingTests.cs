@@ -182,6 +182,8 @@ namespace TelleLio.Tests
 			WaitFor("title \"Within Service Area\"");
 			AndroidHost.Tap("button2");
 			WaitFor("Alex Stone");
+			// The address takes the street result's coordinates, not those of the broader city result after it.
+			Assert.Equal(43.6426, AndroidHost.Run(() => ((WizardActivity)AndroidHost.Current).mRequestItem.MobileAddress.Latitude));
 			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
 			WaitFor("btnBook");
 			AndroidHost.Tap("btnBook");

@@ -72,6 +72,15 @@ namespace TelleLio.Tests
 		{
 			SharedConfig.AppType = AppType.Single;
 			Steps.LogOut();
+			// With no location known yet, the search runs without it.
+			var locations = AndroidHost.Run(() => (Android.Locations.LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService));
+			AndroidHost.Run(() => { locations.RemoveTestProvider("gps"); BookItApp.LastKnownLocation = null; });
+			AndroidHost.Tap("et_business");
+			Search("Sample");
+			Assert.Contains("lv_companies items=5", AndroidHost.Screen());
+			AndroidHost.Back();
+			AndroidHost.Back();
+			AndroidHost.Run(() => locations.SetTestProviderLocation("gps", new Android.Locations.Location("gps") { Latitude = 43.65, Longitude = -79.38 }));
 			AndroidHost.Tap("et_business");
 			Search("Sample");
 			var screen = AndroidHost.Screen();

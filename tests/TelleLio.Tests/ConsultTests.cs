@@ -33,6 +33,8 @@ namespace TelleLio.Tests
 				BIServiceConsultation c;
 				lock (fixture.Server.Store.Sync) { c = fixture.Server.Store.Consultations.Last(); }
 				Assert.Equal(("Haircut", 301L, 0L), (c.Service.ServiceName, c.SelectedEmployee.EmployeeId, c.Status));
+				// The business has not answered yet: the consultation is pending and cannot be booked.
+				lock (fixture.Server.Store.Sync) { c.Status = TelleLio.Models.Enums.ConsultationStatus.Pending; }
 				AndroidHost.Tap("btnClose");
 				Steps.Until(() => AndroidHost.Current is HomeActivity);
 				WaitFor("tvApptService \"In-App Consultation: Haircut\"", true);
@@ -40,6 +42,7 @@ namespace TelleLio.Tests
 				AndroidHost.Item("listView_Appointments", rows.FindIndex(l => l.Contains("In-App")) - 1);
 				Steps.Until(() => AndroidHost.Current is AppConsultContainerActivity && AndroidHost.Screen().Contains("tvLocation \"Location: Downtown"));
 				Assert.Contains("tvService \"Haircut\"", AndroidHost.Screen());
+				Assert.EndsWith("(disabled)", AndroidHost.Screen().Split('\n').First(l => l.Contains("btnBook")));
 				AndroidHost.Tap("imgNavBack");
 				Steps.Until(() => AndroidHost.Current is HomeActivity);
 			}

@@ -108,6 +108,31 @@ namespace TelleLio.Tests
 			Assert.Equal(first.LocationIds.OrderBy(x => x), (await services.GetWithChildren(first.ServiceId)).Locations.Select(x => x.LocationId).OrderBy(x => x));
 		}
 
+		/// A form's synced answer id goes to that form's stored photos only, not to another form's photos for the same question.
+		[Fact]
+		public async Task FormAnswerIdGoesToItsOwnPhotosOnly()
+		{
+			var photos = await APPFormContentPhotosService.NewService();
+			var forms = await APPFormService.NewService();
+			await photos.UpdatePhotosForQuestion(990301, 990303, 0, new List<string> { "photo-a" });
+			await photos.UpdatePhotosForQuestion(990302, 990303, 0, new List<string> { "photo-b" });
+			try
+			{
+				var data = new BIFormData { Id = 990301, UserId = 990100 };
+				data.Content.Add(new BIFormContent { QuestionId = 990303, AnswerId = 77 });
+				await forms.UpdateUserForms(new BIForm { FormId = 990300, FormData = new List<BIFormData> { data } }, 990100);
+				Assert.Equal(77, (await photos.Get(x => x.FormDataId == 990301)).AnswerId);
+				Assert.Equal(0, (await photos.Get(x => x.FormDataId == 990302)).AnswerId);
+			}
+			finally
+			{
+				await photos.DeleteAll(await photos.Get<long>(x => x.QuestionId == 990303, x => x.Index));
+				var contents = await APPFormContentService.NewService();
+				await contents.DeleteAll(await contents.Get<long>(x => x.FormDataId == 990301, x => x.Sequence));
+				await forms.DeleteAll(await forms.Get<long>(x => x.FormId == 990300, x => x.FormDataId));
+			}
+		}
+
 		[Fact]
 		public void LoginIsKeptAndClearedAndThePasswordHashed()
 		{

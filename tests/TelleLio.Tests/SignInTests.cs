@@ -133,6 +133,10 @@ namespace TelleLio.Tests
 			AndroidHost.Tap("chkTerms");
 			AndroidHost.Type("txtPhoneNumber", "41655");
 			Assert.Contains("btnRegister \"register\" (disabled)", AndroidHost.Screen());
+			// Back (after the keyboard) leaves the registration for the login screen.
+			AndroidHost.Back();
+			AndroidHost.Back();
+			Assert.IsType<LoginActivity>(AndroidHost.Current);
 		}
 
 		[Fact]

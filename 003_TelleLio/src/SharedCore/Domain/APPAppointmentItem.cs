@@ -215,8 +215,9 @@ namespace SharedCore.Domain
                         MapCoordinates empLocCoord = await MapsHelper.GetCoordinates(new APPAddress(loc.Address), googleApiKey);
                         MapDistance distance = await MapsHelper.GetDistanceInMeters(empLocCoord, addrCoord, googleApiKey);
                         distance.FromLocationId = loc.LocationId;
-                        // Strict less-than keeps the first location seen when two distances tie.
-                        if (closestDistance == null || distance.DistanceKM < closestDistance.DistanceKM)
+                        // Strict less-than keeps the first location seen when two distances tie. A
+                        // distance flagged invalid is not ranked.
+                        if (!distance.IsInvalid && (closestDistance == null || distance.DistanceKM < closestDistance.DistanceKM))
                         {
                             closestDistance = distance;
                         }

@@ -36,6 +36,7 @@ namespace SharedCore.Helpers
 
 				foreach (var result in x.results)
 				{
+					addrMatch = false;
 					if (result.types != null)
 					{
 						foreach (var resultType in result.types)
@@ -95,6 +96,7 @@ namespace SharedCore.Helpers
 
 				foreach (var result in x.results)
 				{
+					addrMatch = false;
 					if (result.types != null)
 					{
 						foreach (var resultType in result.types)
@@ -272,7 +274,12 @@ namespace SharedCore.Helpers
 								// which location was closest.
 								distRsp.FromLocationId = loc.LocationId;
 
-								closestLocationDistances.Add(distRsp);
+								// A distance flagged invalid carries no real value, so it is not
+								// ranked.
+								if (!distRsp.IsInvalid)
+								{
+									closestLocationDistances.Add(distRsp);
+								}
 							}
 						}
 					}

@@ -242,7 +242,7 @@ namespace TelleLio.AndroidNS
                 // Set the background of the Toast to the custome background
                 var toastView = toast.View;
                 // Toast.View can be null, for example for text toasts on newer Android versions.
-                // In that case the toast is never shown at all, not even unstyled.
+                // In that case the toast is shown unstyled.
                 if (toastView != null)
                 {
                     toastView.Background = toastBackground;
@@ -259,8 +259,8 @@ namespace TelleLio.AndroidNS
                     // position.
                     toast.SetGravity(Android.Views.GravityFlags.CenterHorizontal | Android.Views.GravityFlags.Top, 0, 40);
                     toastView.SetPadding(50, 30, 50, 30);
-                    toast.Show();
                 }
+                toast.Show();
             }
             catch (Exception ex)
             {

@@ -263,11 +263,11 @@ namespace TelleLio.AndroidNS
                 });
                 try
                 {
-                    if (hasLocationPermission)
+                    if (hasLocationPermission && address != null)
                     {
                         // The location search uses address, which is set in the background after
-                        // permission is granted. A search made before that finishes finds address
-                        // still null.
+                        // permission is granted. A search made before that finishes, or when the
+                        // device has no location, runs without it.
                         var a = await WebHandler.Instance.GetCompanies(txtCompany.Text.ToString(), address.City, address.CountryCode, (double)address.Latitude, (double)address.Longitude);
                         companies = a;
                     }

@@ -35,9 +35,8 @@ namespace TelleLio.AndroidNS
             var transaction = this.SupportFragmentManager.BeginTransaction();
             var frag = new TelleLio.AndroidNS.fragments.RegisterFragment(mBusinessNameForGeneric, mBusinessCountry, mBusinessIdForGeneric);
             transaction.Replace(Resource.Id.RegisterFragmentContainer, frag);
-            // The fragment goes on the back stack under "profileedit", so Back first pops the
-            // fragment and leaves an empty container before the activity closes.
-            transaction.AddToBackStack("profileedit");
+            // The fragment is the screen's first, so it stays off the back stack and Back closes
+            // the activity.
             transaction.Commit();
         }
     }

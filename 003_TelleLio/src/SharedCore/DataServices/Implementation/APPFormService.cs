@@ -94,9 +94,9 @@ namespace SharedCore.DataServices.Implementation
                                 //if this formdatacontent has an answerid, associate it with the image record, if found
                                 if (question.AnswerId > 0)
                                 {
-                                    // Photos are matched by QuestionId only, so every stored photo
-                                    // for that question takes this answer id.
-                                    var foundImages = await psvc.Get<long>(x => x.QuestionId == questionItem.QuestionId, x => x.Index);
+                                    // Photos are matched by this form data item and question, so
+                                    // another form's photos for the same question keep their ids.
+                                    var foundImages = await psvc.Get<long>(x => x.FormDataId == item.Id && x.QuestionId == questionItem.QuestionId, x => x.Index);
                                     if (foundImages != null)
                                     {
                                         foreach (var img in foundImages)

@@ -61,6 +61,9 @@ namespace TelleLio.AndroidNS.Adapters
 			int type = medias != null ? medias[position].MediaType : drafts[position].MediaType;
 
 			string fileUrl = medias != null ? medias[position].Url : drafts[position].FileUrl;
+			// The cell keeps the file it shows, so a video thumbnail that finishes after the cell
+			// is rebound to another item is not written into it.
+			holder.imageView.Tag = fileUrl;
 
 			if (type == (int)SharedCore.Enums.ResourceType.Image)
 			{

@@ -1194,6 +1194,7 @@ namespace TelleLio.AndroidNS.fragments
                     mllFormsContainer.RemoveAllViews();
                     AWController.mFormWebViewContainers = new Dictionary<long, FrameLayout>();
                     AWController.mFormPageInstances = new List<FormExtPageCS>();
+                    mFragmentList = new List<MauiPageFragment>();
                     var fragmentTrans = AWController.SupportFragmentManager.BeginTransaction();
                     // prevId of 0 marks the first container, which aligns to the top.
                     int prevId = 0;

@@ -101,7 +101,7 @@ namespace TelleLio.AndroidNS.fragments
             lsvAllergies = v.FindViewById<ListView>(Resource.Id.lsvAllergies);
             lsvAllergies.ItemClick += ClickAllergyItem;
 
-            mAdapter = new AllergyListAdapter(Activity, mItems);
+            mAdapter = new AllergyListAdapter(Activity, mItems, () => mSelectedItemsPosition);
             lsvAllergies.Adapter = mAdapter;
 
             // Shows remove while any item is selected and add otherwise; ClickAllergyItem raises

@@ -20,11 +20,13 @@ namespace TelleLio.AndroidNS.fragments
     {
         public List<APPUserAllergy> mItems;
         Activity mContext;
+        Func<List<int>> mSelectedPositions;
 
-        public AllergyListAdapter(Activity c, List<APPUserAllergy> pItems)
+        public AllergyListAdapter(Activity c, List<APPUserAllergy> pItems, Func<List<int>> pSelectedPositions)
         {
             mItems = pItems;
             mContext = c;            
+            mSelectedPositions = pSelectedPositions;
         }
 
 
@@ -57,6 +59,17 @@ namespace TelleLio.AndroidNS.fragments
             // state.
             txtDescription.Visibility = ViewStates.Gone;
             imgStatus.Visibility = ViewStates.Gone;
+
+            // The selection highlight is set again from the caller's selected positions, so a
+            // reused row does not keep another row's highlight.
+            if (mSelectedPositions().Contains(position))
+            {
+                view.ShowSelectedView(true);
+            }
+            else
+            {
+                view.RemoveSelectedView();
+            }
 
             return view;
         }

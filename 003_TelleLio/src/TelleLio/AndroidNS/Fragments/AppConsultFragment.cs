@@ -582,8 +582,9 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
 
     /// <summary>
     /// A CanBeBooked of null counts as bookable, and only an explicit failure disables the button.
-    /// The alert appears only when pShowMessage is set, so refreshing the button state does not
-    /// keep repeating it.
+    /// Other statuses than approved, or edited with a suggested service, keep the button as
+    /// SetData left it. The alert appears only when pShowMessage is set, so refreshing the button
+    /// state does not keep repeating it.
     /// </summary>
     public void CheckServiceForEnableBookButton(bool pShowMessage = false)
     {
@@ -614,6 +615,10 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
                     mActivity.Alert(AppLocalization.Labels.appt_unableToBook, mConsultation.SuggestedService.CanBeBooked.Message, null);
                 }
             }
+        }
+        else
+        {
+            return;
         }
 
         if (enableBookButton)

@@ -536,6 +536,13 @@ namespace TelleLio.AndroidNS.fragments
                     }
                     catch (Exception e)
                     {
+                        // A result that cannot be applied ends the wait with the error alert.
+                        mActivity.RunOnUiThread(() =>
+                        {
+                            mBtnPay.HideLoading();
+                            mBookAndPayBtn.HideLoading();
+                            mActivity.Alert(AppLocalization.Labels.common_connectionError, AppLocalization.Messages.common_pleaseTryAgainLater);
+                        });
                     }
                 }
                 else

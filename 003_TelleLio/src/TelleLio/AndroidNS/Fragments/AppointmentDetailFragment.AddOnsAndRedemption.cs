@@ -329,10 +329,11 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         pbFormsLoader.Visibility = ViewStates.Visible;
                         mllFormsContainer.RemoveAllViews();
-                        // The containers and page instances are reset so callbacks from an earlier
-                        // build cannot touch views that were removed.
+                        // The containers, page instances and form fragments are reset so callbacks
+                        // and lookups from an earlier build cannot touch views that were removed.
                         AWController.mFormWebViewContainers = new Dictionary<long, FrameLayout>();
                         AWController.mFormPageInstances = new List<FormExtPageCS>();
+                        mFragmentList = new List<MauiPageFragment>();
 
                         var fragmentManager = AWController.SupportFragmentManager;
                         var transaction = fragmentManager.BeginTransaction();
@@ -481,8 +482,8 @@ namespace TelleLio.AndroidNS.fragments
 
                         // Connectivity is read once for the whole batch. Offline, additions and
                         // changes are skipped with a message, but deletions still apply because
-                        // they need no server check.
-                        bool netStatus = Android.Net.ConnectivityManager.FromContext(BookItApp.Current.ApplicationContext).ActiveNetworkInfo.IsConnectedOrConnecting;
+                        // they need no server check. No active network counts as offline.
+                        bool netStatus = Android.Net.ConnectivityManager.FromContext(BookItApp.Current.ApplicationContext).ActiveNetworkInfo?.IsConnectedOrConnecting == true;
                         if (added != null && added.Count > 0)
                         {
                             if (netStatus)
@@ -827,6 +828,7 @@ namespace TelleLio.AndroidNS.fragments
                         mActivity.RunOnUiThread(delegate ()
                         {
                             mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
+                            pButton.HideLoading();
                         });
                         return false;
                     }
@@ -835,6 +837,7 @@ namespace TelleLio.AndroidNS.fragments
                         mActivity.RunOnUiThread(delegate ()
                         {
                             mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
+                            pButton.HideLoading();
                         });
                         return false;
                     }
@@ -911,6 +914,7 @@ namespace TelleLio.AndroidNS.fragments
                     mActivity.RunOnUiThread(delegate ()
                     {
                         mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
+                        pButton.HideLoading();
                     });
                     return false;
                 }
@@ -919,6 +923,7 @@ namespace TelleLio.AndroidNS.fragments
                     mActivity.RunOnUiThread(delegate ()
                     {
                         mActivity.ToastMessage(BookItCore.AppLocalization.Labels.package_cannotRedeem, ToastMessageStatus.Warning, ToastLength.Short);
+                        pButton.HideLoading();
                     });
                     return false;
                 }

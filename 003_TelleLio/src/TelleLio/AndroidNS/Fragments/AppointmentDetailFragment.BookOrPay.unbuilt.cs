@@ -74,6 +74,8 @@ namespace TelleLio.AndroidNS.fragments
             Dictionary<long, string> bookingErrors = new Dictionary<long, string>();
             Dictionary<long, string> paymentErrors = new Dictionary<long, string>();
 
+            BookAndPay();
+
             void BookAndPay()
             {
                  mBookAndPayBtn.HideLoading();
@@ -236,8 +238,9 @@ namespace TelleLio.AndroidNS.fragments
 
                                 if (pPaymentRequired)
                                 {
-                                    // only bill against the primary
-                                    if (ret.Appointments.First().AppointmentId == appt.AppointmentId)
+                                    // only bill against the primary; a new appointment (local id
+                                    // 0) is the primary of its own reservation
+                                    if (appt.AppointmentId == 0 || ret.Appointments.First().AppointmentId == appt.AppointmentId)
                                     {
                                         var payRet = await WebHandler.Instance
                                             .PayForAppointment(Auth, ret.Appointments.First().AppointmentId,
@@ -251,8 +254,8 @@ namespace TelleLio.AndroidNS.fragments
                                         {
                                             if (!payRet.Success)
                                             {
-                                                paymentErrors.Add(appt.AppointmentId,
-                                                    string.Format("{0} - {1}", appt.ServiceName, payRet.Message));
+                                                paymentErrors[appt.AppointmentId] =
+                                                    string.Format("{0} - {1}", appt.ServiceName, payRet.Message);
                                             }
                                             else
                                             {
@@ -284,9 +287,9 @@ namespace TelleLio.AndroidNS.fragments
                                         }
                                         else
                                         {
-                                            paymentErrors.Add(appt.AppointmentId,
+                                            paymentErrors[appt.AppointmentId] =
                                                 string.Format("{0} - {1}", appt.ServiceName,
-                                                    Labels.common_connectionError));
+                                                    Labels.common_connectionError);
                                         }
                                     }
                                 }
@@ -315,8 +318,9 @@ namespace TelleLio.AndroidNS.fragments
                             else
                             {
                                 // Booking errors use the server message alone, without the service
-                                // name that payment errors carry.
-                                bookingErrors.Add(appt.AppointmentId, ret.Message);
+                                // name that payment errors carry. New appointments share the local
+                                // id 0, so a later error of one replaces the earlier.
+                                bookingErrors[appt.AppointmentId] = ret.Message;
                             }
                         }
                         else

@@ -337,15 +337,15 @@ namespace TelleLio.AndroidNS.fragments
                                             paymentErrors.Add(item.Appointment.AppointmentId, correspondingPaymentResult.Message == Messages.stripe_NoCharge ? correspondingPaymentResult.Message + "\n" + Messages.stripe_couldNotComplete : correspondingPaymentResult.Message);
                                         }
 
-                                        // This runs when there is no expense order item.
-                                        // correspondingPaymentResult is dereferenced even when it
-                                        // is null, so a missing result throws here.
+                                        // This runs when there is no expense order item, or no
+                                        // payment result at all; the latter keeps only the "could
+                                        // not complete" line.
                                         BasicResponseItem dummyResponse = new BasicResponseItem()
                                         {
-                                            Status = correspondingPaymentResult.Status,
-                                            Message = correspondingPaymentResult.Message + "\n" + Messages.stripe_couldNotComplete,
-                                            actionPerformed = correspondingPaymentResult.actionPerformed,
-                                            redirectUrl = correspondingPaymentResult.redirectUrl
+                                            Status = correspondingPaymentResult?.Status,
+                                            Message = correspondingPaymentResult?.Message + "\n" + Messages.stripe_couldNotComplete,
+                                            actionPerformed = correspondingPaymentResult?.actionPerformed,
+                                            redirectUrl = correspondingPaymentResult?.redirectUrl
                                         };
 
 

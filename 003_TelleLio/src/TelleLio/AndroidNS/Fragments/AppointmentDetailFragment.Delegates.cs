@@ -575,7 +575,6 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         if (response.Success)
                         {
-                            isValid = true;
                             // A valid coupon replaces any package redemption on this appointment
                             // before the coupon is applied.
                             ClearRedemptionsAndDiscounts(appt);
@@ -593,6 +592,7 @@ namespace TelleLio.AndroidNS.fragments
                                 false,
                                 response.Discount.DiscountId
                             );
+                            isValid |= reserved;
 
                             if (!reserved)
                             {                                
@@ -621,8 +621,8 @@ namespace TelleLio.AndroidNS.fragments
 
                 mActivity.RunOnUiThread(() =>
                 {
-                    // isValid is true if any appointment accepted the code. In that case the
-                    // success text is shown even when others failed.
+                    // isValid is true if any appointment accepted the code and was reserved with
+                    // it. In that case the success text is shown even when others failed.
                     mPricingAdapter.mIsPromoCodeValid = isValid;
                     
                     if (isValid) mPricingAdapter.mPromoCodeMessage = $"'{pCode}' applied successfully!";

@@ -148,6 +148,7 @@ namespace TelleLio.AndroidNS.fragments
 
         ChatReceiver mChatListener;
         AppointmentNotificationReceiver mApptNotifListener;
+        AppointmentNotificationReceiver mSilentRefreshListener;
 
         /// <summary>
         /// Wizard mode (AWController set) charges the total deposit when one exists, otherwise the
@@ -316,11 +317,19 @@ namespace TelleLio.AndroidNS.fragments
             var intentAppFilter = new IntentFilter(BroadcastKeys.AppointmentBooked);
             LocalBroadcastManager.GetInstance(mActivity).RegisterReceiver(mApptNotifListener, intentAppFilter);
 
-            // The silent refresh receiver is kept only in a local variable, so this class holds no
-            // reference to it for later unregistering.
             var intentAppRefreshFilter = new IntentFilter(BroadcastKeys.SilentAppointmentRefresh);
-            var silentReceiver = new AppointmentNotificationReceiver(NotifySilentAppointmentRefresh, this, Activity);
-            LocalBroadcastManager.GetInstance(mActivity).RegisterReceiver(silentReceiver, intentAppRefreshFilter);
+            mSilentRefreshListener = new AppointmentNotificationReceiver(NotifySilentAppointmentRefresh, this, Activity);
+            LocalBroadcastManager.GetInstance(mActivity).RegisterReceiver(mSilentRefreshListener, intentAppRefreshFilter);
+        }
+
+        public override void OnDestroy()
+        {
+            // The receivers registered in OnCreate go with the fragment, so a closed screen is
+            // not kept or refreshed.
+            LocalBroadcastManager.GetInstance(mActivity).UnregisterReceiver(mChatListener);
+            LocalBroadcastManager.GetInstance(mActivity).UnregisterReceiver(mApptNotifListener);
+            LocalBroadcastManager.GetInstance(mActivity).UnregisterReceiver(mSilentRefreshListener);
+            base.OnDestroy();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -27,6 +27,7 @@ namespace TelleLio.AndroidNS.fragments
     public class CategoriesFragment : AWFragment
     {
         private CategoryAdapter mAdapter;
+        private readonly System.Threading.SemaphoreSlim mAdapterLock = new System.Threading.SemaphoreSlim(1, 1);
         private ListView lvCategories;
         private Spinner spnServiceLocations;
         private APPCompanyLocation mSelectedLocation;
@@ -405,9 +406,9 @@ namespace TelleLio.AndroidNS.fragments
         }
 
         /// <summary>
-        /// The adapter is built on the first call and refilled on later ones, always for the
-        /// current branch (0 meaning all). Attaching it and calling NotifyDataSetChanged must
-        /// happen on the UI thread.
+        /// The adapter is built on the first call and refilled on later ones, one at a time,
+        /// always for the current branch (0 meaning all). Attaching it and calling
+        /// NotifyDataSetChanged must happen on the UI thread.
         /// </summary>
         public void SetAdapterData()
         {
@@ -415,6 +416,9 @@ namespace TelleLio.AndroidNS.fragments
             progress = StaticHelper.GetLoadingDialog(mActivity);
 
             System.Threading.ThreadPool.QueueUserWorkItem(async state => {
+                // One fill runs at a time, so calls close together build a single adapter and the
+                // last one reads the branch chosen last.
+                await mAdapterLock.WaitAsync();
                 if (mAdapter == null)
                 {
                     mAdapter = new CategoryAdapter(mActivity, mSelectedLocation != null ? mSelectedLocation.LocationId : 0, true, AWController == null, false);
@@ -423,6 +427,7 @@ namespace TelleLio.AndroidNS.fragments
                 {
                     await mAdapter.SetData(mSelectedLocation != null ? mSelectedLocation.LocationId : 0, true, AWController == null, false);
                 }
+                mAdapterLock.Release();
 
                 mActivity?.RunOnUiThread(() => {
                     lvCategories.Adapter = mAdapter;

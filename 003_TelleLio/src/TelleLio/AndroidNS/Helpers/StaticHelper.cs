@@ -371,6 +371,12 @@ namespace TelleLio.AndroidNS.Helpers
                 var vidTimeSpanStr = vidTimeSpan.Hours > 0 ? string.Format("{0:D2}:{1:D2}:{2:D2}", vidTimeSpan.Hours, vidTimeSpan.Minutes, vidTimeSpan.Seconds) : string.Format("{0:D2}:{1:D2}", vidTimeSpan.Minutes, vidTimeSpan.Seconds);
                 activity.RunOnUiThread(() =>
                 {
+                    // A cell tagged with another file has been rebound meanwhile and keeps what it
+                    // shows now.
+                    if (iv.Tag != null && iv.Tag.ToString() != fileUrl)
+                    {
+                        return;
+                    }
                     // The bitmap is disposed right after it is set on the image view.
                     using (vidImgBm)
                     {

@@ -21,15 +21,15 @@ namespace TelleLio.Models.Models
         public List<BITaxRate> TaxRates { get; set; }
 
         /// <summary>
-        /// Sums only rates that are not exempted. TaxExempted must be non-null, or .Value throws,
-        /// and it defaults to true, so a rate counts only once it is set to false. Example: amounts
-        /// 2.00 and 0.50 with the second exempted give 2.00.
+        /// Sums only rates that are not exempted. TaxExempted defaults to true, so a rate counts
+        /// once it is set to false, or to null (no exemption). Example: amounts 2.00 and 0.50
+        /// with the second exempted give 2.00.
         /// </summary>
         public decimal TotalTax
         {
             get
             {
-                return TaxRates.Where(r => !r.TaxExempted.Value).Select(r => r.TaxAmount).Sum();
+                return TaxRates.Where(r => r.TaxExempted != true).Select(r => r.TaxAmount).Sum();
             }
         }
 
