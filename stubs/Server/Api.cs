@@ -221,12 +221,12 @@ public static partial class Api
 		});
 		// Typed as Maps types it: a postal code for a postal-code lookup, else a street address followed, as Maps
 		// does, by the broader city result with its own (central) coordinates.
-		app.MapGet("/maps/api/geocode/json", (HttpContext ctx) => Results.Text(new JObject
+		app.MapGet("/maps/api/geocode/json", (HttpContext ctx) =>
 		{
-			["status"] = "OK",
-			["results"] = new JArray(new[] { new JObject
+			bool postal = ctx.Request.Query["components"].ToString().StartsWith("postal_code");
+			var results = new JArray(new JObject
 			{
-				["types"] = new JArray(ctx.Request.Query["components"].ToString().StartsWith("postal_code") ? "postal_code" : "street_address"),
+				["types"] = new JArray(postal ? "postal_code" : "street_address"),
 				["formatted_address"] = "1 Main Street, Toronto, ON M5V 1A1, Canada",
 				["address_components"] = new JArray(
 					new JObject { ["long_name"] = "Toronto", ["short_name"] = "Toronto", ["types"] = new JArray("locality") },
@@ -234,14 +234,19 @@ public static partial class Api
 					new JObject { ["long_name"] = "Canada", ["short_name"] = "CA", ["types"] = new JArray("country") },
 					new JObject { ["long_name"] = "M5V 1A1", ["short_name"] = "M5V 1A1", ["types"] = new JArray("postal_code") }),
 				["geometry"] = new JObject { ["location"] = new JObject { ["lat"] = 43.6426, ["lng"] = -79.3871 } }
-			}, ctx.Request.Query["components"].ToString().StartsWith("postal_code") ? null : new JObject
+			});
+			if (!postal)
 			{
-				["types"] = new JArray("locality", "political"),
-				["formatted_address"] = "Toronto, ON, Canada",
-				["address_components"] = new JArray(new JObject { ["long_name"] = "Toronto", ["short_name"] = "Toronto", ["types"] = new JArray("locality") }),
-				["geometry"] = new JObject { ["location"] = new JObject { ["lat"] = 43.6532, ["lng"] = -79.3832 } }
-			} }.Where(r => r != null))
-		}.ToString(), "application/json"));
+				results.Add(new JObject
+				{
+					["types"] = new JArray("locality", "political"),
+					["formatted_address"] = "Toronto, ON, Canada",
+					["address_components"] = new JArray(new JObject { ["long_name"] = "Toronto", ["short_name"] = "Toronto", ["types"] = new JArray("locality") }),
+					["geometry"] = new JObject { ["location"] = new JObject { ["lat"] = 43.6532, ["lng"] = -79.3832 } }
+				});
+			}
+			return Results.Text(new JObject { ["status"] = "OK", ["results"] = results }.ToString(), "application/json");
+		});
 		app.MapGet("/maps/api/distancematrix/json", () => Results.Text(new JObject
 		{
 			["status"] = "OK",
