@@ -32,6 +32,19 @@ namespace TelleLio.Tests
 		[Fact]
 		public void BookAnAppointmentThroughTheWizard()
 		{
+			// With no payment method chosen, a slot taken meanwhile is refused with the server's reason.
+			WizardToReview("Taken");
+			var st = fixture.Server.Store;
+			var block = new BIAppointment { AppointmentId = 990501, StatusId = 2 };
+			lock (st.Sync)
+			{
+				var i = st.Quotes.Last(q => !q.IsBooked).Items[0];
+				(block.EmployeeId, block.AppointmentDate, block.StartTime, block.EndTime) = (i.EmployeeId ?? 0, i.RequestedDate.Date, i.RequestedDate.TimeOfDay, i.EndTime ?? default);
+				st.Appointments.Add(block);
+			}
+			AndroidHost.Tap("btnBook");
+			WaitFor("The selected time is no longer available.");
+			lock (st.Sync) { st.Appointments.Remove(block); st.Quotes.RemoveAll(q => !q.IsBooked); }
 			WizardToReview("Short on the sides please", true);
 			var screen = AndroidHost.Screen();
 			Assert.Contains("tvWhatDetail \"Haircut\"", screen);
@@ -121,6 +134,25 @@ namespace TelleLio.Tests
 			Assert.Contains("pricing_row_right \"-$4.00\"", AndroidHost.Screen());
 			Assert.Contains("pricing_row_right \"$40.00\"", AndroidHost.Screen());
 			AndroidHost.Back();
+		}
+
+		/// A colour added to the review page beside the haircut; removing the haircut's add-on keeps both services.
+		[Fact]
+		public void AddAServiceThenRemoveAnAddOnOnTheReview()
+		{
+			WizardToReview("Two", true);
+			AndroidHost.Tap("btnAddService");
+			WaitFor("Hair", true);
+			AndroidHost.Item("listview", 0);
+			Until(() => AndroidHost.Screen() is var s && s.Contains("lvCategories items=") && !s.Contains("lvCategories items=0"));
+			AndroidHost.Item("lvCategories", 1);
+			Until(() => AndroidHost.Screen() is var s && s.Contains("lv_awdatetime_datetimelist items=") && !s.Contains("lv_awdatetime_datetimelist items=0"));
+			AndroidHost.Item("lv_awdatetime_datetimelist", 0);
+			WaitFor("tvWhatDetail \"Colour\"");
+			AndroidHost.Tap("btnClose");
+			WaitFor("Removed Wash");
+			Assert.Contains("tvWhatDetail \"Colour\"", AndroidHost.Screen());
+			lock (fixture.Server.Store.Sync) { fixture.Server.Store.Quotes.RemoveAll(q => !q.IsBooked); }
 		}
 
 		/// A manicure for two spots with a photo in its special request; the server books and prices both spots.

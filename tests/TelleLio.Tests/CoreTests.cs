@@ -16,6 +16,7 @@ using SharedCore.AuthServices;
 using SharedCore.DataServices.Implementation;
 using SharedCore.Domain;
 using SharedCore.Helpers;
+using SharedCore.Interfaces;
 using SharedCore.WebServices;
 using TelleLio.AndroidNS;
 using TelleLio.Models.Models;
@@ -131,6 +132,22 @@ namespace TelleLio.Tests
 				await contents.DeleteAll(await contents.Get<long>(x => x.FormDataId == 990301, x => x.Sequence));
 				await forms.DeleteAll(await forms.Get<long>(x => x.FormId == 990300, x => x.FormDataId));
 			}
+		}
+
+		/// A required follow-up that the form wizard shows through its grandparent's trigger answer must be answered before submit.
+		[Fact]
+		public void RequiredFollowUpShownByItsGrandparentBlocksSubmit()
+		{
+			var questions = new List<APPFormContent>
+			{
+				new APPFormContent { QuestionId = 1, QuestionType = "Question", JumpTo = 2, JumpOnAnswer = "Yes", PostedAnswer = new List<string> { "Yes" } },
+				new APPFormContent { QuestionId = 2, QuestionType = "Answer", JumpTo = 3 },
+				new APPFormContent { QuestionId = 3, QuestionType = "Answer", IsRequired = true },
+			};
+			var form = new FormHelper((FormWizardDelegate)null, new APPForm { CanWrite = true }, questions, false);
+			Assert.False(form.CanSubmit());
+			questions[2].PostedAnswer = new List<string> { "Done" };
+			Assert.True(form.CanSubmit());
 		}
 
 		[Fact]

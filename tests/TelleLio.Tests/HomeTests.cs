@@ -348,12 +348,16 @@ namespace TelleLio.Tests
 			(bought.PackageType, bought.UserId, bought.PackagePurchaseId, bought.IsPurchased, bought.PackagePurchaseStatus, bought.PurchaseDate, bought.PurchaseExpirationDate) = ("Package", 1001, 99001, true, "Active", DateTime.Now, DateTime.Today.AddYears(1));
 			(bought.Services[0].NumberAvailable, bought.TotalServicesIncluded) = (5, 5);
 			mFixture.Server.Store.Purchases.Add(bought);
+			// A second one whose payment is past due is listed after it.
+			var pastDue = Newtonsoft.Json.JsonConvert.DeserializeObject<TelleLio.Models.Models.BIPackage>(Newtonsoft.Json.JsonConvert.SerializeObject(bought));
+			(pastDue.PackagePurchaseId, pastDue.PackagePurchaseStatus) = (99002, "PastDue");
+			mFixture.Server.Store.Purchases.Add(pastDue);
 			try
 			{
 				Steps.LogIn();
 				Steps.Until(() => !AndroidHost.Screen().Contains("[dialog"));
 				Menu(4);
-				Shows("Haircut 5-pack", "ACTIVE", "Expires: Expires one year after purchase");
+				Shows("Haircut 5-pack", "ACTIVE", "Expires: Expires one year after purchase", "PAST DUE");
 				// Its "book" opens the wizard for the package's haircut.
 				AndroidHost.Item("lvPackages", 0);
 				Steps.Until(() => AndroidHost.Current is PackageDetailActivity);
@@ -369,6 +373,7 @@ namespace TelleLio.Tests
 			finally
 			{
 				mFixture.Server.Store.Purchases.Remove(bought);
+				mFixture.Server.Store.Purchases.Remove(pastDue);
 			}
 		}
 	

@@ -523,9 +523,9 @@ namespace SharedCore.Helpers
             bool _AllRequiredQuestionsHaveAnswers = mQuestions.Where(x => x.QuestionTypeEnum == FormQuestionType.Question && x.IsRequired)
                                               .All(x => x.PostedAnswer.Count > 0);
 
-            // A required follow-up counts only when its direct parent's trigger answer was given.
-            // Unlike navigation, this check does not walk up to a grandparent, so a follow-up
-            // gated two levels up is never required.
+            // A required follow-up counts only when the trigger answer that navigation shows it by
+            // was given: its parent's, or, when the parent is a follow-up with no JumpOnAnswer,
+            // its grandparent's.
             List<APPFormContent> _FollowUpQuestions = mQuestions.Where(x => x.QuestionTypeEnum == FormQuestionType.FollowUpQuestion && x.IsRequired)
                                                                 .ToList();
 
@@ -540,6 +540,10 @@ namespace SharedCore.Helpers
                     {
 
                         APPFormContent parentQuestion = mQuestions.Where(x => x.JumpTo == question.QuestionId).FirstOrDefault();
+                        if (parentQuestion != null && parentQuestion.QuestionTypeEnum == FormQuestionType.FollowUpQuestion && string.IsNullOrEmpty(parentQuestion.JumpOnAnswer))
+                        {
+                            parentQuestion = mQuestions.Where(x => x.JumpTo == parentQuestion.QuestionId).FirstOrDefault();
+                        }
                         if (parentQuestion != null && parentQuestion.PostedAnswer.Count > 0 && parentQuestion.PostedAnswer.IndexOf(parentQuestion.JumpOnAnswer) != -1)
                         {
 

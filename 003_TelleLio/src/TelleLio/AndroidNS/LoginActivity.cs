@@ -669,12 +669,12 @@ namespace TelleLio.AndroidNS
                 string input = emailInput.Text;
                 long companyId = 0;
 
-                // In Single apps an empty business field leaves companyId at 0. Other app types
-                // always send the brand's company id.
+                // In Single apps an empty or unreadable business field leaves companyId at 0. Other
+                // app types always send the brand's company id.
                 if (SharedConfig.AppType == AppType.Single)
                 {
                     if (!string.IsNullOrEmpty(companyInput.Text))
-                        companyId = Int64.Parse(companyInput.Text);
+                        Int64.TryParse(companyInput.Text, out companyId);
                 }
                 else
                 {

@@ -1534,11 +1534,7 @@ namespace TelleLio.AndroidNS.fragments
                     break;
                 case RESULT_SELECT_PAYMENT:
                     var payment = JsonConvert.DeserializeObject<APPPaymentMethod>(data.Extras.GetString("data"));
-                    mPaymentSelected = payment;
-                    mPricingAdapter.SelectPaymentMethod(payment);
-                    mllPaymentWarning.Visibility = ViewStates.Gone;
-                    CheckEnableBookButton();
-                    mPricingAdapter.NotifyDataSetChanged();
+                    SelectPaymentMethod(payment);
                     break;
                 default:
                     break;

@@ -116,7 +116,7 @@ namespace TelleLio.AndroidNS.fragments
             lsvPushHistory.ItemClick += ListViewOnClick;
 
             // Only the photo list gets the scroll listener.
-            lsvPhotoHistory.SetOnScrollListener(new LoadMoreSrolling());
+            lsvPhotoHistory.SetOnScrollListener(new LoadMoreSrolling { mLoadMore = LoadMoreData });
 
             SwipeRefreshLayout srlRefreshPhoto = view.FindViewById<SwipeRefreshLayout>(Resource.Id.srlRefreshPhotoHistory);
 			// The spinner is stopped only after the refresh has finished, so it stays visible for
@@ -336,12 +336,13 @@ namespace TelleLio.AndroidNS.fragments
 
         /// <summary>
         /// Appends the next page of the current type. Reaching the end is recorded only when a
-        /// fetch comes back empty, and after that further calls return straight away.
+        /// fetch comes back empty, and after that, or while a page is loading, further calls
+        /// return straight away.
         /// </summary>
         private async void LoadMoreData()
         {
             int type = mCurrentSectionType;
-            if (mEndOfPost.ContainsKey(type) && mEndOfPost[type])
+            if (isNewDataLoading || (mEndOfPost.ContainsKey(type) && mEndOfPost[type]))
             {
                 // Do nothing if will loaded all data
                 return;
@@ -638,13 +639,15 @@ namespace TelleLio.AndroidNS.fragments
         }
 
         /// <summary>
-        /// Tracks whether the list has been scrolled to or near its end. getMoreRows is static, so
-        /// every instance of this listener shares it.
+        /// Tracks whether the list has been scrolled to or near its end, and loads the next page
+        /// through mLoadMore once scrolling stops there. getMoreRows is static, so every instance
+        /// of this listener shares it.
         /// </summary>
         public class LoadMoreSrolling : Java.Lang.Object, AbsListView.IOnScrollListener
         {
             public static bool getMoreRows;
             public int firstvisibleitem, visibleitemcount;
+            public Action mLoadMore;
 
             public void OnScroll(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
             {
@@ -666,6 +669,11 @@ namespace TelleLio.AndroidNS.fragments
                 if (firstvisibleitem + visibleitemcount == view.Count)
                 { //Bottom of the list
                     getMoreRows = true;
+                }
+                if (getMoreRows && scrollState == ScrollState.Idle)
+                {
+                    getMoreRows = false;
+                    mLoadMore();
                 }
             }
         }

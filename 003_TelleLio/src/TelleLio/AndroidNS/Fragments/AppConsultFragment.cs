@@ -746,8 +746,8 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
 
     private void SubmitRequest()
     {
-        // Notifications stay held while the request and photos are sent. They are released only on
-        // the success path, so a failed request leaves them held.
+        // Notifications stay held while the request and photos are sent, and are released once the
+        // reply has come back, whatever it says.
         BookItApp.ShouldHoldNotications = true;
 
         btnBook.ShowLoading();
@@ -783,6 +783,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
             mActivity.RunOnUiThread(() => {
 
                 btnBook.HideLoading();
+                BookItApp.ShouldHoldNotications = false;
 
                 if (consultationReturn != null)
                 {
@@ -799,7 +800,6 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
                         // from the result does not return to this filled-in form.
                         ResultActivity.OpenActivity(mActivity, AppLocalization.Labels.consult_submitted_title, AppLocalization.Messages.consult_submitted_successMessage);
                         mActivity.Finish();
-                        BookItApp.ShouldHoldNotications = false;
                     }
                     else
                     {
@@ -817,7 +817,8 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
     /// <summary>
     /// Uploads the photos chosen for missing slots. Afterwards the button reverts to booking
     /// whether or not the upload succeeded, and the result is reported only by the toast in
-    /// QueueUpload. Notifications are held here and not released in this method.
+    /// QueueUpload. Notifications are held while the photos upload, and the sent photos are cleared
+    /// so a later re-upload sends only new picks.
     /// </summary>
     private void ReuploadPhotos()
     {
@@ -831,11 +832,13 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
             if (mPhotosToUpload != null && mPhotosToUpload.Length > 0)
             {
                 await QueueUpload();
+                Array.Clear(mPhotosToUpload, 0, mPhotosToUpload.Length);
             }
 
             mActivity.RunOnUiThread(() => {
 
                 btnBook.HideLoading();
+                BookItApp.ShouldHoldNotications = false;
 
                 mResumingUpload = false;
 
@@ -1186,7 +1189,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
     /// <summary>
     /// A chat appears only when there is a real recipient: the staff chosen in the wizard, or the
     /// employee assigned to the consultation. An EmployeeId of 0 means none was chosen and gives no
-    /// chat.
+    /// chat. Each call replaces the chat that flChat already holds.
     /// </summary>
     private void SetChatWindow()
     {
@@ -1219,7 +1222,7 @@ public class AppConsultFragment : AWFragment, WebServiceUploadCallbacks
 
                 FragmentTransaction t = this.ChildFragmentManager.BeginTransaction();
 
-                t.Add(Resource.Id.flChat, mChatFragment, "ChatFragment");
+                t.Replace(Resource.Id.flChat, mChatFragment, "ChatFragment");
 
                 t.Commit();
             }

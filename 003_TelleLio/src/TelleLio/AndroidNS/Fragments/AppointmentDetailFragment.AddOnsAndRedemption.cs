@@ -646,9 +646,8 @@ namespace TelleLio.AndroidNS.fragments
 
                     mActivity.RunOnUiThread(delegate
                     {
-                        // Only the first returned appointment is shown. This assumes the remove
-                        // flow serves a single-appointment booking.
-                        UpdateServices(new List<APPAppointmentItem>() { temp.Data[0] });
+                        // Every returned appointment is shown, as the booking may hold several.
+                        UpdateServices(temp.Data);
 
                     });
                 }

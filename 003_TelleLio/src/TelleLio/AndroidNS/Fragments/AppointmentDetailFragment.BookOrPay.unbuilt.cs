@@ -140,7 +140,7 @@ namespace TelleLio.AndroidNS.fragments
 
                     foreach (var appt in mAppointments)
                     {
-                        long? eventId = 0;
+                        long? eventId = null;
                         BIAppointmentReturn ret = null;
 
                         // Appointments that need documents or dates but have no uploaded files for
@@ -165,7 +165,7 @@ namespace TelleLio.AndroidNS.fragments
 
                             if (AWController != null)
                             {
-                                appt.ClientId = eventId ?? 0;
+                                appt.ClientId = eventId ?? appt.ClientId;
                                 var appointmentCopy = appt.ToAppointmentItem();
                                 // Nested provider and service objects are cleared on the copy
                                 // before it is sent.

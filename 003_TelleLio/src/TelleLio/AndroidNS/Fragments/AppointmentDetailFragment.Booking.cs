@@ -367,8 +367,8 @@ namespace TelleLio.AndroidNS.fragments
                     {
                         IATCouponClaim couponClaimSvc = await IATCouponClaim.NewService();
                         // The coupon is taken from the first appointment that still has a
-                        // discount. If the server removed them all, First throws.
-                        BICoupon buffCoupon = mAppointments.First(x => x.PricingDetails != null && x.PricingDetails.AppliedDiscount != null).PricingDetails.AppliedDiscount.ToBICoupon();
+                        // discount, and is null when the server removed them all.
+                        BICoupon buffCoupon = mAppointments.FirstOrDefault(x => x.PricingDetails != null && x.PricingDetails.AppliedDiscount != null)?.PricingDetails.AppliedDiscount.ToBICoupon();
 
                         var existingCoupon = await couponClaimSvc.GetByPrimaryKey((long)mAppliedCouponId);
                         // The saved claim is counted on; a new one starts from 0.
@@ -594,7 +594,7 @@ namespace TelleLio.AndroidNS.fragments
                 // shown here; the form flow must carry on from there.
                 if (bookingErrors.Count == 0 && paymentErrors.Count == 0)
                 {
-                    if (AWController.mFormPageInstances != null && AWController.mFormPageInstances.Count > 0)
+                    if (AWController?.mFormPageInstances != null && AWController.mFormPageInstances.Count > 0)
                     {
                         //if it has custom queue its form to save at the right time
                         MauiPageFragment currentPageFragment;
@@ -622,7 +622,7 @@ namespace TelleLio.AndroidNS.fragments
                     string mergedBookingErrorMessage = string.Join("\n", errorMessages.ToArray());
 
                     // For PayPal an extra note says no charge was made.
-                    if (mPaymentSelected.Type == 2)
+                    if (mPaymentSelected?.Type == 2)
                     {
                         mergedBookingErrorMessage += System.Environment.NewLine;
                         mergedBookingErrorMessage += System.Environment.NewLine;

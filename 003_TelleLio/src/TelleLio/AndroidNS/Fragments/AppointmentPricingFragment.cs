@@ -70,6 +70,8 @@ namespace TelleLio.AndroidNS.fragments
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
+            lvItems = view.FindViewById<ListView>(Resource.Id.lvItems);
+            lvItems.Adapter = mAdapter;
         }
     }
 }

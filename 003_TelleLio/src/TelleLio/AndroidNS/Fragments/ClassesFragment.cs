@@ -46,6 +46,10 @@ namespace TelleLio.AndroidNS.fragments
 
         public DateTime? mSelectedDate;
         private List<APPClassSchedule> mAllClasses;
+        /// <summary>
+        /// Counts the downloads started, so only the latest one replaces mAllClasses.
+        /// </summary>
+        private int mDownloadCount;
         private bool mInitAvailabilityLoad = true;
         public long mSelectedLocationId;
         private List<APPCompanyLocation> mLocationsList;
@@ -418,6 +422,7 @@ namespace TelleLio.AndroidNS.fragments
         /// </summary>
         public async Task DownloadClasses(Action completionHandler = null)
         {
+            var download = Interlocked.Increment(ref mDownloadCount);
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 
             mActivity.RunOnUiThread(() =>
@@ -439,7 +444,13 @@ namespace TelleLio.AndroidNS.fragments
             // February in a leap year gives 29 days.
             var dt = new DateTime(this.acvCalendar.GetCurrentDate().Year, this.acvCalendar.GetCurrentDate().Month, 1);
 
-            mAllClasses = await DataHelper.DownloadClasses(TelleLioApp.Auth, this.mSelectedLocationId, dt, DateTime.DaysInMonth(dt.Year, dt.Month));
+            var classes = await DataHelper.DownloadClasses(TelleLioApp.Auth, this.mSelectedLocationId, dt, DateTime.DaysInMonth(dt.Year, dt.Month));
+
+            // A download started after this one reads the newer month or location, so this older
+            // result is dropped and the newer one fills the list.
+            if (download != mDownloadCount)
+                return;
+            mAllClasses = classes;
 
             // In redeem mode, only classes whose ClassId is in the package's redeemable ids are
             // kept.

@@ -18,8 +18,8 @@ using String = System.String;
 namespace TelleLio.AndroidNS.fragments
 {
     /// <summary>
-    /// Orders packages by status group: Active, Pending, Completed, Expired, Cancelled, each newest
-    /// purchase first.
+    /// Orders packages by status group: Active, PastDue, Pending, Completed, Expired, Cancelled, each
+    /// newest purchase first.
     /// </summary>
     public class MyPackagesAdapter : BaseAdapter<APPUserPackages>
     {
@@ -32,11 +32,14 @@ namespace TelleLio.AndroidNS.fragments
             this.activity = pActivity;
             mInflater = LayoutInflater.From(pActivity);
 
-            // Items whose status is none of these five, such as "PastDue", are left out of the
-            // list entirely.
+            // Items whose status is none of these six are left out of the list entirely.
             this.mItems = new List<APPUserPackages>();
             var actives = (from w in pItems
                            where w.Status == PackageStatusTypes.Active
+                           orderby w.PurchaseDate descending
+                           select w);
+            var pastDue = (from w in pItems
+                           where w.Status == "PastDue"
                            orderby w.PurchaseDate descending
                            select w);
             var pending = (from w in pItems
@@ -58,6 +61,7 @@ namespace TelleLio.AndroidNS.fragments
             // Group order sets list positions. ClickPackage reads through this indexer, so a click
             // maps to the same item that is shown.
             this.mItems.AddRange(actives);
+            this.mItems.AddRange(pastDue);
             this.mItems.AddRange(pending);
             this.mItems.AddRange(completed);
             this.mItems.AddRange(expired);
